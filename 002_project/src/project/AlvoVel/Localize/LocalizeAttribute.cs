@@ -1,0 +1,7 @@
+using System;
+
+namespace Seltevel
+{
+    [AttributeUsage( AttributeTargets.Field | AttributeTargets.Parameter )]
+    public class LocalizeAttribute : Attribute { }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Seltevel
+{
+    public class LocalizeIgnore : MonoBehaviour { }
+}

@@ -1,0 +1,19 @@
+namespace MIDERIX
+{
+    public enum ECategoryType
+    {
+        None        = 0,
+        Skin        = 0,
+        Cap         = 1,
+        Glasses     = 2,
+        Mask        = 3,
+        Accesory    = 4,
+        Outer       = 5,
+        Top         = 6,
+        Bottom      = 7,
+        Set         = 8,
+        Gloves      = 9,
+        Socks       = 10,
+        Shoes       = 11,
+    }
+}

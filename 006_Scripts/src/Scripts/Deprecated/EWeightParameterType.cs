@@ -1,0 +1,12 @@
+using UnityEngine;
+
+
+namespace MIDERIX
+{
+    public enum EWeightParameterType
+    {
+        Position,
+        Rotation,
+        Scale,
+    }
+}

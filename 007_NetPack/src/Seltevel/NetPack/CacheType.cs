@@ -1,0 +1,11 @@
+namespace Seltevel.NetPack
+{
+    public enum CacheType : byte
+    {
+        Union,
+        Jewel,
+        Coin,
+        Paper,
+        Steaker,
+    }
+}

@@ -1,0 +1,30 @@
+namespace LoadingProcess
+{
+    public enum LoadingType : byte
+    {
+        /// <summary>
+        /// 系统相关的加载
+        /// </summary>
+        System = 0,
+        /// <summary>
+        /// 网络相关的加载
+        /// </summary>
+        Network,
+        /// <summary>
+        /// 游戏内容的加载
+        /// </summary>
+        Stage,
+        /// <summary>
+        /// UI相关的加载
+        /// </summary>
+        UI,
+        /// <summary>
+        /// UI资源相关的加载
+        /// </summary>
+        UiResource,
+        /// <summary>
+        /// 最大值
+        /// </summary>
+        Max,
+    }
+}

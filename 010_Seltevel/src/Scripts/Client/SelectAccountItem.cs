@@ -1,0 +1,18 @@
+using IconCapture;
+using Seltevel.NetPack;
+using MineZa.Legacy;
+using MineZa.Legacy.Utility;
+using UnityEngine;
+
+public class SelectAccountItem : MonoBehaviour
+{
+    // Start is called before the first frame update
+    void Start()
+    {
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+    }
+}

@@ -1,0 +1,20 @@
+using System.Threading.Tasks;
+using MINEZA.Utils;
+using UnityEngine;
+using UnityEngine.UI;
+using ElementManagement;
+using ElementManagement.Extensions;
+using MINEZA;
+
+namespace Seltevel
+{
+    public class Pages_Contents_Reward : BasePage
+    {
+        private const string TAG = nameof(Pages_Contents_Reward);
+
+        protected override async Task OnReady()
+        {
+            await base.OnReady();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace AlvoVel
+{
+    public interface IPoolableObject
+    {
+        void OnTake();
+
+        void OnRelease();
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace AlvoVel
+{
+    [RequireComponent(typeof(Graphic))]
+    public class AwakeColor : SMonoBehaviour
+    {
+        public Color color;
+        void Awake()
+        {
+            GetComponent<Graphic>().color = color;
+        }
+    }
+}

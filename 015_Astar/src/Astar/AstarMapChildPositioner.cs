@@ -1,0 +1,6 @@
+using UnityEngine;
+using AlvoVel.Astar;
+
+public class AstarMapChildPositioner : SMonoBehaviour
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace AlvoVel.Astar
+{
+    public class AstarCharacterWalker : MonoBehaviour
+    {
+
+    }
+}

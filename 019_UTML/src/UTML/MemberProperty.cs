@@ -1,0 +1,18 @@
+using AlvoVel;
+using System;
+using System.Reflection;
+
+namespace UTML
+{
+    public interface ParsedMember
+    {
+        object DefaultValue { get; set; }
+        MemberInfo MemberInfo { get; set; }
+        bool IsAttribute { get; set; }
+        string Name { get; set; }
+        Type ValueType { get; set; }
+
+        object GetValue(object instannce);
+        void SetValue(object instannce, object value);
+    }
+}
