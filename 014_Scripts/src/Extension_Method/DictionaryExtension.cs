@@ -449,8 +449,7 @@ public static class DictionaryExtension
         }
         else if (type == typeof(string) || type == typeof(object))
         {
-            IDictionary<TKey, string> _dic = dic as IDictionary<TKey, string>;
-            _dic[key] = value.ToString("yyyy-MM-dd HH:mm:ss.fff");
+            dic[key] = (TValue)(object)value.ToString("yyyy-MM-dd HH:mm:ss.fff");
         }
         else if (type == typeof(int))
         {

@@ -47,11 +47,11 @@ public static class SLog
 
     public static void DevelogFormatNT(string message, params object[] args)
     {
-        Default.DevelogFormat(ToTag(null), ToMsg(message), args);
+        Default.Develog(ToTag(null), ToMsg(message).ToFormat(args));
     }
     public static void DevelogFormat(object tag, string message, params object[] args)
     {
-        Default.DevelogFormat(ToTag(tag), ToMsg(message), args);
+        Default.Develog(ToTag(tag), ToMsg(message).ToFormat(args));
     }
 
     public static void Debug(object message)
@@ -165,13 +165,13 @@ public static class SLog
     public static void DevelogFormatNTCtx(Object context, string message, params object[] args)
     {
         Default.context = context;
-        Default.DevelogFormat(ToTag(null), ToMsg(message), args);
+        Default.Develog(ToTag(null), ToMsg(message).ToFormat(args));
         Default.context = null;
     }
     public static void DevelogFormatCtx(Object context, object tag, string message, params object[] args)
     {
         Default.context = context;
-        Default.DevelogFormat(ToTag(tag), ToMsg(message), args);
+        Default.Develog(ToTag(tag), ToMsg(message).ToFormat(args));
         Default.context = null;
     }
 

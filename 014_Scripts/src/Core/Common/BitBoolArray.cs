@@ -136,7 +136,7 @@ public class BitBoolArray : IEnumerable<bool>
         for (int i = 0, len = data.Length; i < len; i++)
         {
             byte val = data[i];
-            for (int j = 0; j < BIT_COUNT; j++)
+            for (int j = 0; j < BIT_COUNT && i * BIT_COUNT + j < m_Count; j++)
                 yield return (val & (1 << j)) != 0;
         }
     }

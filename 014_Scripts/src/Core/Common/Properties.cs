@@ -47,7 +47,7 @@ public class Properties : IEnumerable<KeyValuePair<string, string>>
     {
         if (!File.Exists(path))
         {
-            SLog.ErrorFormat("[Properties Load] File Not Found '{0}'", path);
+            SLog.ErrorFormatNT("[Properties Load] File Not Found '{0}'", path);
             return;
         }
         using (FileStream stream = FileHelper.OpenRead(path))
@@ -73,7 +73,7 @@ public class Properties : IEnumerable<KeyValuePair<string, string>>
 
             while (!reader.EndOfStream)
             {
-                string line = reader.ReadLine();
+                string line = reader.ReadLine().TrimStart(' ', '\t', '\f');
                 len = line.Length;
                 loadedBufferSize += len + 2;
 

@@ -207,6 +207,7 @@ public static class FileHelper
         {
             data[inputIndex++] = enc.GetString(bytes, offset, bytes.Length - offset);
         }
+        Array.Resize(ref data, inputIndex);
 
         return data;
     }
@@ -252,6 +253,7 @@ public static class FileHelper
         {
             data[inputIndex++] = enc.GetString(bytes, offset, bytes.Length - offset);
         }
+        Array.Resize(ref data, inputIndex);
 
         return data;
     }

@@ -219,7 +219,7 @@ public static class BinaryStreamExtension
     public static void WriteBounds(this System.IO.BinaryWriter self, Bounds value)
     {
         self.WriteV3(value.center);
-        self.WriteV3(value.extents);
+        self.WriteV3(value.size);
     }
 
     // Primitive ReadWriter ============================

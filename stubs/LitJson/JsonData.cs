@@ -1,0 +1,7 @@
+// Stand-in for the LitJson fork's JSON value.
+namespace LitJson
+{
+    public class JsonData
+    {
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in for the servers the program talks to: starts each one on 127.0.0.1 at the port its setting names.
+using Seltevel.Servers;
+
+int logPort = 5100;
+for (int i = 0; i + 1 < args.Length; i += 2)
+{
+    switch (args[i])
+    {
+        case "--log-port": logPort = int.Parse(args[i + 1]); break;
+        default: Console.Error.WriteLine($"unknown setting {args[i]}"); return 2;
+    }
+}
+
+using var collector = new LogCollector(logPort);
+collector.Received += record => Console.WriteLine(record);
+Console.WriteLine($"log collector on 127.0.0.1:{collector.Port}");
+await Task.Delay(Timeout.Infinite);
+return 0;

@@ -1,0 +1,41 @@
+// Stand-in for UnityEngine.Application: the app's identity, play state, log events and stack-trace settings.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum StackTraceLogType
+    {
+        None = 0,
+        ScriptOnly = 1,
+        Full = 2
+    }
+
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        static readonly Dictionary<LogType, StackTraceLogType> s_StackTraceTypes = new Dictionary<LogType, StackTraceLogType>();
+
+        public static event LogCallback logMessageReceived;
+        public static event LogCallback logMessageReceivedThreaded;
+
+        public static string identifier => EngineHost.identifier;
+        public static bool isPlaying { get; internal set; }
+
+        public static StackTraceLogType GetStackTraceLogType(LogType logType)
+        {
+            lock (s_StackTraceTypes)
+                return s_StackTraceTypes.TryGetValue(logType, out var type) ? type : StackTraceLogType.ScriptOnly;
+        }
+        public static void SetStackTraceLogType(LogType logType, StackTraceLogType stackTraceType)
+        {
+            lock (s_StackTraceTypes) s_StackTraceTypes[logType] = stackTraceType;
+        }
+
+        internal static void RaiseLog(string condition, string stackTrace, LogType type, bool threaded)
+        {
+            if (GetStackTraceLogType(type) == StackTraceLogType.None) stackTrace = "";
+            (threaded ? logMessageReceivedThreaded : logMessageReceived)?.Invoke(condition, stackTrace, type);
+        }
+    }
+}

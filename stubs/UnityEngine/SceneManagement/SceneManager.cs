@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine.SceneManagement: the scene events scripts listen to.
+namespace UnityEngine.SceneManagement
+{
+    public struct Scene
+    {
+        public string name { get; internal set; }
+    }
+
+    public static class SceneManager
+    {
+        public static event UnityEngine.Events.UnityAction<Scene> sceneUnloaded;
+    }
+}

@@ -1,0 +1,133 @@
+// Stand-in for UnityEngine.Transform and RectTransform: the parent/child tree with local and world position, rotation and scale.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum Space
+    {
+        World = 0,
+        Self = 1
+    }
+
+    public class Transform : Component, IEnumerable
+    {
+        [NonSerialized] internal Transform m_Parent;
+        [NonSerialized] internal List<Transform> m_Children = new List<Transform>();
+        Vector3 m_LocalPosition = Vector3.zero;
+        Quaternion m_LocalRotation = Quaternion.identity;
+        Vector3 m_LocalScale = Vector3.one;
+
+        public Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
+        public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value; }
+        public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
+        public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => m_LocalRotation = Quaternion.Euler(value); }
+
+        public Vector3 position
+        {
+            get => m_Parent != null ? m_Parent.TransformPoint(m_LocalPosition) : m_LocalPosition;
+            set => m_LocalPosition = m_Parent != null ? m_Parent.InverseTransformPoint(value) : value;
+        }
+        public Quaternion rotation
+        {
+            get => m_Parent != null ? m_Parent.rotation * m_LocalRotation : m_LocalRotation;
+            set => m_LocalRotation = m_Parent != null ? Quaternion.Inverse(m_Parent.rotation) * value : value;
+        }
+        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+        public Vector3 lossyScale => m_Parent != null ? Vector3.Scale(m_Parent.lossyScale, m_LocalScale) : m_LocalScale;
+
+        public Vector3 forward => rotation * Vector3.forward;
+        public Vector3 right => rotation * Vector3.right;
+        public Vector3 up => rotation * Vector3.up;
+
+        public Vector3 TransformPoint(Vector3 position)
+        {
+            var p = m_LocalPosition + m_LocalRotation * Vector3.Scale(m_LocalScale, position);
+            return m_Parent != null ? m_Parent.TransformPoint(p) : p;
+        }
+        public Vector3 InverseTransformPoint(Vector3 position)
+        {
+            var p = m_Parent != null ? m_Parent.InverseTransformPoint(position) : position;
+            p = Quaternion.Inverse(m_LocalRotation) * (p - m_LocalPosition);
+            return new Vector3(SafeDivide(p.x, m_LocalScale.x), SafeDivide(p.y, m_LocalScale.y), SafeDivide(p.z, m_LocalScale.z));
+        }
+        static float SafeDivide(float value, float scale) => scale != 0f ? value / scale : 0f;
+        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
+        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
+
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
+        {
+            this.position = position;
+            this.rotation = rotation;
+        }
+
+        public Transform parent
+        {
+            get => m_Parent;
+            set => SetParent(value);
+        }
+        public void SetParent(Transform parent) => SetParent(parent, true);
+        public void SetParent(Transform parent, bool worldPositionStays)
+        {
+            if (parent == m_Parent) return;
+            for (var p = parent; p != null; p = p.m_Parent)
+                if (p == this) { Debug.LogError("Cannot make a transform a child of itself or of its children"); return; }
+            bool wasActive = gameObject.activeInHierarchy;
+            Vector3 worldPosition = position, worldScale = lossyScale;
+            Quaternion worldRotation = rotation;
+            m_Parent?.m_Children.Remove(this);
+            m_Parent = parent;
+            m_Parent?.m_Children.Add(this);
+            if (parent != null) gameObject.m_DontDestroyOnLoad = false;
+            if (worldPositionStays)
+            {
+                position = worldPosition;
+                rotation = worldRotation;
+                var parentScale = m_Parent != null ? m_Parent.lossyScale : Vector3.one;
+                m_LocalScale = new Vector3(SafeDivide(worldScale.x, parentScale.x), SafeDivide(worldScale.y, parentScale.y), SafeDivide(worldScale.z, parentScale.z));
+            }
+            if (wasActive != gameObject.activeInHierarchy) EngineHost.HierarchyActiveChanged(gameObject, !wasActive);
+        }
+
+        public Transform root => m_Parent != null ? m_Parent.root : this;
+        public int childCount => m_Children.Count;
+        public Transform GetChild(int index) => m_Children[index];
+        public int GetSiblingIndex() => m_Parent != null ? m_Parent.m_Children.IndexOf(this) : 0;
+        public void SetSiblingIndex(int index)
+        {
+            if (m_Parent == null) return;
+            m_Parent.m_Children.Remove(this);
+            m_Parent.m_Children.Insert(Mathf.Clamp(index, 0, m_Parent.m_Children.Count), this);
+        }
+        public void SetAsFirstSibling() => SetSiblingIndex(0);
+        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
+        public bool IsChildOf(Transform parent)
+        {
+            for (var t = this; t != null; t = t.m_Parent)
+                if (t == parent) return true;
+            return false;
+        }
+        public Transform Find(string n)
+        {
+            var current = this;
+            foreach (var part in n.Split('/'))
+            {
+                Transform next = null;
+                foreach (var child in current.m_Children)
+                    if (child.name == part) { next = child; break; }
+                if (next == null) return null;
+                current = next;
+            }
+            return current;
+        }
+
+        public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
+    }
+
+    public class RectTransform : Transform
+    {
+        public Vector2 anchoredPosition { get; set; }
+        public Vector2 sizeDelta { get; set; }
+    }
+}
