@@ -20,7 +20,13 @@ namespace UnityEngine
         public static event LogCallback logMessageReceivedThreaded;
 
         public static string identifier => EngineHost.identifier;
+        public static string persistentDataPath => EngineHost.persistentDataPath;
         public static bool isPlaying { get; internal set; }
+
+        /// <summary>Opens nothing: the URL is recorded in EngineHost.openedURLs for the host to show.</summary>
+        public static void OpenURL(string url) => EngineHost.openedURLs.Add(url);
+        /// <summary>Quits at the end of the frame.</summary>
+        public static void Quit() => EngineHost.RequestQuit();
 
         public static StackTraceLogType GetStackTraceLogType(LogType logType)
         {

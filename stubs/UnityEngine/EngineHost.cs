@@ -19,6 +19,8 @@ namespace UnityEngine
         public static float frameStep = 1f / 60f;
         public static string identifier = "com.seltevel.app";
         public static string persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Seltevel");
+        /// <summary>The URLs the program asked to open (Application.OpenURL), oldest first.</summary>
+        public static readonly List<string> openedURLs = new List<string>();
 
         static readonly List<GameObject> s_GameObjects = new List<GameObject>();
         static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
