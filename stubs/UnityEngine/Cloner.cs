@@ -89,7 +89,7 @@ namespace UnityEngine
             if (type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type)) return true;
             if (type.IsArray) return type.GetArrayRank() == 1 && IsSerializable(type.GetElementType());
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializable(type.GetGenericArguments()[0]);
-            return type.IsSerializable && !type.IsAbstract && !typeof(Delegate).IsAssignableFrom(type);
+            return type.IsSerializable && !type.IsAbstract && !typeof(Delegate).IsAssignableFrom(type) && type.Assembly != typeof(object).Assembly;
         }
 
         static void CopyFields(object source, object target, Dictionary<Object, Object> map)
@@ -121,7 +121,7 @@ namespace UnityEngine
             }
             var valueType = value.GetType();
             if (valueType.IsPrimitive || valueType.IsEnum || (valueType.IsValueType && valueType.Assembly == s_Engine)) return value;
-            if (!valueType.IsSerializable) return value;
+            if (!IsSerializable(valueType)) return value;
             var copy = Activator.CreateInstance(valueType, true);
             CopyFields(value, copy, map);
             return copy;

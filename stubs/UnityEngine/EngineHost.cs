@@ -150,6 +150,8 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) => s_GameObjects.Add(go);
 
+        internal static GameObject FindActive(string name) => s_GameObjects.FirstOrDefault(go => go.name == name && go.activeInHierarchy);
+
         internal static void Attach(GameObject go, Component component)
         {
             component.m_GameObject = go;

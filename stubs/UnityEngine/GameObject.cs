@@ -59,6 +59,9 @@ namespace UnityEngine
 
         public bool CompareTag(string tag) => this.tag == tag;
 
+        /// <summary>The first active object with the name.</summary>
+        public static GameObject Find(string name) => EngineHost.FindActive(name);
+
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type componentType)
         {
@@ -95,6 +98,11 @@ namespace UnityEngine
             foreach (var c in m_Components)
                 if (c is T t && c) list.Add(t);
             return list.ToArray();
+        }
+        public void GetComponents<T>(List<T> results)
+        {
+            results.Clear();
+            results.AddRange(GetComponents<T>());
         }
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {

@@ -172,7 +172,9 @@ namespace UTML
 
         private static void ParseVariables(ref ParseGroup g, ref ParseMembersData g1)
         {
-            var fieldInfos = g.type.GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetField | BindingFlags.SetField);
+            var fieldInfos = g.type.GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetField | BindingFlags.SetField).ToList();
+            for (var baseType = g.type.BaseType; baseType != null; baseType = baseType.BaseType)
+                fieldInfos.AddRange(baseType.GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => f.IsPrivate));
 
             foreach (var field in fieldInfos)
             {

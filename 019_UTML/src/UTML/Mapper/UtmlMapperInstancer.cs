@@ -6,7 +6,6 @@ using System.Collections;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using static AlvoVel.Debug;
 using UnityEngine;
 using UObject = UnityEngine.Object;
 
@@ -376,6 +375,7 @@ namespace UTML
                 writer.WriteStartElement(elemName);
                 writer.WriteAttributeString(k_Src, GetUnityObjectValue(value, ref restart));
                 writer.WriteEndElement();
+                return;
             }
             var type = value.GetType();
             if (type.GetCustomAttribute<IgnoreUtmlAttribute>() != null ||

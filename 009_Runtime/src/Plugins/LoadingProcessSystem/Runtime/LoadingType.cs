@@ -23,6 +23,25 @@ namespace LoadingProcess
         /// </summary>
         UiResource,
         /// <summary>
+        /// the kinds of loading the app (010) takes
+        /// </summary>
+        Auto,
+        HasSceneInstance,
+        Go,
+        Open,
+        Item,
+        BlockLayer,
+        Project,
+        Html,
+        Room,
+        ADDRESSABLE,
+        Popup,
+        ObjectProcess,
+        ErrorDialog,
+        GetEntry,
+        Connecting,
+        Loading,
+        /// <summary>
         /// 最大值
         /// </summary>
         Max,
