@@ -47,3 +47,43 @@ namespace UnityEngine
         public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
     }
 }
+
+namespace UnityEngine
+{
+    [System.AttributeUsage(System.AttributeTargets.Class)]
+    public sealed class ExecuteInEditMode : System.Attribute { }
+
+    [System.AttributeUsage(System.AttributeTargets.Class)]
+    public sealed class DisallowMultipleComponent : System.Attribute { }
+
+    [System.AttributeUsage(System.AttributeTargets.Class)]
+    public sealed class AddComponentMenu : System.Attribute
+    {
+        public AddComponentMenu(string menuName) { }
+        public AddComponentMenu(string menuName, int order) { }
+    }
+}
+
+namespace UnityEngine
+{
+    [System.AttributeUsage(System.AttributeTargets.Field, AllowMultiple = true)]
+    public class TooltipAttribute : PropertyAttribute
+    {
+        public readonly string tooltip;
+        public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
+    }
+
+    [System.AttributeUsage(System.AttributeTargets.Field, AllowMultiple = true)]
+    public class SpaceAttribute : PropertyAttribute
+    {
+        public SpaceAttribute() { }
+        public SpaceAttribute(float height) { }
+    }
+
+    [System.AttributeUsage(System.AttributeTargets.Field, AllowMultiple = true)]
+    public class HeaderAttribute : PropertyAttribute
+    {
+        public readonly string header;
+        public HeaderAttribute(string header) { this.header = header; }
+    }
+}

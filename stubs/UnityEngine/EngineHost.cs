@@ -13,7 +13,7 @@ namespace UnityEngine
     /// (FixedUpdate, Start, Update, coroutines, posted continuations, LateUpdate, end of frame, Destroy), and raises
     /// pause, focus and quit. The host (Player/, the tests) calls it; scripts never do.
     /// </summary>
-    public static class EngineHost
+    public static partial class EngineHost
     {
         /// <summary>Seconds each frame advances (Time.deltaTime at timeScale 1): fixed, so runs repeat.</summary>
         public static float frameStep = 1f / 60f;
@@ -70,6 +70,8 @@ namespace UnityEngine
         {
             BindMainThread();
             Time.Advance(frameStep);
+            Input.NextFrame();
+            RunLater();
 
             while (Time.fixedTime + Time.fixedDeltaTime <= Time.time)
             {
@@ -114,6 +116,9 @@ namespace UnityEngine
             for (int i = 0; i < count; i++) Frame();
         }
 
+        /// <summary>A key press from the host (Escape is back): down in the next frame, up in the one after.</summary>
+        public static void PressKey(KeyCode key) => Input.Press(key);
+
         /// <summary>The player pausing or resuming: OnApplicationPause to every script on an active object.</summary>
         public static void Pause(bool paused) => Broadcast("OnApplicationPause", paused);
         /// <summary>The player losing or gaining focus: OnApplicationFocus to every script on an active object.</summary>
@@ -130,6 +135,7 @@ namespace UnityEngine
                 if (go && go.m_Transform.m_Parent == null) DestroyNow(go);
             s_Coroutines.Clear();
             s_DestroyQueue.Clear();
+            s_Assets.Clear();
             Application.isPlaying = false;
         }
 
@@ -149,6 +155,12 @@ namespace UnityEngine
         // ---- object registry and lifecycle -------------------------------------------------------------
 
         internal static void Register(GameObject go) => s_GameObjects.Add(go);
+
+        /// <summary>The scene's objects or components of the type (not loaded assets), in creation order.</summary>
+        internal static IEnumerable<T> FindObjects<T>(bool includeInactive) where T : Object
+            => s_GameObjects.Where(go => go && !IsAsset(go) && (includeInactive || go.activeInHierarchy))
+                .SelectMany(go => go.m_Components.OfType<T>().Concat(go is T self ? new[] { self } : Enumerable.Empty<T>()))
+                .Where(o => o && (includeInactive || !(o is Behaviour b) || b.enabled));
 
         internal static GameObject FindActive(string name) => s_GameObjects.FirstOrDefault(go => go.name == name && go.activeInHierarchy);
 
@@ -177,8 +189,8 @@ namespace UnityEngine
 
         internal static void Added(Component component)
         {
-            if (!(component is MonoBehaviour b)) return;
-            AddBehaviour(b);
+            if (!(component is Behaviour b)) return;
+            if (b is MonoBehaviour mb) AddBehaviour(mb);
             if (b.gameObject.activeInHierarchy) Activate(b);
         }
 

@@ -45,6 +45,8 @@ namespace UnityEngine
         }
 
         public Transform transform => m_Transform;
+        /// <summary>The scene the object is in; a loaded asset (prefab) is in none.</summary>
+        public SceneManagement.Scene scene => new SceneManagement.Scene { isValid = !EngineHost.IsAsset(this) };
         public GameObject gameObject => this;
         public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy => !m_Destroyed && m_ActiveSelf && (m_Transform.m_Parent == null || m_Transform.m_Parent.gameObject.activeInHierarchy);
@@ -123,11 +125,11 @@ namespace UnityEngine
             foreach (var child in t.m_Children.ToArray())
                 Collect(child, list, includeInactive);
         }
-        public T GetComponentInParent<T>()
+        public T GetComponentInParent<T>(bool includeInactive = false)
         {
             for (var t = m_Transform; t != null; t = t.m_Parent)
             {
-                if (!t.gameObject.activeInHierarchy) continue;
+                if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
                 var found = t.gameObject.GetComponent<T>();
                 if (found != null) return found;
             }

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Object: names, hide flags, Unity's "== null" for destroyed objects, Instantiate and Destroy.
 using System;
+using System.Linq;
 using System.Threading;
 
 namespace UnityEngine
@@ -54,6 +55,9 @@ namespace UnityEngine
         public static void Destroy(Object obj, float t) => EngineHost.QueueDestroy(obj, t);
         public static void DestroyImmediate(Object obj) => EngineHost.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target) => EngineHost.MarkDontDestroyOnLoad(target);
+
+        public static T FindObjectOfType<T>(bool includeInactive = false) where T : Object => EngineHost.FindObjects<T>(includeInactive).FirstOrDefault();
+        public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object => EngineHost.FindObjects<T>(includeInactive).ToArray();
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);

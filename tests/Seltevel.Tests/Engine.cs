@@ -37,3 +37,26 @@ namespace Seltevel.Tests
     [CollectionDefinition("Engine")]
     public class EngineCollection : ICollectionFixture<EngineFixture> { }
 }
+
+namespace Seltevel.Tests
+{
+    /// <summary>Asset files for a test, in a content folder of their own that the engine reads through the Player's loader.</summary>
+    public static class TestContent
+    {
+        public static string Folder(params (string address, string text)[] files)
+        {
+            var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "seltevel-content", Guid.NewGuid().ToString("N"));
+            foreach (var (address, text) in files)
+            {
+                var file = System.IO.Path.Combine(folder, address);
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+                System.IO.File.WriteAllText(file, text);
+            }
+            Seltevel.Player.Content.Use(folder);
+            return folder;
+        }
+
+        /// <summary>A view file: the UTML root around its objects.</summary>
+        public static string View(string body) => "<UTML xmlns:data=\"urn:data\">" + body + "</UTML>";
+    }
+}

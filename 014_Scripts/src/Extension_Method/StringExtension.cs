@@ -12,6 +12,12 @@ public static class StringExtension
         return string.IsNullOrEmpty(str);
     }
 
+    /// <summary>Null, empty or only white space.</summary>
+    public static bool IsNullOrWhiteSpace(this string str)
+    {
+        return string.IsNullOrWhiteSpace(str);
+    }
+
     /// <summary>Neither null nor empty.</summary>
     public static bool IsExists(this string str)
     {

@@ -3,7 +3,9 @@ namespace UnityEngine.SceneManagement
 {
     public struct Scene
     {
+        internal bool isValid;
         public string name { get; internal set; }
+        public bool IsValid() => isValid;
     }
 
     public static class SceneManager

@@ -122,6 +122,7 @@ namespace Seltevel
             {
                 DestroyChildren();
                 SLog.Error(TAG, $"Can't load path ({m_Source}/{m_Path})");
+                Destroy(this);
             }
             ElementContextBehaviour.AddCurrentResponse(this);
         }

@@ -67,6 +67,7 @@ namespace Seltevel
 
                         if (result.Status == AsyncOperationStatus.Succeeded)
                         {
+                            asset.asset = result.Result;
                             asset.isLoaded = true;
                             foreach (var item in asset.callbacks)
                             {

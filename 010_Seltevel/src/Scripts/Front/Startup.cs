@@ -2,7 +2,6 @@ using LoadingProcess;
 using MINEZA;
 using MINEZA.NetworkDriver.HTTP;
 using AlvoVel;
-using Localize;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -263,7 +262,7 @@ namespace Seltevel
         {
             SetProgress(SequenceState.Localizing, 0);
             SLog.Info(nameof(ProcessLocalize), $"Initialize");
-            Localize.Localize.Initialize(true);
+            Localize.Initialize(true);
 
             SLog.Info(nameof(ProcessLocalize), $"Download List");
             var op = Addressables.LoadResourceLocationsAsync("Localize");
@@ -289,7 +288,7 @@ namespace Seltevel
                     if (op2.Status == AsyncOperationStatus.Succeeded)
                     {
                         SLog.Info(nameof(ProcessLocalize), $"Download : Succeed");
-                        Localize.Localize.AddDatabase(op2.Result.database);
+                        Localize.AddDatabase(op2.Result.database);
                     }
                     else
                     {

@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+
+public static class CollectionExtension
+{
+    /// <summary>The item at the index, or def when the index is outside the list.</summary>
+    public static T TryGet<T>(this IList<T> list, int index, T def = default)
+    {
+        return index >= 0 && index < list.Count ? list[index] : def;
+    }
+
+    /// <summary>Sets the item at the index, growing the list with defaults as needed.</summary>
+    public static void Put<T>(this IList<T> list, int index, T value)
+    {
+        while (list.Count <= index) list.Add(default);
+        list[index] = value;
+    }
+
+    /// <summary>Adds the item unless the list holds it; says whether it was added.</summary>
+    public static bool AddIfHaveNot<T>(this IList<T> list, T value)
+    {
+        if (list.Contains(value)) return false;
+        list.Add(value);
+        return true;
+    }
+
+    /// <summary>Removes and returns the last item, or default when empty.</summary>
+    public static T TryPop<T>(this IList<T> list)
+    {
+        if (list.Count == 0) return default;
+        var last = list[list.Count - 1];
+        list.RemoveAt(list.Count - 1);
+        return last;
+    }
+
+    /// <summary>Null or without items.</summary>
+    public static bool IsEmpty<T>(this ICollection<T> collection)
+    {
+        return collection == null || collection.Count == 0;
+    }
+
+    /// <summary>Not null, with items.</summary>
+    public static bool IsExists<T>(this ICollection<T> collection)
+    {
+        return collection != null && collection.Count > 0;
+    }
+
+    /// <summary>A copy of the array with the item added at the end.</summary>
+    public static T[] Add<T>(this T[] array, T item)
+    {
+        var copy = new T[(array?.Length ?? 0) + 1];
+        array?.CopyTo(copy, 0);
+        copy[copy.Length - 1] = item;
+        return copy;
+    }
+
+    /// <summary>A copy of the array without the item at the index.</summary>
+    public static T[] RemoveAt<T>(this T[] array, int index)
+    {
+        var copy = new T[array.Length - 1];
+        Array.Copy(array, 0, copy, 0, index);
+        Array.Copy(array, index + 1, copy, index, array.Length - index - 1);
+        return copy;
+    }
+
+    public static bool Contains<T>(this T[] array, T value)
+    {
+        return Array.IndexOf(array, value) >= 0;
+    }
+
+    /// <summary>A dictionary of the items by key, leaving out null items and null keys.</summary>
+    public static Dictionary<K, T> ToDictionaryIgnoreNull<K, T>(this IEnumerable<T> items, Func<T, K> keySelector)
+    {
+        var dict = new Dictionary<K, T>();
+        foreach (var item in items)
+        {
+            if (item == null) continue;
+            var key = keySelector(item);
+            if (key != null) dict[key] = item;
+        }
+        return dict;
+    }
+}

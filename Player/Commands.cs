@@ -1,0 +1,53 @@
+using System.Linq;
+using ElementManagement;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Seltevel.Player
+{
+    /// <summary>The typed input: finds the object a command names and acts on it as the user would.</summary>
+    public static class Commands
+    {
+        /// <summary>Runs one command line; returns what to tell the user, or null.</summary>
+        public static string Run(string line, ref int waitUntil)
+        {
+            var parts = line.Trim().Split(new[] { ' ' }, 3, System.StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) return null;
+            switch (parts[0])
+            {
+                case "tap":
+                    if (parts.Length < 2) return "tap <name|#id>";
+                    var tapped = Find(parts[1]);
+                    return tapped == null ? $"no active '{parts[1]}'" : EngineHost.Tap(tapped) ? null : $"'{parts[1]}' takes no tap";
+                case "type":
+                    if (parts.Length < 2) return "type <name|#id> <text>";
+                    var field = Find(parts[1])?.GetComponentInChildren<InputField>();
+                    if (field == null) return $"no field '{parts[1]}'";
+                    field.text = parts.Length > 2 ? parts[2] : "";
+                    field.onEndEdit.Invoke(field.text);
+                    return null;
+                case "key":
+                    if (parts.Length < 2 || !System.Enum.TryParse<KeyCode>(parts[1], true, out var key)) return "key <Escape|Return|…>";
+                    EngineHost.PressKey(key);
+                    return null;
+                case "wait":
+                    waitUntil = Time.frameCount + (parts.Length > 1 && int.TryParse(parts[1], out var frames) ? frames : 1);
+                    return null;
+                case "quit":
+                    Application.Quit();
+                    return null;
+                default:
+                    return "commands: tap, type, key, wait, quit";
+            }
+        }
+
+        /// <summary>An active element by "#id", else an active object by name.</summary>
+        public static GameObject Find(string name)
+        {
+            var all = EngineHost.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).Select(t => t.gameObject);
+            return name.StartsWith("#")
+                ? all.FirstOrDefault(go => go.GetComponent<Element>()?.Id == name.Substring(1))
+                : all.FirstOrDefault(go => go.name == name);
+        }
+    }
+}

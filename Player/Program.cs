@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Seltevel.Player
+{
+    /// <summary>
+    /// Does what Unity does at start: runs the program's load-time methods, builds the boot scene, runs the frame
+    /// loop, prints what is on screen when it changes and takes typed input:
+    ///   tap &lt;name|#id&gt;         tap an object (by name) or an element (by id)
+    ///   type &lt;name|#id&gt; &lt;text&gt;  type into a field
+    ///   key &lt;KeyCode&gt;          press a key (Escape is back)
+    ///   wait &lt;frames&gt;          let frames pass before the next command
+    ///   quit
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var settings = Settings.Parse(args);
+            var commands = new BlockingCollection<string>();
+            new Thread(() => { string line; while ((line = Console.ReadLine()) != null) commands.Add(line); commands.Add("quit"); }) { IsBackground = true }.Start();
+
+            Scene.Start(settings);
+            string shown = null;
+            int waitUntil = 0;
+            while (Application.isPlaying)
+            {
+                var started = DateTime.UtcNow;
+                EngineHost.Frame();
+                var screen = Screen();
+                if (screen != shown) Console.WriteLine("--- screen ---\n" + (shown = screen));
+                if (Time.frameCount >= waitUntil && commands.TryTake(out var command))
+                {
+                    var result = Commands.Run(command, ref waitUntil);
+                    if (result != null) Console.WriteLine(result);
+                }
+                var spare = EngineHost.frameStep - (DateTime.UtcNow - started).TotalSeconds;
+                if (spare > 0) Thread.Sleep(TimeSpan.FromSeconds(spare));
+            }
+            return 0;
+        }
+
+        /// <summary>The texts of the active objects, in the order of the scene's tree.</summary>
+        public static string Screen()
+        {
+            var lines = new List<string>();
+            foreach (var root in EngineHost.Roots())
+                foreach (var text in root.GetComponentsInChildren<Text>())
+                    if (!string.IsNullOrWhiteSpace(text.text)) lines.Add($"[{text.name}] {text.text}");
+            return string.Join("\n", lines);
+        }
+    }
+}

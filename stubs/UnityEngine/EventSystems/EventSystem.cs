@@ -1,0 +1,82 @@
+// Stand-in for UnityEngine.EventSystems: UI behaviours, pointer events and the handlers a tap reaches.
+using System;
+
+namespace UnityEngine.EventSystems
+{
+    public class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake() { }
+        protected virtual void OnEnable() { }
+        protected virtual void Start() { }
+        protected virtual void OnDisable() { }
+        protected virtual void OnDestroy() { }
+        public virtual bool IsActive() => isActiveAndEnabled;
+    }
+
+    public class BaseEventData
+    {
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public enum InputButton
+        {
+            Left = 0,
+            Right = 1,
+            Middle = 2
+        }
+
+        public InputButton button { get; set; }
+        public int pointerId { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 pressPosition { get; set; }
+        public GameObject pointerPress { get; set; }
+    }
+
+    public interface IEventSystemHandler { }
+    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+
+    public class BaseRaycaster : UIBehaviour
+    {
+    }
+}
+
+namespace UnityEngine
+{
+    using UnityEngine.EventSystems;
+    using UnityEngine.UI;
+
+    public static partial class EngineHost
+    {
+        /// <summary>
+        /// A tap on the object, as Unity's event system delivers it: pointer down, up and click go to the first object,
+        /// from the target up its parents, that handles clicks; nothing is reached when the target is hidden or its
+        /// canvas does not take raycasts (a disabled GraphicRaycaster, a CanvasGroup that blocks nothing or is not
+        /// interactable). Says whether a handler got the click.
+        /// </summary>
+        public static bool Tap(GameObject target)
+        {
+            if (target == null || !target.activeInHierarchy) return false;
+            for (var t = target.transform; t != null; t = t.parent)
+            {
+                var group = t.GetComponent<CanvasGroup>();
+                if (group != null && (!group.blocksRaycasts || !group.interactable)) return false;
+                var raycaster = t.GetComponent<GraphicRaycaster>();
+                if (raycaster != null && t.GetComponent<Canvas>() != null && !raycaster.enabled) return false;
+            }
+            for (var t = target.transform; t != null; t = t.parent)
+            {
+                var handlers = t.GetComponents<IPointerClickHandler>();
+                if (handlers.Length == 0) continue;
+                var data = new PointerEventData { button = PointerEventData.InputButton.Left, pointerPress = t.gameObject };
+                foreach (var down in t.GetComponents<IPointerDownHandler>()) down.OnPointerDown(data);
+                foreach (var up in t.GetComponents<IPointerUpHandler>()) up.OnPointerUp(data);
+                foreach (var handler in handlers) handler.OnPointerClick(data);
+                return true;
+            }
+            return false;
+        }
+    }
+}

@@ -1,0 +1,36 @@
+// Stand-in for UnityEngine.Input: the keys the host presses, seen by the scripts over the next frames.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None = 0,
+        Backspace = 8,
+        Tab = 9,
+        Return = 13,
+        Escape = 27,
+        Space = 32
+    }
+
+    public static class Input
+    {
+        static readonly HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> s_Up = new HashSet<KeyCode>();
+        static readonly Queue<KeyCode> s_Pressed = new Queue<KeyCode>();
+
+        public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
+
+        /// <summary>A press: down in the next frame, up in the one after.</summary>
+        internal static void Press(KeyCode key) => s_Pressed.Enqueue(key);
+
+        internal static void NextFrame()
+        {
+            s_Up.Clear();
+            s_Up.UnionWith(s_Down);
+            s_Down.Clear();
+            while (s_Pressed.Count > 0) s_Down.Add(s_Pressed.Dequeue());
+        }
+    }
+}
