@@ -71,7 +71,7 @@ namespace Seltevel
 
         static Regex URI_PARSER = new Regex(@"^(?:([a-zA-Z]+):\/\/?([^\/\s]+)?)?(\/(?:[^?\r\n]+)?)\??(.+)?$");              // 프로토콜://엔줄어가넌트:포트 패스/페이지?쿼리스트링
         static Regex URI_RELATIVE_PARSER = new Regex(@"^\/?([^?\r\n]+)\??([^\r\n]+)?$");
-        static Regex URI_ABSOLUTE_PARSER = new Regex(@"^(([a-zA-Z]+):\/\/?([^\/\s]+)?)(\/(?:[^?\r\n]+)?)\??(.+)?$");
+        static Regex URI_ABSOLUTE_PARSER = new Regex(@"^(?:([a-zA-Z]+):\/\/?([^\/\s]+)?)(\/(?:[^?\r\n]+)?)\??(.+)?$");
         static Regex QUERY_PARSER = new Regex(@"\??[ \t]*([^&=\s]+)(?:\s*)?=?\s*([^&\s]*)[ \t]*");
 
 

@@ -23,4 +23,24 @@ public static class StringExtension
     {
         return !string.IsNullOrEmpty(str);
     }
+
+    /// <summary>The string ending with the character: added when missing.</summary>
+    public static string FixEnd(this string str, char c)
+    {
+        return str.Length > 0 && str[str.Length - 1] == c ? str : str + c;
+    }
+
+    /// <summary>The string starting with the character: added when missing.</summary>
+    public static string FixStart(this string str, char c)
+    {
+        return str.Length > 0 && str[0] == c ? str : c + str;
+    }
+
+    /// <summary>The builder's text; the builder is emptied for reuse.</summary>
+    public static string ToStringAndClear(this System.Text.StringBuilder sb)
+    {
+        var str = sb.ToString();
+        sb.Clear();
+        return str;
+    }
 }
