@@ -77,7 +77,7 @@ namespace UnityEngine
         }
 
         /// <summary>Unity copies a script's public and [SerializeField] fields of serializable types; the engine's own components keep all their state.</summary>
-        static bool IsCopied(FieldInfo field)
+        internal static bool IsCopied(FieldInfo field)
         {
             if (field.IsDefined(typeof(NonSerializedAttribute)) || typeof(Delegate).IsAssignableFrom(field.FieldType)) return false;
             if (field.DeclaringType.Assembly == s_Engine) return field.DeclaringType != typeof(Object) || field.Name == "m_Name";

@@ -72,6 +72,7 @@ namespace UnityEngine
                 foreach (var required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
                     if (required != null && GetComponent(required) == null) AddComponent(required);
             var component = (Component)Activator.CreateInstance(componentType, true);
+            SerializedDefaults.Fill(component);
             EngineHost.Attach(this, component);
             EngineHost.Added(component);
             return component;

@@ -1,0 +1,18 @@
+// Stand-in for UnityEngine.EventSystems.PointerEventData: what the event system hands the drag and click handlers.
+namespace UnityEngine.EventSystems
+{
+    public class PointerEventData
+    {
+        public enum InputButton
+        {
+            Left = 0,
+            Right = 1,
+            Middle = 2
+        }
+
+        public PointerEventData(EventSystem eventSystem) { }
+
+        public InputButton button { get; set; }
+        public Vector2 position { get; set; }
+    }
+}

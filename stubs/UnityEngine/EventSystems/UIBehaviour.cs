@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.EventSystems.UIBehaviour: the base of the uGUI components.
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void OnEnable() { }
+        protected virtual void OnDisable() { }
+        public virtual bool IsActive() => isActiveAndEnabled;
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for UnityEngine.Gizmos: the drawing state is kept; nothing is drawn.
+namespace UnityEngine
+{
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+    }
+}

@@ -1,0 +1,48 @@
+// Stand-in for UnityEngine.UI.Selectable, its ColorBlock and Slider: the settings and value kept; nothing is drawn.
+using System;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    [Serializable]
+    public struct ColorBlock
+    {
+        public Color normalColor { get; set; }
+        public Color highlightedColor { get; set; }
+        public Color pressedColor { get; set; }
+        public Color disabledColor { get; set; }
+        public float colorMultiplier { get; set; }
+
+        public static ColorBlock defaultColorBlock => new ColorBlock
+        {
+            normalColor = new Color32(255, 255, 255, 255),
+            highlightedColor = new Color32(245, 245, 245, 255),
+            pressedColor = new Color32(200, 200, 200, 255),
+            disabledColor = new Color32(200, 200, 200, 128),
+            colorMultiplier = 1f
+        };
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        [SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
+
+        public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
+    }
+
+    public class Slider : Selectable
+    {
+        [SerializeField] float m_MinValue;
+        [SerializeField] float m_MaxValue = 1f;
+        [SerializeField] float m_Value;
+
+        public float minValue { get => m_MinValue; set { m_MinValue = value; this.value = m_Value; } }
+        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; this.value = m_Value; } }
+        public virtual float value { get => m_Value; set => m_Value = Mathf.Clamp(value, m_MinValue, m_MaxValue); }
+        public float normalizedValue
+        {
+            get => m_MinValue == m_MaxValue ? 0f : (m_Value - m_MinValue) / (m_MaxValue - m_MinValue);
+            set => this.value = m_MinValue + (m_MaxValue - m_MinValue) * value;
+        }
+    }
+}
