@@ -15,7 +15,7 @@ public static class STweenFieldExtension {
         obj.Item1.SetValue(obj.Item2, val, null);
     }
 
-    public static AlvoVel.Core.STweenState twnFloatField(this object obj, string name, float to, float duration) {
+    public static STweenState twnFloatField(this object obj, string name, float to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
@@ -32,7 +32,7 @@ public static class STweenFieldExtension {
         throw new EntryPointNotFoundException(typ.Name + " is not contains '" + name + "'");
     }
 
-    public static AlvoVel.Core.STweenState twnFloatField(this object obj, string name, float from, float to, float duration) {
+    public static STweenState twnFloatField(this object obj, string name, float from, float to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
@@ -62,7 +62,7 @@ public static class STweenFieldExtension {
         obj.Item1.SetValue(obj.Item2, val, null);
     }
 
-    public static AlvoVel.Core.STweenState twnIntField(this object obj, string name, int to, float duration) {
+    public static STweenState twnIntField(this object obj, string name, int to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
@@ -79,7 +79,7 @@ public static class STweenFieldExtension {
         throw new EntryPointNotFoundException(typ.Name + " is not contains '" + name + "'");
     }
 
-    public static AlvoVel.Core.STweenState twnIntField(this object obj, string name, int from, int to, float duration) {
+    public static STweenState twnIntField(this object obj, string name, int from, int to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
@@ -108,7 +108,7 @@ public static class STweenFieldExtension {
         obj.Item1.SetValue(obj.Item2, val, null);
     }
 
-    public static AlvoVel.Core.STweenState twnVector2Field(this object obj, string name, Vector2 to, float duration) {
+    public static STweenState twnVector2Field(this object obj, string name, Vector2 to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
@@ -125,7 +125,7 @@ public static class STweenFieldExtension {
         throw new EntryPointNotFoundException(typ.Name + " is not contains '" + name + "'");
     }
 
-    public static AlvoVel.Core.STweenState twnVector2Field(this object obj, string name, Vector2 from, Vector2 to, float duration) {
+    public static STweenState twnVector2Field(this object obj, string name, Vector2 from, Vector2 to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
@@ -155,7 +155,7 @@ public static class STweenFieldExtension {
         obj.Item1.SetValue(obj.Item2, val, null);
     }
 
-    public static AlvoVel.Core.STweenState twnVector3Field(this object obj, string name, Vector3 to, float duration) {
+    public static STweenState twnVector3Field(this object obj, string name, Vector3 to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
@@ -172,7 +172,7 @@ public static class STweenFieldExtension {
         throw new EntryPointNotFoundException(typ.Name + " is not contains '" + name + "'");
     }
 
-    public static AlvoVel.Core.STweenState twnVector3Field(this object obj, string name, Vector3 from, Vector3 to, float duration) {
+    public static STweenState twnVector3Field(this object obj, string name, Vector3 from, Vector3 to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
@@ -201,7 +201,7 @@ public static class STweenFieldExtension {
         obj.Item1.SetValue(obj.Item2, val, null);
     }
 
-    public static AlvoVel.Core.STweenState twnVector4Field(this object obj, string name, Vector4 to, float duration) {
+    public static STweenState twnVector4Field(this object obj, string name, Vector4 to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
@@ -218,7 +218,7 @@ public static class STweenFieldExtension {
         throw new EntryPointNotFoundException(typ.Name + " is not contains '" + name + "'");
     }
 
-    public static AlvoVel.Core.STweenState twnVector4Field(this object obj, string name, Vector4 from, Vector4 to, float duration) {
+    public static STweenState twnVector4Field(this object obj, string name, Vector4 from, Vector4 to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
@@ -247,7 +247,7 @@ public static class STweenFieldExtension {
         obj.Item1.SetValue(obj.Item2, val, null);
     }
 
-    public static AlvoVel.Core.STweenState twnQuaternionField(this object obj, string name, Quaternion to, float duration) {
+    public static STweenState twnQuaternionField(this object obj, string name, Quaternion to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
@@ -264,7 +264,7 @@ public static class STweenFieldExtension {
         throw new EntryPointNotFoundException(typ.Name + " is not contains '" + name + "'");
     }
 
-    public static AlvoVel.Core.STweenState twnQuaternionField(this object obj, string name, Quaternion from, Quaternion to, float duration) {
+    public static STweenState twnQuaternionField(this object obj, string name, Quaternion from, Quaternion to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
@@ -294,7 +294,7 @@ public static class STweenFieldExtension {
         obj.Item1.SetValue(obj.Item2, val, null);
     }
 
-    public static AlvoVel.Core.STweenState twnColorField(this object obj, string name, Color to, float duration) {
+    public static STweenState twnColorField(this object obj, string name, Color to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
@@ -311,7 +311,7 @@ public static class STweenFieldExtension {
         throw new EntryPointNotFoundException(typ.Name + " is not contains '" + name + "'");
     }
 
-    public static AlvoVel.Core.STweenState twnColorField(this object obj, string name, Color from, Color to, float duration) {
+    public static STweenState twnColorField(this object obj, string name, Color from, Color to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
@@ -341,7 +341,7 @@ public static class STweenFieldExtension {
         obj.Item1.SetValue(obj.Item2, val, null);
     }
 
-    public static AlvoVel.Core.STweenState twnBoundsField(this object obj, string name, Bounds to, float duration) {
+    public static STweenState twnBoundsField(this object obj, string name, Bounds to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
@@ -358,7 +358,7 @@ public static class STweenFieldExtension {
         throw new EntryPointNotFoundException(typ.Name + " is not contains '" + name + "'");
     }
 
-    public static AlvoVel.Core.STweenState twnBoundsField(this object obj, string name, Bounds from, Bounds to, float duration) {
+    public static STweenState twnBoundsField(this object obj, string name, Bounds from, Bounds to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
@@ -388,7 +388,7 @@ public static class STweenFieldExtension {
         obj.Item1.SetValue(obj.Item2, val, null);
     }
 
-    public static AlvoVel.Core.STweenState twnRectField(this object obj, string name, Rect to, float duration) {
+    public static STweenState twnRectField(this object obj, string name, Rect to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
@@ -405,7 +405,7 @@ public static class STweenFieldExtension {
         throw new EntryPointNotFoundException(typ.Name + " is not contains '" + name + "'");
     }
 
-    public static AlvoVel.Core.STweenState twnRectField(this object obj, string name, Rect from, Rect to, float duration) {
+    public static STweenState twnRectField(this object obj, string name, Rect from, Rect to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
@@ -435,7 +435,7 @@ public static class STweenFieldExtension {
         obj.Item1.SetValue(obj.Item2, val, null);
     }
 
-    public static AlvoVel.Core.STweenState twnRectOffsetField(this object obj, string name, RectOffset to, float duration) {
+    public static STweenState twnRectOffsetField(this object obj, string name, RectOffset to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
@@ -452,7 +452,7 @@ public static class STweenFieldExtension {
         throw new EntryPointNotFoundException(typ.Name + " is not contains '" + name + "'");
     }
 
-    public static AlvoVel.Core.STweenState twnRectOffsetField(this object obj, string name, RectOffset from, RectOffset to, float duration) {
+    public static STweenState twnRectOffsetField(this object obj, string name, RectOffset from, RectOffset to, float duration) {
         var typ = obj.GetType();
         var fieldInfo = typ.GetField(name);
         if (fieldInfo != null) {
