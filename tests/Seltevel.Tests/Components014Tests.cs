@@ -120,5 +120,272 @@ namespace Seltevel.Tests
             Assert.Equal(Color.cyan, outQuad.GetPixel(50, 64));
             Assert.Equal(grey, outQuad.GetPixel(50, 49));
         }
+
+        // ---- activation and timing ----------------------------------------------------------------------
+
+        [Fact]
+        public void DelayAndActiveEvents_FireAfterTheirDelays()
+        {
+            var root = Make("timing", active: false);
+            var later = Make("later", root.transform);
+            var delayAction = root.AddComponent<DelayAction>();
+            delayAction.delay = 0.5f;
+            int fired = 0;
+            delayAction.action.AddListener(() => fired++);
+            var delayActive = root.AddComponent<DelayActive>();
+            delayActive.delay = 0.25f;
+            delayActive.objects = new[] { later };
+            var events = root.AddComponent<ActiveEvent>();
+            events.onStartDelay = 0.5f;
+            var log = new List<string>();
+            events.onStart.AddListener(() => log.Add("start"));
+            events.onEnable.AddListener(() => log.Add("enable"));
+            events.onDisable.AddListener(() => log.Add("disable"));
+
+            root.SetActive(true);
+            Assert.False(later.activeSelf);
+            EngineHost.Frames(20);
+            Assert.True(later.activeSelf);
+            Assert.Equal(0, fired);
+            Assert.Equal(new[] { "enable" }, log);
+            EngineHost.Frames(20);
+            Assert.Equal(1, fired);
+            Assert.Equal(new[] { "enable", "start" }, log);
+            root.SetActive(false);
+            Assert.False(later.activeSelf);
+            Assert.Equal("disable", log.Last());
+        }
+
+        [Fact]
+        public void ActivationComponents_MirrorTheirSourcesAndApplyOnAwake()
+        {
+            var on = Make("on", active: false);
+            var off = Make("off");
+            var delegation = Make("delegation", active: false);
+            var d = delegation.AddComponent<ActiveDelegation>();
+            d.activeTarget = new[] { on };
+            d.deactiveTarget = new[] { off };
+            delegation.SetActive(true);
+            Assert.Equal((true, false), (on.activeSelf, off.activeSelf));
+            delegation.SetActive(false);
+            Assert.Equal((false, true), (on.activeSelf, off.activeSelf));
+
+            var source = Make("source");
+            var sourceText = source.AddComponent<Text>();
+            var mirror = Make("mirror", active: false);
+            var delegator = Make("delegator", active: false).AddComponent<ActiveDelegator>();
+            delegator.delegator = new Object[] { source, sourceText };
+            delegator.delegatee = new Object[] { mirror };
+            delegator.gameObject.SetActive(true);
+            EngineHost.Frame();
+            Assert.True(mirror.activeSelf);
+            sourceText.enabled = false;
+            EngineHost.Frame();
+            Assert.False(mirror.activeSelf);
+            delegator.compare = ActiveDelegator.CompareType.Or;
+            EngineHost.Frame();
+            Assert.True(mirror.activeSelf);
+
+            var holder = Make("holder");
+            holder.transform.position = new Vector3(10f, 0f, 0f);
+            var mover = Make("mover", active: false);
+            var move = mover.AddComponent<MoveTransform>();
+            move.target = holder.transform;
+            move.localPosition = new Vector3(0f, 1f, 0f);
+            move.localRotation = new Vector3(0f, 90f, 0f);
+            mover.SetActive(true);
+            Assert.Same(holder.transform, mover.transform.parent);
+            Near(new Vector3(10f, 1f, 0f), mover.transform.position);
+            EngineHost.Frame();
+            Assert.Null(mover.GetComponent<MoveTransform>());
+
+            var tinted = Make("tinted", active: false);
+            var text = tinted.AddComponent<Text>();
+            tinted.AddComponent<AwakeColor>().color = Color.green;
+            tinted.SetActive(true);
+            Assert.Equal(Color.green, text.color);
+        }
+
+        // ---- cameras, canvases and dispatch -------------------------------------------------------------
+
+        // ---- trackers, rotators -------------------------------------------------------------------------
+
+        [Fact]
+        public void Trackers_FollowTheCameraAndRepositionTheirChain()
+        {
+            var camera = Make("camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+            camera.transform.SetPositionAndRotation(new Vector3(0f, 10f, 0f), Quaternion.Euler(30f, 90f, 0f));
+            var board = Make("board");
+            board.transform.position = new Vector3(0f, 10f, 5f);
+            var billboard = board.AddComponent<Billboard>();
+            var follower = Make("follower", active: false);
+            var tracker = follower.AddComponent<CameraPositionTracker>();
+            tracker._trackY = false;
+            tracker.localPosition = new Vector3(0f, 0f, 2f);
+            tracker.useOnlyHeading = true;
+            tracker._next = board;
+            follower.SetActive(true);
+            EngineHost.Frame();
+            Assert.False(billboard.enabled);
+            Near(new Vector3(2f, 0f, 0f), follower.transform.position);
+            Assert.True(follower.transform.rotation == Quaternion.Euler(0f, 90f, 0f));
+            Near(new Vector3(0f, 0f, 1f), board.transform.forward);
+
+            camera.transform.position = new Vector3(4f, 10f, 0f);
+            EngineHost.Frame();
+            Near(new Vector3(6f, 0f, 0f), follower.transform.position);
+            Near((board.transform.position - camera.transform.position).normalized, board.transform.forward);
+        }
+
+        [Fact]
+        public void CharacterWalker_WalksThroughItsWaypointsToTheEnd()
+        {
+            var stage = Make("stage");
+            var body = Make("walker", stage.transform, active: false);
+            var walker = body.AddComponent<CharacterWalker>();
+            foreach (var knob in new[] { "useMoveDirect", "useRotateDirect" })
+                typeof(CharacterWalker).GetField(knob, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(walker, true);
+            body.SetActive(true);
+            walker.AddTargets(new List<Vector3> { new Vector3(0f, 0f, 4f), new Vector3(4f, 0f, 4f) });
+            Assert.True(walker.IsIdle);
+            EngineHost.Frame();
+            Assert.True(walker.IsWalking);
+            Assert.True(EngineHost.RunUntil(() => walker.IsComplete, 900));
+            Assert.True((body.transform.position - new Vector3(4f, 0f, 4f)).magnitude < 0.5f, body.transform.position.ToString());
+        }
+
+        // ---- animator state machines, materials ---------------------------------------------------------
+
+        [Fact]
+        public void StateMachineHelpers_ActWhenTheirStateEnds()
+        {
+            var end = ScriptableObject.CreateInstance<EndActionStateMachine>();
+            end.useLoopEnd = false;
+            end.useStateEnd = true;
+            end.actionType = EndActionStateMachine.ActionType.SetInt;
+            end.actionValue = 2f;
+            var disable = ScriptableObject.CreateInstance<DisableAnimatorStateMachine>();
+            disable.withGameObject = false;
+            var controller = new RuntimeAnimatorController();
+            controller.states.Add(new AnimatorState { name = "Idle", length = 0.5f, behaviours = { end } });
+            controller.states.Add(new AnimatorState { name = "Hide", length = 0.25f, behaviours = { disable } });
+            var animated = Make("animated");
+            var animator = animated.AddComponent<Animator>();
+            animator.runtimeAnimatorController = controller;
+            EngineHost.Frames(5);
+            animator.Play("Hide");
+            Assert.Equal(2, animator.GetInteger("status"));
+            EngineHost.Frames(10);
+            Assert.True(animator.enabled);
+            EngineHost.Frames(10);
+            Assert.False(animator.enabled);
+            Assert.True(animated.activeSelf);
+
+            var effect = Make("effect");
+            var once = new RuntimeAnimatorController();
+            once.states.Add(new AnimatorState { name = "Play", length = 0.25f, behaviours = { ScriptableObject.CreateInstance<DeactiveStateMachine>() } });
+            effect.AddComponent<Animator>().runtimeAnimatorController = once;
+            Assert.True(EngineHost.RunUntil(() => !effect.activeSelf, 30));
+        }
+
+        [Fact]
+        public void ColorRenderer_SharesOneTintedMaterialPerColour()
+        {
+            var body = new Material(Shader.Find("Standard")) { name = "Body" };
+            body.SetColor("_Color", Color.white);
+            ColorRenderer Tinted(string name, Color color, bool usePool = true)
+            {
+                var go = Make(name, active: false);
+                go.AddComponent<MeshRenderer>().sharedMaterial = body;
+                var tint = go.AddComponent<ColorRenderer>();
+                tint.usePool = usePool;
+                go.SetActive(true);
+                tint.Color = color;
+                return tint;
+            }
+            Material MaterialOf(ColorRenderer tint) => tint.GetComponent<Renderer>().sharedMaterial;
+
+            var a = Tinted("a", Color.red);
+            var b = Tinted("b", Color.red);
+            var c = Tinted("c", Color.green);
+            var own = Tinted("own", Color.red, usePool: false);
+            Assert.Same(MaterialOf(a), MaterialOf(b));
+            Assert.NotSame(body, MaterialOf(a));
+            Assert.NotSame(MaterialOf(a), MaterialOf(c));
+            Assert.NotSame(MaterialOf(a), MaterialOf(own));
+            Assert.Equal(Color.red, MaterialOf(a).GetColor("_Color"));
+            Assert.Equal(Color.green, MaterialOf(c).GetColor("_Color"));
+            Assert.Equal(Color.red, MaterialOf(own).GetColor("_Color"));
+            Assert.Equal(Color.white, body.GetColor("_Color"));
+            Assert.Equal((2100, 2133), (MaterialOf(a).renderQueue, MaterialOf(c).renderQueue));
+            var again = ColorRenderer.Take(body, Color.red);
+            Assert.Same(MaterialOf(a), again);
+            ColorRenderer.Release(again);
+            var renderer = a.GetComponent<Renderer>();
+            Object.DestroyImmediate(a);
+            Assert.Same(body, renderer.sharedMaterial);
+        }
+
+        // ---- fps, links, pool, radio, coroutine helper --------------------------------------------------
+
+        [Fact]
+        public void FpsTrackerUI_WritesTheTrackersFiguresEachSecond()
+        {
+            var go = Make("fps", active: false);
+            var text = go.AddComponent<PreparedText>();
+            text.text = "{1:f0} fps, average {2:f0}";
+            go.AddComponent<FpsTrackerUI>().text = text;
+            go.SetActive(true);
+            var tracker = go.GetComponent<FpsTracker>();
+            Assert.True(EngineHost.RunUntil(() => tracker.CurrentFPS > 0, 90));
+            Assert.InRange(tracker.CurrentFPS, 59f, 61f);
+            Assert.Equal($"{tracker.CurrentFPS:f0} fps, average {tracker.AverageFPS:f0}", text.text);
+        }
+
+        [Fact]
+        public void SendEmailAndOpenMarket_OpenTheirUrls()
+        {
+            var go = Make("links");
+            go.AddComponent<OpenMarket>().Open();
+            Assert.EndsWith("/store/apps/details?id=" + Application.identifier, EngineHost.openedURLs.Last());
+            var mail = go.AddComponent<SendEmail>();
+            mail.subject = "Report {0}";
+            mail.message = "Sent {0:yyyy}";
+            mail.Send();
+            var url = EngineHost.openedURLs.Last();
+            Assert.StartsWith($"mailto:?subject=Report%20{Application.identifier}&body=Sent%20{DateTime.Now.Year}%0D%0A%0D%0A", url);
+            Assert.Contains("deviceModel:%20" + SystemInfo.deviceModel.Replace(" ", "%20") + "%0D%0A", url);
+        }
+
+        [Fact]
+        public void RadioGroup_KeepsOneItemOn()
+        {
+            var group = Make("group", active: false);
+            var items = Enumerable.Range(0, 3).Select(i => Make("item" + i, group.transform).AddComponent<RadioItem>()).ToArray();
+            var radio = group.AddComponent<RadioGroup>();
+            group.SetActive(true);
+            Assert.Equal(-1, radio.SelectedIndex);
+            radio.SelectedIndex = 1;
+            items[2].TryOn(true);
+            Assert.Equal(new[] { false, false, true }, items.Select(i => i.IsOn));
+            Assert.Equal(2, radio.SelectedIndex);
+            ((RadioItem)null).TryOn(true);
+        }
+
+        [Fact]
+        public void CoroutineHelper_RunsWorkFromOtherThreadsOnTheFrameLoop()
+        {
+            EngineHost.Frame();
+            CoroutineHelper.Init();
+            int unityThread = Thread.CurrentThread.ManagedThreadId;
+            int ranOn = 0;
+            var ran = Task.Run(() => CoroutineHelper.Run(() => { ranOn = Thread.CurrentThread.ManagedThreadId; }));
+            var moved = Task.Run(async () => { await CoroutineHelper.FixUnityThreadAsync(); return Thread.CurrentThread.ManagedThreadId; });
+            Assert.True(EngineHost.RunUntil(() => { Thread.Sleep(2); return ran.IsCompleted && moved.IsCompleted; }, 1000));
+            Assert.Equal(unityThread, ranOn);
+            Assert.Equal(unityThread, moved.Result);
+        }
     }
 }

@@ -1,0 +1,6 @@
+public enum CharacterWalkerStatus
+{
+    Idle,
+    Walk,
+    Complete,
+}
