@@ -208,6 +208,49 @@ namespace Seltevel.Tests
 
         // ---- cameras, canvases and dispatch -------------------------------------------------------------
 
+        [Fact]
+        public void CanvasesAndDispatchers_FollowTheMainCamera()
+        {
+            var camera = Make("camera");
+            camera.tag = "MainCamera";
+            var main = camera.AddComponent<Camera>();
+            var slot = Make("slot", camera.transform);
+            camera.AddComponent<CameraDispatchContainer>().container = slot.transform;
+            var canvas = Make("canvas").AddComponent<CanvasToMainCamera>().GetComponent<Canvas>();
+            var events = Make("events").AddComponent<EventCameraIsMain>().GetComponent<Canvas>();
+            EngineHost.Frame();
+            Assert.Equal(RenderMode.ScreenSpaceCamera, canvas.renderMode);
+            Assert.Same(main, canvas.worldCamera);
+            Assert.Same(main, events.worldCamera);
+            var other = Make("other", active: false);
+            var dummy = other.AddComponent<Camera>();
+            other.AddComponent<CanvasToMainCameraDummy>();
+            other.SetActive(true);
+            EngineHost.Frame();
+            Assert.Same(dummy, canvas.worldCamera);
+            Assert.Same(dummy, events.worldCamera);
+            other.SetActive(false);
+            EngineHost.Frame();
+            Assert.Same(main, canvas.worldCamera);
+
+            var home = Make("home");
+            var item = Make("item", home.transform, active: false);
+            item.transform.localPosition = new Vector3(1f, 2f, 3f);
+            var dispatcher = item.AddComponent<CameraDispatcher>();
+            dispatcher.localPosition = new Vector3(0f, 0f, 5f);
+            dispatcher.disableCheck = true;
+            item.SetActive(true);
+            EngineHost.Frame();
+            Assert.True(dispatcher.IsDispatched);
+            Assert.Same(slot.transform, item.transform.parent);
+            Assert.Equal(new Vector3(0f, 0f, 5f), item.transform.localPosition);
+            home.SetActive(false);
+            EngineHost.Frames(2);
+            Assert.False(dispatcher.IsDispatched);
+            Assert.Same(home.transform, item.transform.parent);
+            Near(new Vector3(1f, 2f, 3f), item.transform.localPosition);
+        }
+
         // ---- trackers, rotators -------------------------------------------------------------------------
 
         [Fact]
@@ -237,6 +280,25 @@ namespace Seltevel.Tests
             EngineHost.Frame();
             Near(new Vector3(6f, 0f, 0f), follower.transform.position);
             Near((board.transform.position - camera.transform.position).normalized, board.transform.forward);
+        }
+
+        [Fact]
+        public void Rotators_TurnSmoothlyInStepsAndBySpinnerSteps()
+        {
+            var smooth = Make("smooth");
+            smooth.AddComponent<ObjectRotation>();
+            var divide = Make("divide");
+            divide.AddComponent<ObjectRotationDivide>();
+            var spin = Make("spin", active: false);
+            spin.AddComponent<SimpleSpinner>().rotateCount = 7;
+            spin.SetActive(true);
+            EngineHost.Frames(50);
+            Assert.InRange(smooth.transform.localEulerAngles.y, 74.9f, 75.1f);
+            Assert.InRange(divide.transform.localEulerAngles.y, 59.9f, 60.1f);
+            Assert.True(EngineHost.RunUntil(() => (int)(Time.time * 7) % 7 >= 3, 60));
+            EngineHost.Frame();
+            int step = (int)(Time.time * 7) % 7;
+            Assert.True(spin.transform.localRotation == Quaternion.Euler(0f, 0f, step * (-360f / 7)));
         }
 
         [Fact]
@@ -357,6 +419,37 @@ namespace Seltevel.Tests
             var url = EngineHost.openedURLs.Last();
             Assert.StartsWith($"mailto:?subject=Report%20{Application.identifier}&body=Sent%20{DateTime.Now.Year}%0D%0A%0D%0A", url);
             Assert.Contains("deviceModel:%20" + SystemInfo.deviceModel.Replace(" ", "%20") + "%0D%0A", url);
+        }
+
+        class PoolReceiver : MonoBehaviour
+        {
+            public int taken, released;
+            void OnPoolTake(GameObjectPool pool) => taken++;
+            void OnPoolRelease() => released++;
+        }
+
+        [Fact]
+        public void GameObjectPool_HandsOutActiveObjectsAndTakesThemBack()
+        {
+            var holder = Make("pool", active: false);
+            var original = Make("bullet", holder.transform);
+            original.AddComponent<PoolReceiver>();
+            var pool = holder.AddComponent<GameObjectPool>();
+            pool.original = original;
+            holder.SetActive(true);
+            Assert.False(original.activeSelf);
+
+            var first = pool.Take();
+            var receiver = first.GetComponent<PoolReceiver>();
+            Assert.True(first.activeInHierarchy);
+            Assert.Same(holder.transform, first.transform.parent);
+            Assert.Equal(1, receiver.taken);
+            pool.Release(first);
+            Assert.False(first.activeSelf);
+            Assert.Equal(1, receiver.released);
+            Assert.Same(first, pool.Take());
+            Assert.Equal(2, receiver.taken);
+            Assert.NotSame(first, pool.Take());
         }
 
         [Fact]

@@ -27,7 +27,8 @@ public class GameObjectPool : SMonoBehaviour
             }
         }
 
-        return Instantiate(original.gameObject, transform);
+        pools.Push(Instantiate(original.gameObject, transform));
+        return Take();
     }
 
     public void Release(GameObject go)

@@ -11,7 +11,7 @@ namespace AlvoVel
         void Update()
         {
             int num = (int)(Time.time * speed * rotateCount) % rotateCount;
-            transform.localRotation = Quaternion.Euler(axis * num * (-360 / rotateCount));
+            transform.localRotation = Quaternion.Euler(axis * num * (-360f / rotateCount));
         }
     }
 }

@@ -97,7 +97,7 @@ public class CameraDispatcher : SMonoBehaviour
         var container = parent.GetComponent<CameraDispatchContainer>();
         if (container != null)
         {
-            parent = container.transform;
+            parent = container.container;
         }
 
         transform.SetParent(parent, false);
