@@ -1,36 +1,8 @@
-// Stand-in for UnityEngine.EventSystems: UI behaviours, pointer events and the handlers a tap reaches.
-using System;
-
+// Stand-in for UnityEngine.EventSystems: the event system, the pointer handlers, and the taps the host sends through them.
 namespace UnityEngine.EventSystems
 {
-    public class UIBehaviour : MonoBehaviour
+    public class EventSystem : UIBehaviour
     {
-        protected virtual void Awake() { }
-        protected virtual void OnEnable() { }
-        protected virtual void Start() { }
-        protected virtual void OnDisable() { }
-        protected virtual void OnDestroy() { }
-        public virtual bool IsActive() => isActiveAndEnabled;
-    }
-
-    public class BaseEventData
-    {
-    }
-
-    public class PointerEventData : BaseEventData
-    {
-        public enum InputButton
-        {
-            Left = 0,
-            Right = 1,
-            Middle = 2
-        }
-
-        public InputButton button { get; set; }
-        public int pointerId { get; set; }
-        public Vector2 position { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public GameObject pointerPress { get; set; }
     }
 
     public interface IEventSystemHandler { }
@@ -70,7 +42,7 @@ namespace UnityEngine
             {
                 var handlers = t.GetComponents<IPointerClickHandler>();
                 if (handlers.Length == 0) continue;
-                var data = new PointerEventData { button = PointerEventData.InputButton.Left, pointerPress = t.gameObject };
+                var data = new PointerEventData(null) { button = PointerEventData.InputButton.Left, pointerPress = t.gameObject };
                 foreach (var down in t.GetComponents<IPointerDownHandler>()) down.OnPointerDown(data);
                 foreach (var up in t.GetComponents<IPointerUpHandler>()) up.OnPointerUp(data);
                 foreach (var handler in handlers) handler.OnPointerClick(data);
