@@ -14,9 +14,11 @@ namespace UnityEngine
     {
         public virtual int width { get; protected set; }
         public virtual int height { get; protected set; }
+        /// <summary>Pixels are kept in memory, so every texture can be read.</summary>
+        public virtual bool isReadable => true;
     }
 
-    public class Texture2D : Texture
+    public partial class Texture2D : Texture
     {
         Color[] m_Pixels;
 
