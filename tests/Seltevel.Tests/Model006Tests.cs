@@ -1,0 +1,208 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using AlvoVel;
+using MIDERIX;
+using UnityEngine;
+using Xunit;
+
+namespace Seltevel.Tests
+{
+    /// <summary>006_Scripts: one character from avatar parts on a shared skeleton, body weights, and the optimised mesh.</summary>
+    [Collection("Engine")]
+    public class Model006Tests
+    {
+        /// <summary>A part as the program hands one in (AvatarPartsInstance): its prefab loads over a frame.</summary>
+        class Part : IPartsEntity
+        {
+            public bool CanRoot { get; set; }
+            public string ClassId { get; set; } = "A";
+            public bool IsSkin { get; set; }
+            public ECategoryType Category { get; set; }
+            public EPartsFlag PartsFlags { get; set; }
+            public EBodyFlag BodyFlags { get; set; }
+            public int HairId { get; set; }
+            public GameObject Model { get; set; }
+
+            public async Task<GameObject> Load(RequestCompletion comp)
+            {
+                comp.Start();
+                await Task.Yield();
+                comp.Success();
+                return Model;
+            }
+        }
+
+        static readonly List<GameObject> s_Made = new List<GameObject>();
+
+        static void Run(Task task)
+        {
+            for (int i = 0; i < 3000 && !task.IsCompleted; i++)
+            {
+                EngineHost.Frame();
+                Thread.Sleep(1);
+            }
+            task.GetAwaiter().GetResult();
+            EngineHost.Frame();
+        }
+
+        static void CleanUp()
+        {
+            foreach (var go in s_Made) Object.DestroyImmediate(go);
+            s_Made.Clear();
+        }
+
+        static Material Mat(Shader shader, Color color)
+        {
+            var tex = new Texture2D(4, 4);
+            for (int i = 0; i < 16; i++) tex.SetPixel(i % 4, i / 4, color);
+            return new Material(shader) { mainTexture = tex };
+        }
+
+        /// <summary>A part prefab: its own copy of the bones by path, and a skinned renderer per entry, each vertex at bone + offset.</summary>
+        static GameObject Prefab(string name, bool animator, params (string name, Material mat, (string bone, Vector3 offset)[] verts)[] renderers)
+        {
+            var root = new GameObject(name);
+            s_Made.Add(root);
+            if (animator) root.AddComponent<Animator>().avatar = new Avatar();
+            foreach (var (rendName, mat, verts) in renderers)
+            {
+                var bones = verts.Select(v => v.bone).Distinct().Select(path => Bone(root.transform, path)).ToArray();
+                var mesh = new Mesh
+                {
+                    vertices = verts.Select(v => root.transform.InverseTransformPoint(Bone(root.transform, v.bone).position + v.offset)).ToArray(),
+                    normals = verts.Select(_ => Vector3.back).ToArray(),
+                    uv = verts.Select(v => new Vector2(v.offset.x + 0.5f, v.offset.y * 2f)).ToArray(),
+                    triangles = Enumerable.Range(0, verts.Length).ToArray(),
+                    boneWeights = verts.Select(v => new BoneWeight { boneIndex0 = bones.IndexOf(Bone(root.transform, v.bone)), weight0 = 1f }).ToArray(),
+                    bindposes = bones.Select(b => b.worldToLocalMatrix * root.transform.localToWorldMatrix).ToArray(),
+                };
+                var go = new GameObject(rendName);
+                go.transform.SetParent(root.transform, false);
+                var rend = go.AddComponent<SkinnedMeshRenderer>();
+                rend.sharedMesh = mesh;
+                rend.bones = bones;
+                rend.rootBone = bones[0];
+                rend.sharedMaterial = mat;
+            }
+            return root;
+        }
+
+        static Transform Bone(Transform root, string path)
+        {
+            var t = root;
+            foreach (var n in ("Armature/" + path).Split('/'))
+            {
+                var next = t.Find(n);
+                if (next == null)
+                {
+                    next = new GameObject(n).transform;
+                    next.SetParent(t, false);
+                    next.localPosition = t == root ? Vector3.zero : n == "Arm" ? Vector3.right : n == "Cape" ? Vector3.back : Vector3.up;
+                }
+                t = next;
+            }
+            return t;
+        }
+
+        static (string, Vector3)[] Quad(string bone) => new[] { (-.5f, 0f), (.5f, 0f), (-.5f, .5f), (.5f, 0f), (.5f, .5f), (-.5f, .5f) }
+            .Select(p => (bone, new Vector3(p.Item1, p.Item2, 0f))).ToArray();
+
+        static CharacterModel NewModel(bool optimize)
+        {
+            var go = new GameObject("Avatar");
+            s_Made.Add(go);
+            go.transform.position = new Vector3(5f, 0f, 0f);
+            var model = go.AddComponent<CharacterModel>();
+            model.useMergeUv = model.useMergeMesh = model.useMergeVertex = model.useMergeBone = optimize;
+            return model;
+        }
+
+        static string PathOf(Transform t, Transform root) => t == root ? "" : (t.parent == root ? "" : PathOf(t.parent, root) + "/") + t.name;
+
+        [Fact]
+        public void CreateParts_AssemblesCulledPartsOnOneSkeletonWithTheChosenHair()
+        {
+            var shader = new Shader();
+            var mat = Mat(shader, Color.white);
+            var body = new Part { CanRoot = true, IsSkin = true, BodyFlags = EBodyFlag.Pelvis | EBodyFlag.HeadSet, Model = Prefab("body", true, ("Body", mat, Quad("Hips"))) };
+            var arms = new Part { IsSkin = true, BodyFlags = EBodyFlag.ArmSet, Model = Prefab("arms", false, ("Arms", mat, Quad("Hips/Spine/Arm"))) };
+            var top = new Part { BodyFlags = EBodyFlag.Chest | EBodyFlag.ArmSet, PartsFlags = EPartsFlag.TopOuter,
+                Model = Prefab("top", false, ("Top", mat, new[] { ("Hips/Spine", Vector3.zero), ("Hips/Spine/Arm", Vector3.zero), ("Hips/Spine/Cape", Vector3.zero) })) };
+            var hair = new Part { HairId = 2, PartsFlags = EPartsFlag.Cap, Model = Prefab("hair", false,
+                ("Hair_1", mat, Quad("Hips/Spine/Head")), ("Hair_2", mat, Quad("Hips/Spine/Head")), ("Hair_2_back", mat, Quad("Hips/Spine/Head")), ("Hair_20", mat, Quad("Hips/Spine/Head"))) };
+            var model = NewModel(false);
+            foreach (var p in new[] { body, arms, top, hair }) Assert.True(model.Parts.Add(p));
+
+            Run(model.CreateParts());
+
+            var t = model.transform;
+            var rends = model.GetComponentsInChildren<SkinnedMeshRenderer>(true);
+            Assert.Equal(new[] { "Body(Clone)", "Top(Clone)", "Hair_2(Clone)", "Hair_2_back(Clone)" }, rends.Select(r => r.name));
+            Assert.Equal(new Vector3(0f, 1f, -1f), t.Find("Armature/Hips/Spine/Cape").position - t.Find("Armature/Hips").position);
+            Assert.Equal(new[] { "Armature", "Armature/Hips", "Armature/Hips/Spine", "Armature/Hips/Spine/Arm", "Armature/Hips/Spine/Cape", "Armature/Hips/Spine/Head" },
+                t.Find("Armature").GetComponentsInChildren<Transform>(true).Select(b => PathOf(b, t)).OrderBy(p => p, System.StringComparer.Ordinal));
+            foreach (var r in rends)
+                Assert.All(r.bones, b => Assert.True(b.IsChildOf(t)));
+            Assert.Equal(new[] { "Armature/Hips/Spine", "Armature/Hips/Spine/Arm", "Armature/Hips/Spine/Cape" }, rends[1].bones.Select(b => PathOf(b, t)));
+            Assert.Same(body.Model.GetComponent<Animator>().avatar, model.GetComponent<Animator>().avatar);
+            CleanUp();
+        }
+
+        [Fact]
+        public void PartsContainer_RootClassSkinAndPartsRulesAndCulling()
+        {
+            var parts = new PartsContainer();
+            var body = new Part { CanRoot = true, IsSkin = true, BodyFlags = EBodyFlag.BodySet };
+            var arms = new Part { IsSkin = true, BodyFlags = EBodyFlag.ArmSet };
+            var arms2 = new Part { IsSkin = true, BodyFlags = EBodyFlag.Hand };
+            var top = new Part { BodyFlags = EBodyFlag.Hand, PartsFlags = EPartsFlag.TopOuter };
+            var top2 = new Part { PartsFlags = EPartsFlag.TopOuter };
+
+            Assert.False(parts.Add(arms));
+            Assert.True(parts.Add(body));
+            Assert.True(parts.Add(arms));
+            Assert.False(parts.Add(arms2));
+            Assert.True(parts.Add(arms2, true));
+            Assert.Equal(new IPartsEntity[] { body, arms2 }, parts);
+            Assert.True(parts.Add(top));
+            Assert.Equal(new IPartsEntity[] { body, top }, parts.GetCulledParts());
+            Assert.False(parts.Add(top2));
+            Assert.True(parts.Add(top2, true));
+            Assert.Equal(new IPartsEntity[] { body, arms2, top2 }, parts.GetCulledParts());
+        }
+
+        [Fact]
+        public void Weights_MoveRotateAndScaleBonesFromModelAndPresetValues()
+        {
+            var model = NewModel(false);
+            var hips = Bone(model.transform, "Hips");
+            var spine = Bone(model.transform, "Hips/Spine");
+            model.Weights = new[]
+            {
+                new CharacterModel.Weight { TargetBonePath = "Armature/Hips", Type = EWeightParameterType.Position, TypeValueMin = Vector3.up, TypeValueMax = 2f * Vector3.up, Value = 0.5f },
+                new CharacterModel.Weight { TargetBonePath = "Armature/Hips/Spine", Type = EWeightParameterType.Rotation, TypeValueMax = new Vector3(0f, 90f, 0f), Value = 3f },
+                new CharacterModel.Weight { TargetBonePath = "Armature/Hips/Spine", Type = EWeightParameterType.Scale, TypeValueMin = Vector3.one, TypeValueMax = 2f * Vector3.one, Value = 0.25f },
+                new CharacterModel.Weight { TargetBonePath = "Armature/Tail", Type = EWeightParameterType.Position, Value = 1f },
+            };
+
+            Run(model.PrepareWeighter(model.Weights));
+            Run(model.UpdateWeights());
+            Assert.Equal(new Vector3(0f, 1.5f, 0f), hips.localPosition);
+            Assert.Equal(Quaternion.Euler(0f, 90f, 0f), spine.localRotation);
+            Assert.Equal(1.25f * Vector3.one, spine.localScale);
+
+            var preset = new AvatarPreset { Weights = new[] { 1f, 0f, 1f, 0f }.Select(v => new AvatarPreset.WeightData { DefaultValue = v }).ToArray() };
+            using (var weights = preset.CreateWeights(model).ToPList())
+            {
+                Run(model.PrepareWeighter(weights));
+                Run(model.UpdateWeights());
+            }
+            Assert.Equal(2f * Vector3.up, hips.localPosition);
+            Assert.Equal(Quaternion.identity, spine.localRotation);
+            Assert.Equal(2f * Vector3.one, spine.localScale);
+            CleanUp();
+        }
+    }
+}
