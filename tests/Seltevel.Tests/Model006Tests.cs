@@ -151,6 +151,23 @@ namespace Seltevel.Tests
         }
 
         [Fact]
+        public void CreateParts_WhenNoPartHasAnAnimator_StillBuildsTheCharacter()
+        {
+            var body = new Part { CanRoot = true, IsSkin = true, BodyFlags = EBodyFlag.Pelvis, Model = Prefab("body", false, ("Body", null, Quad("Hips"))) };
+            var top = new Part { BodyFlags = EBodyFlag.Chest, Model = Prefab("top", false, ("Top", null, Quad("Hips/Spine"))) };
+            var model = NewModel(false);
+            model.Parts.Add(body);
+            model.Parts.Add(top);
+
+            Run(model.CreateParts());
+
+            Assert.Equal(2, model.GetComponentsInChildren<SkinnedMeshRenderer>(true).Length);
+            Assert.NotNull(model.transform.Find("Armature/Hips/Spine"));
+            Assert.Null(model.GetComponent<Animator>());
+            CleanUp();
+        }
+
+        [Fact]
         public void PartsContainer_RootClassSkinAndPartsRulesAndCulling()
         {
             var parts = new PartsContainer();

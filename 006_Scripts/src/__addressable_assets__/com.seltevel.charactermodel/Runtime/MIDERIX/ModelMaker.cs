@@ -52,7 +52,7 @@ namespace MIDERIX
         {
             var model = SetupModel(obj);
 
-            if (root != model)
+            if (root != null && root != model)
             {
                 using var bones = root.bones.Concat(model.bones)
                     .GroupBy(bone => bone.path)
@@ -113,7 +113,7 @@ namespace MIDERIX
                 }
             }
 
-            var rootAnim = root.transform.GetComponent<Animator>();
+            var rootAnim = root?.transform.GetComponent<Animator>();
             if (rootAnim)
             {
                 ApplyAnimator(rootAnim);
