@@ -188,6 +188,13 @@ namespace Seltevel.Tests
             Assert.False(parts.Add(top2));
             Assert.True(parts.Add(top2, true));
             Assert.Equal(new IPartsEntity[] { body, arms2, top2 }, parts.GetCulledParts());
+
+            var other = new Part { CanRoot = true, IsSkin = true, ClassId = "B", BodyFlags = EBodyFlag.BodySet };
+            Assert.False(parts.Add(other));
+            Assert.False(parts.Add(new Part { ClassId = "B", BodyFlags = EBodyFlag.Hand }, true));
+            Assert.True(parts.Add(other, true));
+            Assert.Same(other, parts.RootParts);
+            Assert.Equal(new IPartsEntity[] { other }, parts);
         }
 
         [Fact]

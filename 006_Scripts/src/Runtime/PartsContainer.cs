@@ -88,7 +88,7 @@ namespace MIDERIX
             {
                 if (force && parts.CanRoot)
                 {
-                    Remove(EBodyFlag.All);
+                    Clear();
                     RootParts = parts;
                 }
                 else
