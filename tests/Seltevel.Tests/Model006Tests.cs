@@ -228,5 +228,68 @@ namespace Seltevel.Tests
             Assert.Equal(2f * Vector3.one, spine.localScale);
             CleanUp();
         }
+
+        [Fact]
+        public void CreateParts_OptimisesIntoOneAtlasedWeldedMeshWithMergedBonesThatSkinsTheSame()
+        {
+            var shader = new Shader();
+            var body = new Part { CanRoot = true, IsSkin = true, BodyFlags = EBodyFlag.Pelvis, Model = Prefab("body", true, ("Body", Mat(shader, Color.red), Quad("Hips"))) };
+            var top = new Part { BodyFlags = EBodyFlag.Chest, Model = Prefab("top", false, ("Top", Mat(shader, Color.blue),
+                new[] { ("Hips/Spine", Vector3.zero), ("Hips/Spine/Arm", Vector3.zero), ("Hips/Spine/Cape", Vector3.zero) })) };
+            var expected = new[] { body, top }.SelectMany(p => p.Model.GetComponentInChildren<SkinnedMeshRenderer>().sharedMesh.vertices).Distinct().ToList();
+            var model = NewModel(true);
+            model.MergeBones = new[] { new CharacterModel.MergeBone { Src = "Armature/Hips/Spine/Cape", Dst = "Armature/Hips/Spine" } };
+            model.Parts.Add(body);
+            model.Parts.Add(top);
+
+            Run(model.CreateParts());
+
+            var rend = Assert.Single(model.GetComponentsInChildren<SkinnedMeshRenderer>(true));
+            var mesh = rend.sharedMesh;
+            Assert.Equal(4 + 3, mesh.vertices.Length);
+            Assert.StartsWith("GeneratedMaterial-", rend.sharedMaterial.name);
+            var atlas = (Texture2D)rend.sharedMaterial.mainTexture;
+            var uv = mesh.uv;
+            Assert.Equal(Color.red, atlas.GetPixel((int)(uv[0].x * atlas.width), (int)(uv[0].y * atlas.height)));
+            Assert.Equal(Color.blue, atlas.GetPixel((int)(uv[6].x * atlas.width), (int)(uv[6].y * atlas.height)));
+            Assert.Null(model.transform.Find("Armature/Hips/Spine/Cape"));
+            Assert.DoesNotContain(rend.bones, b => b.name == "Cape");
+
+            var baked = new Mesh();
+            rend.BakeMesh(baked);
+            Assert.Equal(expected.Count, baked.vertices.Length);
+            Assert.All(expected, v => Assert.Contains(baked.vertices, b => b == v));
+
+            model.transform.Find("Armature/Hips/Spine").localPosition += Vector3.forward;
+            var moved = new Mesh();
+            rend.BakeMesh(moved);
+            var delta = moved.vertices.Zip(baked.vertices, (a, b) => a - b).ToArray();
+            Assert.All(delta.Take(4), d => Assert.Equal(Vector3.zero, d));
+            Assert.All(delta.Skip(4), d => Assert.Equal(Vector3.forward, d));
+            CleanUp();
+        }
+
+        [Fact]
+        public void MergeVertex_WeldsOnlyCloseVerticesWithNearNormalsAndEqualUvs()
+        {
+            var tilted = Quaternion.Euler(3f, 0f, 0f) * Vector3.up;
+            var mesh = new Mesh
+            {
+                vertices = new[] { Vector3.zero, Vector3.zero, Vector3.zero, Vector3.zero, Vector3.right, Vector3.left },
+                normals = new[] { Vector3.up, tilted, Vector3.right, Vector3.up, Vector3.up, Vector3.up },
+                uv = new[] { Vector2.zero, Vector2.zero, Vector2.zero, new Vector2(0.5f, 0f), Vector2.zero, Vector2.zero },
+                triangles = new[] { 0, 1, 2, 3, 4, 5 },
+                boneWeights = Enumerable.Range(0, 6).Select(i => new BoneWeight { boneIndex0 = i, weight0 = 1f }).ToArray(),
+            };
+            var model = new Model(null) { meshes = new[] { new ModelMesh(null, mesh) } };
+
+            Run(ModelMergeVertex.Run(model, 0.001f, 0.0001f, 15f));
+
+            var merged = model.meshes[0];
+            Assert.Equal(new[] { 0, 0, 1, 2, 3, 4 }, merged.triangles);
+            Assert.Equal(new[] { 0, 2, 3, 4, 5 }, merged.boneWeights.Select(w => w.boneIndex0));
+            Assert.Equal((Vector3.up + tilted) / 2f, merged.normals[0]);
+            Assert.Equal(new[] { Vector3.right, Vector3.up, Vector3.up, Vector3.up }, merged.normals.Skip(1));
+        }
     }
 }

@@ -163,6 +163,9 @@ namespace MIDERIX
 					{
 						anim.Rebind();
 					}
+
+					IsProcessing = false;
+					await Optimize();
 				}
 			}
 			finally
@@ -253,6 +256,11 @@ namespace MIDERIX
 				await Task.Yield();
 				
 				model.ApplyMesh();
+
+				if (useMergeBone && MergeBones?.Length > 0)
+				{
+					await ModelMergeBone.Run(model, MergeBones);
+				}
 			}
 			catch (Exception e)
 			{
