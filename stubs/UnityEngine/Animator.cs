@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Animator and its controller: parameters kept, states timed by their length and their state machine behaviours called; no pose is animated.
+// Stand-in for UnityEngine.Animator, its Avatar and controller: parameters and settings kept, states timed by their length and their state machine behaviours called; no pose is animated.
 using System;
 using System.Collections.Generic;
 
@@ -11,6 +11,24 @@ namespace UnityEngine
         public int shortNameHash { get; internal set; }
         internal string m_Name;
         public bool IsName(string name) => name == m_Name;
+    }
+
+    public enum AnimatorUpdateMode
+    {
+        Normal = 0,
+        AnimatePhysics = 1,
+        UnscaledTime = 2
+    }
+
+    public enum AnimatorCullingMode
+    {
+        AlwaysAnimate = 0,
+        CullUpdateTransforms = 1,
+        CullCompletely = 2
+    }
+
+    public class Avatar : Object
+    {
     }
 
     /// <summary>One state of a controller: what the Animator window holds (name, clip length, behaviours).</summary>
@@ -35,6 +53,14 @@ namespace UnityEngine
         RuntimeAnimatorController m_Controller;
 
         public Animator() { AnimatorDriver.Add(this); }
+
+        public Avatar avatar { get; set; }
+        public bool applyRootMotion { get; set; }
+        public AnimatorUpdateMode updateMode { get; set; }
+        public AnimatorCullingMode cullingMode { get; set; }
+
+        /// <summary>Binds the animated properties to the hierarchy again; no pose is animated, so there is nothing to bind.</summary>
+        public void Rebind() { }
 
         public RuntimeAnimatorController runtimeAnimatorController
         {

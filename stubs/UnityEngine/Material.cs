@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Material and Shader: a material keeps the properties it is given; nothing is drawn.
+// Stand-in for UnityEngine.Material and Shader: a material keeps its shader, main texture and the properties it is given; nothing is drawn.
 using System;
 using System.Collections.Generic;
 
@@ -15,12 +15,14 @@ namespace UnityEngine
         readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
 
         public Shader shader { get; set; }
+        public Texture mainTexture { get; set; }
         public int renderQueue { get; set; } = 2000;
 
-        public Material(Shader shader) { this.shader = shader; }
+        public Material(Shader shader) { this.shader = shader; name = ""; }
         public Material(Material source)
         {
             shader = source.shader;
+            mainTexture = source.mainTexture;
             name = source.name;
             renderQueue = source.renderQueue;
             m_Colors = new Dictionary<string, Color>(source.m_Colors);

@@ -29,11 +29,6 @@ public static class ComponentExtension
         Object.Destroy(component);
     }
 
-    public static void DestroyChildrenImmediate(this Transform transform)
-    {
-        while (transform.childCount > 0) Object.DestroyImmediate(transform.GetChild(0).gameObject);
-    }
-
     public static void SetActiveChildren(this GameObject go, bool active)
     {
         foreach (Transform child in go.transform) child.gameObject.SetActive(active);

@@ -20,12 +20,19 @@ namespace AlvoVel
 
         static bool IsUnityThread => unityContext != null && Thread.CurrentThread.ManagedThreadId == unityThreadId;
 
+        /// <summary>Remembers the Unity thread when the player starts, so that async code can come back to it.</summary>
+        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
+        static void CaptureUnityThread()
+        {
+            unityContext = SynchronizationContext.Current;
+            unityThreadId = Thread.CurrentThread.ManagedThreadId;
+        }
+
         /// <summary>Creates the runner and remembers the Unity thread; call it on the Unity thread.</summary>
         public static void Init()
         {
             if (runner) return;
-            unityContext = SynchronizationContext.Current;
-            unityThreadId = Thread.CurrentThread.ManagedThreadId;
+            CaptureUnityThread();
             var go = new GameObject(nameof(CoroutineHelper)) { hideFlags = HideFlags.HideAndDontSave };
             UnityEngine.Object.DontDestroyOnLoad(go);
             runner = go.AddComponent<Runner>();
