@@ -21,6 +21,9 @@ namespace UnityEngine
 
         public static string identifier => EngineHost.identifier;
         public static string persistentDataPath => EngineHost.persistentDataPath;
+        public static string version => EngineHost.version;
+        /// <summary>Kept only: the host's loop sets the pace.</summary>
+        public static int targetFrameRate { get; set; } = -1;
         public static bool isPlaying { get; internal set; }
 
         /// <summary>Opens nothing: the URL is recorded in EngineHost.openedURLs for the host to show.</summary>

@@ -18,6 +18,7 @@ namespace UnityEngine
         /// <summary>Seconds each frame advances (Time.deltaTime at timeScale 1): fixed, so runs repeat.</summary>
         public static float frameStep = 1f / 60f;
         public static string identifier = "com.seltevel.app";
+        public static string version = "1.0.0";
         public static string persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Seltevel");
         /// <summary>The URLs the program asked to open (Application.OpenURL), oldest first.</summary>
         public static readonly List<string> openedURLs = new List<string>();

@@ -1,5 +1,4 @@
 using AlvoVel;
-using AlvoVel.CameraTracking;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.EventSystems;

@@ -116,3 +116,25 @@ public static class CollectionExtension
         return blocks.SelectMany(block => block).ToArray();
     }
 }
+
+/// <summary>An item that says whether a key names it (for LastPopEx).</summary>
+public interface IListExCondition<TKey>
+{
+    bool IsMatch(TKey key);
+}
+
+public static class ListExConditionExtension
+{
+    /// <summary>Removes and returns the last item the key names, or default when none does.</summary>
+    public static T LastPopEx<T, TKey>(this IList<T> list, TKey key) where T : IListExCondition<TKey>
+    {
+        for (int i = list.Count - 1; i >= 0; i--)
+        {
+            if (!list[i].IsMatch(key)) continue;
+            var item = list[i];
+            list.RemoveAt(i);
+            return item;
+        }
+        return default;
+    }
+}

@@ -42,6 +42,10 @@ public class SingletonBehaviour<T> : SMonoBehaviour where T : SingletonBehaviour
         if (_main == null) _main = (T)this;
     }
 
+    protected virtual void OnEnable()
+    {
+    }
+
     protected virtual void OnDestroy()
     {
         if (_main == this) _main = null;

@@ -92,6 +92,24 @@ namespace UnityEngine.AddressableAssets
     {
         public AssetReferenceT(string guid) : base(guid) { }
     }
+
+    [Serializable]
+    public class AssetReferenceGameObject : AssetReferenceT<GameObject>
+    {
+        public AssetReferenceGameObject(string guid) : base(guid) { }
+    }
+
+    [Serializable]
+    public class AssetReferenceTexture : AssetReferenceT<Texture>
+    {
+        public AssetReferenceTexture(string guid) : base(guid) { }
+    }
+
+    [Serializable]
+    public class AssetReferenceTexture2D : AssetReferenceT<Texture2D>
+    {
+        public AssetReferenceTexture2D(string guid) : base(guid) { }
+    }
 }
 
 namespace UnityEngine.AddressableAssets.ResourceLocators

@@ -65,3 +65,11 @@ namespace UnityEngine.UI
         }
     }
 }
+
+namespace UnityEngine.UI
+{
+    /// <summary>A scroll bar, which the program imports statically.</summary>
+    public class Scrollbar : Selectable
+    {
+    }
+}

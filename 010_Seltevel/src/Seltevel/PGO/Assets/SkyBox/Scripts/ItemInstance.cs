@@ -10,7 +10,7 @@ using UniRx;
 using AlvoVel;
 using LoadingProcess;
 using Seltevel.NetPack;
-using static MINEZA;
+using MINEZA;
 
 namespace Seltevel
 {

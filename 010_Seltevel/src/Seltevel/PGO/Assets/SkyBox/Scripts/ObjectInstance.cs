@@ -3,7 +3,7 @@ using Seltevel.NetPack;
 
 using UniRx;
 using UnityEngine.ResourceManagement.AsyncOperations;
-using static MINEZA;
+using MINEZA;
 using UnityEngine.AddressableAssets;
 using AlvoVel;
 using UnityEngine;

@@ -1,0 +1,14 @@
+// Stand-in for UnityEngine.LayerMask: a bit per layer.
+namespace UnityEngine
+{
+    [System.Serializable]
+    public struct LayerMask
+    {
+        [SerializeField] int m_Mask;
+
+        public int value { get => m_Mask; set => m_Mask = value; }
+
+        public static implicit operator int(LayerMask mask) => mask.m_Mask;
+        public static implicit operator LayerMask(int value) => new LayerMask { m_Mask = value };
+    }
+}
