@@ -20,7 +20,8 @@ namespace UnityEngine
         public static event LogCallback logMessageReceivedThreaded;
 
         public static string identifier => EngineHost.identifier;
-        public static string persistentDataPath => EngineHost.persistentDataPath;
+        /// <summary>The host's folder, made when first asked for, as the player has it ready.</summary>
+        public static string persistentDataPath => System.IO.Directory.CreateDirectory(EngineHost.persistentDataPath).FullName;
         public static bool isPlaying { get; internal set; }
 
         /// <summary>Opens nothing: the URL is recorded in EngineHost.openedURLs for the host to show.</summary>
