@@ -1,12 +1,14 @@
 // Stand-in for the servers the program talks to: starts each one on 127.0.0.1 at the port its setting names.
 using Seltevel.Servers;
 
-int logPort = 5100;
+int logPort = 5100, webPort = 5000, roomPort = 5200;
 for (int i = 0; i + 1 < args.Length; i += 2)
 {
     switch (args[i])
     {
         case "--log-port": logPort = int.Parse(args[i + 1]); break;
+        case "--web-port": webPort = int.Parse(args[i + 1]); break;
+        case "--room-port": roomPort = int.Parse(args[i + 1]); break;
         default: Console.Error.WriteLine($"unknown setting {args[i]}"); return 2;
     }
 }
@@ -14,5 +16,7 @@ for (int i = 0; i + 1 < args.Length; i += 2)
 using var collector = new LogCollector(logPort);
 collector.Received += record => Console.WriteLine(record);
 Console.WriteLine($"log collector on 127.0.0.1:{collector.Port}");
+using var webApi = new MinezaWebApi(webPort, roomPort);
+Console.WriteLine($"MINEZA web API on {webApi.Address} (room entries name 127.0.0.1:{roomPort})");
 await Task.Delay(Timeout.Infinite);
 return 0;
