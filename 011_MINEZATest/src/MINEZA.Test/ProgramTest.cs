@@ -40,7 +40,9 @@ namespace MINEZA.Test
         }
         public async Task Run()
         {
+            Init();
             app1 = await InitApp(app1, "u1");
+            app2 = await InitApp(app2, "u2");
 
             bool resign = true;
             if (resign || !app1.IsAuthenticated)
@@ -72,9 +74,9 @@ namespace MINEZA.Test
             if (app2 != null)
                 app2.Dispose();
             if(app1 != null)
-                app1 = await InitApp(app1, "u1");
+                app1 = await InitApp(null, "u1");
             if(app2 != null)
-                app2 = await InitApp(app2, "u1");
+                app2 = await InitApp(null, "u2");
 
             await ValidDeleteAsync(app1);
             await ValidDeleteAsync(app2);
