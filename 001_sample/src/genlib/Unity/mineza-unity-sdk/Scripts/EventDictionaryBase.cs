@@ -36,7 +36,7 @@ namespace MINEZA
       get => value[key];
       set
       {
-        var had = this.value.TryGetValue(key, out var previous);
+        var had = TryGetValue(key, out var previous);
         this.value[key] = value;
         InvokeChanged(had ? ChangedType.Updated : ChangedType.Added, key, previous, value);
       }
