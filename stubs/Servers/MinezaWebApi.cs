@@ -6,6 +6,7 @@ using System.Text.Json.Serialization;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace Seltevel.Servers;
@@ -130,6 +131,9 @@ public sealed partial class MinezaWebApi : IDisposable
     {
         lock (gate) return joins.TryGetValue(accessToken, out var join) ? join : null;
     }
+
+    /// <summary>Ends when the host is told to stop (Ctrl+C, SIGTERM).</summary>
+    public Task WaitForShutdownAsync() => web.WaitForShutdownAsync();
 
     /// <summary>Stops at once, off the caller's context (a test's main thread may be the one that would run the continuations).</summary>
     public void Dispose() => Task.Run(async () =>

@@ -18,5 +18,5 @@ collector.Received += record => Console.WriteLine(record);
 Console.WriteLine($"log collector on 127.0.0.1:{collector.Port}");
 using var webApi = new MinezaWebApi(webPort, roomPort);
 Console.WriteLine($"MINEZA web API on {webApi.Address} (room entries name 127.0.0.1:{roomPort})");
-await Task.Delay(Timeout.Infinite);
+await webApi.WaitForShutdownAsync();
 return 0;
