@@ -179,7 +179,7 @@ public sealed partial class MinezaWebApi
     {
         OnAuth("GET", "/Rel/{id}", (c, me) =>
         {
-            if (Managed(c, me, c.Route("id")) is not User user) return Refused;
+            if (Managed(me, c.Route("id")) is not User user) return Refused;
             var since = ParseDate(c.Query("t")) is DateTime t ? DateTime.SpecifyKind(t, DateTimeKind.Utc) : DateTime.MinValue;
             var changed = relations.Where(r => r.ModifiedTime >= since).ToList();
             return Ok(new
@@ -193,7 +193,7 @@ public sealed partial class MinezaWebApi
         OnAuth("GET", "/Rel/{id}/Response", (c, me) => RequestList(c, me));
         OnAuth("POST", "/Rel/{id}/Request/{target}", (c, me) =>
         {
-            if (Managed(c, me, c.Route("id")) is not User user) return Refused;
+            if (Managed(me, c.Route("id")) is not User user) return Refused;
             var target = c.Route("target");
             if (!users.ContainsKey(target) || target == user.Id) return Fail("NotFound", "No such user to ask");
             if (requests.Any(r => r.UserId == user.Id && r.TargetUserId == target)) return Fail("DuplicatedField", "Asked already");
@@ -214,14 +214,14 @@ public sealed partial class MinezaWebApi
             var type = c.Query("type");
             var answerer = type == "Cancel" ? request.UserId : request.TargetUserId;
             if (type != "Accept" && type != "Deny" && type != "Cancel") return Fail("BadRequest", "Accept, Deny or Cancel");
-            if (Managed(c, me, answerer) == null) return Refused;
+            if (Managed(me, answerer) == null) return Refused;
             requests.Remove(request);
             if (type == "Accept") Befriend(request.UserId, request.TargetUserId, request.NameTargetToMe, request.NameMeToTarget);
             return Ok();
         });
         OnAuth("PATCH", "/Rel/{id}/{kind}/{target}", (c, me) =>
         {
-            if (Managed(c, me, c.Route("id")) is not User user) return Refused;
+            if (Managed(me, c.Route("id")) is not User user) return Refused;
             if (!users.ContainsKey(c.Route("target"))) return Fail("NotFound", "No such user");
             var relation = RelationOf(user.Id, c.Route("target")) ?? NewRelation(user.Id, c.Route("target"), "");
             var active = c.Query("Active") == "True";
@@ -247,7 +247,7 @@ public sealed partial class MinezaWebApi
         });
     }
 
-    Reply RequestList(Call c, User me) => Managed(c, me, c.Route("id")) is User user
+    Reply RequestList(Call c, User me) => Managed(me, c.Route("id")) is User user
         ? Ok(new { Request = requests.Where(r => r.UserId == user.Id).ToList(), Response = requests.Where(r => r.TargetUserId == user.Id).ToList() })
         : Refused;
 

@@ -200,7 +200,7 @@ public sealed partial class MinezaWebApi : IDisposable
     }
 
     /// <summary>The user an id names ("me" = the signed-in one) when it is me or a child of mine, else null.</summary>
-    User Managed(Call call, User me, string id)
+    User Managed(User me, string id)
     {
         id = id == "me" ? me.Id : id;
         return users.TryGetValue(id, out var user) && (user == me || IsMaster(me.Id, user.Id)) ? user : null;
@@ -294,23 +294,23 @@ public sealed partial class MinezaWebApi : IDisposable
             c.Session.UserId = null;
             return Ok();
         });
-        OnAuth("GET", "/User/{id}", (c, me) => Managed(c, me, c.Route("id")) is User user ? Ok(user) : Refused);
+        OnAuth("GET", "/User/{id}", (c, me) => Managed(me, c.Route("id")) is User user ? Ok(user) : Refused);
         OnAuth("PATCH", "/User/{id}", (c, me) =>
         {
-            if (Managed(c, me, c.Route("id")) is not User user) return Refused;
+            if (Managed(me, c.Route("id")) is not User user) return Refused;
             SetProfile(c, user);
             return Ok(user);
         });
         OnAuth("POST", "/User/{id}/Sub", (c, me) =>
         {
-            if (Managed(c, me, c.Route("id")) != me) return Refused;
+            if (Managed(me, c.Route("id")) != me) return Refused;
             var child = NewUser(c, null);
             Befriend(child.Id, me.Id, me.DisplayName, child.DisplayName);
             return Ok(child);
         });
         OnAuth("POST", "/User/{id}/Convert", (c, me) =>
         {
-            if (Managed(c, me, c.Route("id")) != me) return Refused;
+            if (Managed(me, c.Route("id")) != me) return Refused;
             string email = c.Field("email"), password = c.Field("password");
             if (me.HasPassword) return Fail("BadRequest", "The account has a password already");
             if (string.IsNullOrEmpty(email) || string.IsNullOrEmpty(password)) return Fail("BadRequest", "An e-mail and a password are needed");
@@ -320,7 +320,7 @@ public sealed partial class MinezaWebApi : IDisposable
         });
         OnAuth("DELETE", "/User/{id}", (c, me) =>
         {
-            if (Managed(c, me, c.Route("id")) is not User user) return Refused;
+            if (Managed(me, c.Route("id")) is not User user) return Refused;
             if (c.Query("name") != user.DisplayName) return Fail("BadRequest", "The display name does not match");
             users.Remove(user.Id);
             relations.RemoveAll(r => r.UserId == user.Id || r.TargetUserId == user.Id);
@@ -330,7 +330,7 @@ public sealed partial class MinezaWebApi : IDisposable
         });
         OnAuth("POST", "/User/{id}/Photo", (c, me) =>
         {
-            if (Managed(c, me, c.Route("id")) is not User user) return Refused;
+            if (Managed(me, c.Route("id")) is not User user) return Refused;
             if (c.Files.FirstOrDefault(f => f.Name == "photo") is not Upload photo) return Fail("BadRequest", "No photo");
             user.PhotoUrl = Store(photo, user.Id).Url;
             return Ok(user);
@@ -339,7 +339,7 @@ public sealed partial class MinezaWebApi : IDisposable
         On("GET", "/Item/Init", c => Ok(seed.Items));
         OnAuth("POST", "/Item/{id}/Init", (c, me) =>
         {
-            if (Managed(c, me, c.Route("id")) is not User user) return Refused;
+            if (Managed(me, c.Route("id")) is not User user) return Refused;
             var catalogue = seed.Items.Select(i => (int)i["Id"]).ToHashSet();
             var items = c.Fields("items").Select(v => int.TryParse(v, out var id) ? id : -1).ToList();
             var weights = c.Fields("weights").Select(v => float.TryParse(v, CultureInfo.InvariantCulture, out var w) ? w : float.NaN).ToList();
@@ -356,7 +356,7 @@ public sealed partial class MinezaWebApi : IDisposable
 
         OnAuth("GET", "/Game/{id}/Join", (c, me) =>
         {
-            if (Managed(c, me, c.Route("id")) is not User user) return Refused;
+            if (Managed(me, c.Route("id")) is not User user) return Refused;
             var token = NewId();
             joins[token] = (user.Id, c.Query("room") ?? "");
             return Ok(new { AccessToken = token, ServerIp = "127.0.0.1", ServerPort = RoomPort });
@@ -387,12 +387,12 @@ public sealed partial class MinezaWebApi : IDisposable
 
     void MapProperties()
     {
-        OnAuth("GET", "/Prop/{id}", (c, me) => Managed(c, me, c.Route("id")) is User user
+        OnAuth("GET", "/Prop/{id}", (c, me) => Managed(me, c.Route("id")) is User user
             ? Ok(new { headers = seed.Properties, values = user.Props.Where(p => HeaderOf(p.Key).ClientReadable).ToDictionary() })
             : Refused);
         OnAuth("PUT", "/Prop/{id}", (c, me) =>
         {
-            if (Managed(c, me, c.Route("id")) is not User user) return Refused;
+            if (Managed(me, c.Route("id")) is not User user) return Refused;
             var values = new Dictionary<string, string>();
             foreach (var key in c.Form?.Keys ?? [])
             {
@@ -405,7 +405,7 @@ public sealed partial class MinezaWebApi : IDisposable
         });
         OnAuth("DELETE", "/Prop/{id}", (c, me) =>
         {
-            if (Managed(c, me, c.Route("id")) is not User user) return Refused;
+            if (Managed(me, c.Route("id")) is not User user) return Refused;
             var keys = c.Http.Request.Query["keys"].ToArray();
             if (keys.Select(Editable).FirstOrDefault(r => r != null) is Reply refused) return refused;
             foreach (var key in keys) user.Props.Remove(key);
@@ -413,7 +413,7 @@ public sealed partial class MinezaWebApi : IDisposable
         });
         OnAuth("PATCH", "/Prop/{id}/{key}/Increase", (c, me) =>
         {
-            if (Managed(c, me, c.Route("id")) is not User user) return Refused;
+            if (Managed(me, c.Route("id")) is not User user) return Refused;
             var key = c.Route("key");
             if (Editable(key) is Reply refused) return refused;
             var header = HeaderOf(key);
@@ -434,7 +434,7 @@ public sealed partial class MinezaWebApi : IDisposable
         });
         OnAuth("GET", "/Prop/{id}/{key}", (c, me) =>
         {
-            if (Managed(c, me, c.Route("id")) is not User user) return Refused;
+            if (Managed(me, c.Route("id")) is not User user) return Refused;
             var header = HeaderOf(c.Route("key"));
             if (header == null) return Fail("NotFound", "No such key");
             if (!header.ClientReadable) return Fail("NormalAccessFailed", $"{header.Key} is not readable");
