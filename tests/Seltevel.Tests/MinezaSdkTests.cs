@@ -121,7 +121,7 @@ namespace Seltevel.Tests
             for (int i = 0; i < 2; i++)
             {
                 var app = App(keys[i]);
-                Assert.True(Wait(app.User.SignUpAsync(i == 0, keys[i] + "@mail.example", "pw", keys[i] + "@mail.example", "Name")));
+                Assert.True(Wait(app.User.SignUpAsync(i == 0, keys[i] + "@localhost", "pw", keys[i] + "@localhost", "Name")));
                 app.Dispose();
                 Assert.Equal(i == 0, App(keys[i]).IsAuthenticated);
             }
@@ -151,18 +151,18 @@ namespace Seltevel.Tests
         public void SignUp_ChecksTheId_SignsInAndOut_AndRefusesTakenIdsAndWrongPasswords()
         {
             var app = App();
-            Assert.True(Wait(app.User.SignUpAsync(true, "kid@mail.example", "pw", "kid@mail.example", "Kid", GenderType.Female, new DateTime(2015, 3, 4))));
+            Assert.True(Wait(app.User.SignUpAsync(true, "kid@localhost", "pw", "kid@localhost", "Kid", GenderType.Female, new DateTime(2015, 3, 4))));
             Assert.True(app.IsAuthenticated);
             Assert.Equal(GenderType.female, app.User.CurrentUser.Gender);
 
-            Assert.Equal(ResultStatus.DuplicatedField, Wait(app.User.ValidEmailAsync("KID@mail.example")).Status);
-            Assert.True(Wait(app.User.ValidEmailAsync("free@mail.example")));
-            Assert.Equal(ResultStatus.DuplicatedField, Wait(App().User.SignUpAsync(true, "kid@mail.example", "x", "kid@mail.example", "Other")).Status);
+            Assert.Equal(ResultStatus.DuplicatedField, Wait(app.User.ValidEmailAsync("KID@localhost")).Status);
+            Assert.True(Wait(app.User.ValidEmailAsync("free@localhost")));
+            Assert.Equal(ResultStatus.DuplicatedField, Wait(App().User.SignUpAsync(true, "kid@localhost", "x", "kid@localhost", "Other")).Status);
 
             Assert.True(Wait(app.User.SignOutAsync()));
             Assert.False(app.IsAuthenticated);
-            Assert.Equal(ResultStatus.NormalAccessFailed, Wait(app.User.SignInAsync("kid@mail.example", "wrong")).Status);
-            Assert.True(Wait(app.User.SignInAsync("kid@mail.example", "pw")));
+            Assert.Equal(ResultStatus.NormalAccessFailed, Wait(app.User.SignInAsync("kid@localhost", "wrong")).Status);
+            Assert.True(Wait(app.User.SignInAsync("kid@localhost", "pw")));
             Assert.Equal("Kid", app.User.CurrentUser.DisplayName);
         }
 
@@ -171,15 +171,15 @@ namespace Seltevel.Tests
         {
             var app = Anonymous("Guest");
             Assert.False(app.User.CurrentUser.HasPassword);
-            Assert.True(Wait(app.User.AccountConvertingAsync(app.User.CurrentUser, "guest@mail.example", "pw")));
+            Assert.True(Wait(app.User.AccountConvertingAsync(app.User.CurrentUser, "guest@localhost", "pw")));
             Assert.True(app.User.CurrentUser.HasPassword);
-            Assert.Equal("guest@mail.example", app.User.CurrentUser.Email);
-            Assert.Equal(ResultStatus.BadRequest, Wait(app.User.AccountConvertingAsync(app.User.CurrentUser, "again@mail.example", "pw")).Status);
+            Assert.Equal("guest@localhost", app.User.CurrentUser.Email);
+            Assert.Equal(ResultStatus.BadRequest, Wait(app.User.AccountConvertingAsync(app.User.CurrentUser, "again@localhost", "pw")).Status);
 
             Assert.Equal(ResultStatus.BadRequest, Wait(app.User.DeleteAccount(app.User.CurrentUser.Id, "Someone")).Status);
             Assert.True(Wait(app.User.DeleteAccount(app.User.CurrentUser.Id, "Guest")));
             Assert.False(app.IsAuthenticated);
-            Assert.Equal(ResultStatus.NormalAccessFailed, Wait(app.User.SignInAsync("guest@mail.example", "pw")).Status);
+            Assert.Equal(ResultStatus.NormalAccessFailed, Wait(app.User.SignInAsync("guest@localhost", "pw")).Status);
         }
 
         [Fact]
