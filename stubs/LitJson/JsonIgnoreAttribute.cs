@@ -1,10 +1,8 @@
-// Stand-in for the LitJson fork's JsonIgnore: marks a field or property that the mapper skips.
+// Stand-in for LitJson's JsonIgnore: the marked field or property is neither written nor read.
 using System;
 
 namespace LitJson
 {
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = false)]
-    public sealed class JsonIgnoreAttribute : Attribute
-    {
-    }
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+    public sealed class JsonIgnoreAttribute : Attribute { }
 }

@@ -20,7 +20,8 @@ namespace UnityEngine
         public static event LogCallback logMessageReceivedThreaded;
 
         public static string identifier => EngineHost.identifier;
-        public static string persistentDataPath => EngineHost.persistentDataPath;
+        /// <summary>The host's folder, made when first asked for, as the player has it ready.</summary>
+        public static string persistentDataPath => System.IO.Directory.CreateDirectory(EngineHost.persistentDataPath).FullName;
         public static string version => EngineHost.version;
         /// <summary>Kept only: the host's loop sets the pace.</summary>
         public static int targetFrameRate { get; set; } = -1;
