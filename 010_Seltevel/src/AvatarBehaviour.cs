@@ -165,7 +165,7 @@ namespace Seltevel
 
                     SetStatus(0);
 
-                    var tex = SingletonBehaviour<CharacterCaptureSystem>.main.Capture(gameObject);
+                    var tex = SingletonBehaviour<IconCaptureSystem>.main.Capture(gameObject);
                     var response = await SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.User
                         .UploadPhotoAsync(tex, "me");
                 }

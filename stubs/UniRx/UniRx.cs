@@ -52,6 +52,17 @@ namespace UniRx
         public override string ToString() => value?.ToString() ?? "null";
     }
 
+    public sealed class Subject<T> : IObserver<T>, IObservable<T>, IDisposable
+    {
+        readonly System.Reactive.Subjects.Subject<T> inner = new System.Reactive.Subjects.Subject<T>();
+
+        public void OnNext(T value) => inner.OnNext(value);
+        public void OnError(Exception error) => inner.OnError(error);
+        public void OnCompleted() => inner.OnCompleted();
+        public IDisposable Subscribe(IObserver<T> observer) => inner.Subscribe(observer);
+        public void Dispose() => inner.Dispose();
+    }
+
     public sealed class BehaviorSubject<T> : IObserver<T>, IObservable<T>, IDisposable
     {
         readonly System.Reactive.Subjects.BehaviorSubject<T> inner;
@@ -91,5 +102,14 @@ namespace UniRx
             foreach (var d in disposables) d.Dispose();
             disposables.Clear();
         }
+    }
+}
+
+namespace UniRx
+{
+    /// <summary>UniRx's Subscribe overloads (System.Reactive's stay inside the stand-in).</summary>
+    public static class SubscribeExtensions
+    {
+        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) => System.ObservableExtensions.Subscribe(source, onNext);
     }
 }

@@ -55,9 +55,18 @@ namespace UnityEngine
         public Animator() { AnimatorDriver.Add(this); }
 
         public Avatar avatar { get; set; }
+        public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
         public AnimatorUpdateMode updateMode { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
+
+        /// <summary>The humanoid bone: the transform under the animator named after it ("Head"…), or null.</summary>
+        public Transform GetBoneTransform(HumanBodyBones humanBoneId)
+        {
+            foreach (var t in GetComponentsInChildren<Transform>(true))
+                if (t.name == humanBoneId.ToString()) return t;
+            return null;
+        }
 
         /// <summary>Binds the animated properties to the hierarchy again; no pose is animated, so there is nothing to bind.</summary>
         public void Rebind() { }

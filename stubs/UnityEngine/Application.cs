@@ -26,6 +26,7 @@ namespace UnityEngine
         /// <summary>Kept only: the host's loop sets the pace.</summary>
         public static int targetFrameRate { get; set; } = -1;
         public static bool isPlaying { get; internal set; }
+        public static bool isEditor => false;
 
         /// <summary>Opens nothing: the URL is recorded in EngineHost.openedURLs for the host to show.</summary>
         public static void OpenURL(string url) => EngineHost.openedURLs.Add(url);

@@ -5,6 +5,19 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
+        /// <summary>The renderer's box in world space: its mesh's bounds when it has one, else a point at its position.</summary>
+        public Bounds bounds
+        {
+            get
+            {
+                var mesh = (this as SkinnedMeshRenderer)?.sharedMesh ?? GetComponent<MeshFilter>()?.sharedMesh;
+                var vertices = mesh?.vertices;
+                if (vertices == null || vertices.Length == 0) return new Bounds(transform.position, Vector3.zero);
+                var b = new Bounds(transform.TransformPoint(vertices[0]), Vector3.zero);
+                foreach (var v in vertices) b.Encapsulate(new Bounds(transform.TransformPoint(v), Vector3.zero));
+                return b;
+            }
+        }
         Material[] m_Materials = new Material[0];
 
         public Material sharedMaterial
@@ -90,5 +103,6 @@ namespace UnityEngine
 
     public class MeshFilter : Component
     {
+        public Mesh sharedMesh { get; set; }
     }
 }

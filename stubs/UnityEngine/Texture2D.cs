@@ -24,6 +24,17 @@ namespace UnityEngine
 
         public TextureFormat format { get; }
 
+        /// <summary>A small black texture.</summary>
+        public static Texture2D blackTexture
+        {
+            get
+            {
+                var black = new Texture2D(4, 4);
+                for (int i = 0; i < black.m_Pixels.Length; i++) black.m_Pixels[i] = Color.black;
+                return black;
+            }
+        }
+
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)

@@ -1,4 +1,5 @@
 using System;
+using AlvoVel;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -32,6 +33,40 @@ public static class CollectionExtension
         var last = list[list.Count - 1];
         list.RemoveAt(list.Count - 1);
         return last;
+    }
+
+    /// <summary>The last item, or default when empty.</summary>
+    public static T GetLast<T>(this IList<T> list)
+    {
+        return list.Count > 0 ? list[list.Count - 1] : default;
+    }
+
+    /// <summary>The item at the index brought into the list's range.</summary>
+    public static T GetClamp<T>(this IList<T> list, int index)
+    {
+        return list[index < 0 ? 0 : index >= list.Count ? list.Count - 1 : index];
+    }
+
+    /// <summary>One of the items at random, or default when there are none.</summary>
+    public static T ToRandom<T>(this IEnumerable<T> items)
+    {
+        var list = items as IList<T> ?? items.ToList();
+        return list.Count == 0 ? default : list[list.Count.RandomFromZero()];
+    }
+
+    /// <summary>A shallow copy of the array.</summary>
+    public static T[] CloneArray<T>(this T[] array)
+    {
+        return (T[])array.Clone();
+    }
+
+    /// <summary>The items as they are now (copied under the list's lock), enumerated from a pooled copy.</summary>
+    public static IEnumerable<T> ToListPoolLockEnumerable<T>(this List<T> list)
+    {
+        AlvoVel.PList<T> copy;
+        lock (list) copy = list.ToPList();
+        using (copy)
+            foreach (var item in copy) yield return item;
     }
 
     /// <summary>Null or without items.</summary>

@@ -43,4 +43,16 @@ public static class StringExtension
         sb.Clear();
         return str;
     }
+
+    /// <summary>The string without its last count characters (empty when shorter).</summary>
+    public static string RemoveEnd(this string str, int count)
+    {
+        return count >= str.Length ? "" : str.Substring(0, str.Length - count);
+    }
+
+    /// <summary>At most the first length characters; null stays null.</summary>
+    public static string TrySubstring(this string str, int length)
+    {
+        return str == null || str.Length <= length ? str : str.Substring(0, length);
+    }
 }

@@ -97,6 +97,16 @@ namespace UnityEngine.AddressableAssets
     public class AssetReferenceGameObject : AssetReferenceT<GameObject>
     {
         public AssetReferenceGameObject(string guid) : base(guid) { }
+
+        /// <summary>Loads the prefab and places a copy under the parent at the world pose.</summary>
+        public AsyncOperationHandle<GameObject> InstantiateAsync(Vector3 position, Quaternion rotation, Transform parent = null)
+            => Operation<GameObject>.Start(() =>
+            {
+                var prefab = (GameObject)EngineHost.LoadAsset(RuntimeKey.ToString(), typeof(GameObject)) ?? throw new InvalidKeyException(RuntimeKey, typeof(GameObject));
+                var copy = Object.Instantiate(prefab, parent, false);
+                copy.transform.SetPositionAndRotation(position, rotation);
+                return copy;
+            });
     }
 
     [Serializable]

@@ -3,6 +3,22 @@ namespace UnityEngine.EventSystems
 {
     public class EventSystem : UIBehaviour
     {
+        public static EventSystem current { get; set; }
+        public GameObject currentSelectedGameObject { get; private set; }
+
+        protected override void OnEnable() { current = this; }
+        protected override void OnDisable() { if (current == this) current = null; }
+
+        /// <summary>The object the last tap selected.</summary>
+        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
+    }
+
+    /// <summary>What the pointer's ray hit.</summary>
+    public struct RaycastResult
+    {
+        public GameObject gameObject { get; set; }
+        public Vector2 screenPosition { get; set; }
+        public Vector3 worldPosition { get; set; }
     }
 
     public interface IEventSystemHandler { }
@@ -43,6 +59,7 @@ namespace UnityEngine
                 var handlers = t.GetComponents<IPointerClickHandler>();
                 if (handlers.Length == 0) continue;
                 var data = new PointerEventData(null) { button = PointerEventData.InputButton.Left, pointerPress = t.gameObject };
+                if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(t.gameObject);
                 foreach (var down in t.GetComponents<IPointerDownHandler>()) down.OnPointerDown(data);
                 foreach (var up in t.GetComponents<IPointerUpHandler>()) up.OnPointerUp(data);
                 foreach (var handler in handlers) handler.OnPointerClick(data);

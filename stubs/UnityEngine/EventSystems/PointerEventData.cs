@@ -21,5 +21,6 @@ namespace UnityEngine.EventSystems
         public Vector2 position { get; set; }
         public Vector2 pressPosition { get; set; }
         public GameObject pointerPress { get; set; }
+        public RaycastResult pointerCurrentRaycast { get; set; }
     }
 }

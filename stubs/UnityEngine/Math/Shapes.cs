@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Rect, Bounds, Pose and Color32 value types.
+// Stand-in for UnityEngine's Rect, Bounds, Pose, Color32, Ray and Plane value types.
 using System;
 
 namespace UnityEngine
@@ -44,6 +44,15 @@ namespace UnityEngine
         }
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
+
+        /// <summary>Grows to take in the other bounds.</summary>
+        public void Encapsulate(Bounds bounds)
+        {
+            var lo = new Vector3(Mathf.Min(min.x, bounds.min.x), Mathf.Min(min.y, bounds.min.y), Mathf.Min(min.z, bounds.min.z));
+            var hi = new Vector3(Mathf.Max(max.x, bounds.max.x), Mathf.Max(max.y, bounds.max.y), Mathf.Max(max.z, bounds.max.z));
+            center = (lo + hi) * 0.5f;
+            extents = (hi - lo) * 0.5f;
+        }
         public override string ToString() => $"Center: {center}, Extents: {extents}";
     }
 
@@ -66,5 +75,31 @@ namespace UnityEngine
 
         public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public override string ToString() => $"RGBA({r}, {g}, {b}, {a})";
+    }
+
+    public struct Ray
+    {
+        public Vector3 origin { get; set; }
+        public Vector3 direction { get; set; }
+
+        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
+        public Vector3 GetPoint(float distance) => origin + direction * distance;
+    }
+
+    public struct Plane
+    {
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+
+        public Plane(Vector3 inNormal, Vector3 inPoint) { normal = inNormal.normalized; distance = -Vector3.Dot(normal, inPoint); }
+
+        /// <summary>Where the ray meets the plane, as a distance along it; false when it runs parallel or away.</summary>
+        public bool Raycast(Ray ray, out float enter)
+        {
+            float along = Vector3.Dot(ray.direction, normal);
+            if (Mathf.Abs(along) < 1E-06f) { enter = 0f; return false; }
+            enter = -(Vector3.Dot(ray.origin, normal) + distance) / along;
+            return enter > 0f;
+        }
     }
 }

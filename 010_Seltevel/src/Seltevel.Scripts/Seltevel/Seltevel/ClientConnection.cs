@@ -176,7 +176,7 @@ namespace Seltevel
             }
         }
 
-        public void Disconnect(string msg)
+        public void Disconnect(string msg = "")
         {
             if (!IsRun) return;
             

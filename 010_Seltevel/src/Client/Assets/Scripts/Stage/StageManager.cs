@@ -5,7 +5,7 @@ using LoadingProcess;
 using Seltevel;
 using Seltevel.NetPack;
 using MINEZA;
-using MINEZA.RGameController;
+using static MINEZA.RGameController;
 using MINEZA.Utils;
 using UnityEngine;
 using UnityEngine.UI;

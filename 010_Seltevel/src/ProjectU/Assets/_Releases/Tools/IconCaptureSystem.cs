@@ -15,7 +15,7 @@ namespace Seltevel
             base.OnEnable();
         }
 
-        public Texture2D Capture(GameObject targetGo, Texture2D tex)
+        public Texture2D Capture(GameObject targetGo, Texture2D tex = null)
         {
             tempTransform.gameObject.SetActive(false);
             GameObject instance = Instantiate(targetGo, tempTransform, false);

@@ -343,7 +343,7 @@ namespace Seltevel
                     throw new Exception(response.Message);
                 for (int i = 0; i < 5; i++)
                 {
-                    response = await app.User.UploadPhotoAsync(tempTex = CharacterCaptureSystem.main.Capture(RuntimeAvatar.gameObject, null), userId);
+                    response = await app.User.UploadPhotoAsync(tempTex = IconCaptureSystem.main.Capture(RuntimeAvatar.gameObject, null), userId);
                     if ((bool)response)
                         break;
                 }

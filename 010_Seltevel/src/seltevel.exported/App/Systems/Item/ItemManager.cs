@@ -50,7 +50,7 @@ namespace Seltevel
         [Button]
         public void CaptureAvatar()
         {
-            tex = CharacterCaptureSystem.main.Capture(CurrentAvatarBehaviour.gameObject, tex);
+            tex = IconCaptureSystem.main.Capture(CurrentAvatarBehaviour.gameObject, tex);
         }
 
         protected override void Awake()

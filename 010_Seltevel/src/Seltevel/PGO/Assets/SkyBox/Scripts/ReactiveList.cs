@@ -20,8 +20,8 @@ namespace Seltevel
     public class ReactiveList<T> : IList<T>
     {
         readonly List<T> items = new List<T>();
-        readonly System.Reactive.Subjects.Subject<ListAddEvent<T>> added = new System.Reactive.Subjects.Subject<ListAddEvent<T>>();
-        readonly System.Reactive.Subjects.Subject<ListRemoveEvent<T>> removed = new System.Reactive.Subjects.Subject<ListRemoveEvent<T>>();
+        readonly UniRx.Subject<ListAddEvent<T>> added = new UniRx.Subject<ListAddEvent<T>>();
+        readonly UniRx.Subject<ListRemoveEvent<T>> removed = new UniRx.Subject<ListRemoveEvent<T>>();
 
         public IObservable<ListAddEvent<T>> ObserveAdd() => added;
         public IObservable<ListRemoveEvent<T>> ObserveRemove() => removed;

@@ -83,5 +83,11 @@ namespace MINEZA
 
         [Preserve]
         public DateTime ModifiedTime { get; set; }
+
+        /// <summary>
+        /// The prefab's address, which the client reads from Contents.
+        /// </summary>
+        [LitJson.JsonIgnore]
+        public string AssetPath { get; set; }
     }
 }
