@@ -2,14 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using AlvoVel;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace Seltevel.Player
 {
     /// <summary>The host's settings: where the servers' stand-in listens and where the content is.</summary>
     public class Settings
     {
-        public string server = "http://127.0.0.1:5080/";
+        /// <summary>The servers Startup probes, in order (--server, once per address).</summary>
+        public List<string> servers = new List<string>();
         public string logHost = "127.0.0.1";
         public int logPort = 5100;
         public string root = ".";
@@ -21,12 +25,13 @@ namespace Seltevel.Player
             {
                 switch (args[i])
                 {
-                    case "--server": settings.server = args[i + 1]; break;
+                    case "--server": settings.servers.Add(args[i + 1]); break;
                     case "--log": var parts = args[i + 1].Split(':'); settings.logHost = parts[0]; settings.logPort = int.Parse(parts[1]); break;
                     case "--root": settings.root = args[i + 1]; break;
                     default: throw new ArgumentException($"unknown setting {args[i]}");
                 }
             }
+            if (settings.servers.Count == 0) settings.servers.Add("http://127.0.0.1:5000/");
             return settings;
         }
     }
@@ -34,7 +39,7 @@ namespace Seltevel.Player
     /// <summary>Starts the engine and builds the boot scene as the Unity scene holds it.</summary>
     public static class Scene
     {
-        public static void Start(Settings settings)
+        public static Startup Start(Settings settings)
         {
             SLogger.networkServerAddress = settings.logHost;
             SLogger.networkServerPort = settings.logPort;
@@ -42,7 +47,86 @@ namespace Seltevel.Player
             var program = typeof(SLog).Assembly;
             EngineHost.Boot(program);
             Content.Use(ContentFolders(settings.root).ToArray());
+            var startup = Build(settings);
             EngineHost.SceneLoaded(program);
+            return startup;
+        }
+
+        /// <summary>
+        /// The boot scene's objects with their inspector values: the loading canvas and Startup (its server list
+        /// is the setting), the UI root with the page navigator and router, the managers the start looks up, the
+        /// message box and the event system. They wake together once built, Startup first.
+        /// </summary>
+        public static Startup Build(Settings settings)
+        {
+            var roots = new List<GameObject>();
+            GameObject Root(string name, params Type[] components)
+            {
+                var go = new GameObject(name);
+                go.SetActive(false);
+                foreach (var type in components) go.AddComponent(type);
+                roots.Add(go);
+                return go;
+            }
+            GameObject Child(GameObject parent, string name, params Type[] components)
+            {
+                var go = new GameObject(name, typeof(RectTransform));
+                go.transform.SetParent(parent.transform, false);
+                foreach (var type in components) go.AddComponent(type);
+                return go;
+            }
+
+            var boot = Root("Startup", typeof(Startup));
+            var loading = Child(boot, "LoadingCanvas", typeof(Canvas));
+            var startup = boot.GetComponent<Startup>();
+            startup.servers = settings.servers.ToArray();
+            startup.appId = EngineHost.identifier;
+            startup.appVersion = EngineHost.version;
+            startup.progressRatio = new[] { 1f, 1f, 1f, 1f, 1f };
+            startup.canvas = loading;
+            startup.versionText = Child(loading, "Version", typeof(Text)).GetComponent<Text>();
+            startup.messageText = Child(loading, "Message", typeof(Text)).GetComponent<Text>();
+            startup.progressBar = Child(loading, "Progress", typeof(Image), typeof(UISmoothProgress)).GetComponent<UISmoothProgress>();
+
+            var ui = Root("UI", typeof(UIManager));
+            var pages = Child(ui, "Pages", typeof(PageNavigator), typeof(PageRouter));
+            var uiManager = ui.GetComponent<UIManager>();
+            uiManager.navigator = pages.GetComponent<PageNavigator>();
+            uiManager.router = pages.GetComponent<PageRouter>();
+            uiManager.startAnimation = Child(ui, "StartAnimation");
+            uiManager.startAnimation.SetActive(false);
+            var overlay = Root("LoadingOverlay", typeof(UILoadingOverlay));
+            overlay.GetComponent<UILoadingOverlay>().blocker = Child(overlay, "Blocker");
+            overlay.GetComponent<UILoadingOverlay>().blocker.SetActive(false);
+            var messageBox = Root("MessageBox", typeof(UIMessageBox));
+            messageBox.GetComponent<UIMessageBox>().messages = new[] { MessageBox(Child(messageBox, "Alert", typeof(Canvas))) };
+            Root("Managers", typeof(UserManager), typeof(InitItemManager), typeof(ItemManager), typeof(ClientSetting));
+            Root("EventSystem", typeof(EventSystem));
+
+            foreach (var go in roots) go.SetActive(true);
+            return startup;
+        }
+
+        /// <summary>The "def" box: a title, a message, an OK button.</summary>
+        static UIMessageBehaviour MessageBox(GameObject box)
+        {
+            var behaviour = box.AddComponent<UIMessageBehaviour>();
+            behaviour.layoutGroups = new RectTransform[0];
+            behaviour.titleText = Child(box, "Title", typeof(Text)).GetComponent<Text>();
+            behaviour.messageGroup = Child(box, "Message", typeof(TextGroup)).GetComponent<TextGroup>();
+            Child(behaviour.messageGroup.gameObject, "Text", typeof(Text));
+            var ok = Child(box, "OK", typeof(Button), typeof(UIMessageBoxButton));
+            ok.GetComponent<UIMessageBoxButton>().positive = true;
+            behaviour.positiveText = Child(ok, "Label", typeof(Text)).GetComponent<Text>();
+            return behaviour;
+
+            static GameObject Child(GameObject parent, string name, params Type[] components)
+            {
+                var go = new GameObject(name, typeof(RectTransform));
+                go.transform.SetParent(parent.transform, false);
+                foreach (var type in components) go.AddComponent(type);
+                return go;
+            }
         }
 
         /// <summary>Every part's asset folder: src/Assets/Resources.</summary>

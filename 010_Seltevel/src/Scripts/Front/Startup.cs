@@ -208,7 +208,7 @@ namespace Seltevel
                     for (int i = 0; i < secondary.Count; i++)
                     {
                         var secondaryURL = (string)secondary[i]["url"] + reloadQuery;
-                        var secondaryOp = Addressables.LoadContentCatalogAsync(secondaryURL + reloadQuery);
+                        var secondaryOp = Addressables.LoadContentCatalogAsync(secondaryURL);
                         await secondaryOp.Task;
                         if (secondaryOp.Status != AsyncOperationStatus.Succeeded)
                         {

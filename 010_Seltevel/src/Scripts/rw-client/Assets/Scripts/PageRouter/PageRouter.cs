@@ -116,9 +116,9 @@ namespace Seltevel
                 var newPage = pageObject.GetComponent<BasePage>();
 
                 if (newPage == null)
-                    throw new System.InvalidCastException("Not found PageView in loadedPage. (uri={uriString})");
+                    throw new System.InvalidCastException($"Not found PageView in loadedPage. (uri={uri})");
 
-                var elemCtx = pageObject.GetComponentInChildren<ElementManagement.ElementContextBehaviour>();
+                var elemCtx = pageObject.GetComponentInChildren<ElementManagement.ElementContextBehaviour>(true);
                 if (elemCtx != null)
                 {
                     elemCtx.SetCurrent();
