@@ -22,6 +22,7 @@ namespace UnityEngine
         public static string identifier => EngineHost.identifier;
         public static string persistentDataPath => EngineHost.persistentDataPath;
         public static bool isPlaying { get; internal set; }
+        public static int targetFrameRate { get; set; } = -1;
 
         /// <summary>Opens nothing: the URL is recorded in EngineHost.openedURLs for the host to show.</summary>
         public static void OpenURL(string url) => EngineHost.openedURLs.Add(url);

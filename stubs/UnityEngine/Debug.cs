@@ -26,6 +26,7 @@ namespace UnityEngine
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => Write(LogType.Exception, $"{exception.GetType().FullName}: {exception.Message}", exception.StackTrace ?? "");
         public static void LogException(Exception exception, Object context) => LogException(exception);
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
 
         static void Write(LogType type, string message, string stackTrace)
         {

@@ -88,6 +88,8 @@ namespace UnityEngine
             s_Context.Pump();
             foreach (var b in Snapshot())
                 if (b.m_Started && b.isActiveAndEnabled) Messages.Send(b, "LateUpdate");
+            foreach (var b in Snapshot())
+                if (b.m_Started && b.isActiveAndEnabled) Messages.Send(b, "OnGUI");
             ResumeCoroutines(YieldKind.EndOfFrame);
 
             for (int i = 0; i < s_DestroyQueue.Count; i++)
@@ -334,7 +336,7 @@ namespace UnityEngine
             var coroutine = new Coroutine(owner, routine);
             s_Coroutines.Add(coroutine);
             Step(coroutine);
-            return coroutine;
+            return coroutine.m_Done ? null : coroutine;
         }
 
         internal static void StopCoroutine(MonoBehaviour owner, object routine)

@@ -118,6 +118,11 @@ namespace UnityEngine
             Collect(m_Transform, list, includeInactive);
             return list.ToArray();
         }
+        public void GetComponentsInChildren<T>(List<T> results)
+        {
+            results.Clear();
+            results.AddRange(GetComponentsInChildren<T>());
+        }
         static void Collect<T>(Transform t, List<T> list, bool includeInactive)
         {
             if (!includeInactive && !t.gameObject.activeInHierarchy) return;

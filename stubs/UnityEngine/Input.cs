@@ -10,7 +10,8 @@ namespace UnityEngine
         Tab = 9,
         Return = 13,
         Escape = 27,
-        Space = 32
+        Space = 32,
+        Mouse0 = 323
     }
 
     public static class Input
@@ -21,6 +22,7 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
+        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
 
         /// <summary>A press: down in the next frame, up in the one after.</summary>
         internal static void Press(KeyCode key) => s_Pressed.Enqueue(key);

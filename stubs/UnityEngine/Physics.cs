@@ -12,7 +12,7 @@ namespace UnityEngine
         Below = 4
     }
 
-    public static class Physics
+    public static partial class Physics
     {
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
     }

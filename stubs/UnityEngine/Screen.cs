@@ -5,5 +5,8 @@ namespace UnityEngine
     {
         /// <summary>Dots per inch of a standard desktop display.</summary>
         public static float dpi => 96f;
+        public static int width => 1920;
+        public static int height => 1080;
+        public static int sleepTimeout { get; set; } = -2;
     }
 }

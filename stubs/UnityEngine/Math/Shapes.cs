@@ -40,6 +40,14 @@ namespace UnityEngine
         }
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
+        public void Encapsulate(Vector3 point) => Encapsulate(new Bounds(point, Vector3.zero));
+        public void Encapsulate(Bounds bounds)
+        {
+            Vector3 a = min, b = max, c = bounds.min, d = bounds.max;
+            Vector3 lo = new Vector3(Mathf.Min(a.x, c.x), Mathf.Min(a.y, c.y), Mathf.Min(a.z, c.z)), hi = new Vector3(Mathf.Max(b.x, d.x), Mathf.Max(b.y, d.y), Mathf.Max(b.z, d.z));
+            center = (lo + hi) * 0.5f;
+            extents = (hi - lo) * 0.5f;
+        }
         public override string ToString() => $"Center: {center}, Extents: {extents}";
     }
 
