@@ -34,6 +34,14 @@ public static class CollectionExtension
         return last;
     }
 
+    /// <summary>Removes and returns the item at the index.</summary>
+    public static T Pop<T>(this IList<T> list, int index)
+    {
+        var item = list[index];
+        list.RemoveAt(index);
+        return item;
+    }
+
     /// <summary>Null or without items.</summary>
     public static bool IsEmpty<T>(this ICollection<T> collection)
     {

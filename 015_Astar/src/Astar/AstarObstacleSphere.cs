@@ -61,13 +61,13 @@ namespace AlvoVel.Astar
                 processRotation == transform.rotation &&
                 processLossyScale == transform.lossyScale &&
                 processPrice == Price &&
-                processRadius == radius &&
+                processRadius == this.radius &&
                 processExtPush == extPush &&
                 processWarnPush == warnPush)
                 return obstacleList;
 
             processPrice = Price;
-            processRadius = radius;
+            processRadius = this.radius;
 
             processCenter = Center;
             processPosition = transform.position;

@@ -184,7 +184,7 @@ namespace AlvoVel.Astar
         {
             AstarProfiler.Begin(true);
             map = null;
-            if (AstarMap.TakeMap(gameObject, out map))
+            if (AstarMap.TakeMap(gameObject, ref map))
             {
                 IsSuccess = false;
                 beforeSearchTime = -beforeSearchTime;

@@ -156,7 +156,7 @@ namespace AlvoVel.Astar
 
             if (gravityMode != GravityMode.Off)
             {
-                tempFlags |= controller.Gravity(GetGravity() * Time.deltaTime);
+                tempFlags |= (AstarFlags)controller.Gravity(GetGravity() * Time.deltaTime);
             }
 
             if ((transform.localPosition.y) < 0)
