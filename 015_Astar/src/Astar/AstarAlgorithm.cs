@@ -325,7 +325,7 @@ namespace AlvoVel.Astar
             }
             for(int i = 1; i < Path.Count - 1; i++)
             {
-                if (Path[i - 1].Tag != Path[i].Tag || Path[i + 1].Tag != Path[i].Tag) continue;
+                if (Path[i - 1].Tag != Path[i].Tag || Path[i + 1].Tag != Path[i].Tag || !IsThrowPath(Path[i - 1], Path[i + 1])) continue;
                 int dirA = GetDirection(Path[i - 1], Path[i]);
                 int dirB = GetDirection(Path[i], Path[i + 1]);
                 if (dirA == 0 || dirA == 1)

@@ -33,7 +33,7 @@ namespace AlvoVel.Astar
         public virtual void Generate(Vector2Int size)
         {
             int totalSize = size.x * size.y;
-            if (totalSize == Length) return;
+            if (size == Size) return;
             Size = size;
             Length = totalSize;
             GenerateInternal();
@@ -182,7 +182,7 @@ namespace AlvoVel.Astar
         {
             if (dst.Length != Length)
             {
-                Generate(dst.Size);
+                dst.Generate(Size);
             }
 
             for (int i = 0; i < dst.Length; i++)
@@ -213,7 +213,7 @@ namespace AlvoVel.Astar
         {
             if (dst.Length != Length)
             {
-                Generate(dst.Size);
+                dst.Generate(Size);
             }
 
             for (int i = 0; i < dst.Length; i++)

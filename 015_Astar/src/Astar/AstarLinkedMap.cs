@@ -130,7 +130,6 @@ namespace AlvoVel.Astar
                     nowCell.link.Add((AstarLinkedCell)StaticGrid.Get(grid));
                 }
 
-                nowCell.prices = null;
                 nowCell.CalcPrices();
             }
 

@@ -115,7 +115,7 @@ namespace AlvoVel.Astar
             Chain item = null;
             for (int i = 0; i < items.Count; i++)
             {
-                for (temp = 0; temp < items[i].points.Count; temp++)
+                for (temp = 0; temp < items[i].points.Count && temp < input.Count; temp++)
                 {
                     if (items[i].points[temp] != input[temp])
                     {

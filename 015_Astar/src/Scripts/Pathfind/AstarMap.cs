@@ -259,6 +259,7 @@ namespace AlvoVel.Astar
                             nowCell = nextCell;
                         }
                     }
+                    ApplyObstace(link, nowCell, addPrice);
                 }
                 else if (inputList[i] is IAstarObstacleList)
                 {

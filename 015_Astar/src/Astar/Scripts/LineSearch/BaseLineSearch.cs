@@ -36,7 +36,7 @@ namespace AlvoVel.Astar
 					var n2 = delta.Normalize();
 					if (max == 1) //인접
 					{
-						return IsPass(start) || IsPass(goal);
+						return IsPass(start) && IsPass(goal);
 					}
 					for (int i = 1; i < max; i++) // 4방향의 경우, 약간 바로 옆에 근접할 수 있도록 함.
 					{
