@@ -20,7 +20,43 @@ namespace Seltevel.Tests
             foreach (var go in made) Object.DestroyImmediate(go);
         }
 
+        GameObject Make(string name, Transform parent = null, bool active = true, Vector3 at = default)
+        {
+            var go = new GameObject(name);
+            if (parent != null) go.transform.SetParent(parent, false);
+            else made.Add(go);
+            go.transform.position = at;
+            go.SetActive(active);
+            return go;
+        }
+
+        static void Set(object target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (f != null) { f.SetValue(target, value); return; }
+            }
+            throw new MissingFieldException(field);
+        }
+
+        /// <summary>A map of size×size cells of the unit, with walls (centre, size) of height 1 under its static objects, as a scene holds it.</summary>
+        AstarMap Map(int size, float unit, params (Vector3 center, Vector3 size)[] walls)
+        {
+            var go = Make("map", active: false);
+            var map = go.AddComponent<AstarMap>();
+            Set(map, "size", V(size, size));
+            Set(map, "unitFactor", unit);
+            var statics = Make("walls", go.transform);
+            foreach (var (center, extent) in walls)
+                Make("wall", statics.transform, at: center + Vector3.up * 0.5f).AddComponent<BoxCollider>().size = extent + Vector3.up;
+            Set(map, "staticObjects", new List<GameObject> { statics });
+            go.SetActive(true);
+            return map;
+        }
+
         static Vector2Int V(int x, int y) => new Vector2Int(x, y);
+        static void Near(Vector3 expected, Vector3 actual, float within = 1e-3f) => Assert.True((expected - actual).magnitude < within, $"expected {expected}, got {actual}");
         static Vector2Int[] Cells(AstarAlgorithm a) => a.Path.Select(c => c.Position).ToArray();
 
         // ---- grid search, line checks, view flood ----------------------------------------------------------
@@ -154,6 +190,117 @@ namespace Seltevel.Tests
                            where x * x + y * y <= radius * radius && (x, y) != (0, 0) select V(x, y);
                 Assert.Equal(disc.OrderBy(v => (v.x, v.y)), seen.Select(s => s.cell).Distinct().OrderBy(v => (v.x, v.y)));
             }
+        }
+    
+        // ---- the map, obstacles and agents in the frame loop -----------------------------------------------
+
+        [Fact]
+        public void Map_ConvertsWorldAndGrid_BakesStaticWallsFromColliders_AndRebuildsTheDynamicGridFromObstacles()
+        {
+            var map = Map(10, 0.5f, (new Vector3(2f, 0f, 1f), new Vector3(0.5f, 0f, 2.5f)));
+            Assert.Equal(V(4, 2), map.WorldToGridPosition(new Vector3(2.1f, 3f, 0.9f)));
+            Near(new Vector3(2f, 0f, 1f), map.GridToWorldPosition(V(4, 2)));
+            var wall = Enumerable.Range(0, 10).SelectMany(x => Enumerable.Range(0, 10), (x, y) => V(x, y)).Where(c => map.StaticGrid.Get(c).Block).ToArray();
+            Assert.Equal(new[] { V(4, 0), V(4, 1), V(4, 2), V(4, 3), V(4, 4) }, wall);
+            Assert.Equal(20, map.StaticGrid.Get(4, 2).Price);
+            Assert.True(map.StaticGrid.Get(4, 2).Blind);
+
+            map.transform.position = new Vector3(10f, 0f, 0f);
+            map.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+            EngineHost.Frame();
+            Near(new Vector3(10.5f, 0f, -1f), map.GridToWorldPosition(V(2, 1)));
+            Assert.Equal(V(2, 1), map.WorldToGridPosition(new Vector3(10.5f, 0f, -1f)));
+            map.transform.position = Vector3.zero;
+            map.transform.rotation = Quaternion.identity;
+
+            var mark = Make("mark", map.transform, active: false, at: new Vector3(1f, 0f, 3f));
+            var point = mark.AddComponent<AstarObstaclePoint>();
+            point.Price = 30;
+            mark.SetActive(true);
+            EngineHost.Frame();
+            Assert.Equal(30, map.DynamicGrid.Get(2, 6).Price);
+            Assert.True(map.DynamicGrid.Get(4, 1).Block);
+            mark.transform.position = new Vector3(3f, 0f, 3f);
+            EngineHost.Frame();
+            Assert.Equal(0, map.DynamicGrid.Get(2, 6).Price);
+            Assert.Equal(30, map.DynamicGrid.Get(6, 6).Price);
+            Assert.Same(map.Obstacles.Single(), map.FindObstacle(V(6, 6)));
+        }
+    
+        [Fact]
+        public void Obstacles_PointBoxSphereAndLinkStampTheirCells_AndFollowTheirObjects()
+        {
+            var map = Map(12, 1f);
+            T Add<T>(Vector3 at, Action<T> setup) where T : AstarObstacle
+            {
+                var go = Make(typeof(T).Name, map.transform, active: false, at: at);
+                var obstacle = go.AddComponent<T>();
+                setup(obstacle);
+                go.SetActive(true);
+                return obstacle;
+            }
+            Add<AstarObstaclePoint>(new Vector3(1f, 0f, 1f), o => o.Price = 40);
+            var box = Add<AstarObstacleBox>(new Vector3(6f, 0f, 6f), o => { o.Block = true; o.Price = 10; o.extents = new Vector2(1.5f, 1.5f); o.extPush = 0f; o.warnPush = 1f; });
+            Add<AstarObstacleSphere>(new Vector3(2f, 0f, 8f), o => { o.Block = true; o.radius = 1.2f; o.extPush = 0f; o.warnPush = 0.5f; });
+            var ends = new[] { Make("a", map.transform, at: new Vector3(10f, 0f, 1f)), Make("b", map.transform, at: new Vector3(10f, 0f, 9f)) };
+            Add<AstarObstacleLink>(Vector3.zero, o => { o.points = ends; o.Price = 3; });
+            EngineHost.Frame();
+
+            var grid = map.DynamicGrid;
+            Vector2Int[] Where(Func<AstarCell, bool> test) => grid.cells.Where(test).Select(c => c.Position).OrderBy(v => (v.x, v.y)).ToArray();
+            var square = from x in Enumerable.Range(5, 3) from y in Enumerable.Range(5, 3) select V(x, y);
+            var plus = new[] { V(1, 8), V(2, 7), V(2, 8), V(2, 9), V(3, 8) };
+            Assert.Equal(square.Concat(plus).OrderBy(v => (v.x, v.y)), Where(c => c.Block));
+            Assert.Equal(new[] { V(1, 1), V(10, 1), V(10, 9) }, Where(c => c.Price != 0 && !c.Block));
+            Assert.Equal(40, grid.Get(1, 1).Price);
+            Assert.Equal(3, grid.Get(10, 9).Price);
+            Assert.True(grid.IsLink(grid.Get(10, 1), grid.Get(10, 9)));
+            Assert.IsType<AstarObstacleBox>(map.FindObstacles(V(4, 6)).Single().gameObject.GetComponent<AstarObstacle>());
+
+            box.transform.position = new Vector3(6f, 0f, 3f);
+            box.transform.rotation = Quaternion.Euler(0f, 45f, 0f);
+            EngineHost.Frame();
+            Assert.False(map.DynamicGrid.Get(6, 6).Block);
+            Assert.True(map.DynamicGrid.Get(6, 3).Block && map.DynamicGrid.Get(6, 1).Block && !map.DynamicGrid.Get(4, 1).Block);
+            box.enabled = false;
+            Assert.Equal(3, map.Obstacles.Count);
+        }
+    
+        /// <summary>A 10×10 map of 1 m cells with a wall at x = 5 from z = 0 to 7, and an agent at (1, 0, 1) that sees its static walls.</summary>
+        AstarAgent Agent(bool worker, out AstarMap map)
+        {
+            map = Map(10, 1f, (new Vector3(5f, 0f, 3.5f), new Vector3(1f, 0f, 8f)));
+            var go = Make("agent", map.transform, active: false, at: new Vector3(1f, 0f, 1f));
+            var agent = go.AddComponent<AstarAgent>();
+            agent.AutoIncludeStaticObject = true;
+            Set(agent, "useMultiThread", worker);
+            go.SetActive(true);
+            return agent;
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Agent_FindsAPathAroundTheWall_AndSearchesAgainWhenTheTargetMoves(bool worker)
+        {
+            System.Threading.ThreadPool.SetMinThreads(8, 8); // a free pool thread for the search worker, as a player has
+            var agent = Agent(worker, out var map);
+            int successes = 0;
+            agent.onSuccess.AddListener(_ => successes++);
+            agent.StartSearch(new Vector3(8f, 0f, 1f), true);
+            Assert.True(EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(worker ? 1 : 0); return agent.IsSuccess; }, 300));
+            Near(new Vector3(1f, 0f, 1f), agent.Path[0]);
+            Near(new Vector3(8f, 0f, 1f), agent.Path.Last());
+            Assert.Contains(agent.Path, p => p.z >= 8f);
+            Assert.All(agent.PathCell, c => Assert.False(c.Block));
+            Assert.True(successes > 0);
+
+            int version = agent.PathVersion;
+            agent.StartSearch(new Vector3(1f, 0f, 8f), true);
+            Assert.True(EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(worker ? 1 : 0); return agent.PathVersion > version && (agent.Path.Last() - new Vector3(1f, 0f, 8f)).magnitude < 0.01f; }, 300));
+            Assert.Equal(2, agent.Path.Count);
+            Assert.True(agent.IsPass(new Vector3(1f, 0f, 8f), false));
+            Assert.False(agent.IsPass(new Vector3(8f, 0f, 1f), false));
         }
     }
 }

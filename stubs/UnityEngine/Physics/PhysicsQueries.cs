@@ -80,7 +80,7 @@ namespace UnityEngine
                 {
                     if (Mathf.Abs(direction[i]) < 1e-8f)
                     {
-                        if (origin[i] < min[i] || origin[i] > max[i]) exit = float.NegativeInfinity;
+                        if (origin[i] <= min[i] || origin[i] >= max[i]) exit = float.NegativeInfinity;
                         continue;
                     }
                     float a = (min[i] - origin[i]) / direction[i], b = (max[i] - origin[i]) / direction[i];
