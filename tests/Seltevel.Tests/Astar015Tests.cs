@@ -302,5 +302,40 @@ namespace Seltevel.Tests
             Assert.True(agent.IsPass(new Vector3(1f, 0f, 8f), false));
             Assert.False(agent.IsPass(new Vector3(8f, 0f, 1f), false));
         }
+    
+        [Fact]
+        public void LearningAgent_PlansWithTheCellsItHasSeen_RemembersObstaclesAndPricesAroundThemUntilTheMemoryFades()
+        {
+            var map = Map(20, 1f, (new Vector3(5f, 0f, 4f), new Vector3(1f, 0f, 9f)), (new Vector3(8f, 0f, 4f), new Vector3(1f, 0f, 9f)));
+            var seen = Make("seen", map.transform, active: false, at: new Vector3(2f, 0f, 12f));
+            seen.AddComponent<AstarObstaclePoint>().Price = 100;
+            seen.SetActive(true);
+            var go = Make("learner", map.transform, active: false, at: new Vector3(2f, 0f, 2f));
+            var learn = go.AddComponent<AstarAgentLearnPersonality>();
+            var agent = go.GetComponent<AstarAgent>();
+            typeof(AstarAgentLearnPersonality).GetMethod("Reset", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(learn, null); // the editor's values
+            learn.MemoryDuration = 2;
+            Set(agent, "useMultiThread", false);
+            go.SetActive(true);
+            EngineHost.Frame();
+            agent.StartSearch(new Vector3(10f, 0f, 2f), true);
+            Assert.True(EngineHost.RunUntil(() => agent.IsSuccess, 120));
+
+            Assert.True(map.DynamicGrid.Get(8, 3).Block);
+            Assert.True(agent.Grid.Get(5, 3).Block);
+            Assert.False(agent.Grid.Get(8, 3).Block);
+            Assert.Contains(agent.Algorithm.OriginalPath, c => c.Position.x == 8 && c.Position.y <= 8);
+
+            int Price(int x, int y) => learn.BuildGrid.Get(x, y).Price;
+            Assert.True(Price(2, 12) >= 100);
+            Assert.True(Price(2, 13) > Price(2, 17) && Price(2, 17) > Price(2, 19) && Price(2, 8) > Price(2, 5));
+            go.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+            seen.SetActive(false);
+            EngineHost.Frames(61);
+            Assert.InRange(Price(2, 12), 30, 70);
+            EngineHost.Frames(61);
+            Assert.True(Price(2, 12) < 10);
+            Assert.Equal(0, map.DynamicGrid.Get(2, 12).Price);
+        }
     }
 }

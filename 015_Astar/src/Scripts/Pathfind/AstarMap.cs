@@ -219,8 +219,6 @@ namespace AlvoVel.Astar
             var grid = dynamicGrid;
             if (grid.Size != Size) grid.Generate(Size);
 
-            if (list.Count == 0) return;
-
             grid.useDiagonalBlock = useDiagonalBlock;
             grid.Clear();
             this.MergeFromStatic(grid);
