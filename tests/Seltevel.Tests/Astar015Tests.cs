@@ -337,5 +337,31 @@ namespace Seltevel.Tests
             Assert.True(Price(2, 12) < 10);
             Assert.Equal(0, map.DynamicGrid.Get(2, 12).Price);
         }
+    
+        [Fact]
+        public void Walker_WalksItsCharacterAroundTheWallToTheTarget_OnTheFloor()
+        {
+            var agent = Agent(false, out var map);
+            Make("floor", at: new Vector3(5f, -0.5f, 5f)).AddComponent<BoxCollider>().size = new Vector3(20f, 1f, 20f);
+            var target = Make("target", map.transform, at: new Vector3(8f, 0f, 1f));
+            agent.gameObject.SetActive(false);
+            var walker = agent.gameObject.AddComponent<AstarCharacterController>();
+            var body = agent.gameObject.AddComponent<AlvoVel.CustomCharacterController>();
+            Set(walker, "customCharacterController", body);
+            Set(walker, "useMoveFromAnimation", false);
+            walker.RotateSpeed = 2f; // the scene's value: the default 180 × degrees overshoots (notes W8)
+            walker.Agent = agent;
+            walker.Target = target.transform;
+            agent.gameObject.SetActive(true);
+            walker.StartWalk();
+            var track = new List<Vector3>();
+            Assert.True(EngineHost.RunUntil(() => { track.Add(agent.transform.position); return walker.IsComplete; }, 1200));
+            Near(target.transform.position, agent.transform.position, 0.6f);
+            Assert.Contains(track, p => p.z > 7.5f);
+            Assert.All(track, p => Assert.True(Math.Abs(p.y) < 0.01f && (p.x < 4.5f || p.x > 5.5f || p.z > 7.5f), p.ToString()));
+            Assert.True((walker.Flags & AstarCharacterController.AstarFlags.Below) != 0);
+            Assert.Equal(CollisionFlags.Sides, body.Move(Vector3.left * 10f));
+            Assert.InRange(agent.transform.position.x, 5.9f, 6.1f);
+        }
     }
 }

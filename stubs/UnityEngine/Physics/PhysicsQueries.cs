@@ -68,6 +68,9 @@ namespace UnityEngine
             return EngineHost.FindObjects<Collider>(false).Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && (triggers || !c.isTrigger)).ToArray();
         }
 
+        /// <summary>How close counts as touching: a shape that only touches a collider and moves along or away from it does not hit it.</summary>
+        const float Touch = 1e-4f;
+
         /// <summary>A shape of the given half size moved from the origin along the direction: each collider's bounds, grown by that size, met within the distance.</summary>
         static IEnumerable<RaycastHit> Sweep(Vector3 origin, Vector3 direction, Vector3 grow, float maxDistance, int layerMask, QueryTriggerInteraction query)
         {
@@ -80,14 +83,14 @@ namespace UnityEngine
                 {
                     if (Mathf.Abs(direction[i]) < 1e-8f)
                     {
-                        if (origin[i] <= min[i] || origin[i] >= max[i]) exit = float.NegativeInfinity;
+                        if (origin[i] <= min[i] + Touch || origin[i] >= max[i] - Touch) exit = float.NegativeInfinity;
                         continue;
                     }
                     float a = (min[i] - origin[i]) / direction[i], b = (max[i] - origin[i]) / direction[i];
                     enter = Mathf.Max(enter, Mathf.Min(a, b));
                     exit = Mathf.Min(exit, Mathf.Max(a, b));
                 }
-                if (enter > exit || exit < 0f || enter > maxDistance) continue;
+                if (enter > exit || exit < Touch || enter > maxDistance) continue;
                 if (enter <= 0f) { yield return new RaycastHit { collider = collider }; continue; }
                 var at = origin + direction * enter;
                 var point = new Vector3(Mathf.Clamp(at.x, bounds.min.x, bounds.max.x), Mathf.Clamp(at.y, bounds.min.y, bounds.max.y), Mathf.Clamp(at.z, bounds.min.z, bounds.max.z));

@@ -4,7 +4,7 @@ namespace AlvoVel
 {
     /// <summary>
     /// A capsule that scripts move, like Unity's CharacterController: a move shorter than <see cref="minMoveDistance"/>
-    /// is skipped; the engine has no colliders to stop it, so each move reports no collision.
+    /// is skipped; it moves axis by axis, each part stopping where the sphere at its foot meets another object's collider.
     /// </summary>
     public class CustomCharacterController : SMonoBehaviour
     {
@@ -15,10 +15,25 @@ namespace AlvoVel
 
         public float radiusWithoutSkin => radius - skinWidth;
 
+        static readonly RaycastHit[] hits = new RaycastHit[16];
+
         public CollisionFlags Move(Vector3 motion)
         {
-            if (motion.magnitude >= minMoveDistance) transform.position += motion;
-            return CollisionFlags.None;
+            var flags = CollisionFlags.None;
+            if (motion.magnitude < minMoveDistance) return flags;
+            for (int axis = 0; axis < 3; axis++)
+            {
+                var step = Vector3.zero;
+                step[axis] = motion[axis];
+                float distance = Mathf.Abs(motion[axis]), free = distance;
+                if (distance == 0f) continue;
+                int count = Physics.SphereCastNonAlloc(new Ray(transform.position + Vector3.up * radius, step), radius, hits, distance, ~0, QueryTriggerInteraction.Ignore);
+                for (int i = 0; i < count; i++)
+                    if (hits[i].collider.gameObject != gameObject) free = Mathf.Min(free, hits[i].distance);
+                transform.position += step * (free / distance);
+                if (free < distance) flags |= axis != 1 ? CollisionFlags.Sides : motion.y < 0f ? CollisionFlags.Below : CollisionFlags.Above;
+            }
+            return flags;
         }
 
         /// <summary>A fall step: moved like <see cref="Move"/>.</summary>
