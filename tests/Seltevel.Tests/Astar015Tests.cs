@@ -363,5 +363,52 @@ namespace Seltevel.Tests
             Assert.Equal(CollisionFlags.Sides, body.Move(Vector3.left * 10f));
             Assert.InRange(agent.transform.position.x, 5.9f, 6.1f);
         }
+    
+        [Fact]
+        public void LinkedMap_SearchesItsWaypointGraph_AroundABlockedPoint()
+        {
+            var root = Make("graph");
+            var points = new Dictionary<string, AstarLinkedMapPoint>();
+            foreach (var (name, x, z) in new[] { ("A", 0f, 0f), ("B", 0f, 5f), ("C", 5f, 5f), ("D", 2f, 2f), ("E", 10f, 5f) })
+                points[name] = Make(name, root.transform, at: new Vector3(x, 0f, z)).AddComponent<AstarLinkedMapPoint>();
+            foreach (var pair in new[] { "AB", "BC", "AD", "DC", "CE" })
+            {
+                points[pair[0].ToString()].link.Add(points[pair[1].ToString()]);
+                points[pair[1].ToString()].link.Add(points[pair[0].ToString()]);
+            }
+            var map = root.AddComponent<AstarLinkedMap>();
+            map.unitFactor = 1f;
+            int resized = 0;
+            map.onResize.AddListener(_ => resized++);
+            map.Points = points.Values.ToList();
+            Assert.Equal(1, resized);
+
+            string Route()
+            {
+                var a = new AstarAlgorithm(map.StaticGrid);
+                Assert.True(a.Search(map.WorldToGridPosition(points["A"].position), map.WorldToGridPosition(points["E"].position)));
+                return string.Concat(a.Path.Select(c => points.First(p => map.WorldToGridPosition(p.Value.position) == c.Position).Key));
+            }
+            Assert.Equal("ADCE", Route());
+            points["D"].block = true;
+            map.Generate();
+            Assert.Equal("ABCE", Route());
+        }
+
+        [Fact]
+        public void Profiler_TimesTheOutermostBeginToItsEnd_AndClearsWhenRead()
+        {
+            AstarProfiler.GetAndClear();
+            AstarProfiler.Begin(true);
+            var outer = System.Diagnostics.Stopwatch.StartNew();
+            AstarProfiler.Begin();
+            AstarProfiler.End();
+            System.Threading.Thread.Sleep(30);
+            AstarProfiler.End();
+            outer.Stop();
+            System.Threading.Thread.Sleep(30);
+            Assert.InRange(AstarProfiler.GetAndClear(), 0.025, outer.Elapsed.TotalSeconds + 0.005);
+            Assert.Equal(0, AstarProfiler.GetAndClear());
+        }
     }
 }
