@@ -3,9 +3,8 @@ namespace UnityEngine
 {
     public static class Random
     {
-        static System.Random s_Random = new System.Random(0);
+        static readonly System.Random s_Random = new System.Random(0);
 
-        public static void InitState(int seed) => s_Random = new System.Random(seed);
         /// <summary>A float in [min, max].</summary>
         public static float Range(float min, float max) => min + (float)s_Random.NextDouble() * (max - min);
     }
