@@ -6,7 +6,6 @@ namespace UnityEngine
         /// <summary>Dots per inch of a standard desktop display.</summary>
         public static float dpi => 96f;
         public static int width => 1920;
-        public static int height => 1080;
         public static int sleepTimeout { get; set; } = -2;
     }
 }

@@ -13,8 +13,8 @@ namespace UnityEngine
 
     public struct Ray
     {
-        public Vector3 origin { get; set; }
-        public Vector3 direction { get; set; }
+        public Vector3 origin { get; }
+        public Vector3 direction { get; }
 
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
     }
@@ -30,8 +30,6 @@ namespace UnityEngine
 
     public static partial class Physics
     {
-        public static bool queriesHitTriggers { get; set; } = true;
-
         /// <summary>The nearest collider the ray enters within the distance; one it starts inside is not seen.</summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
@@ -64,7 +62,7 @@ namespace UnityEngine
 
         internal static IEnumerable<Collider> Colliders(int layerMask, QueryTriggerInteraction query)
         {
-            bool triggers = query == QueryTriggerInteraction.Collide || query == QueryTriggerInteraction.UseGlobal && queriesHitTriggers;
+            bool triggers = query != QueryTriggerInteraction.Ignore;
             return EngineHost.FindObjects<Collider>(false).Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && (triggers || !c.isTrigger)).ToArray();
         }
 
