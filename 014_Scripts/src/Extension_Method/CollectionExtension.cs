@@ -69,6 +69,14 @@ public static class CollectionExtension
             foreach (var item in copy) yield return item;
     }
 
+    /// <summary>Removes and returns the item at the index.</summary>
+    public static T Pop<T>(this IList<T> list, int index)
+    {
+        var item = list[index];
+        list.RemoveAt(index);
+        return item;
+    }
+
     /// <summary>Null or without items.</summary>
     public static bool IsEmpty<T>(this ICollection<T> collection)
     {

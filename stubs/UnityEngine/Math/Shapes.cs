@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Rect, Bounds, Pose, Color32, Ray and Plane value types.
+// Stand-in for UnityEngine's Rect, Bounds, Pose, Color32 and Plane value types.
 using System;
 
 namespace UnityEngine
@@ -44,12 +44,11 @@ namespace UnityEngine
         }
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
-
-        /// <summary>Grows to take in the other bounds.</summary>
+        public void Encapsulate(Vector3 point) => Encapsulate(new Bounds(point, Vector3.zero));
         public void Encapsulate(Bounds bounds)
         {
-            var lo = new Vector3(Mathf.Min(min.x, bounds.min.x), Mathf.Min(min.y, bounds.min.y), Mathf.Min(min.z, bounds.min.z));
-            var hi = new Vector3(Mathf.Max(max.x, bounds.max.x), Mathf.Max(max.y, bounds.max.y), Mathf.Max(max.z, bounds.max.z));
+            Vector3 a = min, b = max, c = bounds.min, d = bounds.max;
+            Vector3 lo = new Vector3(Mathf.Min(a.x, c.x), Mathf.Min(a.y, c.y), Mathf.Min(a.z, c.z)), hi = new Vector3(Mathf.Max(b.x, d.x), Mathf.Max(b.y, d.y), Mathf.Max(b.z, d.z));
             center = (lo + hi) * 0.5f;
             extents = (hi - lo) * 0.5f;
         }
@@ -75,15 +74,6 @@ namespace UnityEngine
 
         public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public override string ToString() => $"RGBA({r}, {g}, {b}, {a})";
-    }
-
-    public struct Ray
-    {
-        public Vector3 origin { get; set; }
-        public Vector3 direction { get; set; }
-
-        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-        public Vector3 GetPoint(float distance) => origin + direction * distance;
     }
 
     public struct Plane

@@ -219,8 +219,6 @@ namespace AlvoVel.Astar
             var grid = dynamicGrid;
             if (grid.Size != Size) grid.Generate(Size);
 
-            if (list.Count == 0) return;
-
             grid.useDiagonalBlock = useDiagonalBlock;
             grid.Clear();
             this.MergeFromStatic(grid);
@@ -259,6 +257,7 @@ namespace AlvoVel.Astar
                             nowCell = nextCell;
                         }
                     }
+                    ApplyObstace(link, nowCell, addPrice);
                 }
                 else if (inputList[i] is IAstarObstacleList)
                 {
