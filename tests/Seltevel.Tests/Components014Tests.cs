@@ -304,6 +304,7 @@ namespace Seltevel.Tests
         [Fact]
         public void CharacterWalker_WalksThroughItsWaypointsToTheEnd()
         {
+            EngineHost.Frame(); // its per-frame cache starts keyed to frame 0: a walker is never made on the first frame
             var stage = Make("stage");
             var body = Make("walker", stage.transform, active: false);
             var walker = body.AddComponent<CharacterWalker>();
