@@ -14,8 +14,6 @@ namespace LitJson
         public JsonData() : this(JValue.CreateNull()) { }
         internal JsonData(JToken token) { m_Token = token ?? JValue.CreateNull(); }
 
-        public bool IsObject => m_Token.Type == JTokenType.Object;
-        public bool IsArray => m_Token.Type == JTokenType.Array;
         public int Count => m_Token is JContainer container ? container.Count : 0;
         public ICollection<string> Keys => m_Token is JObject o ? o.Properties().Select(p => p.Name).ToList() : new List<string>();
 
@@ -43,8 +41,6 @@ namespace LitJson
 
         public static explicit operator string(JsonData data) => data?.m_Token.Type == JTokenType.Null ? null : data?.ToString();
         public static explicit operator int(JsonData data) => Convert.ToInt32(((JValue)data.m_Token).Value, CultureInfo.InvariantCulture);
-        public static explicit operator long(JsonData data) => Convert.ToInt64(((JValue)data.m_Token).Value, CultureInfo.InvariantCulture);
-        public static explicit operator double(JsonData data) => Convert.ToDouble(((JValue)data.m_Token).Value, CultureInfo.InvariantCulture);
         public static explicit operator bool(JsonData data) => Convert.ToBoolean(((JValue)data.m_Token).Value, CultureInfo.InvariantCulture);
         public static explicit operator DateTime(JsonData data) => data.m_Token.Type == JTokenType.Date ? (DateTime)data.m_Token
             : DateTime.Parse((string)data.m_Token, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
