@@ -239,7 +239,7 @@ public sealed partial class MinezaWebApi
         });
         OnAuth("GET", "/Rel/SignIn/{target}", (c, me) =>
         {
-            if (!(RelationOf(c.Route("target"), me.Id)?.IsMaster == true && users.TryGetValue(c.Route("target"), out var child))) return Refused;
+            if (!(IsMaster(me.Id, c.Route("target")) && users.TryGetValue(c.Route("target"), out var child))) return Refused;
             var session = new Session { Id = NewId(), UserId = child.Id };
             sessions[session.Id] = session;
             SetCookie(c.Http, session, true);

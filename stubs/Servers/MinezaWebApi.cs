@@ -110,10 +110,10 @@ public sealed partial class MinezaWebApi : IDisposable
     public int SessionInterval { get; set; } = 60;
     public int UserCount { get { lock (gate) return users.Count; } }
 
-    public MinezaWebApi(int port, int roomPort, string seedPath = null)
+    public MinezaWebApi(int port, int roomPort)
     {
         RoomPort = roomPort;
-        seed = JsonSerializer.Deserialize<Seed>(File.ReadAllText(seedPath ?? Path.Combine(AppContext.BaseDirectory, "mineza-seed.json")));
+        seed = JsonSerializer.Deserialize<Seed>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "mineza-seed.json")));
         var builder = WebApplication.CreateSlimBuilder();
         builder.Logging.ClearProviders();
         builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
