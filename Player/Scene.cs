@@ -68,13 +68,6 @@ namespace Seltevel.Player
                 roots.Add(go);
                 return go;
             }
-            GameObject Child(GameObject parent, string name, params Type[] components)
-            {
-                var go = new GameObject(name, typeof(RectTransform));
-                go.transform.SetParent(parent.transform, false);
-                foreach (var type in components) go.AddComponent(type);
-                return go;
-            }
 
             var boot = Root("Startup", typeof(Startup));
             var loading = Child(boot, "LoadingCanvas", typeof(Canvas));
@@ -119,14 +112,15 @@ namespace Seltevel.Player
             ok.GetComponent<UIMessageBoxButton>().positive = true;
             behaviour.positiveText = Child(ok, "Label", typeof(Text)).GetComponent<Text>();
             return behaviour;
+        }
 
-            static GameObject Child(GameObject parent, string name, params Type[] components)
-            {
-                var go = new GameObject(name, typeof(RectTransform));
-                go.transform.SetParent(parent.transform, false);
-                foreach (var type in components) go.AddComponent(type);
-                return go;
-            }
+        /// <summary>A UI child of the parent with the given components.</summary>
+        static GameObject Child(GameObject parent, string name, params Type[] components)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent.transform, false);
+            foreach (var type in components) go.AddComponent(type);
+            return go;
         }
 
         /// <summary>Every part's asset folder: src/Assets/Resources.</summary>
