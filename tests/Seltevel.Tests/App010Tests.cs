@@ -34,6 +34,7 @@ namespace Seltevel.Tests
             var settings = new Seltevel.Player.Settings();
             settings.servers.Add(Refused);
             settings.servers.Add(Server.Address.ToString());
+            EngineHost.Frame(); // the scene is built on the engine's thread, as the Player builds it after Boot
             Startup = Seltevel.Player.Scene.Build(settings);
         }
 

@@ -18,11 +18,11 @@ namespace AlvoVel
         static SynchronizationContext unityContext;
         static int unityThreadId;
 
-        static bool IsUnityThread => unityContext != null && Thread.CurrentThread.ManagedThreadId == unityThreadId;
+        internal static bool IsUnityThread => unityContext != null && Thread.CurrentThread.ManagedThreadId == unityThreadId;
 
         /// <summary>Remembers the Unity thread when the player starts, so that async code can come back to it.</summary>
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
-        static void CaptureUnityThread()
+        internal static void CaptureUnityThread()
         {
             unityContext = SynchronizationContext.Current;
             unityThreadId = Thread.CurrentThread.ManagedThreadId;
