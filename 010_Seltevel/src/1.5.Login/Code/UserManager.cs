@@ -44,11 +44,11 @@ namespace Seltevel
                 ActiveUser = null;
                 return;
             }
-            if (force) await app.User.UpdateAsync(true);
+            if (force || ActiveUser == null) await app.User.UpdateAsync(true);
             if (MasterUser == null || MasterUser.MinezaApp != app || MasterUser.Id != app.User.CurrentUser.Id)
                 MasterUser = new AppUser(app, app.User.CurrentUser);
             SLog.Debug(TAG, $"UpdateUsers master {MasterUser.Id}");
-            if (ActiveUser == null && await HasAvatarAsync(app, MasterUser.Id))
+            if (ActiveUser == null && app.User.CurrentUser.PhotoUrl.IsExists())
                 ActiveUser = MasterUser;
         }
 
