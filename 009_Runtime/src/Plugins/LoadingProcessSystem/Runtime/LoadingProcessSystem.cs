@@ -19,6 +19,11 @@ namespace LoadingProcess
         }
 
         /// <summary>
+        /// 取得一个加载, named after its type
+        /// </summary>
+        public static LoadingHandle Take(LoadingType type, object order) => Take(type, order, type.ToString());
+
+        /// <summary>
         /// 取得一个加载
         /// </summary>
         /// <param name="type">加载类型</param>
@@ -27,10 +32,6 @@ namespace LoadingProcess
         /// <param name="description">加载过程说明</param>
         /// <param name="total">加载总数</param>
         /// <returns></returns>
-        /// <summary>
-        /// 取得一个加载, named after its type
-        /// </summary>
-        public static LoadingHandle Take(LoadingType type, object order) => Take(type, order, type.ToString());
         public static LoadingHandle Take(LoadingType type, object order, string name, string description = null, int total = 100)
         {
             if (type < 0 || type >= LoadingType.Max) throw new ArgumentOutOfRangeException("LoadingType is must less than LoadingType.Max.");
