@@ -19,11 +19,12 @@ namespace UnityEngine
             const float eps = 1e-4f;
             var box = bounds;
             var moved = Vector3.zero;
+            var others = Physics.Colliders(~0, QueryTriggerInteraction.Ignore);
             foreach (int axis in new[] { 0, 2, 1 })
             {
                 float d = motion[axis];
                 if (d == 0f) continue;
-                foreach (var other in Physics.Colliders(~0, QueryTriggerInteraction.Ignore))
+                foreach (var other in others)
                 {
                     if (other.gameObject == gameObject) continue;
                     var o = other.bounds;
