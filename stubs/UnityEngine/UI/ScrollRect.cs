@@ -123,7 +123,6 @@ namespace UnityEngine.UI
                 m_Velocity = m_Velocity + (newVelocity - m_Velocity) * Mathf.Clamp01(dt * 10f);
             }
             m_PrevPosition = m_Content.anchoredPosition;
-            UpdateBounds();
         }
 
         protected override void OnDisable()
