@@ -9,8 +9,6 @@ namespace UnityEngine
         public float normalizedTime { get; internal set; }
         public float length { get; internal set; }
         public int shortNameHash { get; internal set; }
-        internal string m_Name;
-        public bool IsName(string name) => name == m_Name;
     }
 
     public enum AnimatorUpdateMode
@@ -86,7 +84,7 @@ namespace UnityEngine
         public bool GetBool(string name) => GetFloat(name) != 0f;
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-            => new AnimatorStateInfo { normalizedTime = m_State != null ? m_Time / m_State.length : 0f, length = m_State?.length ?? 0f, m_Name = m_State?.name, shortNameHash = m_State?.name.GetHashCode() ?? 0 };
+            => new AnimatorStateInfo { normalizedTime = m_State != null ? m_Time / m_State.length : 0f, length = m_State?.length ?? 0f, shortNameHash = m_State?.name.GetHashCode() ?? 0 };
 
         /// <summary>Evaluates the animator by the seconds given, as a frame would.</summary>
         public void Update(float deltaTime) => Step(deltaTime);
@@ -127,7 +125,6 @@ namespace UnityEngine
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash) { }
         public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
     }
 

@@ -51,7 +51,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => EngineHost.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) => EngineHost.StopCoroutine(this, routine);
         public void StopCoroutine(IEnumerator routine) => EngineHost.StopCoroutine(this, routine);
-        public void StopAllCoroutines() => EngineHost.StopCoroutine(this, null);
 
         public static void print(object message) => Debug.Log(message);
     }

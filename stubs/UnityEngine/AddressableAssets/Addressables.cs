@@ -23,7 +23,6 @@ namespace UnityEngine.AddressableAssets
         sealed class Location : IResourceLocation
         {
             public string PrimaryKey { get; set; }
-            public string InternalId { get; set; }
             public override string ToString() => PrimaryKey;
         }
 
@@ -51,7 +50,7 @@ namespace UnityEngine.AddressableAssets
         public static AsyncOperationHandle<IList<IResourceLocation>> LoadResourceLocationsAsync(object key, Type type = null)
             => Operation<IList<IResourceLocation>>.Start(() => EngineHost.AssetFiles()
                 .Where(a => a.address == key.ToString() || a.address.Split('/').Contains(key.ToString()))
-                .Select(a => (IResourceLocation)new Location { PrimaryKey = a.address, InternalId = a.file }).ToList());
+                .Select(a => (IResourceLocation)new Location { PrimaryKey = a.address }).ToList());
 
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
         {
@@ -107,18 +106,6 @@ namespace UnityEngine.AddressableAssets
                 copy.transform.SetPositionAndRotation(position, rotation);
                 return copy;
             });
-    }
-
-    [Serializable]
-    public class AssetReferenceTexture : AssetReferenceT<Texture>
-    {
-        public AssetReferenceTexture(string guid) : base(guid) { }
-    }
-
-    [Serializable]
-    public class AssetReferenceTexture2D : AssetReferenceT<Texture2D>
-    {
-        public AssetReferenceTexture2D(string guid) : base(guid) { }
     }
 }
 

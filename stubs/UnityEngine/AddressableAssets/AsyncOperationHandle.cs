@@ -70,7 +70,6 @@ namespace UnityEngine.ResourceManagement.ResourceLocations
     public interface IResourceLocation
     {
         string PrimaryKey { get; }
-        string InternalId { get; }
     }
 }
 

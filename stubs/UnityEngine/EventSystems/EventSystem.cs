@@ -18,7 +18,6 @@ namespace UnityEngine.EventSystems
     {
         public GameObject gameObject { get; set; }
         public Vector2 screenPosition { get; set; }
-        public Vector3 worldPosition { get; set; }
     }
 
     public interface IEventSystemHandler { }
@@ -58,7 +57,7 @@ namespace UnityEngine
             {
                 var handlers = t.GetComponents<IPointerClickHandler>();
                 if (handlers.Length == 0) continue;
-                var data = new PointerEventData(null) { button = PointerEventData.InputButton.Left, pointerPress = t.gameObject };
+                var data = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
                 if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(t.gameObject);
                 foreach (var down in t.GetComponents<IPointerDownHandler>()) down.OnPointerDown(data);
                 foreach (var up in t.GetComponents<IPointerUpHandler>()) up.OnPointerUp(data);
@@ -72,7 +71,6 @@ namespace UnityEngine
 
 namespace UnityEngine.EventSystems
 {
-    public interface IInitializePotentialDragHandler : IEventSystemHandler { void OnInitializePotentialDrag(PointerEventData eventData); }
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }

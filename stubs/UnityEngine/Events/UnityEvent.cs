@@ -17,10 +17,6 @@ namespace UnityEngine.Events
     {
         [SerializeField] List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 
-        public int GetPersistentEventCount() => m_PersistentCalls.Count;
-        public Object GetPersistentTarget(int index) => m_PersistentCalls[index].m_Target;
-        public string GetPersistentMethodName(int index) => m_PersistentCalls[index].m_MethodName;
-
         /// <summary>Calls each persistent method on its live target, with the event's argument when the method takes one.</summary>
         protected void InvokePersistent(object[] args)
         {

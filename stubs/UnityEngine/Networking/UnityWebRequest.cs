@@ -1,12 +1,11 @@
 // Stand-in for UnityEngine.Networking's web requests, on HttpClient; results show from the frame after the answer arrives.
 using System;
 using System.Net.Http;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
         public enum Result
         {
@@ -18,18 +17,13 @@ namespace UnityEngine.Networking
         }
 
         static readonly HttpClient s_Client = new HttpClient();
-        readonly CancellationTokenSource m_Cancel = new CancellationTokenSource();
         UnityWebRequestAsyncOperation m_Operation;
 
         public string url { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public Result result { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
-        public ulong downloadedBytes { get; private set; }
         public bool isDone => result != Result.InProgress;
-        public bool isNetworkError => result == Result.ConnectionError;
-        public bool isHttpError => result == Result.ProtocolError;
         public float downloadProgress => isDone ? 1f : 0f;
 
         public UnityWebRequest(string url, DownloadHandler downloadHandler)
@@ -40,18 +34,17 @@ namespace UnityEngine.Networking
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            m_Operation = new UnityWebRequestAsyncOperation(this);
+            m_Operation = new UnityWebRequestAsyncOperation();
             Task.Run(async () =>
             {
                 Result outcome;
                 string message = null;
-                long code = 0;
                 byte[] data = null;
                 try
                 {
-                    using (var response = await s_Client.GetAsync(url, m_Cancel.Token))
+                    using (var response = await s_Client.GetAsync(url))
                     {
-                        code = (long)response.StatusCode;
+                        var code = (long)response.StatusCode;
                         data = await response.Content.ReadAsByteArrayAsync();
                         outcome = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
                         if (!response.IsSuccessStatusCode) message = $"HTTP/1.1 {code} {response.ReasonPhrase}";
@@ -60,32 +53,23 @@ namespace UnityEngine.Networking
                 catch (Exception e)
                 {
                     outcome = Result.ConnectionError;
-                    message = m_Cancel.IsCancellationRequested ? "Request aborted" : e.Message;
+                    message = e.Message;
                 }
                 EngineHost.Later(() =>
                 {
-                    responseCode = code;
                     error = message;
-                    if (data != null)
-                    {
-                        downloadedBytes = (ulong)data.Length;
-                        downloadHandler?.Receive(data);
-                    }
+                    if (data != null) downloadHandler?.Receive(data);
                     result = outcome;
                     m_Operation.Done();
                 });
             });
             return m_Operation;
         }
-
-        public void Abort() => m_Cancel.Cancel();
-        public void Dispose() => m_Cancel.Dispose();
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; }
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request) { webRequest = request; }
+        internal UnityWebRequestAsyncOperation() { }
         internal void Done()
         {
             isDone = true;
