@@ -290,14 +290,8 @@ namespace UnityEngine
                     Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
                     break;
                 case Component component:
-                    if (component is Behaviour b)
-                    {
-                        Deactivate(b);
-                        if (b is MonoBehaviour mb) { StopCoroutine(mb, null); s_Behaviours.Remove(mb); }
-                        if (b.m_Awoken) Messages.Send(b, "OnDestroy");
-                    }
-                    component.gameObject.m_Components.Remove(component);
-                    component.m_Destroyed = true;
+                    if (component is Behaviour b) Deactivate(b);
+                    DestroyComponent(component, true);
                     break;
                 default:
                     target.m_Destroyed = true;
@@ -308,18 +302,22 @@ namespace UnityEngine
         static void DestroyTree(GameObject go)
         {
             foreach (var child in go.m_Transform.m_Children.ToArray()) DestroyTree(child.gameObject);
-            foreach (var c in go.m_Components.ToArray())
-            {
-                if (c is MonoBehaviour b)
-                {
-                    StopCoroutine(b, null);
-                    s_Behaviours.Remove(b);
-                    if (b.m_Awoken) Messages.Send(b, "OnDestroy");
-                }
-                c.m_Destroyed = true;
-            }
+            foreach (var c in go.m_Components.ToArray()) DestroyComponent(c, false);
             go.m_Destroyed = true;
             s_GameObjects.Remove(go);
+        }
+
+        /// <summary>A component's teardown: a script's coroutines stopped, the script off the frame loop and sent OnDestroy if it woke; a detached component leaves its object's list while it still counts as alive (the list's Remove matches by Unity's ==).</summary>
+        static void DestroyComponent(Component c, bool detach)
+        {
+            if (c is MonoBehaviour b)
+            {
+                StopCoroutine(b, null);
+                s_Behaviours.Remove(b);
+                if (b.m_Awoken) Messages.Send(b, "OnDestroy");
+            }
+            if (detach) c.gameObject.m_Components.Remove(c);
+            c.m_Destroyed = true;
         }
 
         // ---- coroutines ---------------------------------------------------------------------------------

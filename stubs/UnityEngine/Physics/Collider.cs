@@ -14,9 +14,12 @@ namespace UnityEngine
         {
             var m = t.localToWorldMatrix;
             Vector3 x = m.MultiplyVector(new Vector3(extents.x, 0f, 0f)), y = m.MultiplyVector(new Vector3(0f, extents.y, 0f)), z = m.MultiplyVector(new Vector3(0f, 0f, extents.z));
-            var size = new Vector3(Mathf.Abs(x.x) + Mathf.Abs(y.x) + Mathf.Abs(z.x), Mathf.Abs(x.y) + Mathf.Abs(y.y) + Mathf.Abs(z.y), Mathf.Abs(x.z) + Mathf.Abs(y.z) + Mathf.Abs(z.z)) * 2f;
-            return new Bounds(m.MultiplyPoint3x4(center), size);
+            return new Bounds(m.MultiplyPoint3x4(center), BoxExtents(x, y, z) * 2f);
         }
+
+        /// <summary>The axis-aligned half size of a box whose half axes are x, y and z.</summary>
+        internal static Vector3 BoxExtents(Vector3 x, Vector3 y, Vector3 z)
+            => new Vector3(Mathf.Abs(x.x) + Mathf.Abs(y.x) + Mathf.Abs(z.x), Mathf.Abs(x.y) + Mathf.Abs(y.y) + Mathf.Abs(z.y), Mathf.Abs(x.z) + Mathf.Abs(y.z) + Mathf.Abs(z.z));
     }
 
     public class BoxCollider : Collider

@@ -46,8 +46,7 @@ namespace UnityEngine
         public static int BoxCastNonAlloc(Vector3 center, Vector3 halfExtents, Vector3 direction, RaycastHit[] results, Quaternion orientation, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
             Vector3 x = orientation * new Vector3(halfExtents.x, 0f, 0f), y = orientation * new Vector3(0f, halfExtents.y, 0f), z = orientation * new Vector3(0f, 0f, halfExtents.z);
-            var grow = new Vector3(Mathf.Abs(x.x) + Mathf.Abs(y.x) + Mathf.Abs(z.x), Mathf.Abs(x.y) + Mathf.Abs(y.y) + Mathf.Abs(z.y), Mathf.Abs(x.z) + Mathf.Abs(y.z) + Mathf.Abs(z.z));
-            return Fill(Sweep(center, direction.normalized, grow, maxDistance, layerMask, queryTriggerInteraction), results);
+            return Fill(Sweep(center, direction.normalized, Collider.BoxExtents(x, y, z), maxDistance, layerMask, queryTriggerInteraction), results);
         }
 
         static int Fill(IEnumerable<RaycastHit> hits, RaycastHit[] results)
