@@ -2,13 +2,13 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
-using System.Threading;
 using ElementManagement;
 using MINEZA;
 using Seltevel.Servers;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Seltevel.Tests.Frames;
 
 namespace Seltevel.Tests
 {
@@ -37,18 +37,6 @@ namespace Seltevel.Tests
             Startup = Seltevel.Player.Scene.Build(settings);
         }
 
-        /// <summary>Runs frames, letting real time pass for the network, until the condition holds.</summary>
-        public static bool Until(Func<bool> condition, int seconds = 20)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition() && DateTime.UtcNow < deadline)
-            {
-                EngineHost.Frame();
-                Thread.Sleep(1);
-            }
-            return condition();
-        }
-
         public void Dispose()
         {
             foreach (var root in EngineHost.Roots()) if (root.name != "Assets" && !root.name.Contains("Callback") && !root.name.Contains("Driver")) UnityEngine.Object.Destroy(root);
@@ -66,17 +54,12 @@ namespace Seltevel.Tests
         public App010Tests(AppFixture app)
         {
             this.app = app;
-            Assert.True(AppFixture.Until(() => app.Startup.IsInitialized), "the start did not finish");
+            Assert.True(Until(() => app.Startup.IsInitialized), "the start did not finish");
         }
 
         static PageNavigator Navigator => UIManager.main.navigator;
 
-        static void Go(string uri, EPageNavigationFlags flags = EPageNavigationFlags.LockCanvas)
-        {
-            var task = Navigator.Go(uri, flags);
-            Assert.True(AppFixture.Until(() => task.IsCompleted), "navigation did not end");
-            task.GetAwaiter().GetResult();
-        }
+        static void Go(string uri, EPageNavigationFlags flags = EPageNavigationFlags.LockCanvas) => Wait(Navigator.Go(uri, flags), 20, "navigation did not end");
 
         static GameObject Find(string id) => Navigator.CurrentPage.Context.SelectFirst("#" + id).gameObject;
 
@@ -113,7 +96,7 @@ namespace Seltevel.Tests
             Assert.True(plain.gameObject.activeSelf);
             Assert.False(plain.GetComponent<GraphicRaycaster>().enabled);
             var closed = Navigator.Back();
-            Assert.True(AppFixture.Until(() => closed.IsCompleted));
+            Assert.True(Until(() => closed.IsCompleted));
             Assert.Same(plain, Navigator.CurrentPage);
             Assert.True(plain.GetComponent<GraphicRaycaster>().enabled);
             Go("/Pages/Test/Popup");
@@ -127,7 +110,7 @@ namespace Seltevel.Tests
             Assert.Equal(2, Navigator.HistoryCount);
 
             var back = Navigator.Back();
-            Assert.True(AppFixture.Until(() => back.IsCompleted));
+            Assert.True(Until(() => back.IsCompleted));
             Assert.Same(title, Navigator.CurrentPage);
             Assert.True(title.gameObject.activeSelf);
             Go("/Pages/Test/Plain");
@@ -142,13 +125,13 @@ namespace Seltevel.Tests
             Go("/");
             PlayerPrefs.SetString("/Pages/Auth/SignIn?id", "kid@localhost");
             Assert.True(EngineHost.Tap(Find("signIn")));
-            Assert.True(AppFixture.Until(() => Navigator.CurrentPage is Pages_Auth_SignIn page && page.isReady));
+            Assert.True(Until(() => Navigator.CurrentPage is Pages_Auth_SignIn page && page.isReady));
             Assert.Equal("kid@localhost", Find("id").GetComponent<InputField>().text);
 
             Find("pw").GetComponent<InputField>().text = "wrong-password";
             Assert.True(EngineHost.Tap(Find("signInBtn")));
             var box = UIMessageBox.main.FindBox("def");
-            Assert.True(AppFixture.Until(() => box.gameObject.activeSelf && Find("signInBtn").GetComponent<Button>().interactable));
+            Assert.True(Until(() => box.gameObject.activeSelf && Find("signInBtn").GetComponent<Button>().interactable));
             Assert.Equal("FailReason", box.titleText.text);
             Assert.Equal("kid@localhost", PlayerPrefs.GetString("/Pages/Auth/SignIn?id"));
             Assert.False(RApp.DefaultInstance.IsAuthenticated);
@@ -166,7 +149,7 @@ namespace Seltevel.Tests
             UnityEngine.Object.Destroy(back);
             EngineHost.Frame();
             EngineHost.PressKey(KeyCode.Escape);
-            Assert.True(AppFixture.Until(() => Navigator.CurrentPage is Pages_Auth_Title));
+            Assert.True(Until(() => Navigator.CurrentPage is Pages_Auth_Title));
         }
     }
 }

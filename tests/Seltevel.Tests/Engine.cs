@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 using Seltevel.Servers;
 using UnityEngine;
 using Xunit;
@@ -36,6 +37,35 @@ namespace Seltevel.Tests
 
     [CollectionDefinition("Engine")]
     public class EngineCollection : ICollectionFixture<EngineFixture> { }
+
+    /// <summary>The frame loop run until something is done, sleeping between frames so real time passes for the network.</summary>
+    public static class Frames
+    {
+        /// <summary>Runs frames until the condition holds or the seconds run out; says whether it holds.</summary>
+        public static bool Until(Func<bool> condition, int seconds = 20, int sleepMs = 1)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition() && DateTime.UtcNow < deadline)
+            {
+                EngineHost.Frame();
+                Thread.Sleep(sleepMs);
+            }
+            return condition();
+        }
+
+        /// <summary>Runs frames (the main thread's continuations) until the task ends, failing the test if it has not in time; rethrows its exception.</summary>
+        public static void Wait(Task task, int seconds = 30, string timedOut = "timed out")
+        {
+            Assert.True(Until(() => task.IsCompleted, seconds), timedOut);
+            task.GetAwaiter().GetResult();
+        }
+
+        public static T Wait<T>(Task<T> task)
+        {
+            Wait((Task)task);
+            return task.Result;
+        }
+    }
 }
 
 namespace Seltevel.Tests

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Sockets;
-using System.Threading;
 using System.Threading.Tasks;
 using LitJson;
 using MINEZA;
@@ -12,6 +11,7 @@ using MINEZA.Utils;
 using Seltevel.Servers;
 using UnityEngine;
 using Xunit;
+using static Seltevel.Tests.Frames;
 
 namespace Seltevel.Tests
 {
@@ -26,25 +26,6 @@ namespace Seltevel.Tests
         {
             foreach (var app in apps) app.Dispose();
             server.Dispose();
-        }
-
-        /// <summary>Runs frames (the main thread's continuations) until the task ends.</summary>
-        public static void Wait(Task task, int seconds = 30)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            while (!task.IsCompleted && DateTime.UtcNow < deadline)
-            {
-                EngineHost.Frame();
-                Thread.Sleep(1);
-            }
-            Assert.True(task.IsCompleted, "timed out");
-            task.GetAwaiter().GetResult();
-        }
-
-        public static T Wait<T>(Task<T> task)
-        {
-            Wait((Task)task);
-            return task.Result;
         }
 
         RApp NewApp(string key = null, Uri host = null)
@@ -134,8 +115,7 @@ namespace Seltevel.Tests
             Assert.Equal(ResultStatus.NotFound, Wait(NewApp().Session.UpdateAsync()).Status);
 
             var app = App();
-            var deadline = DateTime.UtcNow.AddSeconds(15);
-            while (!app.Session.IsUpdated && DateTime.UtcNow < deadline) { EngineHost.Frame(); Thread.Sleep(5); }
+            Until(() => app.Session.IsUpdated, 15, sleepMs: 5);
             Assert.True(app.Session.IsInitialized);
             Assert.True(app.Session.IsUpdated);
             Assert.Equal(1, app.Session.UpdateInterval);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using AlvoVel;
 using MIDERIX;
@@ -36,14 +35,10 @@ namespace Seltevel.Tests
 
         static readonly List<GameObject> s_Made = new List<GameObject>();
 
+        /// <summary>Runs frames until the task ends, failing the test after 3 s (about 3000 frames), then one more.</summary>
         static void Run(Task task)
         {
-            for (int i = 0; i < 3000 && !task.IsCompleted; i++)
-            {
-                EngineHost.Frame();
-                Thread.Sleep(1);
-            }
-            task.GetAwaiter().GetResult();
+            Frames.Wait(task, 3);
             EngineHost.Frame();
         }
 

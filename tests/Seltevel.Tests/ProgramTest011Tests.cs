@@ -26,7 +26,7 @@ namespace Seltevel.Tests
             try
             {
                 ProgramTest.s_Host = server.Address.ToString();
-                MinezaSdkTests.Wait(new ProgramTest().Run(), 300);
+                Frames.Wait(new ProgramTest().Run(), 300);
             }
             finally { Application.logMessageReceivedThreaded -= onLog; }
 
