@@ -5,41 +5,13 @@ using System.Reflection;
 using AlvoVel.Astar;
 using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 
 namespace Seltevel.Tests
 {
     /// <summary>015_Astar: the grid search, line checks and view flood, then the map, obstacles, agents and walker in the frame loop.</summary>
     [Collection("Engine")]
-    public class Astar015Tests : IDisposable
+    public class Astar015Tests : SceneTest
     {
-        readonly List<GameObject> made = new List<GameObject>();
-
-        public void Dispose()
-        {
-            foreach (var go in made) Object.DestroyImmediate(go);
-        }
-
-        GameObject Make(string name, Transform parent = null, bool active = true, Vector3 at = default)
-        {
-            var go = new GameObject(name);
-            if (parent != null) go.transform.SetParent(parent, false);
-            else made.Add(go);
-            go.transform.position = at;
-            go.SetActive(active);
-            return go;
-        }
-
-        static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new MissingFieldException(field);
-        }
-
         /// <summary>A map of size×size cells of the unit, with walls (centre, size) of height 1 under its static objects, as a scene holds it.</summary>
         AstarMap Map(int size, float unit, params (Vector3 center, Vector3 size)[] walls)
         {
@@ -56,7 +28,6 @@ namespace Seltevel.Tests
         }
 
         static Vector2Int V(int x, int y) => new Vector2Int(x, y);
-        static void Near(Vector3 expected, Vector3 actual, float within = 1e-3f) => Assert.True((expected - actual).magnitude < within, $"expected {expected}, got {actual}");
         static Vector2Int[] Cells(AstarAlgorithm a) => a.Path.Select(c => c.Position).ToArray();
 
         // ---- grid search, line checks, view flood ----------------------------------------------------------

@@ -4,62 +4,33 @@ using System.Reflection;
 using AlvoVel.Astar;
 using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 
 namespace Seltevel.Tests
 {
     /// <summary>016_Astar: the A* test scene, built as the scene holds it and run through the frame loop.</summary>
     [Collection("Engine")]
-    public class Astar016Tests : IDisposable
+    public class Astar016Tests : SceneTest
     {
-        readonly List<GameObject> roots = new List<GameObject>();
-
-        public void Dispose()
-        {
-            foreach (var go in roots) Object.DestroyImmediate(go);
-        }
-
-        GameObject Make(string name, Transform parent, Vector3 at, params Type[] components)
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            if (parent != null) go.transform.SetParent(parent, false);
-            else roots.Add(go);
-            go.transform.position = at;
-            foreach (var type in components) go.AddComponent(type);
-            return go;
-        }
-
-        static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new MissingFieldException(field);
-        }
-
         [Fact]
         public void Scene_AnAgentWalksTheMap_AndTheMonsterWandersSeesItWithinRangeAndChasesItToTheGameOver()
         {
-            var hud = Make("Tests", null, Vector3.zero, typeof(AstarTestController));
-            var gameOver = Make("GameOver", null, Vector3.zero);
-            var panel = Make("Panel", gameOver.transform, Vector3.zero);
-            var floor = Make("Floor", null, new Vector3(10f, -0.5f, 10f), typeof(BoxCollider));
+            var hud = Make("Tests", null, Vector3.zero, false, typeof(AstarTestController));
+            var gameOver = Make("GameOver", null, Vector3.zero, false);
+            var panel = Make("Panel", gameOver.transform, Vector3.zero, false);
+            var floor = Make("Floor", null, new Vector3(10f, -0.5f, 10f), false, typeof(BoxCollider));
             floor.GetComponent<BoxCollider>().size = new Vector3(40f, 1f, 40f);
 
-            var mapObject = Make("Map", null, Vector3.zero, typeof(AstarMap));
+            var mapObject = Make("Map", null, Vector3.zero, false, typeof(AstarMap));
             var map = mapObject.GetComponent<AstarMap>();
             Set(map, "size", new Vector2Int(20, 20));
             Set(map, "unitFactor", 1f);
-            var walls = Make("Walls", mapObject.transform, Vector3.zero);
-            var wall = Make("Wall", walls.transform, new Vector3(6f, 0.5f, 4f), typeof(BoxCollider));
+            var walls = Make("Walls", mapObject.transform, Vector3.zero, false);
+            var wall = Make("Wall", walls.transform, new Vector3(6f, 0.5f, 4f), false, typeof(BoxCollider));
             wall.GetComponent<BoxCollider>().size = new Vector3(1f, 1f, 9f);
             Set(map, "staticObjects", new List<GameObject> { walls });
 
-            var goal = Make("Goal", mapObject.transform, new Vector3(13f, 0f, 6f));
-            var agentObject = Make("Agent", mapObject.transform, new Vector3(2f, 0f, 2f), typeof(CharacterController), typeof(AstarAgentLearnPersonality), typeof(AstarCharacterController));
+            var goal = Make("Goal", mapObject.transform, new Vector3(13f, 0f, 6f), false);
+            var agentObject = Make("Agent", mapObject.transform, new Vector3(2f, 0f, 2f), false, typeof(CharacterController), typeof(AstarAgentLearnPersonality), typeof(AstarCharacterController));
             agentObject.layer = 8;
             agentObject.GetComponent<CharacterController>().radius = 0.2f;
             agentObject.GetComponent<CharacterController>().center = Vector3.up;
@@ -76,7 +47,7 @@ namespace Seltevel.Tests
             walker.Agent = agent;
             walker.Target = goal.transform;
 
-            var monsterObject = Make("Monster", null, new Vector3(13f, 0f, 8f), typeof(CharacterController), typeof(Monster));
+            var monsterObject = Make("Monster", null, new Vector3(13f, 0f, 8f), false, typeof(CharacterController), typeof(Monster));
             var monster = monsterObject.GetComponent<Monster>();
             monster.agent = monsterObject.GetComponent<CharacterController>();
             monster.agent.radius = 0.2f;

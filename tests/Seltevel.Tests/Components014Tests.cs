@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using AlvoVel;
@@ -14,26 +13,8 @@ namespace Seltevel.Tests
 {
     /// <summary>014_Scripts: the tween engine and the components, run through the engine's frame loop.</summary>
     [Collection("Engine")]
-    public class Components014Tests : IDisposable
+    public class Components014Tests : SceneTest
     {
-        readonly List<GameObject> made = new List<GameObject>();
-
-        GameObject Make(string name, Transform parent = null, bool active = true)
-        {
-            var go = new GameObject(name);
-            if (parent != null) go.transform.SetParent(parent, false);
-            else made.Add(go);
-            go.SetActive(active);
-            return go;
-        }
-
-        public void Dispose()
-        {
-            foreach (var go in made) Object.DestroyImmediate(go);
-        }
-
-        static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, $"expected {expected}, got {actual}");
-
         // ---- tweens -------------------------------------------------------------------------------------
 
         class Knobs
@@ -309,7 +290,7 @@ namespace Seltevel.Tests
             var body = Make("walker", stage.transform, active: false);
             var walker = body.AddComponent<CharacterWalker>();
             foreach (var knob in new[] { "useMoveDirect", "useRotateDirect" })
-                typeof(CharacterWalker).GetField(knob, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(walker, true);
+                Set(walker, knob, true);
             body.SetActive(true);
             walker.AddTargets(new List<Vector3> { new Vector3(0f, 0f, 4f), new Vector3(4f, 0f, 4f) });
             Assert.True(walker.IsIdle);

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Seltevel.Servers;
@@ -65,6 +67,42 @@ namespace Seltevel.Tests
             Wait((Task)task);
             return task.Result;
         }
+    }
+
+    /// <summary>A test that makes objects in the scene: the roots it made are destroyed at its end, passed or failed.</summary>
+    public abstract class SceneTest : IDisposable
+    {
+        readonly List<GameObject> made = new List<GameObject>();
+
+        /// <summary>A new object under the parent (or a root, destroyed at the end), at the world position if one is given, then set (in)active, then given the components.</summary>
+        protected GameObject Make(string name, Transform parent = null, Vector3? at = null, bool active = true, params Type[] components)
+        {
+            var go = new GameObject(name);
+            if (parent != null) go.transform.SetParent(parent, false);
+            else made.Add(go);
+            if (at.HasValue) go.transform.position = at.Value;
+            go.SetActive(active);
+            foreach (var type in components) go.AddComponent(type);
+            return go;
+        }
+
+        public void Dispose()
+        {
+            foreach (var go in made) UnityEngine.Object.DestroyImmediate(go);
+        }
+
+        /// <summary>Sets a field, private ones and those of base classes too, as the editor sets a serialized field.</summary>
+        protected static void Set(object target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (f != null) { f.SetValue(target, value); return; }
+            }
+            throw new MissingFieldException(field);
+        }
+
+        protected static void Near(Vector3 expected, Vector3 actual, float within = 1e-3f) => Assert.True((expected - actual).magnitude < within, $"expected {expected}, got {actual}");
     }
 }
 

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using AlvoVel;
@@ -10,7 +9,7 @@ namespace Seltevel.Tests
 {
     /// <summary>006_Scripts: one character from avatar parts on a shared skeleton, body weights, and the optimised mesh.</summary>
     [Collection("Engine")]
-    public class Model006Tests
+    public class Model006Tests : SceneTest
     {
         /// <summary>A part as the program hands one in (AvatarPartsInstance): its prefab loads over a frame.</summary>
         class Part : IPartsEntity
@@ -33,19 +32,11 @@ namespace Seltevel.Tests
             }
         }
 
-        static readonly List<GameObject> s_Made = new List<GameObject>();
-
         /// <summary>Runs frames until the task ends, failing the test after 3 s (about 3000 frames), then one more.</summary>
         static void Run(Task task)
         {
             Frames.Wait(task, 3);
             EngineHost.Frame();
-        }
-
-        static void CleanUp()
-        {
-            foreach (var go in s_Made) Object.DestroyImmediate(go);
-            s_Made.Clear();
         }
 
         static Material Mat(Shader shader, Color color)
@@ -56,10 +47,9 @@ namespace Seltevel.Tests
         }
 
         /// <summary>A part prefab: its own copy of the bones by path, and a skinned renderer per entry, each vertex at bone + offset.</summary>
-        static GameObject Prefab(string name, bool animator, params (string name, Material mat, (string bone, Vector3 offset)[] verts)[] renderers)
+        GameObject Prefab(string name, bool animator, params (string name, Material mat, (string bone, Vector3 offset)[] verts)[] renderers)
         {
-            var root = new GameObject(name);
-            s_Made.Add(root);
+            var root = Make(name);
             if (animator) root.AddComponent<Animator>().avatar = new Avatar();
             foreach (var (rendName, mat, verts) in renderers)
             {
@@ -104,11 +94,9 @@ namespace Seltevel.Tests
         static (string, Vector3)[] Quad(string bone) => new[] { (-.5f, 0f), (.5f, 0f), (-.5f, .5f), (.5f, 0f), (.5f, .5f), (-.5f, .5f) }
             .Select(p => (bone, new Vector3(p.Item1, p.Item2, 0f))).ToArray();
 
-        static CharacterModel NewModel(bool optimize)
+        CharacterModel NewModel(bool optimize)
         {
-            var go = new GameObject("Avatar");
-            s_Made.Add(go);
-            go.transform.position = new Vector3(5f, 0f, 0f);
+            var go = Make("Avatar", at: new Vector3(5f, 0f, 0f));
             var model = go.AddComponent<CharacterModel>();
             model.useMergeUv = model.useMergeMesh = model.useMergeVertex = model.useMergeBone = optimize;
             return model;
@@ -142,7 +130,6 @@ namespace Seltevel.Tests
                 Assert.All(r.bones, b => Assert.True(b.IsChildOf(t)));
             Assert.Equal(new[] { "Armature/Hips/Spine", "Armature/Hips/Spine/Arm", "Armature/Hips/Spine/Cape" }, rends[1].bones.Select(b => PathOf(b, t)));
             Assert.Same(body.Model.GetComponent<Animator>().avatar, model.GetComponent<Animator>().avatar);
-            CleanUp();
         }
 
         [Fact]
@@ -159,7 +146,6 @@ namespace Seltevel.Tests
             Assert.Equal(2, model.GetComponentsInChildren<SkinnedMeshRenderer>(true).Length);
             Assert.NotNull(model.transform.Find("Armature/Hips/Spine"));
             Assert.Null(model.GetComponent<Animator>());
-            CleanUp();
         }
 
         [Fact]
@@ -221,7 +207,6 @@ namespace Seltevel.Tests
             Assert.Equal(2f * Vector3.up, hips.localPosition);
             Assert.Equal(Quaternion.identity, spine.localRotation);
             Assert.Equal(2f * Vector3.one, spine.localScale);
-            CleanUp();
         }
 
         [Fact]
@@ -261,7 +246,6 @@ namespace Seltevel.Tests
             var delta = moved.vertices.Zip(baked.vertices, (a, b) => a - b).ToArray();
             Assert.All(delta.Take(4), d => Assert.Equal(Vector3.zero, d));
             Assert.All(delta.Skip(4), d => Assert.Equal(Vector3.forward, d));
-            CleanUp();
         }
 
         [Fact]
