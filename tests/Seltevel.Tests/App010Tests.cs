@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using ElementManagement;
 using MINEZA;
 using Seltevel.Servers;
@@ -24,10 +23,7 @@ namespace Seltevel.Tests
 
         public AppFixture()
         {
-            var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            Refused = $"http://127.0.0.1:{((System.Net.IPEndPoint)listener.LocalEndpoint).Port}/";
-            listener.Stop();
+            Refused = Loopback.ClosedPort().ToString();
             var root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "Seltevel.sln"))) root = Path.GetDirectoryName(root);
             Seltevel.Player.Content.Use(Seltevel.Player.Scene.ContentFolders(root).ToArray());

@@ -69,6 +69,19 @@ namespace Seltevel.Tests
         }
     }
 
+    public static class Loopback
+    {
+        /// <summary>An address on 127.0.0.1 whose port nothing listens on.</summary>
+        public static Uri ClosedPort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return new Uri($"http://127.0.0.1:{port}/");
+        }
+    }
+
     /// <summary>A test that makes objects in the scene: the roots it made are destroyed at its end, passed or failed.</summary>
     public abstract class SceneTest : IDisposable
     {

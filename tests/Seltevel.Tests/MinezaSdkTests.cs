@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using LitJson;
 using MINEZA;
@@ -49,15 +48,6 @@ namespace Seltevel.Tests
             return app;
         }
 
-        static Uri ClosedPort()
-        {
-            var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return new Uri($"http://127.0.0.1:{port}/");
-        }
-
         // ---- the app ------------------------------------------------------------------------------------
 
         [Fact]
@@ -71,7 +61,7 @@ namespace Seltevel.Tests
                 Assert.False(RApp.DefaultInstance.AppProperties.TryGetValue("addressable", out _));
                 Assert.False(RApp.DefaultInstance.IsAuthenticated);
 
-                var failed = Wait(RApp.InitializeDefaultAsync(ClosedPort(), "seltevel-test", "1.0.0.0"));
+                var failed = Wait(RApp.InitializeDefaultAsync(Loopback.ClosedPort(), "seltevel-test", "1.0.0.0"));
                 Assert.Equal(ResultStatus.NetworkError, failed.Status);
                 Assert.False(RApp.InitializedDefault);
             }
