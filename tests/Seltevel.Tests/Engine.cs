@@ -25,6 +25,12 @@ namespace Seltevel.Tests
             Collector = new LogCollector(0);
             SLogger.networkServerAddress = "127.0.0.1";
             SLogger.networkServerPort = Collector.Port;
+            Boot();
+        }
+
+        /// <summary>The Player's start: the program's [RuntimeInitializeOnLoadMethod] methods, before and after the scene loads.</summary>
+        public static void Boot()
+        {
             EngineHost.Boot(Program);
             EngineHost.SceneLoaded(Program);
         }

@@ -390,8 +390,7 @@ namespace Seltevel.Tests
                 UnityApplicationCallback.onApplicationFocus -= focus;
                 UnityApplicationCallback.onApplicationQuit -= quit;
                 Thread.Sleep(1100);
-                EngineHost.Boot(EngineFixture.Program);
-                EngineHost.SceneLoaded(EngineFixture.Program);
+                EngineFixture.Boot();
             }
             Assert.Equal(new[] { "pause True", "focus False", "quit False" }, events);
             Assert.True(UnityApplicationCallback.IsPlaying);
