@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Sockets;
-using System.Threading;
 using System.Threading.Tasks;
 using LitJson;
 using MINEZA;
@@ -12,6 +10,7 @@ using MINEZA.Utils;
 using Seltevel.Servers;
 using UnityEngine;
 using Xunit;
+using static Seltevel.Tests.Frames;
 
 namespace Seltevel.Tests
 {
@@ -26,25 +25,6 @@ namespace Seltevel.Tests
         {
             foreach (var app in apps) app.Dispose();
             server.Dispose();
-        }
-
-        /// <summary>Runs frames (the main thread's continuations) until the task ends.</summary>
-        public static void Wait(Task task, int seconds = 30)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            while (!task.IsCompleted && DateTime.UtcNow < deadline)
-            {
-                EngineHost.Frame();
-                Thread.Sleep(1);
-            }
-            Assert.True(task.IsCompleted, "timed out");
-            task.GetAwaiter().GetResult();
-        }
-
-        public static T Wait<T>(Task<T> task)
-        {
-            Wait((Task)task);
-            return task.Result;
         }
 
         RApp NewApp(string key = null, Uri host = null)
@@ -68,15 +48,6 @@ namespace Seltevel.Tests
             return app;
         }
 
-        static Uri ClosedPort()
-        {
-            var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return new Uri($"http://127.0.0.1:{port}/");
-        }
-
         // ---- the app ------------------------------------------------------------------------------------
 
         [Fact]
@@ -90,7 +61,7 @@ namespace Seltevel.Tests
                 Assert.False(RApp.DefaultInstance.AppProperties.TryGetValue("addressable", out _));
                 Assert.False(RApp.DefaultInstance.IsAuthenticated);
 
-                var failed = Wait(RApp.InitializeDefaultAsync(ClosedPort(), "seltevel-test", "1.0.0.0"));
+                var failed = Wait(RApp.InitializeDefaultAsync(Loopback.ClosedPort(), "seltevel-test", "1.0.0.0"));
                 Assert.Equal(ResultStatus.NetworkError, failed.Status);
                 Assert.False(RApp.InitializedDefault);
             }
@@ -134,8 +105,7 @@ namespace Seltevel.Tests
             Assert.Equal(ResultStatus.NotFound, Wait(NewApp().Session.UpdateAsync()).Status);
 
             var app = App();
-            var deadline = DateTime.UtcNow.AddSeconds(15);
-            while (!app.Session.IsUpdated && DateTime.UtcNow < deadline) { EngineHost.Frame(); Thread.Sleep(5); }
+            Until(() => app.Session.IsUpdated, 15, sleepMs: 5);
             Assert.True(app.Session.IsInitialized);
             Assert.True(app.Session.IsUpdated);
             Assert.Equal(1, app.Session.UpdateInterval);
