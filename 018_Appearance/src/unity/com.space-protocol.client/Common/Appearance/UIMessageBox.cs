@@ -257,3 +257,6 @@ namespace Seltevel
         }
     }
 }
+
+// 010 names this part by the namespace UIMessageBox (`using UIMessageBox;`); the class is Seltevel.UIMessageBox.
+namespace UIMessageBox { }
