@@ -97,6 +97,9 @@ namespace UnityEngine
             Enter(next);
         }
 
+        /// <summary>Plays the named state (no blend is evaluated).</summary>
+        public void CrossFade(string stateName, float normalizedTransitionDuration) => Play(stateName);
+
         void Enter(AnimatorState next)
         {
             if (m_State != null)

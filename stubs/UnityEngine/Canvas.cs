@@ -13,5 +13,7 @@ namespace UnityEngine
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
         public int targetDisplay { get; set; }
+        /// <summary>Whether no canvas is above this one.</summary>
+        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input: the keys the host presses, seen by the scripts over the next frames.
+// Stand-in for UnityEngine.Input: the keys the host presses, seen by the scripts over the next frames, and the fingers it holds down (finger 0 is the mouse).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -23,6 +23,19 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+
+        static readonly SortedDictionary<int, Vector2> s_Fingers = new SortedDictionary<int, Vector2>();
+        public static int touchCount => s_Fingers.Count;
+        public static bool GetMouseButton(int button) => s_Fingers.ContainsKey(button);
+        public static Vector3 mousePosition => s_Fingers.TryGetValue(0, out var p) ? (Vector3)p : Vector3.zero;
+        /// <summary>The fingers down, by id, with their screen positions.</summary>
+        public static IEnumerable<KeyValuePair<int, Vector2>> fingers => s_Fingers;
+
+        internal static void SetFinger(int finger, Vector2? position)
+        {
+            if (position.HasValue) s_Fingers[finger] = position.Value;
+            else s_Fingers.Remove(finger);
+        }
 
         /// <summary>A press: down in the next frame, up in the one after.</summary>
         internal static void Press(KeyCode key) => s_Pressed.Enqueue(key);

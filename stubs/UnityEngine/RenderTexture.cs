@@ -15,6 +15,7 @@ namespace UnityEngine
         public RenderTextureFormat format { get; }
         public int depth { get; }
 
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, int mipCount) : this(width, height, depth, format) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             this.width = width;

@@ -51,6 +51,9 @@ namespace UnityEngine
             if (x >= 0 && y >= 0 && x < width && y < height) m_Pixels[y * width + x] = color;
         }
 
+        public Color[] GetPixels() => (Color[])m_Pixels.Clone();
+        public void SetPixels(Color[] colors) => m_Pixels = (Color[])colors.Clone();
+
         /// <summary>Copies from the screen, which the stand-in does not draw: the region becomes blank.</summary>
         public void ReadPixels(Rect source, int destX, int destY)
         {

@@ -26,6 +26,12 @@ public static class CollectionExtension
         return true;
     }
 
+    /// <summary>Whether an item matches.</summary>
+    public static bool Contains<T>(this IList<T> list, Func<T, bool> match)
+    {
+        return list.Any(match);
+    }
+
     /// <summary>Removes and returns the last item, or default when empty.</summary>
     public static T TryPop<T>(this IList<T> list)
     {

@@ -66,6 +66,40 @@ namespace UnityEngine
             }
             return false;
         }
+
+        static readonly System.Collections.Generic.Dictionary<int, (GameObject target, PointerEventData data)> s_Drags = new System.Collections.Generic.Dictionary<int, (GameObject, PointerEventData)>();
+
+        /// <summary>A finger put down on the object: Input holds it, and the first object from the target up that handles drags gets the potential drag and the drag's begin.</summary>
+        public static void FingerDown(GameObject target, int finger, Vector2 position)
+        {
+            Input.SetFinger(finger, position);
+            var data = new PointerEventData(null) { button = PointerEventData.InputButton.Left, pointerId = finger, position = position, pressPosition = position };
+            var t = target != null ? target.transform : null;
+            while (t != null && t.GetComponents<IBeginDragHandler>().Length == 0) t = t.parent;
+            s_Drags[finger] = (t != null ? t.gameObject : null, data);
+            if (t == null) return;
+            foreach (var h in t.GetComponents<IInitializePotentialDragHandler>()) h.OnInitializePotentialDrag(data);
+            foreach (var h in t.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(data);
+        }
+
+        /// <summary>The finger moved: the object its drag began on gets the drag.</summary>
+        public static void FingerMove(int finger, Vector2 position)
+        {
+            Input.SetFinger(finger, position);
+            if (!s_Drags.TryGetValue(finger, out var drag) || drag.target == null) return;
+            drag.data.position = position;
+            foreach (var h in drag.target.GetComponents<IDragHandler>()) h.OnDrag(drag.data);
+        }
+
+        /// <summary>The finger lifted: the drag ends.</summary>
+        public static void FingerUp(int finger)
+        {
+            Input.SetFinger(finger, null);
+            if (!s_Drags.TryGetValue(finger, out var drag)) return;
+            s_Drags.Remove(finger);
+            if (drag.target == null) return;
+            foreach (var h in drag.target.GetComponents<IEndDragHandler>()) h.OnEndDrag(drag.data);
+        }
     }
 }
 
@@ -74,4 +108,5 @@ namespace UnityEngine.EventSystems
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+    public interface IInitializePotentialDragHandler : IEventSystemHandler { void OnInitializePotentialDrag(PointerEventData eventData); }
 }

@@ -17,7 +17,9 @@ namespace UnityEngine.EventSystems
         public PointerEventData(EventSystem eventSystem) { }
 
         public InputButton button { get; set; }
+        public int pointerId { get; set; }
         public Vector2 position { get; set; }
+        public Vector2 pressPosition { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
     }
 }

@@ -54,4 +54,13 @@ namespace UnityEngine.UI
     public interface ILayoutSelfController : ILayoutController
     {
     }
+
+    /// <summary>Lays out its children (the stand-in places nothing).</summary>
+    public abstract class LayoutGroup : EventSystems.UIBehaviour
+    {
+    }
+
+    public class VerticalLayoutGroup : LayoutGroup { }
+    public class HorizontalLayoutGroup : LayoutGroup { }
+
 }

@@ -75,6 +75,11 @@ namespace UnityEngine.UI
             }
         }
 
+        public virtual void OnInitializePotentialDrag(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left) m_Velocity = Vector2.zero;
+        }
+
         public virtual void OnBeginDrag(PointerEventData eventData)
         {
             if (eventData.button != PointerEventData.InputButton.Left || !IsActive()) return;

@@ -15,6 +15,8 @@ namespace ElementManagement
     public interface IElement
     {
         Element SelectFirst(string query);
+        PList<Element> Select(string query);
+        Transform Container { get; }
         void MakeTemplate(Transform stash);
         IElement Clone(IElement parent);
         object GetData(string key);

@@ -68,3 +68,6 @@ public static class ElementExtensions
         return default;
     }
 }
+
+// 010's pages name this part by the namespace ElementManagement.Extensions (`using ElementManagement.Extensions;`); the class is the global ElementExtensions.
+namespace ElementManagement.Extensions { }

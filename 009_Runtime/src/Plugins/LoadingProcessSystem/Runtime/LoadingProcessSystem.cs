@@ -129,3 +129,6 @@ namespace LoadingProcess
     {
     }
 }
+
+// 010's pages import LoadingProcess.Extensions (`using LoadingProcess.Extensions;`); the part's members are in LoadingProcess.
+namespace LoadingProcess.Extensions { }

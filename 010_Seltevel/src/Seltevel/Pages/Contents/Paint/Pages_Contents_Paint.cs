@@ -81,7 +81,7 @@ namespace Seltevel
             item = ItemManager.main.FindById(path.ToInt(0));
             if (item == null || !(item.UnityObject.Value is GameObject origin))
             {
-                UIMessageBox.UIMessageBox.Alert("Paint", "Not found item", null, true);
+                UIMessageBox.Alert("Paint", "Not found item", null, true);
                 Back();
                 return base.OnLoad();
             }
@@ -249,7 +249,7 @@ namespace Seltevel
 
                         if (!respose)
                         {
-                            UIMessageBox.UIMessageBox.Alert("Error", respose.Message);
+                            UIMessageBox.Alert("Error", respose.Message);
                             return;
                         }
 

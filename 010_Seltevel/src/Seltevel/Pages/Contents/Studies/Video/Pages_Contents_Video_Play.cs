@@ -102,7 +102,7 @@ namespace Seltevel
             var response = await RApp.DefaultInstance.Document.GetDocument(boardId, docId);
             if (!response)
             {
-                UIMessageBox.UIMessageBox.Alert("Error", response.Message);
+                UIMessageBox.Alert("Error", response.Message);
                 ForceBack();
                 
                 loading?.Dispose();

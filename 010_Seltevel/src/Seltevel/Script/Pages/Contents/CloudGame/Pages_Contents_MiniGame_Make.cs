@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using ElementManagement;
 using LitJson;
 using AlvoVel;
-using UIScript;
-using UIScript.NavigationSystem;
 using UnityEngine;
 using UnityEngine.UI;
 
