@@ -13,7 +13,7 @@ namespace Seltevel.Player
 {
     /// <summary>
     /// Unity's asset loading, as the host does it: a view (.xml) is a prefab read with UTML, a data asset (.json) is
-    /// a ScriptableObject whose serialized fields the file sets, and art (images, fonts) is a blank placeholder.
+    /// a ScriptableObject (or a clip) whose serialized fields the file sets, and art (images, fonts) is a blank placeholder.
     /// References in files are "id://id" (an object of the same view) or "addr://address" (another asset).
     /// </summary>
     public static class Content
@@ -33,7 +33,7 @@ namespace Seltevel.Player
                     prefab.name = Path.GetFileNameWithoutExtension(file);
                     return type.IsAssignableFrom(typeof(GameObject)) ? prefab : prefab.GetComponent(type);
                 case ".json":
-                    var asset = ScriptableObject.CreateInstance(type);
+                    var asset = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)Activator.CreateInstance(type, true);
                     asset.name = Path.GetFileNameWithoutExtension(file);
                     Fill(asset, JsonNode.Parse(File.ReadAllText(file)));
                     return asset;

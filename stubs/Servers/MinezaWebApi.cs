@@ -28,8 +28,11 @@ public sealed partial class MinezaWebApi : IDisposable
         public Dictionary<string, string> App { get; set; }
         public List<Header> Properties { get; set; }
         public List<string> Boards { get; set; }
+        public List<SeedDoc> Documents { get; set; } = new();
         public JsonArray Items { get; set; }
     }
+
+    sealed record SeedDoc(string BoardId, string UserName, string Subject, string Content);
 
     sealed class Header
     {
@@ -114,6 +117,11 @@ public sealed partial class MinezaWebApi : IDisposable
     {
         RoomPort = roomPort;
         seed = JsonSerializer.Deserialize<Seed>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "mineza-seed.json")));
+        foreach (var d in seed.Documents)
+        {
+            var doc = new Doc { Id = NewId(), BoardId = d.BoardId, UserId = "", UserName = d.UserName, Subject = d.Subject, Content = d.Content, CreationTime = DateTime.UtcNow, ModifiedTime = DateTime.UtcNow, Seq = ++docSeq };
+            docs[doc.Id] = doc;
+        }
         var builder = WebApplication.CreateSlimBuilder();
         builder.Logging.ClearProviders();
         builder.WebHost.UseUrls($"http://127.0.0.1:{port}");

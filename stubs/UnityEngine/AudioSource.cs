@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public class AudioSource : Behaviour
     {
-        readonly PlayClock m_Clock = new PlayClock();
+        PlayClock m_Clock;
 
         public float volume { get; set; } = 1f;
         public AudioClip clip { get; set; }

@@ -219,26 +219,26 @@ namespace Seltevel.Tests
             var writer = Anonymous("Writer");
             var reader = Anonymous("Reader");
             var docs = new[] { PublicPolicy.All, PublicPolicy.OnlyMe, PublicPolicy.Friend }
-                .Select((policy, i) => Wait(writer.Document.Write("gameText", "subject " + i, "{}", policy)).Result).ToArray();
+                .Select((policy, i) => Wait(writer.Document.Write("private", "subject " + i, "{}", policy)).Result).ToArray();
 
-            var oldest = Wait(writer.Document.GetList("gameText", 0, 10, RDocumentController.OrderBy.CREATE_DATE_ASC)).Result;
+            var oldest = Wait(writer.Document.GetList("private", 0, 10, RDocumentController.OrderBy.CREATE_DATE_ASC)).Result;
             Assert.Equal(docs.Select(d => d.Id), oldest.result.Select(d => d.Id));
-            var newest = Wait(writer.Document.GetList("gameText", 0, 2, RDocumentController.OrderBy.Latest)).Result;
+            var newest = Wait(writer.Document.GetList("private", 0, 2, RDocumentController.OrderBy.Latest)).Result;
             Assert.Equal(new[] { docs[2].Id, docs[1].Id }, newest.result.Select(d => d.Id));
             Assert.Equal(3, newest.totalCount);
 
-            Assert.Equal(new[] { docs[0].Id }, Wait(reader.Document.GetList("gameText", 0, 10)).Result.result.Select(d => d.Id));
+            Assert.Equal(new[] { docs[0].Id }, Wait(reader.Document.GetList("private", 0, 10)).Result.result.Select(d => d.Id));
             Assert.Equal(ResultStatus.NormalAccessFailed, Wait(reader.Document.GetDocument(docs[1])).Status);
-            Assert.Equal(ResultStatus.NormalAccessFailed, Wait(reader.Document.Remove("gameText", docs[0].Id)).Status);
-            var read = Wait(reader.Document.GetDocument("gameText", docs[0].Id)).Result;
+            Assert.Equal(ResultStatus.NormalAccessFailed, Wait(reader.Document.Remove("private", docs[0].Id)).Status);
+            var read = Wait(reader.Document.GetDocument("private", docs[0].Id)).Result;
             Assert.Equal(1, read.ReadCount);
             Assert.Null(read.Files);
 
-            Assert.Equal(ResultStatus.DataNotExistServer, Wait(writer.Document.Write("gameText", "c", "c", parentId: "missing-document")).Status);
+            Assert.Equal(ResultStatus.DataNotExistServer, Wait(writer.Document.Write("private", "c", "c", parentId: "missing-document")).Status);
             Assert.Equal(ResultStatus.NotFound, Wait(writer.Document.Write("no-board", "s", "c")).Status);
 
             var files = new List<IWritableContent> { new BinaryWritableContent("a.json", new byte[] { 1, 2, 3 }) };
-            var modified = Wait(writer.Document.Modify("gameText", docs[0].Id, null, "{\"v\":2}", null, null, null, files));
+            var modified = Wait(writer.Document.Modify("private", docs[0].Id, null, "{\"v\":2}", null, null, null, files));
             Assert.True(modified);
             Assert.Equal("subject 0", modified.Result.Subject);
             Assert.Equal("{\"v\":2}", modified.Result.Content);

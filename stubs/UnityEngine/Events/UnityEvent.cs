@@ -10,6 +10,8 @@ namespace UnityEngine.Events
     {
         public Object m_Target;
         public string m_MethodName;
+        /// <summary>The string the call passes when its method takes one (Unity's static argument).</summary>
+        public string m_StringArgument;
     }
 
     [Serializable]
@@ -25,9 +27,10 @@ namespace UnityEngine.Events
                 if (!call.m_Target || string.IsNullOrEmpty(call.m_MethodName)) continue;
                 foreach (var method in call.m_Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
-                    int count = method.GetParameters().Length;
-                    if (method.Name != call.m_MethodName || count > args.Length) continue;
-                    method.Invoke(call.m_Target, count == 0 ? null : args);
+                    var parameters = method.GetParameters();
+                    bool text = call.m_StringArgument != null && parameters.Length == 1 && parameters[0].ParameterType == typeof(string);
+                    if (method.Name != call.m_MethodName || (parameters.Length > args.Length && !text)) continue;
+                    method.Invoke(call.m_Target, text ? new object[] { call.m_StringArgument } : parameters.Length == 0 ? null : args);
                     break;
                 }
             }

@@ -10,7 +10,7 @@ namespace UnityEngine.Video
 
     public class VideoPlayer : Behaviour
     {
-        readonly PlayClock m_Clock = new PlayClock();
+        PlayClock m_Clock;
 
         public VideoClip clip { get; set; }
         public RenderTexture targetTexture { get; set; }
@@ -26,30 +26,22 @@ namespace UnityEngine.Video
 namespace UnityEngine
 {
     /// <summary>The time of a playing clip: it runs with the engine's time from where it was started and stops at the clip's end.</summary>
-    internal class PlayClock
+    internal struct PlayClock
     {
         double m_Time;
-        float m_StartedAt = -1f;
+        float m_StartedAt;
+        bool m_Playing;
 
-        public double Time(double length) => m_StartedAt < 0f ? m_Time : System.Math.Min(length, m_Time + (UnityEngine.Time.time - m_StartedAt));
-        public bool IsPlaying(double length) => m_StartedAt >= 0f && Time(length) < length;
+        public double Time(double length) => m_Playing ? System.Math.Min(length, m_Time + (UnityEngine.Time.time - m_StartedAt)) : m_Time;
+        public bool IsPlaying(double length) => m_Playing && Time(length) < length;
 
         public void Play(double length)
         {
             if (m_Time >= length) m_Time = 0;
-            if (m_StartedAt < 0f) m_StartedAt = UnityEngine.Time.time;
+            if (!m_Playing) (m_StartedAt, m_Playing) = (UnityEngine.Time.time, true);
         }
 
-        public void Pause(double length)
-        {
-            m_Time = Time(length);
-            m_StartedAt = -1f;
-        }
-
-        public void Stop()
-        {
-            m_Time = 0;
-            m_StartedAt = -1f;
-        }
+        public void Pause(double length) => (m_Time, m_Playing) = (Time(length), false);
+        public void Stop() => (m_Time, m_Playing) = (0, false);
     }
 }

@@ -217,7 +217,8 @@ namespace ElementManagement
                 for (var t = transform; t != null; t = t.parent)
                     foreach (var script in t.GetComponents<MonoBehaviour>())
                     {
-                        var info = script.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(m => m.Name == method && m.GetParameters().Length == args.Length);
+                        var info = script.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(m => m.Name == method && m.GetParameters().Length == args.Length
+                            && m.GetParameters().Select((p, i) => (args[i] == "this") == typeof(Element).IsAssignableFrom(p.ParameterType)).All(fits => fits));
                         if (info == null) continue;
                         var values = info.GetParameters().Select((p, i) => args[i] == "this" ? (object)this : System.Convert.ChangeType(args[i], p.ParameterType)).ToArray();
                         if (info.Invoke(script, values) is Task task) await task;

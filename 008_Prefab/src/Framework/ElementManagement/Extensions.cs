@@ -69,5 +69,5 @@ public static class ElementExtensions
     }
 }
 
-// 010's pages name this part by the namespace ElementManagement.Extensions (`using ElementManagement.Extensions;`); the class is the global ElementExtensions.
+// 010's pages import `using ElementManagement.Extensions;`; the extensions themselves are global (ElementExtensions above).
 namespace ElementManagement.Extensions { }

@@ -62,6 +62,7 @@ namespace Seltevel
             Application.targetFrameRate = 60;
             Screen.sleepTimeout = 0;
             SLogger.logType = SLogType.Console;
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance); // the lyrics (RwSmiReader) are EUC-KR
 
             UniRx.MainThreadDispatcher.Initialize();
 

@@ -130,5 +130,5 @@ namespace LoadingProcess
     }
 }
 
-// 010's pages import LoadingProcess.Extensions (`using LoadingProcess.Extensions;`); the part's members are in LoadingProcess.
+// 010's pages import `using LoadingProcess.Extensions;`; nothing more is declared under it.
 namespace LoadingProcess.Extensions { }

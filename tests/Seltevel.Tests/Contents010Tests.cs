@@ -1,0 +1,107 @@
+using System;
+using System.IO;
+using System.Linq;
+using ElementManagement;
+using MINEZA;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Seltevel.Tests.Frames;
+
+namespace Seltevel.Tests
+{
+    /// <summary>010's contents pages, opened through the boot scene by a signed-in user with an avatar, against the web API stand-in.</summary>
+    [Collection("Engine")]
+    public class Contents010Tests : IClassFixture<AppFixture>
+    {
+        public Contents010Tests(AppFixture app)
+        {
+            Assert.True(Until(() => app.Startup.IsInitialized), "the start did not finish");
+            if (UserManager.main.ActiveUser == null)
+            {
+                var user = RApp.DefaultInstance.User;
+                Assert.True(Wait(user.SignUpAsync(false, "contents@localhost", "pw", "contents@localhost", "Kid")));
+                Assert.True(Wait(user.UploadPhotoAsync(new Texture2D(2, 2))));
+                Wait(UserManager.main.UpdateUsers(true));
+            }
+            Assert.NotNull(UserManager.main.ActiveUser);
+        }
+
+        static PageNavigator Navigator => UIManager.main.navigator;
+        static BasePage Page => Navigator.CurrentPage;
+
+        static void Go(string uri) => Wait(Navigator.Go(uri, EPageNavigationFlags.LockCanvas), 20, "navigation did not end");
+
+        static T Open<T>(string uri) where T : BasePage
+        {
+            Go(uri);
+            Assert.True(Until(() => Page is T page && page.isReady), $"{uri} is not ready");
+            return (T)Page;
+        }
+
+        static Element Find(string query) => Page.Context.SelectFirst(query);
+        static string Text(string query) => Find(query).GetAttributeOrNull("text");
+        static void Tap(string query) => Assert.True(EngineHost.Tap(Find(query).gameObject), $"{query} takes no tap");
+
+        [Fact]
+        public void Quest_BackButtonGoesBack_AndTheRewardPageShows()
+        {
+            Open<Pages_Contents_Video_Search>("/Pages/Contents/Video/Search");
+            Open<Pages_Contents_Quest>("/Pages/Contents/Quest");
+            Tap("#backBtn");
+            Assert.True(Until(() => Page is Pages_Contents_Video_Search));
+
+            Open<Pages_Contents_Reward>("/Pages/Contents/RewardGet");
+            Assert.Equal("/", Find("#ok").GetAttribute("href"));
+        }
+
+        [Fact]
+        public void VideoList_FiltersByCategoryTab_AndGroupsByLabel()
+        {
+            Open<Pages_Contents_Video_Select>("/Pages/Contents/Video/Select");
+            string Rows() => string.Join(" | ", Page.Context.Select("#itemContainer #lineTemplate").Select(l => l.SelectFirst(".title").GetAttributeOrNull("text") + ": " + string.Join(", ", l.Select(".text").Select(t => t.GetAttributeOrNull("text")))));
+            Assert.Equal("인기 콘텐츠: 해님 달님, 토끼와 거북이 | 최신 콘텐츠: 아기 돼지 삼형제", Rows());
+            Tap("#tab1");
+            Assert.Equal("지금 뜨는 콘텐츠: 숫자 세기", Rows());
+            var item = Find("#itemContainer btn");
+            Assert.StartsWith("/Pages/Contents/Video/Play?board=video&doc=", item.GetAttribute("href"));
+        }
+
+        [Fact]
+        public void Video_PlaysWithProgressAndTime_Pauses_AndGivesTheRewardPast90Percent()
+        {
+            Open<Pages_Contents_Video_Select>("/Pages/Contents/Video/Select");
+            var href = Find("#itemContainer btn").GetAttribute("href");
+            var play = Open<Pages_Contents_Video_Play>(href);
+            var player = play.GetComponentInChildren<UnityEngine.Video.VideoPlayer>();
+            Assert.True(Until(() => player.isPlaying));
+            Assert.Equal("해님 달님", Text("#title"));
+            EngineHost.Frames(70);
+            Assert.InRange(((RectTransform)Find("#progress").transform).anchorMax.x, 0.1f, 0.2f);
+            Assert.Equal("0:00:01", Text("#playTime"));
+
+            Assert.False(Find("#playUI").gameObject.activeSelf);
+            Tap("#background");
+            Tap("#pauseButton");
+            var paused = player.time;
+            EngineHost.Frames(30);
+            Assert.False(player.isPlaying);
+            Assert.Equal(paused, player.time);
+            Assert.IsType<Pages_Contents_Video_Play>(Page);
+            Tap("#playButton");
+            Assert.True(Until(() => Page is Pages_Contents_Reward));
+            Assert.True(player.time / player.length > 0.9);
+        }
+
+        [Fact]
+        public void VideoSearch_VoiceButtonShowsTheVoiceInputAfterASecond()
+        {
+            Open<Pages_Contents_Video_Search>("/Pages/Contents/Video/Search");
+            var voice = Page.transform.Find("VoiceInput").gameObject;
+            Tap("#voiceSearch");
+            EngineHost.Frames(30);
+            Assert.False(voice.activeSelf);
+            Assert.True(Until(() => voice.activeSelf, 3));
+        }
+    }
+}
