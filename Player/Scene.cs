@@ -47,6 +47,7 @@ namespace Seltevel.Player
             var program = typeof(SLog).Assembly;
             EngineHost.Boot(program);
             Content.Use(ContentFolders(settings.root).ToArray());
+            Directory.SetCurrentDirectory(ContentFolders(settings.root).First(f => f.Contains("010_Seltevel"))); // the app's local files (Music/Play's lyrics) resolve here
             var startup = Build(settings);
             EngineHost.SceneLoaded(program);
             return startup;

@@ -27,6 +27,16 @@ namespace Seltevel.Tests
             Assert.NotNull(UserManager.main.ActiveUser);
         }
 
+        static string Root
+        {
+            get
+            {
+                var root = AppContext.BaseDirectory;
+                while (!File.Exists(Path.Combine(root, "Seltevel.sln"))) root = Path.GetDirectoryName(root);
+                return root;
+            }
+        }
+
         static PageNavigator Navigator => UIManager.main.navigator;
         static BasePage Page => Navigator.CurrentPage;
 
@@ -102,6 +112,40 @@ namespace Seltevel.Tests
             EngineHost.Frames(30);
             Assert.False(voice.activeSelf);
             Assert.True(Until(() => voice.activeSelf, 3));
+        }
+
+        [Fact]
+        public void Music_ShowsTheLyricsInStepWithTheClipsTime()
+        {
+            var cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Seltevel.Player.Scene.ContentFolders(Root).First(f => f.Contains("010_Seltevel")));
+            try
+            {
+                var music = Open<Pages_Contents_Music_Play>("/Pages/Contents/Music/Play?musicPath=Music/Song.mp3");
+                var source = music.GetComponent<AudioSource>();
+                Assert.True(Until(() => source.isPlaying));
+                Assert.True(Until(() => Text("#caption") == "반짝 반짝 작은 별"));
+                Assert.InRange(source.time, 0.5f, 0.6f);
+                Assert.True(Until(() => Text("#caption") == "아름답게 비치네"));
+                Assert.InRange(source.time, 2f, 2.1f);
+                Assert.InRange(Find("#progress").GetComponent<Image>().fillAmount, 0.3f, 0.4f);
+            }
+            finally { Directory.SetCurrentDirectory(cwd); }
+        }
+
+        [Fact]
+        public void Music_LyricsThatEndWithoutTheirBodyEnd_AreReadToTheEnd()
+        {
+            var folder = TestContent.Folder(("Cut.mp3.json", "{ \"m_Length\": 6 }"));
+            File.WriteAllBytes(Path.Combine(folder, "Cut.smi"), File.ReadAllBytes(Path.Combine(Root, "010_Seltevel/src/Assets/Resources/Music/Song.smi")).Take(154).ToArray());
+            var cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(folder);
+            try
+            {
+                Open<Pages_Contents_Music_Play>("/Pages/Contents/Music/Play?musicPath=Cut.mp3");
+                Assert.True(Until(() => Text("#caption") == "아름답게 비치네"));
+            }
+            finally { Directory.SetCurrentDirectory(cwd); }
         }
     }
 }

@@ -95,7 +95,7 @@ namespace Seltevel
                 {
                     str = sr.ReadLine();
 
-                    while(string.IsNullOrEmpty(str))
+                    while(str != null && str.Length == 0)
                     {
                         str = sr.ReadLine();
                     }
@@ -109,7 +109,7 @@ namespace Seltevel
 
 
 
-                if (str.Contains(("</BODY>")))
+                if (str == null || str.Contains(("</BODY>")))
                 {
                     break;
                 }
