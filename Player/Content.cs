@@ -67,7 +67,7 @@ namespace Seltevel.Player
             foreach (var (member, owner, uri) in pending)
             {
                 var go = byId[uri.Host];
-                member.SetValue(owner, member.ValueType == typeof(GameObject) ? go : (object)go.GetComponent(member.ValueType));
+                member.SetValue(owner, member.ValueType.IsAssignableFrom(typeof(GameObject)) ? go : (object)go.GetComponent(member.ValueType));
             }
             return root;
         }

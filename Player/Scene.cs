@@ -94,7 +94,7 @@ namespace Seltevel.Player
             overlay.GetComponent<UILoadingOverlay>().blocker.SetActive(false);
             var messageBox = Root("MessageBox", typeof(UIMessageBox));
             messageBox.GetComponent<UIMessageBox>().messages = new[] { MessageBox(Child(messageBox, "Alert", typeof(Canvas))) };
-            Root("Managers", typeof(UserManager), typeof(InitItemManager), typeof(ItemManager), typeof(ClientSetting));
+            Root("Managers", typeof(UserManager), typeof(InitItemManager), typeof(ItemManager), typeof(ClientSetting), typeof(MiniGameImageCache));
             Root("EventSystem", typeof(EventSystem));
 
             foreach (var go in roots) go.SetActive(true);

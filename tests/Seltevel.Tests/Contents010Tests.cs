@@ -147,5 +147,40 @@ namespace Seltevel.Tests
             }
             finally { Directory.SetCurrentDirectory(cwd); }
         }
+
+        static int Tickets() => UserManager.main.ActiveUser.MinezaApp.UserProperty.GetInt("cache0");
+
+        /// <summary>The list's games once it has loaded.</summary>
+        static string[] Games()
+        {
+            Assert.True(Until(() => !LoadingProcess.LoadingProcessSystem.IsLoading(LoadingProcess.LoadingType.Room)));
+            return Shown();
+        }
+
+        static string[] Shown() => Page.Context.Select("#playListCanvas .itemContainer .itemTemplate").Where(e => e.gameObject.activeSelf)
+            .Select(e => e.SelectFirst("themeTitle").GetAttributeOrNull("text")).ToArray();
+
+        [Fact]
+        public void QuizList_ByThemeAndCategory_ThenThePlayPopupSpendsSixTickets()
+        {
+            Open<Pages_Contents_CloudGame_PlayList>("/Pages/Contents/MiniGame/PlayList");
+            Assert.Equal(new[] { "동물" }, Games());
+            Tap("#category2");
+            Assert.Empty(Games());
+            Tap("#themeTab Theme1");
+            Assert.Equal(new[] { "음식" }, Games());
+            Tap("#category3");
+            Assert.Empty(Games());
+            Tap("#category0");
+            Assert.Single(Games());
+            var before = Tickets();
+            Assert.True(EngineHost.Tap(Page.Context.Select("#playListCanvas .itemContainer .item").Last().gameObject));
+            Assert.True(Until(() => Find("#playListCanvas popup").gameObject.activeSelf));
+            Assert.Equal($"{before}/6", Text("#playListCanvas popup .cost"));
+            Assert.Equal("제작자 - Seltevel", Text("#gameMaker"));
+            Tap("#playListCanvas popup .play");
+            Assert.True(Until(() => Page is Pages_Contents_MiniGame_Play page && page.isReady));
+            Assert.Equal(before - 6, Tickets());
+        }
     }
 }

@@ -1,12 +1,13 @@
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Seltevel
 {
     /// <summary>
     /// Takes the page's back (Escape or BasePage.Back) while shown: it registers on its page's backStacks when
-    /// enabled, and its back presses its button or runs onBack.
+    /// enabled, and its back presses its button and runs onBack.
     /// </summary>
     public class BackButtonBehaviour : SMonoBehaviour
     {
@@ -26,10 +27,11 @@ namespace Seltevel
             page = null;
         }
 
+        /// <summary>Presses its button as a tap would (the button's click and its element's href), then runs onBack.</summary>
         public void OnBack()
         {
-            var button = GetComponent<Button>();
-            if (button != null) button.onClick.Invoke();
+            var press = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+            foreach (var handler in GetComponents<IPointerClickHandler>()) handler.OnPointerClick(press);
             onBack.Invoke();
         }
     }
