@@ -182,5 +182,36 @@ namespace Seltevel.Tests
             Assert.True(Until(() => Page is Pages_Contents_MiniGame_Play page && page.isReady));
             Assert.Equal(before - 6, Tickets());
         }
+
+        [Fact]
+        public void QuizMaking_FiveAnswersChosen_SubjectWritten_PublishedUnderMine()
+        {
+            Open<Pages_Contents_CloudGame_PlayList>("/Pages/Contents/MiniGame/PlayList");
+            var before = Tickets();
+            Tap("#playListCanvas ToMake");
+            Tap("#makeItem");
+            Assert.True(Until(() => Text("#makeListCanvas popup .cost") == $"{before}/6"));
+            Tap("#makeListCanvas popup Make");
+            Assert.True(Until(() => Page is Pages_Contents_MiniGame_Make page && page.isReady));
+            var make = (Pages_Contents_MiniGame_Make)Page;
+            Assert.Equal(before - 6, Tickets());
+
+            var pictures = Page.Context.Select("#Type0 btn").ToArray();
+            var chosen = pictures.Take(5).Select(p => int.Parse(p.GetClassName(0))).ToArray();
+            foreach (var picture in pictures.Take(5)) Assert.True(EngineHost.Tap(picture.gameObject));
+            Assert.True(Find("#commitButton").gameObject.activeSelf);
+            Assert.True(Find("#popup .save").gameObject.activeSelf);
+            Assert.Equal(chosen.Select(i => i.ToString()), Enumerable.Range(0, 5).Select(i => Find("#answer" + i).GetClassName(0)));
+
+            Tap("#save");
+            Assert.True(Until(() => Page is Pages_Contents_MiniGame_EditSubject page && page.isReady));
+            Assert.Equal(chosen, make.data.m_AnswerList);
+            Tap("#word0");
+            Assert.Equal(" 동물", Text("#subject"));
+            Tap("#commit");
+            Assert.True(Until(() => Page is Pages_Contents_CloudGame_PlayList page && page.isReady));
+            Assert.Equal(new[] { "동물" }, Games());
+            Assert.True(Find("#categoryTab Category3On").gameObject.activeSelf);
+        }
     }
 }

@@ -91,7 +91,7 @@ namespace ElementManagement
         #endregion
 
         #region Attributes
-        public bool HasAttribute(string key) => key == "text" ? FindText() != null : m_Attributes.Any(a => a.key == key);
+        public bool HasAttribute(string key) => key == "text" ? GetComponent<InputField>() != null || FindText() != null : m_Attributes.Any(a => a.key == key);
         public void RemoveAttribute(string key) => m_Attributes.RemoveAll(a => a.key == key);
 
         /// <summary>The attribute's value; "text" is the text shown (or typed) now.</summary>
