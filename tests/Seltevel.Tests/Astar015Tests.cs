@@ -237,6 +237,26 @@ namespace Seltevel.Tests
             Assert.Equal(3, map.Obstacles.Count);
         }
     
+        [Fact]
+        public void Map_MergesItsStaticWalls_WithNoObstacleRegistered_AndFromWallsGivenOnlyAsColliders()
+        {
+            var agent = Agent(false, out var map);
+            agent.AutoIncludeDynamicObject = true;
+            agent.StartSearch(new Vector3(8f, 0f, 1f), true);
+            Assert.True(EngineHost.RunUntil(() => agent.IsSuccess, 300));
+            Assert.Contains(agent.Path, p => p.z >= 8f);
+
+            var bare = Map(10, 1f);
+            bare.gameObject.SetActive(false);
+            var wall = Make("wall", bare.transform, at: new Vector3(5f, 0.5f, 3.5f)).AddComponent<BoxCollider>();
+            wall.size = new Vector3(1f, 1f, 8f);
+            Set(bare, "staticColliders", new List<Collider> { wall });
+            Set(bare, "staticObjects", new List<GameObject>());
+            bare.gameObject.SetActive(true);
+            Assert.True(bare.StaticGrid.Get(5, 3).Block);
+            Assert.True(bare.DynamicGrid.Get(5, 3).Block);
+        }
+
         /// <summary>A 10×10 map of 1 m cells with a wall at x = 5 from z = 0 to 7, and an agent at (1, 0, 1) that sees its static walls.</summary>
         AstarAgent Agent(bool worker, out AstarMap map)
         {

@@ -187,7 +187,7 @@ namespace AlvoVel.Astar
 
         public bool MergeFromDynamic(AstarGrid grid, string[] tags)
         {
-            if (obstacles.Count == 0) return false;
+            if (obstacles.Count == 0) return MergeFromStatic(grid);
             if (tags != null)
                 BuildDynimac(ref grid, tags);
             else
@@ -304,7 +304,7 @@ namespace AlvoVel.Astar
 
         public bool MergeFromStatic(AstarGrid grid)
         {
-            if (staticObjects.Count == 0) return true;
+            if (staticObjects.Count == 0 && staticColliders.Count == 0 && staticObstacleColliders.Count == 0) return true;
 
             if (staticGrid == null || staticGrid.cells == null || staticGrid.cells.Length == 0) { BuildStatic(); }
 
