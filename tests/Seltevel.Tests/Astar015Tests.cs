@@ -257,6 +257,29 @@ namespace Seltevel.Tests
             Assert.True(bare.DynamicGrid.Get(5, 3).Block);
         }
 
+        [Fact]
+        public void LinkObstacle_SwitchedOff_LeavesNoLinkOnTheNextObstacleTakenFromThePool()
+        {
+            var map = Map(12, 1f);
+            Make("mark", map.transform, at: new Vector3(1f, 0f, 1f)).AddComponent<AstarObstaclePoint>().Price = 40;
+            var go = Make("link", map.transform, active: false);
+            var link = go.AddComponent<AstarObstacleLink>();
+            link.points = new[] { Make("a", map.transform, at: new Vector3(10f, 0f, 1f)), Make("b", map.transform, at: new Vector3(10f, 0f, 9f)) };
+            link.Price = 3;
+            go.SetActive(true);
+            EngineHost.Frame();
+            Assert.True(map.DynamicGrid.IsLink(map.DynamicGrid.Get(10, 1), map.DynamicGrid.Get(10, 9)));
+
+            link.enabled = false;
+            var box = Make("box", map.transform, active: false, at: new Vector3(3f, 0f, 3f)).AddComponent<AstarObstacleBox>();
+            box.Block = true; box.extents = new Vector2(0.5f, 0.5f); box.extPush = 0f; box.warnPush = 0f;
+            box.gameObject.SetActive(true);
+            EngineHost.Frame();
+            var grid = map.DynamicGrid;
+            Assert.Equal(new[] { V(1, 1), V(3, 3) }, grid.cells.Where(c => c.Block || c.Price != 0).Select(c => c.Position));
+            Assert.Empty(grid.links ?? new List<AstarCellLink>());
+        }
+
         /// <summary>A 10×10 map of 1 m cells with a wall at x = 5 from z = 0 to 7, and an agent at (1, 0, 1) that sees its static walls.</summary>
         AstarAgent Agent(bool worker, out AstarMap map)
         {

@@ -109,7 +109,7 @@ namespace AlvoVel.Astar
                 }
                 x.Clear();
             }
-            if (obstacle is DefaultObstacle c) DefaultObstacle.Release(c);
+            if (obstacle is DefaultObstacle c && !(c is IAstarObstacleLink)) DefaultObstacle.Release(c);
             obstacle = null;
         }
 
