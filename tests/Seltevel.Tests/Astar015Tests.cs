@@ -280,6 +280,26 @@ namespace Seltevel.Tests
             Assert.Empty(grid.links ?? new List<AstarCellLink>());
         }
 
+        [Fact]
+        public void Agent_ToAWalledInTarget_StopsAtTheNearestReachableCell_AndDoesNotSearchAgainEveryFrame()
+        {
+            var map = Map(10, 1f, (new Vector3(7f, 0f, 5f), new Vector3(5f, 0f, 1f)), (new Vector3(7f, 0f, 9f), new Vector3(5f, 0f, 1f)),
+                (new Vector3(5f, 0f, 7f), new Vector3(1f, 0f, 5f)), (new Vector3(9f, 0f, 7f), new Vector3(1f, 0f, 5f)));
+            var go = Make("agent", map.transform, active: false, at: new Vector3(1f, 0f, 1f));
+            var agent = go.AddComponent<AstarAgent>();
+            agent.AutoIncludeStaticObject = true;
+            Set(agent, "useMultiThread", false);
+            Set(agent, "intervalReSearch", 0f);
+            go.SetActive(true);
+            agent.StartSearch(new Vector3(7f, 0f, 7f), true);
+            Assert.True(EngineHost.RunUntil(() => agent.IsSuccess, 300));
+            Assert.True(map.StaticGrid.Get(agent.Algorithm.Goal).Block == false && agent.Algorithm.Goal != V(7, 7));
+            Near(map.GridToWorldPosition(agent.Algorithm.Goal), agent.Path.Last());
+            int version = agent.PathVersion;
+            EngineHost.Frames(60);
+            Assert.Equal(version, agent.PathVersion);
+        }
+
         /// <summary>A 10×10 map of 1 m cells with a wall at x = 5 from z = 0 to 7, and an agent at (1, 0, 1) that sees its static walls.</summary>
         AstarAgent Agent(bool worker, out AstarMap map)
         {

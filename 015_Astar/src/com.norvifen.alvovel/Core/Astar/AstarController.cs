@@ -212,6 +212,7 @@ namespace AlvoVel.Astar
         }
 
         float beforeSearchTime;
+        Vector2Int searchedGoal;
 
         Coroutine searchProcess;
 
@@ -243,7 +244,7 @@ namespace AlvoVel.Astar
                     {
                         _StartSearchProcess();
                     }
-                    else if (useReSearchChangedTargetPosition && GridTargetPosition != algorithm.Goal)
+                    else if (useReSearchChangedTargetPosition && GridTargetPosition != searchedGoal)
                     {
                         _StartSearchProcess();
                     }
@@ -358,7 +359,7 @@ namespace AlvoVel.Astar
 
             algorithm.AvailablePrice = availablePrice;
             algorithm.Start = GridMyPosition;
-            algorithm.Goal = GridTargetPosition;
+            algorithm.Goal = searchedGoal = GridTargetPosition;
 
             if (useHeadingPrice > 0.0f)
             {
@@ -541,7 +542,7 @@ namespace AlvoVel.Astar
             }
 
 
-            Path.Add(LocalTargetPosition);
+            Path.Add(algorithm.Goal == searchedGoal ? LocalTargetPosition : Map.GridToLocalPosition(algorithm.Goal));
 
             PathCell.Clear();
             PathCell.AddRange(algorithm.Path);
