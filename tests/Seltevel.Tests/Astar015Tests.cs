@@ -373,6 +373,25 @@ namespace Seltevel.Tests
         }
     
         [Fact]
+        public void LearningAgent_TellsOfTheObstaclesItSees_OnlyWithinItsMetaLearnDistance()
+        {
+            var map = Map(20, 1f);
+            foreach (var at in new[] { new Vector3(2f, 0f, 4f), new Vector3(3f, 0f, 6f) })
+                Make("trap", map.transform, at: at).AddComponent<AstarObstaclePoint>().Price = 50;
+            var go = Make("learner", map.transform, active: false, at: new Vector3(2f, 0f, 2f));
+            var learn = go.AddComponent<AstarAgentLearnPersonality>();
+            typeof(AstarAgentLearnPersonality).GetMethod("Reset", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(learn, null);
+            learn.MetaLearnDistance = 3;
+            Set(go.GetComponent<AstarAgent>(), "useMultiThread", false);
+            var seen = new List<Vector2Int>();
+            learn.personalityEvents.onSeeObstacle.AddListener(list => seen.AddRange(list.Select(o => o.Position)));
+            go.SetActive(true);
+            EngineHost.Frame();
+            Assert.Contains(V(2, 4), seen);
+            Assert.DoesNotContain(V(3, 6), seen);
+        }
+
+        [Fact]
         public void Walker_WalksItsCharacterAroundTheWallToTheTarget_OnTheFloor()
         {
             var agent = Agent(false, out var map);

@@ -145,7 +145,7 @@ namespace AlvoVel.Astar
 					metaList.Add(meta);
 				}
 				//가치 재생성 시간 추가.
-				float distanceToPoint = Vector2.Distance(transform.position, Agent.Map.GridToWorldPosition(playerCell.Position));
+				float distanceToPoint = Vector3.Distance(transform.position, Agent.Map.GridToWorldPosition(playerCell.Position));
 				using (var list = Agent.Map.FindObstacles(playerCell.Position)) //Obstacle List의 노드.
 				{
 					meta.time = Time.time;
