@@ -392,6 +392,22 @@ namespace Seltevel.Tests
         }
 
         [Fact]
+        public void LearningAgent_SweepsAllAroundFirst_AndPlansAroundAWallBehindIt()
+        {
+            var map = Map(10, 1f, (new Vector3(3f, 0f, 3f), new Vector3(7f, 0f, 1f)));
+            var go = Make("learner", map.transform, active: false, at: new Vector3(2f, 0f, 5f));
+            var learn = go.AddComponent<AstarAgentLearn>();
+            var agent = go.GetComponent<AstarAgent>();
+            Set(learn, "agent", agent);
+            Set(agent, "useMultiThread", false);
+            go.SetActive(true);
+            EngineHost.Frame();
+            agent.StartSearch(new Vector3(2f, 0f, 1f), true);
+            Assert.True(EngineHost.RunUntil(() => agent.IsSuccess, 30));
+            Assert.DoesNotContain(agent.Algorithm.OriginalPath, c => map.StaticGrid.Get(c.Position).Block);
+        }
+
+        [Fact]
         public void Walker_WalksItsCharacterAroundTheWallToTheTarget_OnTheFloor()
         {
             var agent = Agent(false, out var map);

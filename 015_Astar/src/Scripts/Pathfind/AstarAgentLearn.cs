@@ -106,6 +106,7 @@ namespace AlvoVel.Astar
 
             closedCell.Clear();
 
+            agent.Init();
             position = agent.GridMyPosition;
             lastLearnTime = Time.time;
 
