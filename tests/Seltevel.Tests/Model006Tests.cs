@@ -249,6 +249,25 @@ namespace Seltevel.Tests
         }
 
         [Fact]
+        public void CreateParts_OptimisesPartsOfOneMaterial_WhereOnlySomeMeshesHaveVertexColours()
+        {
+            var mat = Mat(new Shader(), Color.white);
+            var body = new Part { CanRoot = true, IsSkin = true, BodyFlags = EBodyFlag.Pelvis, Model = Prefab("body", true, ("Body", mat, Quad("Hips"))) };
+            var top = new Part { BodyFlags = EBodyFlag.Chest, Model = Prefab("top", false, ("Top", mat, Quad("Hips/Spine"))) };
+            var topMesh = top.Model.GetComponentInChildren<SkinnedMeshRenderer>().sharedMesh;
+            topMesh.colors = topMesh.vertices.Select(_ => Color.red).ToArray();
+            var model = NewModel(true);
+            model.Parts.Add(body);
+            model.Parts.Add(top);
+
+            Run(model.CreateParts());
+
+            var mesh = Assert.Single(model.GetComponentsInChildren<SkinnedMeshRenderer>(true)).sharedMesh;
+            Assert.Equal(4 + 4, mesh.vertices.Length);
+            Assert.Equal(new[] { Color.white, Color.red }, mesh.colors.Distinct());
+        }
+
+        [Fact]
         public void MergeVertex_WeldsOnlyCloseVerticesWithNearNormalsAndEqualUvs()
         {
             var tilted = Quaternion.Euler(3f, 0f, 0f) * Vector3.up;

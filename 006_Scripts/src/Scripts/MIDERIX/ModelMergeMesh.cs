@@ -146,15 +146,17 @@ namespace MIDERIX
         {
             var ms = model.meshes;
             var ret = new ModelMesh();
+            T[] Merge<T>(System.Func<ModelMesh, T[]> get, T fill) => ms.All(v => get(v).Length == 0) ? new T[0]
+                : ms.Select(v => get(v).Length != 0 ? get(v) : Enumerable.Repeat(fill, v.vertices.Length).ToArray()).BlockMerge();
             ret.vertices = ms.Select(v => v.vertices).BlockMerge();
             ret.normals = ms.Select(v => v.normals).BlockMerge();
-            ret.tangents = ms.Select(v => v.tangents).BlockMerge();
+            ret.tangents = Merge(v => v.tangents, default);
             ret.uv = new Vector2[4][];
             for (int i = 0; i < ret.uv.Length; i++)
             {
-                ret.uv[i] = ms.Select(v => v.uv[i]).BlockMerge();
+                ret.uv[i] = Merge(v => v.uv[i], default);
             }
-            ret.colors = ms.Select(v => v.colors).BlockMerge();
+            ret.colors = Merge(v => v.colors, Color.white);
             ret.triangles = ms.Select(v => v.triangles).BlockMerge();
             ret.boneWeights = ms.Select(v => v.boneWeights).BlockMerge();
             return ret;
