@@ -66,15 +66,17 @@ namespace Seltevel.Tests
         {
             var marker = "ship-" + Guid.NewGuid().ToString("N");
             var got = new ManualResetEventSlim();
-            string line = null;
-            Action<Seltevel.Servers.LogRecord> onRecord = r => { if (r.Message.Contains(marker)) { line = r.ToString(); got.Set(); } };
+            var lines = new List<string>();
+            Action<Seltevel.Servers.LogRecord> onRecord = r => { if (r.Message.Contains(marker)) { lock (lines) lines.Add(r.ToString()); if (r.Message.Contains("end")) got.Set(); } };
             engine.Collector.Received += onRecord;
             try
             {
                 SLog.Info("Ship", marker);
+                SLog.Info("Ship", marker + " end");
                 Assert.True(got.Wait(TimeSpan.FromSeconds(10)), "no record reached the collector");
             }
             finally { engine.Collector.Received -= onRecord; }
+            var line = Assert.Single(lines, l => !l.Contains("end"));
             Assert.Contains($"D [Unity] ", line);
             Assert.Contains($"I [Ship] {marker}", line);
         }

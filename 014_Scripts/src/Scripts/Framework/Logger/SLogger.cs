@@ -114,7 +114,6 @@ public class SLogger : ISLog {
         {
 			isRunNetworkLog = false;
         };
-		Application.logMessageReceived += OnLogCallback;
 		Application.logMessageReceivedThreaded += OnLogCallback;
 		// Environment
         try { networkLog('I', "Environment", "Is64BitProcess = " + Environment.Is64BitProcess.ToString()); } catch { }
