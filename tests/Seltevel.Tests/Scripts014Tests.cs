@@ -101,11 +101,11 @@ namespace Seltevel.Tests
             Assert.NotSame(first, second);
 
             int created = 0, destroyed = 0;
-            var delegates = new DelegatePool<object> { initializeCount = 2, maxCount = 1, onCreate = () => { created++; return new object(); }, onDestroy = _ => destroyed++ };
+            var delegates = new DelegatePool<object> { initializeCount = 1, maxCount = 1, onCreate = () => { created++; return new object(); }, onDestroy = _ => destroyed++ };
             var a = delegates.Take();
             delegates.Release(a);
             delegates.Release(new object());
-            Assert.Equal(2, created);
+            Assert.Equal(1, created);
             Assert.Equal(1, destroyed);
 
             var arrays = new ArrayPool<int[]> { arraySize = 4, initializeCount = 1 };

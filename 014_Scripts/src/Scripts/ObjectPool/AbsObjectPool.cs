@@ -90,7 +90,7 @@ namespace AlvoVel
         {
             lock (this)
             {
-                if (stack.Count > maxCount)
+                if (stack.Count >= maxCount)
                 {
                     OnDestroy(obj);
                     return;
