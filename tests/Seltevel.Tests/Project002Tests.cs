@@ -38,6 +38,9 @@ namespace Seltevel.Tests
             Assert.Equal("ko", go.GetComponent<Image>().sprite.name);
             Assert.Equal("Hangul", go.GetComponent<Text>().font.name);
             Assert.Equal("안녕 Ann", new LString("HELLO").ToFormat("Ann"));
+            Localize.Initialize(true);
+            Assert.Equal("안녕 {0}", Localize.Get<string>("HELLO").value);
+            Assert.Equal("Hangul", Localize.GetFont(false).name);
 
             Localize.SetLanguage("en-us");
             Object.Destroy(go);

@@ -243,7 +243,7 @@ namespace Seltevel
 
             selectLanguageCode = Language.GetLanguageCode( languageCode );
 
-            LanguageUtil.SetLanguage( languageCode );
+            LanguageUtil.SetLanguage( selectLanguageCode );
 
             ReorderDatabase();
 
