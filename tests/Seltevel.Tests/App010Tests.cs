@@ -110,7 +110,8 @@ namespace Seltevel.Tests
             Assert.True(Until(() => back.IsCompleted));
             Assert.Same(title, Navigator.CurrentPage);
             Assert.True(title.gameObject.activeSelf);
-            Go("/Pages/Test/Plain");
+            Go(UIManager.main.router.appHostUri[0] + "/Pages/Test/Plain");
+            Assert.Equal("Plain", Navigator.CurrentPage.name.Replace("(Clone)", ""));
             Go("/");
             Assert.Equal(1, Navigator.HistoryCount);
             Assert.IsType<Pages_Auth_Title>(Navigator.CurrentPage);

@@ -86,7 +86,7 @@ namespace Seltevel
 
             await RwTask.FixMainThread();
 
-            if (uri.Host.IsNullOrWhiteSpace() || this.appHostUri.Contains(uri.Host))
+            if (uri.Host.IsNullOrWhiteSpace() || this.appHostUri.Contains(uri.HostUrl))
             {
                 for(int i = 0, cnt = this.routeMapper.Count; i<cnt; ++i)
                 {
