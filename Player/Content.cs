@@ -58,7 +58,7 @@ namespace Seltevel.Player
             var mapper = new UtmlMapperInstancer();
             mapper.GetUnityObject = (uri, member, owner) =>
             {
-                if (uri.Scheme == "addr") return EngineHost.LoadAsset(uri.Host + uri.AbsolutePath, member.ValueType);
+                if (uri.Scheme == "addr") return EngineHost.LoadAsset(uri.OriginalString.Substring(uri.Scheme.Length + 3), member.ValueType);
                 pending.Add((member, owner, uri));
                 return null;
             };
@@ -66,7 +66,7 @@ namespace Seltevel.Player
             var byId = root.GetComponentsInChildren<UtmlElement>(true).ToDictionary(e => e.id, e => e.gameObject);
             foreach (var (member, owner, uri) in pending)
             {
-                var go = byId[uri.Host];
+                var go = byId[uri.OriginalString.Substring(uri.Scheme.Length + 3)];
                 member.SetValue(owner, member.ValueType == typeof(GameObject) ? go : (object)go.GetComponent(member.ValueType));
             }
             return root;

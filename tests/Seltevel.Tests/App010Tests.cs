@@ -79,7 +79,11 @@ namespace Seltevel.Tests
         {
             TestContent.Folder(
                 ("Pages/Test/Plain.xml", TestContent.View("<Object data:name=\"Plain\"><Component type=\"Seltevel.BasePage\" /><Component type=\"UnityEngine.Canvas\" /><Component type=\"UnityEngine.UI.GraphicRaycaster\" /></Object>")),
-                ("Pages/Test/Popup.xml", TestContent.View("<Object data:name=\"Popup\"><Component type=\"Seltevel.BasePage\" data:IsPopup=\"True\" /><Component type=\"UnityEngine.Canvas\" /><Component type=\"UnityEngine.UI.GraphicRaycaster\" /></Object>")));
+                ("Pages/Test/Popup.xml", TestContent.View("<Object data:name=\"Popup\"><Component type=\"Seltevel.BasePage\" data:IsPopup=\"True\" /><Component type=\"UnityEngine.Canvas\" /><Component type=\"UnityEngine.UI.GraphicRaycaster\" /></Object>")),
+                ("Pages/Test/Card.xml", TestContent.View("<Object data:name=\"Card\"><Component type=\"Seltevel.BasePage\" /><Component type=\"UnityEngine.Canvas\" /><Component type=\"UnityEngine.UI.GraphicRaycaster\" />"
+                    + "<Component type=\"ActiveDelegation\"><activeTarget><item src=\"id://cardBody\" /></activeTarget></Component><Component type=\"UnityEngine.UI.Image\"><sprite src=\"addr://Sprites/Star\" /></Component>"
+                    + "<Object id=\"cardBody\" data:name=\"body\" /></Object>")),
+                ("Sprites/Star.png", ""));
             Go("/");
             var title = Navigator.CurrentPage;
             Go("/Pages/Test/Plain?x=1&y=a%20b");
@@ -115,6 +119,10 @@ namespace Seltevel.Tests
             Go("/");
             Assert.Equal(1, Navigator.HistoryCount);
             Assert.IsType<Pages_Auth_Title>(Navigator.CurrentPage);
+            Go("/Pages/Test/Card");
+            var card = Navigator.CurrentPage;
+            Assert.Same(card.transform.Find("body").gameObject, card.GetComponent<ActiveDelegation>().activeTarget[0]);
+            Assert.Equal("Star", card.GetComponent<Image>().sprite.name);
         }
 
         [Fact]
