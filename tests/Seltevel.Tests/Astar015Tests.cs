@@ -237,6 +237,69 @@ namespace Seltevel.Tests
             Assert.Equal(3, map.Obstacles.Count);
         }
     
+        [Fact]
+        public void Map_MergesItsStaticWalls_WithNoObstacleRegistered_AndFromWallsGivenOnlyAsColliders()
+        {
+            var agent = Agent(false, out var map);
+            agent.AutoIncludeDynamicObject = true;
+            agent.StartSearch(new Vector3(8f, 0f, 1f), true);
+            Assert.True(EngineHost.RunUntil(() => agent.IsSuccess, 300));
+            Assert.Contains(agent.Path, p => p.z >= 8f);
+
+            var bare = Map(10, 1f);
+            bare.gameObject.SetActive(false);
+            var wall = Make("wall", bare.transform, at: new Vector3(5f, 0.5f, 3.5f)).AddComponent<BoxCollider>();
+            wall.size = new Vector3(1f, 1f, 8f);
+            Set(bare, "staticColliders", new List<Collider> { wall });
+            Set(bare, "staticObjects", new List<GameObject>());
+            bare.gameObject.SetActive(true);
+            Assert.True(bare.StaticGrid.Get(5, 3).Block);
+            Assert.True(bare.DynamicGrid.Get(5, 3).Block);
+        }
+
+        [Fact]
+        public void LinkObstacle_SwitchedOff_LeavesNoLinkOnTheNextObstacleTakenFromThePool()
+        {
+            var map = Map(12, 1f);
+            Make("mark", map.transform, at: new Vector3(1f, 0f, 1f)).AddComponent<AstarObstaclePoint>().Price = 40;
+            var go = Make("link", map.transform, active: false);
+            var link = go.AddComponent<AstarObstacleLink>();
+            link.points = new[] { Make("a", map.transform, at: new Vector3(10f, 0f, 1f)), Make("b", map.transform, at: new Vector3(10f, 0f, 9f)) };
+            link.Price = 3;
+            go.SetActive(true);
+            EngineHost.Frame();
+            Assert.True(map.DynamicGrid.IsLink(map.DynamicGrid.Get(10, 1), map.DynamicGrid.Get(10, 9)));
+
+            link.enabled = false;
+            var box = Make("box", map.transform, active: false, at: new Vector3(3f, 0f, 3f)).AddComponent<AstarObstacleBox>();
+            box.Block = true; box.extents = new Vector2(0.5f, 0.5f); box.extPush = 0f; box.warnPush = 0f;
+            box.gameObject.SetActive(true);
+            EngineHost.Frame();
+            var grid = map.DynamicGrid;
+            Assert.Equal(new[] { V(1, 1), V(3, 3) }, grid.cells.Where(c => c.Block || c.Price != 0).Select(c => c.Position));
+            Assert.Empty(grid.links ?? new List<AstarCellLink>());
+        }
+
+        [Fact]
+        public void Agent_ToAWalledInTarget_StopsAtTheNearestReachableCell_AndDoesNotSearchAgainEveryFrame()
+        {
+            var map = Map(10, 1f, (new Vector3(7f, 0f, 5f), new Vector3(5f, 0f, 1f)), (new Vector3(7f, 0f, 9f), new Vector3(5f, 0f, 1f)),
+                (new Vector3(5f, 0f, 7f), new Vector3(1f, 0f, 5f)), (new Vector3(9f, 0f, 7f), new Vector3(1f, 0f, 5f)));
+            var go = Make("agent", map.transform, active: false, at: new Vector3(1f, 0f, 1f));
+            var agent = go.AddComponent<AstarAgent>();
+            agent.AutoIncludeStaticObject = true;
+            Set(agent, "useMultiThread", false);
+            Set(agent, "intervalReSearch", 0f);
+            go.SetActive(true);
+            agent.StartSearch(new Vector3(7f, 0f, 7f), true);
+            Assert.True(EngineHost.RunUntil(() => agent.IsSuccess, 300));
+            Assert.True(map.StaticGrid.Get(agent.Algorithm.Goal).Block == false && agent.Algorithm.Goal != V(7, 7));
+            Near(map.GridToWorldPosition(agent.Algorithm.Goal), agent.Path.Last());
+            int version = agent.PathVersion;
+            EngineHost.Frames(60);
+            Assert.Equal(version, agent.PathVersion);
+        }
+
         /// <summary>A 10×10 map of 1 m cells with a wall at x = 5 from z = 0 to 7, and an agent at (1, 0, 1) that sees its static walls.</summary>
         AstarAgent Agent(bool worker, out AstarMap map)
         {
@@ -309,6 +372,41 @@ namespace Seltevel.Tests
             Assert.Equal(0, map.DynamicGrid.Get(2, 12).Price);
         }
     
+        [Fact]
+        public void LearningAgent_TellsOfTheObstaclesItSees_OnlyWithinItsMetaLearnDistance()
+        {
+            var map = Map(20, 1f);
+            foreach (var at in new[] { new Vector3(2f, 0f, 4f), new Vector3(3f, 0f, 6f) })
+                Make("trap", map.transform, at: at).AddComponent<AstarObstaclePoint>().Price = 50;
+            var go = Make("learner", map.transform, active: false, at: new Vector3(2f, 0f, 2f));
+            var learn = go.AddComponent<AstarAgentLearnPersonality>();
+            typeof(AstarAgentLearnPersonality).GetMethod("Reset", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(learn, null);
+            learn.MetaLearnDistance = 3;
+            Set(go.GetComponent<AstarAgent>(), "useMultiThread", false);
+            var seen = new List<Vector2Int>();
+            learn.personalityEvents.onSeeObstacle.AddListener(list => seen.AddRange(list.Select(o => o.Position)));
+            go.SetActive(true);
+            EngineHost.Frame();
+            Assert.Contains(V(2, 4), seen);
+            Assert.DoesNotContain(V(3, 6), seen);
+        }
+
+        [Fact]
+        public void LearningAgent_SweepsAllAroundFirst_AndPlansAroundAWallBehindIt()
+        {
+            var map = Map(10, 1f, (new Vector3(3f, 0f, 3f), new Vector3(7f, 0f, 1f)));
+            var go = Make("learner", map.transform, active: false, at: new Vector3(2f, 0f, 5f));
+            var learn = go.AddComponent<AstarAgentLearn>();
+            var agent = go.GetComponent<AstarAgent>();
+            Set(learn, "agent", agent);
+            Set(agent, "useMultiThread", false);
+            go.SetActive(true);
+            EngineHost.Frame();
+            agent.StartSearch(new Vector3(2f, 0f, 1f), true);
+            Assert.True(EngineHost.RunUntil(() => agent.IsSuccess, 30));
+            Assert.DoesNotContain(agent.Algorithm.OriginalPath, c => map.StaticGrid.Get(c.Position).Block);
+        }
+
         [Fact]
         public void Walker_WalksItsCharacterAroundTheWallToTheTarget_OnTheFloor()
         {
