@@ -213,5 +213,33 @@ namespace Seltevel.Tests
             Assert.Equal(new[] { "동물" }, Games());
             Assert.True(Find("#categoryTab Category3On").gameObject.activeSelf);
         }
+
+        [Fact]
+        public void QuizPlay_ById_HitsAMissTheClearAndTheResult()
+        {
+            var games = Wait(RApp.DefaultInstance.Document.GetList("gameText", 0, 100)).Result.result;
+            var id = games.First(d => d.Subject == "동물 찾기").Id;
+            var play = Open<Pages_Contents_MiniGame_Play>("/Pages/Contents/MiniGame/Play?gameId=" + id);
+            Element Picture(int n) => Find("Cell ." + n);
+
+            Assert.True(EngineHost.Tap(Picture(10).gameObject));
+            Assert.True(Picture(10).Parent.HasClassName("wrong"));
+            Assert.False(Find("#popup .right").gameObject.activeSelf);
+            foreach (var n in new[] { 0, 20, 40, 60, 80 })
+            {
+                Assert.True(EngineHost.Tap(Picture(n).gameObject));
+                Assert.True(Picture(n).Parent.HasClassName("correct"));
+                Assert.True(Find($".AnswerList .{n} answer").HasClassName("correct"));
+                Assert.True(Find("#popup .right").gameObject.activeSelf);
+                Tap("#rightOk");
+                Assert.False(Find("#popup .right").gameObject.activeSelf);
+            }
+            Assert.True(Find("#popup .clear").gameObject.activeSelf);
+            Assert.True(Until(() => Find("#popup .result").gameObject.activeSelf, 5));
+            Assert.Equal("5 / 5", Text("#result"));
+            Assert.Equal("5개 맞았어요!", Text("#countMessage"));
+            Assert.True(Find("#popup .result .great").gameObject.activeSelf);
+            Assert.Matches("^<size=96>[0-9]+</size>초 걸렸어요!$", Text("#timeMessage"));
+        }
     }
 }

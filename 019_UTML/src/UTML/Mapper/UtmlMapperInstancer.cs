@@ -157,7 +157,7 @@ namespace UTML
 
         object LoadObject(ParsedMember targetMember, object parent, XmlNode elem, Type type, object target, ref bool restart, bool isRoot = false)
         {
-            if (!isRoot && type.IsSubclassOf(typeof(UnityEngine.Object)))
+            if (!isRoot && typeof(UnityEngine.Object).IsAssignableFrom(type))
             {
                 object result = null;
                 var uri = elem is XmlElement elemAttr ? elemAttr.GetAttribute(k_Src) : elem.Value;
