@@ -8,6 +8,15 @@ using Newtonsoft.Json.Serialization;
 
 namespace LitJson
 {
+    public delegate TValue ImporterFunc<TJson, TValue>(TJson input);
+    public delegate void ExporterFunc<T>(T obj, IJsonWriter writer);
+
+    /// <summary>The fork's writer handed to exporters.</summary>
+    public interface IJsonWriter
+    {
+        void Write(string str);
+    }
+
     public static class JsonMapper
     {
         /// <summary>LitJson's rules: public fields and public properties, set through any setter, [JsonIgnore] left out.</summary>
@@ -22,8 +31,41 @@ namespace LitJson
             }
         }
 
+        /// <summary>The registered importers (from a JSON value of one type) and exporters, by the type they make or write.</summary>
+        sealed class Registered : JsonConverter
+        {
+            public readonly Dictionary<Type, Func<JToken, object>> importers = new Dictionary<Type, Func<JToken, object>>();
+            public readonly Dictionary<Type, Action<object, IJsonWriter>> exporters = new Dictionary<Type, Action<object, IJsonWriter>>();
+
+            public override bool CanConvert(Type type) => importers.ContainsKey(type) || exporters.ContainsKey(type);
+
+            public override object ReadJson(JsonReader reader, Type type, object existing, JsonSerializer serializer)
+            {
+                var token = JToken.Load(reader);
+                if (token.Type == JTokenType.Null) return null;
+                return importers.TryGetValue(type, out var import) ? import(token) : token.ToObject(type, s_Plain);
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+            {
+                if (exporters.TryGetValue(value.GetType(), out var export)) export(value, new Writer(writer));
+                else s_Plain.Serialize(writer, value);
+            }
+        }
+
+        sealed class Writer : IJsonWriter
+        {
+            readonly JsonWriter m_Writer;
+            public Writer(JsonWriter writer) { m_Writer = writer; }
+            public void Write(string str) => m_Writer.WriteValue(str);
+        }
+
+        static readonly Registered s_Registered = new Registered();
+        static readonly JsonSerializer s_Plain = JsonSerializer.Create(new JsonSerializerSettings { ContractResolver = new LitJsonContract(), DateParseHandling = DateParseHandling.None });
+
         static readonly JsonSerializerSettings s_Settings = new JsonSerializerSettings
         {
+            Converters = { s_Registered },
             ContractResolver = new LitJsonContract(),
             DateParseHandling = DateParseHandling.None,
             ReferenceLoopHandling = ReferenceLoopHandling.Error,
@@ -35,6 +77,12 @@ namespace LitJson
 
         /// <summary>Fills the given object's members from the JSON (the fork's populate).</summary>
         public static void ToObjectOverride(string json, object target) => JsonConvert.PopulateObject(json, target, s_Settings);
+
+        public static void RegisterImporter<TJson, TValue>(ImporterFunc<TJson, TValue> importer)
+            => s_Registered.importers[typeof(TValue)] = token => importer(token.ToObject<TJson>());
+
+        public static void RegisterExporter<T>(ExporterFunc<T> exporter)
+            => s_Registered.exporters[typeof(T)] = (obj, writer) => exporter((T)obj, writer);
 
         public static string ToJson(object obj) => ToJson(obj, false);
         /// <summary>The fork's overload: the second argument asks for indented output.</summary>

@@ -22,6 +22,7 @@ namespace UnityEngine
         public static string identifier => EngineHost.identifier;
         /// <summary>The host's folder, made when first asked for, as the player has it ready.</summary>
         public static string persistentDataPath => System.IO.Directory.CreateDirectory(EngineHost.persistentDataPath).FullName;
+        public static string temporaryCachePath => System.IO.Directory.CreateDirectory(EngineHost.temporaryCachePath).FullName;
         public static string version => EngineHost.version;
         /// <summary>Kept only: the host's loop sets the pace.</summary>
         public static int targetFrameRate { get; set; } = -1;

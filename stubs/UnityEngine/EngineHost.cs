@@ -20,6 +20,7 @@ namespace UnityEngine
         public static string identifier = "com.seltevel.app";
         public static string version = "1.0.0";
         public static string persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Seltevel");
+        public static string temporaryCachePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Seltevel-cache");
         /// <summary>The URLs the program asked to open (Application.OpenURL), oldest first.</summary>
         public static readonly List<string> openedURLs = new List<string>();
 

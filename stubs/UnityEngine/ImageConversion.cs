@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.ImageConversion: encodes a Texture2D's pixels as a PNG file (RGBA, 8 bits a channel).
+// Stand-in for UnityEngine.ImageConversion: encodes a Texture2D's pixels as a PNG file (RGBA, 8 bits a channel); reads a PNG's size.
 using System.IO;
 using System.IO.Compression;
 using System.Text;
@@ -50,6 +50,16 @@ namespace UnityEngine
             WriteChunk(png, "IEND", new byte[0]);
             return png.ToArray();
         }
+
+        /// <summary>Takes the size from the PNG's header; the pixels are not decoded and stay blank. False for what is no PNG.</summary>
+        public static bool LoadImage(this Texture2D tex, byte[] data)
+        {
+            if (data == null || data.Length < 24 || data[1] != 'P' || data[2] != 'N' || data[3] != 'G') return false;
+            tex.SetSize(BigEndian(data, 16), BigEndian(data, 20));
+            return true;
+        }
+
+        static int BigEndian(byte[] b, int i) => (b[i] << 24) | (b[i + 1] << 16) | (b[i + 2] << 8) | b[i + 3];
 
         static void WriteChunk(Stream s, string type, byte[] data)
         {

@@ -34,6 +34,13 @@ namespace UnityEngine
         public SpaceAttribute(float height) { this.height = height; }
     }
 
+    public sealed class RangeAttribute : PropertyAttribute
+    {
+        public readonly float min;
+        public readonly float max;
+        public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+    }
+
     public sealed class MultilineAttribute : PropertyAttribute
     {
         public readonly int lines;

@@ -54,6 +54,11 @@ namespace UnityEngine
         }
     }
 
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+    }
+
     public class MeshRenderer : Renderer
     {
     }

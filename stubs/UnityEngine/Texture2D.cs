@@ -60,5 +60,12 @@ namespace UnityEngine
         }
 
         public void Apply() { }
+
+        internal void SetSize(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+            m_Pixels = new Color[width * height];
+        }
     }
 }

@@ -141,6 +141,32 @@ namespace UnityEngine
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 
+        static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
+
+        /// <summary>The lower left corner's offset from the anchors; setting it moves that corner only.</summary>
+        public Vector2 offsetMin
+        {
+            get => anchoredPosition - Scale(sizeDelta, pivot);
+            set
+            {
+                Vector2 offset = value - offsetMin;
+                sizeDelta -= offset;
+                anchoredPosition += Scale(offset, Vector2.one - pivot);
+            }
+        }
+
+        /// <summary>The upper right corner's offset from the anchors; setting it moves that corner only.</summary>
+        public Vector2 offsetMax
+        {
+            get => anchoredPosition + Scale(sizeDelta, Vector2.one - pivot);
+            set
+            {
+                Vector2 offset = value - offsetMax;
+                sizeDelta += offset;
+                anchoredPosition += Scale(offset, pivot);
+            }
+        }
+
         public enum Axis
         {
             Horizontal = 0,

@@ -4,8 +4,8 @@ using UnityEngine;
 /// <summary>Transform helpers: paths and depth below a root, pose copies and resets, children.</summary>
 public static class TransformExtension
 {
-    /// <summary>The names from below root down to this transform, joined with '/', as Transform.Find takes them.</summary>
-    public static string Path(this Transform transform, Transform root)
+    /// <summary>The names from below root (the top when none) down to this transform, joined with '/', as Transform.Find takes them.</summary>
+    public static string Path(this Transform transform, Transform root = null)
     {
         var names = new List<string>();
         for (var t = transform; t != null && t != root; t = t.parent)

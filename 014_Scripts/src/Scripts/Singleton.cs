@@ -52,12 +52,30 @@ public class SingletonBehaviour<T> : SMonoBehaviour where T : SingletonBehaviour
     }
 }
 
-/// <summary>A scene singleton whose object is kept over scene loads.</summary>
+/// <summary>
+/// A scene singleton whose object is kept over scene loads: the first to wake gets OnAwake; one that wakes later
+/// hands itself to OnDestroyInAwake (to give its content to <c>main</c>) and its object is destroyed.
+/// </summary>
 public class SingletonGameObjectBehaviour<T> : SingletonBehaviour<T> where T : SingletonGameObjectBehaviour<T>
 {
     protected override void Awake()
     {
         base.Awake();
-        if (main == this && transform.parent == null) DontDestroyOnLoad(gameObject);
+        if (main != this)
+        {
+            OnDestroyInAwake();
+            Destroy(gameObject);
+            return;
+        }
+        if (transform.parent == null) DontDestroyOnLoad(gameObject);
+        OnAwake();
+    }
+
+    protected virtual void OnAwake()
+    {
+    }
+
+    protected virtual void OnDestroyInAwake()
+    {
     }
 }

@@ -93,6 +93,18 @@ namespace UnityEngine.AddressableAssets
     }
 
     [Serializable]
+    public class AssetReferenceTexture : AssetReferenceT<Texture>
+    {
+        public AssetReferenceTexture(string guid) : base(guid) { }
+    }
+
+    [Serializable]
+    public class AssetReferenceTexture2D : AssetReferenceT<Texture2D>
+    {
+        public AssetReferenceTexture2D(string guid) : base(guid) { }
+    }
+
+    [Serializable]
     public class AssetReferenceGameObject : AssetReferenceT<GameObject>
     {
         public AssetReferenceGameObject(string guid) : base(guid) { }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Networking's web requests, on HttpClient; results show from the frame after the answer arrives.
+// Stand-in for UnityEngine.Networking's web requests, on HttpClient (file:// read from disk); results show from the frame after the answer arrives.
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -25,6 +25,10 @@ namespace UnityEngine.Networking
         public string error { get; private set; }
         public bool isDone => result != Result.InProgress;
         public float downloadProgress => isDone ? 1f : 0f;
+        public long responseCode { get; private set; }
+        public ulong downloadedBytes => (ulong)(downloadHandler?.data?.Length ?? 0);
+        public bool isHttpError => result == Result.ProtocolError;
+        public bool isNetworkError => result == Result.ConnectionError;
 
         public UnityWebRequest(string url, DownloadHandler downloadHandler)
         {
@@ -40,11 +44,17 @@ namespace UnityEngine.Networking
                 Result outcome;
                 string message = null;
                 byte[] data = null;
+                long code = 0;
                 try
                 {
-                    using (var response = await s_Client.GetAsync(url))
+                    if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
                     {
-                        var code = (long)response.StatusCode;
+                        data = System.IO.File.ReadAllBytes(new Uri(url).LocalPath);
+                        outcome = Result.Success;
+                    }
+                    else using (var response = await s_Client.GetAsync(url))
+                    {
+                        code = (long)response.StatusCode;
                         data = await response.Content.ReadAsByteArrayAsync();
                         outcome = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
                         if (!response.IsSuccessStatusCode) message = $"HTTP/1.1 {code} {response.ReasonPhrase}";
@@ -57,6 +67,8 @@ namespace UnityEngine.Networking
                 }
                 EngineHost.Later(() =>
                 {
+                    if (isDone) return;
+                    responseCode = code;
                     error = message;
                     if (data != null) downloadHandler?.Receive(data);
                     result = outcome;
@@ -64,6 +76,15 @@ namespace UnityEngine.Networking
                 });
             });
             return m_Operation;
+        }
+
+        /// <summary>Ends the request at once as failed; its answer, if one comes, is dropped.</summary>
+        public void Abort()
+        {
+            if (isDone) return;
+            error = "Request aborted";
+            result = Result.ConnectionError;
+            m_Operation?.Done();
         }
     }
 
@@ -92,11 +113,9 @@ namespace UnityEngine.Networking
         internal override void Receive(byte[] bytes)
         {
             base.Receive(bytes);
-            bool png = bytes.Length >= 24 && bytes[1] == 'P' && bytes[2] == 'N' && bytes[3] == 'G';
-            texture = png ? new Texture2D(BigEndian(bytes, 16), BigEndian(bytes, 20)) : new Texture2D(1, 1);
+            texture = new Texture2D(1, 1);
+            texture.LoadImage(bytes);
         }
-
-        static int BigEndian(byte[] b, int i) => (b[i] << 24) | (b[i + 1] << 16) | (b[i + 2] << 8) | b[i + 3];
 
         public static Texture2D GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerTexture)?.texture;
     }

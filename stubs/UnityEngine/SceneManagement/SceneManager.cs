@@ -6,6 +6,8 @@ namespace UnityEngine.SceneManagement
         internal bool isValid;
         public string name { get; internal set; }
         public bool IsValid() => isValid;
+        /// <summary>The one scene's asset path; empty for an object in no scene (a prefab).</summary>
+        public string path => isValid ? "Assets/Scene.unity" : "";
     }
 
     public static class SceneManager

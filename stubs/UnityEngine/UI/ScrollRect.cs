@@ -1,10 +1,13 @@
 // Stand-in for UnityEngine.UI.ScrollRect: dragging moves the content, inertia carries it on and slows it by the deceleration rate; the view and content are plain boxes from their sizes (no elastic edges, no scrollbars).
+using System;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
     public class ScrollRect : UIBehaviour
     {
+        [Serializable] public class ScrollRectEvent : Events.UnityEvent<Vector2> { }
+
         [SerializeField] RectTransform m_Content;
         [SerializeField] RectTransform m_Viewport;
         [SerializeField] bool m_Horizontal = true;
@@ -15,6 +18,7 @@ namespace UnityEngine.UI
         [SerializeField] float m_ScrollSensitivity = 1f;
         [SerializeField] float m_HorizontalScrollbarSpacing;
         [SerializeField] float m_VerticalScrollbarSpacing;
+        [SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
         protected Bounds m_ContentBounds;
         Bounds m_ViewBounds;
@@ -35,6 +39,8 @@ namespace UnityEngine.UI
         public float horizontalScrollbarSpacing { get => m_HorizontalScrollbarSpacing; set => m_HorizontalScrollbarSpacing = value; }
         public float verticalScrollbarSpacing { get => m_VerticalScrollbarSpacing; set => m_VerticalScrollbarSpacing = value; }
         public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
+        /// <summary>Raised in LateUpdate when the content has moved since the last frame, with the normalized position.</summary>
+        public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         public Vector2 normalizedPosition
         {
@@ -122,6 +128,7 @@ namespace UnityEngine.UI
                 Vector2 newVelocity = (m_Content.anchoredPosition - m_PrevPosition) / dt;
                 m_Velocity = m_Velocity + (newVelocity - m_Velocity) * Mathf.Clamp01(dt * 10f);
             }
+            if (m_Content.anchoredPosition != m_PrevPosition) m_OnValueChanged.Invoke(normalizedPosition);
             m_PrevPosition = m_Content.anchoredPosition;
         }
 

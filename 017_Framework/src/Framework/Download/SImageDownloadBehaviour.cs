@@ -56,7 +56,7 @@ namespace AlvoVel
                         else
                         {
                             callback?.Invoke(null);
-                            go.ErrorCtx(TAG, $"Unkown Target Type {go.transform.Path()}");
+                            SLog.ErrorCtx(go, TAG, $"Unkown Target Type {go.transform.Path()}");
                             return;
                         }
                     }
