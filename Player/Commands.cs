@@ -26,6 +26,11 @@ namespace Seltevel.Player
                     field.text = parts.Length > 2 ? parts[2] : "";
                     field.onEndEdit.Invoke(field.text);
                     return null;
+                case "drag":
+                    var delta = parts.Length > 2 ? parts[2].Split(' ') : new string[0];
+                    if (delta.Length < 2 || !float.TryParse(delta[0], out var dx) || !float.TryParse(delta[1], out var dy)) return "drag <name|#id> <dx> <dy>";
+                    var dragged = Find(parts[1]);
+                    return dragged == null ? $"no active '{parts[1]}'" : EngineHost.Drag(dragged, new Vector2(dx, dy)) ? null : $"'{parts[1]}' takes no drag";
                 case "key":
                     if (parts.Length < 2 || !System.Enum.TryParse<KeyCode>(parts[1], true, out var key)) return "key <Escape|Return|…>";
                     EngineHost.PressKey(key);
@@ -37,7 +42,7 @@ namespace Seltevel.Player
                     Application.Quit();
                     return null;
                 default:
-                    return "commands: tap, type, key, wait, quit";
+                    return "commands: tap, type, drag, key, wait, quit";
             }
         }
 

@@ -13,6 +13,7 @@ namespace Seltevel.Player
     /// loop, prints what is on screen when it changes and takes typed input:
     ///   tap &lt;name|#id&gt;         tap an object (by name) or an element (by id)
     ///   type &lt;name|#id&gt; &lt;text&gt;  type into a field
+    ///   drag &lt;name|#id&gt; &lt;dx&gt; &lt;dy&gt;  drag (a scroll view) by so many pixels
     ///   key &lt;KeyCode&gt;          press a key (Escape is back)
     ///   wait &lt;frames&gt;          let frames pass before the next command
     ///   quit
@@ -25,6 +26,7 @@ namespace Seltevel.Player
             var commands = new BlockingCollection<string>();
             new Thread(() => { string line; while ((line = Console.ReadLine()) != null) commands.Add(line); commands.Add("quit"); }) { IsBackground = true }.Start();
 
+            EngineHost.audioPlayed += (source, clip) => Console.WriteLine($"--- sound --- {clip?.name} ({source.name})");
             Scene.Start(settings);
             string shown = null;
             int waitUntil = 0;
@@ -45,14 +47,19 @@ namespace Seltevel.Player
             return 0;
         }
 
-        /// <summary>The texts of the active objects, in the order of the scene's tree.</summary>
+        /// <summary>The texts of the active objects, in the order of the scene's tree, then the sizes of the images shown (once each).</summary>
         public static string Screen()
         {
             var lines = new List<string>();
+            var images = new List<string>();
             foreach (var root in EngineHost.Roots())
+            {
                 foreach (var text in root.GetComponentsInChildren<Text>())
                     if (!string.IsNullOrWhiteSpace(text.text)) lines.Add($"[{text.name}] {text.text}");
-            return string.Join("\n", lines);
+                foreach (var image in root.GetComponentsInChildren<RawImage>())
+                    if (image.texture != null) images.Add($"[{image.name}] image {image.texture.width}x{image.texture.height}");
+            }
+            return string.Join("\n", lines.Concat(images.Distinct()));
         }
     }
 }

@@ -17,6 +17,9 @@ namespace Seltevel.Player
         public string logHost = "127.0.0.1";
         public int logPort = 5100;
         public string root = ".";
+        /// <summary>A sample scene to build instead of the boot scene (--scene astar|scroll|images), and where the images it shows are served.</summary>
+        public string scene;
+        public string imageServer = "http://127.0.0.1:5300/images/";
 
         public static Settings Parse(string[] args)
         {
@@ -28,6 +31,8 @@ namespace Seltevel.Player
                     case "--server": settings.servers.Add(args[i + 1]); break;
                     case "--log": var parts = args[i + 1].Split(':'); settings.logHost = parts[0]; settings.logPort = int.Parse(parts[1]); break;
                     case "--root": settings.root = args[i + 1]; break;
+                    case "--scene": settings.scene = args[i + 1]; break;
+                    case "--images": settings.imageServer = args[i + 1]; break;
                     default: throw new ArgumentException($"unknown setting {args[i]}");
                 }
             }
@@ -47,7 +52,8 @@ namespace Seltevel.Player
             var program = typeof(SLog).Assembly;
             EngineHost.Boot(program);
             Content.Use(ContentFolders(settings.root).ToArray());
-            var startup = Build(settings);
+            var startup = settings.scene == null ? Build(settings) : null;
+            if (settings.scene != null && !Samples.Build(settings.scene, settings)) throw new ArgumentException($"no scene {settings.scene}: astar, scroll or images");
             EngineHost.SceneLoaded(program);
             return startup;
         }
@@ -55,7 +61,7 @@ namespace Seltevel.Player
         /// <summary>
         /// The boot scene's objects with their inspector values: the loading canvas and Startup (its server list
         /// is the setting), the UI root with the page navigator and router, the managers the start looks up, the
-        /// message box and the event system. They wake together once built, Startup first.
+        /// message box, the sound manager and the event system. They wake together once built, Startup first.
         /// </summary>
         public static Startup Build(Settings settings)
         {
@@ -93,6 +99,7 @@ namespace Seltevel.Player
             overlay.GetComponent<UILoadingOverlay>().blocker.SetActive(false);
             var messageBox = Root("MessageBox", typeof(UIMessageBox));
             messageBox.GetComponent<UIMessageBox>().messages = new[] { MessageBox(Child(messageBox, "Alert", typeof(Canvas))) };
+            Samples.Sound(Root("Sound", typeof(SoundManager), typeof(RwAudioMixer)));
             Root("Managers", typeof(UserManager), typeof(InitItemManager), typeof(ItemManager), typeof(ClientSetting));
             Root("EventSystem", typeof(EventSystem));
 

@@ -1,7 +1,7 @@
 // Stand-in for the servers the program talks to: starts each one on 127.0.0.1 at the port its setting names.
 using Seltevel.Servers;
 
-int logPort = 5100, webPort = 5000, roomPort = 5200;
+int logPort = 5100, webPort = 5000, roomPort = 5200, imagePort = 5300;
 for (int i = 0; i + 1 < args.Length; i += 2)
 {
     switch (args[i])
@@ -9,6 +9,7 @@ for (int i = 0; i + 1 < args.Length; i += 2)
         case "--log-port": logPort = int.Parse(args[i + 1]); break;
         case "--web-port": webPort = int.Parse(args[i + 1]); break;
         case "--room-port": roomPort = int.Parse(args[i + 1]); break;
+        case "--image-port": imagePort = int.Parse(args[i + 1]); break;
         default: Console.Error.WriteLine($"unknown setting {args[i]}"); return 2;
     }
 }
@@ -18,5 +19,7 @@ collector.Received += record => Console.WriteLine(record);
 Console.WriteLine($"log collector on 127.0.0.1:{collector.Port}");
 using var webApi = new MinezaWebApi(webPort, roomPort);
 Console.WriteLine($"MINEZA web API on {webApi.Address} (room entries name 127.0.0.1:{roomPort})");
+using var images = new ImageServer(imagePort);
+Console.WriteLine($"images on {images.Address}");
 await webApi.WaitForShutdownAsync();
 return 0;

@@ -68,6 +68,27 @@ namespace UnityEngine
             }
             return false;
         }
+
+        /// <summary>
+        /// A drag by the delta (in pixels) within one frame, as the event system delivers it: begin, drag and end go
+        /// to the first object, from the target up its parents, that handles drags. Says whether one got it.
+        /// </summary>
+        public static bool Drag(GameObject target, Vector2 delta)
+        {
+            if (target == null || !target.activeInHierarchy) return false;
+            for (var t = target.transform; t != null; t = t.parent)
+            {
+                var handlers = t.GetComponents<IDragHandler>();
+                if (handlers.Length == 0) continue;
+                var data = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
+                foreach (var begin in t.GetComponents<IBeginDragHandler>()) begin.OnBeginDrag(data);
+                data.position += delta;
+                foreach (var handler in handlers) handler.OnDrag(data);
+                foreach (var end in t.GetComponents<IEndDragHandler>()) end.OnEndDrag(data);
+                return true;
+            }
+            return false;
+        }
     }
 }
 

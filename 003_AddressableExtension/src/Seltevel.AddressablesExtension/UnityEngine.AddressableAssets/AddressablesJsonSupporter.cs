@@ -14,6 +14,9 @@ namespace UnityEngine.AddressableAssets
             LitJson.JsonMapper.RegisterImporter<string, AssetReferenceGameObject>(guidOrPath => new AssetReferenceGameObject(GetGuidOrPath(guidOrPath)));
             LitJson.JsonMapper.RegisterImporter<string, AssetReferenceTexture>(guidOrPath => new AssetReferenceTexture(GetGuidOrPath(guidOrPath)));
             LitJson.JsonMapper.RegisterImporter<string, AssetReferenceTexture2D>(guidOrPath => new AssetReferenceTexture2D(GetGuidOrPath(guidOrPath)));
+            LitJson.JsonMapper.RegisterExporter<AssetReferenceGameObject>(JsonMapperExporter<GameObject>);
+            LitJson.JsonMapper.RegisterExporter<AssetReferenceTexture>(JsonMapperExporter<Texture>);
+            LitJson.JsonMapper.RegisterExporter<AssetReferenceTexture2D>(JsonMapperExporter<Texture2D>);
             
             Debug.Log("[Addressables] Inited Json Support");
         }

@@ -95,7 +95,7 @@ namespace AlvoVel
                 {
                     if (File.Exists(image.filePath))
                     {
-                        DownloadImage(image, image.filePath, false);
+                        DownloadImage(image, "file://" + image.filePath, false);
                     }
                     else
                     {
@@ -114,6 +114,7 @@ namespace AlvoVel
             SLog.Debug(TAG, $"DownloadImage.Load : {url}");
             IEnumerator ConvertToTexture(int tryCount)
             {
+                yield return null; // image.coroutine is this one only once StartCoroutine has returned
                 var currentCoroutine = image.coroutine;
                 var www = UnityWebRequestTexture.GetTexture(url);
                 var wwwRequest = www.SendWebRequest();
