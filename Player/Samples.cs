@@ -29,8 +29,8 @@ namespace Seltevel.Player
             sound.clips = new[] { ("click", 0.2f), ("bgm_title", 30f) }.Select(c => new SoundClip { name = c.Item1, clip = AudioClip.Create(c.Item1, (int)(c.Item2 * 44100), 1, 44100, false) }).ToList();
         }
 
-        /// <summary>Builds the named sample scene; false for a name that is none.</summary>
-        public static bool Build(string scene, Settings settings)
+        /// <summary>Builds the named sample scene and wakes it; its root objects, or null for a name that is none.</summary>
+        public static GameObject[] Build(string scene, Settings settings)
         {
             GameObject[] roots;
             switch (scene)
@@ -38,10 +38,10 @@ namespace Seltevel.Player
                 case "astar": roots = Astar(); break;
                 case "scroll": roots = Scroll(); break;
                 case "images": roots = Images(settings); break;
-                default: return false;
+                default: return null;
             }
             foreach (var root in roots) root.SetActive(true);
-            return true;
+            return roots;
         }
 
         /// <summary>

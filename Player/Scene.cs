@@ -53,7 +53,7 @@ namespace Seltevel.Player
             EngineHost.Boot(program);
             Content.Use(ContentFolders(settings.root).ToArray());
             var startup = settings.scene == null ? Build(settings) : null;
-            if (settings.scene != null && !Samples.Build(settings.scene, settings)) throw new ArgumentException($"no scene {settings.scene}: astar, scroll or images");
+            if (settings.scene != null && Samples.Build(settings.scene, settings) == null) throw new ArgumentException($"no scene {settings.scene}: astar, scroll or images");
             EngineHost.SceneLoaded(program);
             return startup;
         }

@@ -47,9 +47,10 @@ public static class CollectionExtension
         return list[index < 0 ? 0 : index >= list.Count ? list.Count - 1 : index];
     }
 
-    /// <summary>One of the items at random, or default when there are none.</summary>
+    /// <summary>One of the items at random, or default when there are none (or no list).</summary>
     public static T ToRandom<T>(this IEnumerable<T> items)
     {
+        if (items == null) return default;
         var list = items as IList<T> ?? items.ToList();
         return list.Count == 0 ? default : list[list.Count.RandomFromZero()];
     }
