@@ -73,7 +73,8 @@ namespace AlvoVel
 
         protected virtual void OnEnable()
         {
-            StartDownload();
+            if (path != null) // added to an active object, it is enabled before Download gives it a path
+                StartDownload();
         }
 
         protected virtual void OnDisable()
@@ -134,7 +135,10 @@ namespace AlvoVel
             if (this.callback != null)
                 this.callback?.Invoke(null);
             this.path = path;
+            var first = this.target == null;
             this.target = target;
+            if (first)
+                Awake(); // its placeholders come from the target, which an object added while active did not have in Awake
             this.save = save;
             this.callback = callback;
 

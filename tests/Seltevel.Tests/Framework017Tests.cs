@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AlvoVel;
+using Seltevel.Servers;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Seltevel.Tests.Frames;
+
+namespace Seltevel.Tests
+{
+    /// <summary>017: images downloaded onto UI through SImageDownloadManager's memory and disk caches, from the image server stand-in.</summary>
+    [Collection("Engine")]
+    public class Framework017Tests : SceneTest, IDisposable
+    {
+        readonly ImageServer server = new ImageServer(0);
+        readonly List<string> errors = new List<string>();
+        readonly Application.LogCallback onLog;
+
+        public Framework017Tests()
+        {
+            EngineHost.temporaryCachePath = Path.Combine(Path.GetTempPath(), "seltevel-cache", Guid.NewGuid().ToString("N"));
+            onLog = (message, trace, type) => { if (type != LogType.Log) errors.Add(message); };
+            Application.logMessageReceived += onLog;
+        }
+
+        public new void Dispose()
+        {
+            Application.logMessageReceived -= onLog;
+            if (SImageDownloadManager.main) UnityEngine.Object.DestroyImmediate(SImageDownloadManager.main.gameObject);
+            server.Dispose();
+            base.Dispose();
+        }
+
+        string Url(string file) => server.Address + file;
+
+        /// <summary>Downloads onto the object's graphic (activated after, as the tester does) and runs frames until the answer.</summary>
+        void Download(GameObject go, string url)
+        {
+            bool done = false;
+            SImageDownloadBehaviour.Download(go, url, callback: _ => done = true);
+            go.SetActive(true);
+            Assert.True(Until(() => done));
+        }
+
+        [Fact]
+        public void Images_DownloadOntoRawImageAndImage_AreCachedOnDisk_FreedFromMemoryAfterTheirTime_AndLoadAgainFromDisk()
+        {
+            var raw = Make("Raw", active: false, components: new[] { typeof(RawImage) });
+            Download(raw, Url("blue.png"));
+            var texture = raw.GetComponent<RawImage>().texture;
+            Assert.Equal((48, 48), (texture.width, texture.height));
+            var icon = Make("Icon", active: false, components: new[] { typeof(Image) });
+            Download(icon, Url("green.png"));
+            var sprite = icon.GetComponent<Image>().sprite;
+            Assert.Equal((32, 24), (sprite.texture.width, sprite.texture.height));
+            Assert.True(File.Exists(Path.Combine(Application.temporaryCachePath, "cacheImages", SimpleEncryption.Sha256(Url("blue.png")))));
+
+            SImageDownloadManager.main.destroyUnusedTime = 1;
+            raw.SetActive(false);
+            EngineHost.Frames(30);
+            Assert.True(texture);
+            EngineHost.Frames(40);
+            Assert.False(texture);
+
+            server.Dispose();
+            var again = Make("Again", active: false, components: new[] { typeof(RawImage) });
+            Download(again, Url("blue.png"));
+            Assert.Equal(48, again.GetComponent<RawImage>().texture.width);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void AMissingImage_IsAnsweredWithTheErrorImage_AlsoOnAnObjectAlreadyActive()
+        {
+            var placeholder = new Texture2D(2, 2) { name = "placeholder" };
+            var raw = Make("Raw", active: false, components: new[] { typeof(RawImage) });
+            raw.GetComponent<RawImage>().texture = placeholder;
+            Download(raw, Url("none.png"));
+            Assert.Same(placeholder, raw.GetComponent<RawImage>().texture);
+
+            var sprite = Sprite.Create(placeholder, new Rect(0, 0, 2, 2), Vector2.zero);
+            var icon = Make("Icon", components: new[] { typeof(Image) }); // as 013's sample downloads onto its rows
+            icon.GetComponent<Image>().sprite = sprite;
+            Download(icon, Url("none.png"));
+            Assert.Same(sprite, icon.GetComponent<Image>().sprite);
+            Assert.Equal(4, errors.Count); // the manager's and the behaviour's, for each: no exception
+            Assert.All(errors, e => Assert.Contains("NotFound", e));
+        }
+
+        [Fact]
+        public void Scene_TheTesterShowsTheServersImages()
+        {
+            var settings = new Seltevel.Player.Settings { root = AppContext.BaseDirectory, imageServer = server.Address.ToString() };
+            while (!File.Exists(Path.Combine(settings.root, "Seltevel.sln"))) settings.root = Path.GetDirectoryName(settings.root);
+            var roots = Seltevel.Player.Samples.Build("images", settings);
+            try
+            {
+                var shown = new HashSet<string>();
+                Assert.True(Until(() =>
+                {
+                    foreach (var image in roots[0].GetComponentsInChildren<RawImage>())
+                        if (image.texture) shown.Add($"{image.texture.width}x{image.texture.height}");
+                    return shown.Count == 3;
+                }));
+                Assert.Equal(new[] { "16x16", "32x24", "48x48" }, shown.OrderBy(s => s));
+                Assert.Empty(errors);
+            }
+            finally
+            {
+                foreach (var root in roots) UnityEngine.Object.DestroyImmediate(root);
+            }
+        }
+    }
+}
