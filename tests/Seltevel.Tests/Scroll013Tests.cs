@@ -19,7 +19,7 @@ namespace Seltevel.Tests
         {
             var settings = new Seltevel.Player.Settings { root = AppContext.BaseDirectory };
             while (!File.Exists(Path.Combine(settings.root, "Seltevel.sln"))) settings.root = Path.GetDirectoryName(settings.root);
-            Seltevel.Player.Content.Use(Seltevel.Player.Scene.ContentFolders(settings.root).ToArray());
+            Seltevel.Player.Content.Use(Path.GetFullPath(Path.Combine(settings.root, "013_ScrollAdaptive", "src", "Assets", "Resources")));
             roots = Seltevel.Player.Samples.Build("scroll", settings);
             scroll = roots[0].GetComponentInChildren<ScrollRect>();
             provider = scroll.GetComponent<AdaptiveMappingDataProvider>();
