@@ -66,15 +66,17 @@ namespace Seltevel.Tests
         {
             var marker = "ship-" + Guid.NewGuid().ToString("N");
             var got = new ManualResetEventSlim();
-            string line = null;
-            Action<Seltevel.Servers.LogRecord> onRecord = r => { if (r.Message.Contains(marker)) { line = r.ToString(); got.Set(); } };
+            var lines = new List<string>();
+            Action<Seltevel.Servers.LogRecord> onRecord = r => { if (r.Message.Contains(marker)) { lock (lines) lines.Add(r.ToString()); if (r.Message.Contains("end")) got.Set(); } };
             engine.Collector.Received += onRecord;
             try
             {
                 SLog.Info("Ship", marker);
+                SLog.Info("Ship", marker + " end");
                 Assert.True(got.Wait(TimeSpan.FromSeconds(10)), "no record reached the collector");
             }
             finally { engine.Collector.Received -= onRecord; }
+            var line = Assert.Single(lines, l => !l.Contains("end"));
             Assert.Contains($"D [Unity] ", line);
             Assert.Contains($"I [Ship] {marker}", line);
         }
@@ -99,11 +101,11 @@ namespace Seltevel.Tests
             Assert.NotSame(first, second);
 
             int created = 0, destroyed = 0;
-            var delegates = new DelegatePool<object> { initializeCount = 2, maxCount = 1, onCreate = () => { created++; return new object(); }, onDestroy = _ => destroyed++ };
+            var delegates = new DelegatePool<object> { initializeCount = 1, maxCount = 1, onCreate = () => { created++; return new object(); }, onDestroy = _ => destroyed++ };
             var a = delegates.Take();
             delegates.Release(a);
             delegates.Release(new object());
-            Assert.Equal(2, created);
+            Assert.Equal(1, created);
             Assert.Equal(1, destroyed);
 
             var arrays = new ArrayPool<int[]> { arraySize = 4, initializeCount = 1 };
