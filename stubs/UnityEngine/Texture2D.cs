@@ -63,5 +63,12 @@ namespace UnityEngine
         }
 
         public void Apply() { }
+
+        internal void SetSize(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+            m_Pixels = new Color[width * height];
+        }
     }
 }
