@@ -359,7 +359,7 @@ public sealed partial class MinezaWebApi : IDisposable
         OnAuth("POST", "/Item/{id}/Image", (c, me) =>
         {
             var images = c.Files.Where(f => f.Name == "image").ToList();
-            return images.Count == 0 ? Fail("BadRequest", "No image") : Ok(images.Select(i => Store(i, me.Id).Id).ToList());
+            return images.Count == 0 ? Fail("BadRequest", "No image") : Ok(images.Select(i => Store(i, me.Id).Url).ToList());
         });
 
         OnAuth("GET", "/Game/{id}/Join", (c, me) =>

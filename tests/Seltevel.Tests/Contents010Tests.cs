@@ -241,5 +241,59 @@ namespace Seltevel.Tests
             Assert.True(Find("#popup .result .great").gameObject.activeSelf);
             Assert.Matches("^<size=96>[0-9]+</size>초 걸렸어요!$", Text("#timeMessage"));
         }
+
+        /// <summary>A furniture item with a texture on its child Body, loaded as the room loads one.</summary>
+        static ItemInstance Furniture(int id)
+        {
+            var item = ItemInstance.Create("Furniture", id);
+            var texture = (TextureInstance)ItemInstance.Create("Texture", id + 1);
+            texture.Target.Value = "Body";
+            item.AddChild(texture);
+            ItemManager.main.AddItem(item);
+            ItemManager.main.AddItem(texture);
+            EngineHost.Frames(2); // the items' empty asset paths come through first
+            var model = new GameObject("Chair");
+            var body = new GameObject("Body");
+            body.transform.SetParent(model.transform, false);
+            body.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+            item.UnityObject.Value = model;
+            texture.UnityObject.Value = new Texture2D(8, 8);
+            return item;
+        }
+
+        [Fact]
+        public void Paint_AnItemWithAPen_AStroke_UndoAndRedo()
+        {
+            var item = Furniture(9100);
+            var paint = Open<Pages_Contents_Paint>("/Pages/Contents/Paint?item=9100");
+            var cam = paint.transform.Find("PreviewCam").GetComponent<Camera>();
+            var body = paint.transform.Find("PaintObject").GetComponentsInChildren<Renderer>().Single();
+            var texture = (Texture2D)body.material.mainTexture;
+            Assert.Equal(Color.red, paint.GetComponent<PaintIn3D.P3dPaintSphere>().Color);
+            Tap("#pen1");
+            Assert.Equal(Color.blue, paint.GetComponent<PaintIn3D.P3dPaintSphere>().Color);
+            Assert.Equal(Color.blue, Find("#colorBtn").GetComponent<Image>().color);
+            Assert.Equal(new[] { false, true, false }, Page.Context.Select("#pens .active").Select(e => e.gameObject.activeSelf));
+
+            EngineHost.FingerDown(paint.transform.Find("Preview").gameObject, 0, cam.WorldToScreenPoint(body.transform.position));
+            EngineHost.Frames(2);
+            EngineHost.FingerUp(0);
+            Assert.Equal(Color.blue, texture.GetPixel(4, 4));
+            Assert.NotEqual(Color.blue, texture.GetPixel(0, 0));
+            Tap("#undo");
+            Assert.NotEqual(Color.blue, texture.GetPixel(4, 4));
+            Tap("#redo");
+            Assert.Equal(Color.blue, texture.GetPixel(4, 4));
+        }
+
+        [Fact]
+        public void Paint_WithAnIdNotFound_SaysSoAndGoesBack()
+        {
+            Open<Pages_Contents_Video_Search>("/Pages/Contents/Video/Search");
+            Go("/Pages/Contents/Paint?item=424242");
+            var box = UIMessageBox.main.FindBox("def");
+            Assert.True(Until(() => box.gameObject.activeSelf && Page is Pages_Contents_Video_Search));
+            Assert.Equal("Not found item", box.GetComponentsInChildren<Text>().Select(t => t.text).First(t => t.StartsWith("Not")));
+        }
     }
 }

@@ -116,6 +116,20 @@ namespace UTML
                 return;
             }
 
+            if (elem.Name == "Transform" || elem.Name == "RectTransform")
+            {
+                // the exporter's Transform element: the local position and angles ("x,y,z"), a RectTransform's size ("x,y")
+                var go = (GameObject)parent;
+                var trans = elem.Name == "RectTransform" ? go.AddComponent<RectTransform>() : go.transform;
+                var size = elemAttrs.GetAttribute("sizeDelta", "urn:data");
+                if (!size.IsEmpty()) ((RectTransform)trans).sizeDelta = ParseVector3(size + ",0");
+                var position = elemAttrs.GetAttribute("localPosition", "urn:data");
+                var angles = elemAttrs.GetAttribute("localEulerAngles", "urn:data");
+                if (!position.IsEmpty()) trans.localPosition = ParseVector3(position);
+                if (!angles.IsEmpty()) trans.localEulerAngles = ParseVector3(angles);
+                return;
+            }
+
             if (elem.Name == k_Component)
             {
                 var parentGO = parent as GameObject;
@@ -140,6 +154,12 @@ namespace UTML
 
             UnityEngine.Debug.LogWarning("Skiped " + elem.Name);
         }
+        static Vector3 ParseVector3(string text)
+        {
+            var v = text.Split(',');
+            return new Vector3(float.Parse(v[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(v[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(v[2], System.Globalization.CultureInfo.InvariantCulture));
+        }
+
         Type FindType(string typeName)
         {
             var asses = AppDomain.CurrentDomain.GetAssemblies();
