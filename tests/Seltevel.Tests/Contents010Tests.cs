@@ -295,5 +295,63 @@ namespace Seltevel.Tests
             Assert.True(Until(() => box.gameObject.activeSelf && Page is Pages_Contents_Video_Search));
             Assert.Equal("Not found item", box.GetComponentsInChildren<Text>().Select(t => t.text).First(t => t.StartsWith("Not")));
         }
+
+        [Fact]
+        public void TextIncludeLString_PutsTheLocalizedKeyInItsText_AndLeavesAClosingBracketAlone()
+        {
+            var go = new GameObject("Title", typeof(Text), typeof(TextIncludeLString));
+            try
+            {
+                var text = go.GetComponent<TextIncludeLString>();
+                text.Text = "[QUEST_TITLE] 1";
+                Assert.Equal(Localize.Get<string>("QUEST_TITLE").value + " 1", go.GetComponent<Text>().text);
+                Assert.NotEqual("[QUEST_TITLE] 1", go.GetComponent<Text>().text);
+                text.Text = "3 [";
+                Assert.Equal("3 [", go.GetComponent<Text>().text);
+            }
+            finally { UnityEngine.Object.DestroyImmediate(go); }
+        }
+
+        [Fact]
+        public void ScrollRectDelegateParent_TheVideoRowsDragTheListTheyAreIn()
+        {
+            Open<Pages_Contents_Video_Select>("/Pages/Contents/Video/Select");
+            var list = Find("#itemContainer").GetComponent<ScrollRect>();
+            var row = Find("#itemContainer #lineTemplate").gameObject;
+            var before = list.content.anchoredPosition;
+            Assert.True(EngineHost.Drag(row, new Vector2(0, 120)));
+            Assert.Equal(before + new Vector2(0, 120), list.content.anchoredPosition);
+        }
+
+        [Fact]
+        public void RawImageFromCamera_ThePaintPreviewShowsTheCamerasTexture_TwoFingersTurnTheModel()
+        {
+            Furniture(9200);
+            var paint = Open<Pages_Contents_Paint>("/Pages/Contents/Paint?item=9200");
+            var preview = paint.transform.Find("Preview").gameObject;
+            var cam = paint.transform.Find("PreviewCam").GetComponent<Camera>();
+            var rt = (RenderTexture)preview.GetComponent<RawImage>().texture;
+            Assert.Same(rt, cam.targetTexture);
+            Assert.Equal((1080, 1080), (rt.width, rt.height));
+
+            var model = paint.transform.Find("PaintObject");
+            EngineHost.Frames(20); // the page's turn to its first side ends
+            var side = model.localRotation;
+            EngineHost.FingerDown(preview, 0, new Vector2(100, 900));
+            EngineHost.FingerDown(preview, 1, new Vector2(300, 900));
+            EngineHost.Frame();
+            for (int x = 0; x <= 400; x += 40)
+            {
+                EngineHost.FingerMove(0, new Vector2(100 + x, 900));
+                EngineHost.FingerMove(1, new Vector2(300 + x, 900));
+                EngineHost.Frame();
+            }
+            EngineHost.FingerUp(0);
+            EngineHost.FingerUp(1);
+            EngineHost.Frame();
+            var turn = (Quaternion.Inverse(side) * model.localRotation).eulerAngles;
+            Assert.InRange(turn.y - 360, -1f, -0.05f);
+            Assert.Equal(0f, turn.x, 3);
+        }
     }
 }

@@ -35,7 +35,7 @@ namespace Seltevel
             EnsureComponent();
             var re = "";
 
-            if (value.Contains("[") && value[value.IndexOf("[") + 1] != '[' && value.Contains("]"))
+            if (value.Contains("[") && value.IndexOf("[") + 1 < value.Length && value[value.IndexOf("[") + 1] != '[' && value.Contains("]"))
             {
                 int p = value.IndexOf("[");
                 int pertihid = value.IndexOf("]");
