@@ -353,5 +353,15 @@ namespace Seltevel.Tests
             Assert.InRange(turn.y - 360, -1f, -0.05f);
             Assert.Equal(0f, turn.x, 3);
         }
+
+        [Fact]
+        public void Video_WithNoBoardGiven_SaysTheDocumentIsNotFoundAndGoesBack()
+        {
+            Open<Pages_Contents_Video_Search>("/Pages/Contents/Video/Search");
+            var go = Navigator.Go("/Pages/Contents/Video/Play?doc=missing", EPageNavigationFlags.LockCanvas);
+            var box = UIMessageBox.main.FindBox("def");
+            Assert.True(Until(() => go.IsCompleted && box.gameObject.activeSelf && Page is Pages_Contents_Video_Search page && page.isReady));
+            Assert.Equal("Error", box.titleText.text);
+        }
     }
 }

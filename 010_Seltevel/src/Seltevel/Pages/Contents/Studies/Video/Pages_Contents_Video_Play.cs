@@ -94,7 +94,7 @@ namespace Seltevel
         public override async Task OnLoad()
         {
             isLoad = false;
-            boardId = System.Uri.UnescapeDataString(Parameters.Get("board"));
+            boardId = System.Uri.UnescapeDataString(Parameters.Get("board", ""));
             docId = System.Uri.UnescapeDataString(Parameters.Get("doc"));
             isFullScreen = Parameters.Get("isFullScreen", "false").ToBool();
          
