@@ -363,5 +363,17 @@ namespace Seltevel.Tests
             Assert.True(Until(() => go.IsCompleted && box.gameObject.activeSelf && Page is Pages_Contents_Video_Search page && page.isReady));
             Assert.Equal("Error", box.titleText.text);
         }
+
+        [Fact]
+        public void MakeList_ItsPopupLeadsToMakingWithoutSpendingTickets()
+        {
+            Open<Pages_Contents_CloudGame_MakeList>("/Pages/Contents/CloudGame/MakeList");
+            var tickets = Tickets();
+            Assert.False(Find("#popup").gameObject.activeSelf);
+            Tap("#open");
+            Tap("#make");
+            Assert.True(Until(() => Page is Pages_Contents_MiniGame_Make page && page.isReady));
+            Assert.Equal(tickets, Tickets());
+        }
     }
 }
