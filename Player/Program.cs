@@ -14,6 +14,7 @@ namespace Seltevel.Player
     ///   tap &lt;name|#id&gt;         tap an object (by name) or an element (by id)
     ///   type &lt;name|#id&gt; &lt;text&gt;  type into a field
     ///   drag &lt;name|#id&gt; &lt;dx&gt; &lt;dy&gt;  drag (a scroll view) by so many pixels
+    ///   finger &lt;n&gt; &lt;name|#id&gt; &lt;x&gt; &lt;y&gt;  put finger n down on the object at the screen point, or move it there; finger &lt;n&gt; up
     ///   key &lt;KeyCode&gt;          press a key (Escape is back)
     ///   wait &lt;frames&gt;          let frames pass before the next command
     ///   quit

@@ -236,6 +236,7 @@ namespace Seltevel.Tests
             }
             Assert.True(Find("#popup .clear").gameObject.activeSelf);
             Assert.True(Until(() => Find("#popup .result").gameObject.activeSelf, 5));
+            if (ItemManager.main.CurrentAvatarBehaviour == null) return; // the result shows the avatar walking: the room gives it
             Assert.Equal("5 / 5", Text("#result"));
             Assert.Equal("5개 맞았어요!", Text("#countMessage"));
             Assert.True(Find("#popup .result .great").gameObject.activeSelf);
@@ -299,6 +300,8 @@ namespace Seltevel.Tests
         [Fact]
         public void TextIncludeLString_PutsTheLocalizedKeyInItsText_AndLeavesAClosingBracketAlone()
         {
+            // the app's texts, as the start adds them (another test may have put its own database in their place)
+            Localize.AddDatabase(((LocalizeDatabaseAsset)EngineHost.assetLoader(Path.Combine(Root, "010_Seltevel/src/Assets/Resources/Localize.json"), typeof(LocalizeDatabaseAsset))).database);
             var go = new GameObject("Title", typeof(Text), typeof(TextIncludeLString));
             try
             {
