@@ -13,7 +13,8 @@ namespace Seltevel.Player
 {
     /// <summary>
     /// Unity's asset loading, as the host does it: a view (.xml) is a prefab read with UTML, a data asset (.json) is
-    /// a ScriptableObject whose serialized fields the file sets, and art (images, fonts) is a blank placeholder.
+    /// a ScriptableObject (or a mesh) whose serialized fields and properties the file sets, and art (images, fonts,
+    /// materials) is a blank placeholder.
     /// References in files are "id://id" (an object of the same view) or "addr://address" (another asset).
     /// </summary>
     public static class Content
@@ -33,7 +34,7 @@ namespace Seltevel.Player
                     prefab.name = Path.GetFileNameWithoutExtension(file);
                     return type.IsAssignableFrom(typeof(GameObject)) ? prefab : prefab.GetComponent(type);
                 case ".json":
-                    var asset = ScriptableObject.CreateInstance(type);
+                    var asset = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)Activator.CreateInstance(type);
                     asset.name = Path.GetFileNameWithoutExtension(file);
                     Fill(asset, JsonNode.Parse(File.ReadAllText(file)));
                     return asset;
@@ -42,6 +43,7 @@ namespace Seltevel.Player
                     return new Font(Path.GetFileNameWithoutExtension(file));
                 default:
                     var texture = new Texture2D(1, 1) { name = Path.GetFileNameWithoutExtension(file) };
+                    if (type == typeof(Material)) return new Material(Shader.Find("Standard")) { name = texture.name, mainTexture = texture };
                     if (type != typeof(Sprite)) return texture;
                     var sprite = Sprite.Create(texture, new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
                     sprite.name = texture.name;
@@ -49,7 +51,7 @@ namespace Seltevel.Player
             }
         }
 
-        /// <summary>Builds the view's objects under the parent, then points its id:// references at them.</summary>
+        /// <summary>Builds the view's objects under the parent, pointing its id:// references at them (those made later once all are).</summary>
         public static GameObject LoadView(string xml, Transform parent)
         {
             var root = new GameObject();
@@ -58,7 +60,9 @@ namespace Seltevel.Player
             var mapper = new UtmlMapperInstancer();
             mapper.GetUnityObject = (uri, member, owner) =>
             {
-                if (uri.Scheme == "addr") return EngineHost.LoadAsset(uri.Host + uri.AbsolutePath, member.ValueType);
+                if (uri.Scheme == "addr") return EngineHost.LoadAsset(uri.OriginalString.Substring("addr://".Length), member.ValueType);
+                var made = root.GetComponentsInChildren<UtmlElement>(true).FirstOrDefault(e => e.id == uri.Host)?.gameObject;
+                if (made != null) return member.ValueType == typeof(GameObject) ? made : made.GetComponent(member.ValueType);
                 pending.Add((member, owner, uri));
                 return null;
             };
@@ -72,13 +76,18 @@ namespace Seltevel.Player
             return root;
         }
 
-        /// <summary>Sets the serialized fields (public or [SerializeField]) that the JSON names, as Unity's serializer would.</summary>
+        /// <summary>Sets the serialized fields (public or [SerializeField]) and the public properties that the JSON names, as Unity's importer would.</summary>
         static void Fill(object target, JsonNode json)
         {
             for (var t = target.GetType(); t != null && t != typeof(Object); t = t.BaseType)
+            {
                 foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if ((field.IsPublic || field.IsDefined(typeof(SerializeField))) && json[field.Name] is JsonNode value)
                         field.SetValue(target, Convert(value, field.FieldType));
+                foreach (var property in t.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                    if (property.CanWrite && json[property.Name] is JsonNode value)
+                        property.SetValue(target, Convert(value, property.PropertyType));
+            }
         }
 
         static object Convert(JsonNode json, Type type)

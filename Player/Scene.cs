@@ -55,7 +55,7 @@ namespace Seltevel.Player
         /// <summary>
         /// The boot scene's objects with their inspector values: the loading canvas and Startup (its server list
         /// is the setting), the UI root with the page navigator and router, the managers the start looks up, the
-        /// message box and the event system. They wake together once built, Startup first.
+        /// icon capture (pictures of avatars), the message box and the event system. They wake together once built, Startup first.
         /// </summary>
         public static Startup Build(Settings settings)
         {
@@ -94,6 +94,11 @@ namespace Seltevel.Player
             var messageBox = Root("MessageBox", typeof(UIMessageBox));
             messageBox.GetComponent<UIMessageBox>().messages = new[] { MessageBox(Child(messageBox, "Alert", typeof(Canvas))) };
             Root("Managers", typeof(UserManager), typeof(InitItemManager), typeof(ItemManager), typeof(ClientSetting));
+            var capture = Root("IconCapture", typeof(IconCaptureSystem)).GetComponent<IconCaptureSystem>();
+            capture.size = new Vector2Int(64, 64);
+            capture.scaleFactor = 1f;
+            capture.cam = Child(capture.gameObject, "Camera", typeof(Camera)).GetComponent<Camera>();
+            capture.tempTransform = Child(capture.gameObject, "Temp").transform;
             Root("EventSystem", typeof(EventSystem));
 
             foreach (var go in roots) go.SetActive(true);

@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using LitJson;
 using Seltevel.NetPack;
@@ -12,5 +13,15 @@ namespace Seltevel
     public class UserInfo
     {
         private const string TAG = nameof(UserInfo);
+    }
+
+    /// <summary>
+    /// The user the avatar maker makes a sub-account for, as the pages pass it in "rawData" (JSON).
+    /// </summary>
+    public class UserData
+    {
+        public string displayName;
+        public bool isFemale;
+        public DateTime birthday;
     }
 }

@@ -31,6 +31,7 @@ namespace LitJson
         static readonly JsonSerializer s_Serializer = JsonSerializer.Create(s_Settings);
 
         public static JsonData ToObject(string json) => new JsonData(JsonConvert.DeserializeObject<JToken>(json, s_Settings));
+        public static T ToObject<T>(string json) => JsonConvert.DeserializeObject<T>(json, s_Settings);
         public static T ToObject<T>(JsonDataReader reader) => reader.m_Data.m_Token.ToObject<T>(s_Serializer);
 
         /// <summary>Fills the given object's members from the JSON (the fork's populate).</summary>

@@ -53,5 +53,13 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) => EngineHost.StopCoroutine(this, routine);
 
         public static void print(object message) => Debug.Log(message);
+
+        /// <summary>Calls the method by name after the seconds (of game time).</summary>
+        public void Invoke(string methodName, float time) => StartCoroutine(Invoked(methodName, time));
+        IEnumerator Invoked(string methodName, float time)
+        {
+            yield return new WaitForSeconds(time);
+            Messages.Send(this, methodName);
+        }
     }
 }

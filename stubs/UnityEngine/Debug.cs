@@ -38,3 +38,9 @@ namespace UnityEngine
         }
     }
 }
+
+namespace UnityEngine.Assertions
+{
+    /// <summary>Unity's assertions: scripts import the namespace; nothing in the build asserts.</summary>
+    public static class Assert { }
+}

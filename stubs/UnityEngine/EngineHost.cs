@@ -121,6 +121,8 @@ namespace UnityEngine
 
         /// <summary>A key press from the host (Escape is back): down in the next frame, up in the one after.</summary>
         public static void PressKey(KeyCode key) => Input.Press(key);
+        /// <summary>A shake of the device from the host: Input.acceleration is the jolt in the next frame, then at rest.</summary>
+        public static void Shake(Vector3 jolt) => Input.Shake(jolt);
 
         /// <summary>The player pausing or resuming: OnApplicationPause to every script on an active object.</summary>
         public static void Pause(bool paused) => Broadcast("OnApplicationPause", paused);

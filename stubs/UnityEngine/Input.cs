@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input: the keys the host presses, seen by the scripts over the next frames.
+// Stand-in for UnityEngine.Input: the keys the host presses and the shakes it gives, seen by the scripts over the next frames.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -24,6 +24,12 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
 
+        /// <summary>The device's acceleration: at rest (zero) but in the frame after the host shakes it.</summary>
+        public static Vector3 acceleration { get; private set; }
+        static Vector3 s_Jolt;
+
+        internal static void Shake(Vector3 jolt) => s_Jolt = jolt;
+
         /// <summary>A press: down in the next frame, up in the one after.</summary>
         internal static void Press(KeyCode key) => s_Pressed.Enqueue(key);
 
@@ -33,6 +39,8 @@ namespace UnityEngine
             s_Up.UnionWith(s_Down);
             s_Down.Clear();
             while (s_Pressed.Count > 0) s_Down.Add(s_Pressed.Dequeue());
+            acceleration = s_Jolt;
+            s_Jolt = Vector3.zero;
         }
     }
 }

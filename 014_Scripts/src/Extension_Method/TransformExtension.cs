@@ -21,6 +21,13 @@ public static class TransformExtension
             yield return t;
     }
 
+    /// <summary>The children, in order.</summary>
+    public static IEnumerable<Transform> GetChildren(this Transform transform)
+    {
+        for (var i = 0; i < transform.childCount; i++)
+            yield return transform.GetChild(i);
+    }
+
     /// <summary>The steps from root down to this transform (a child of root is 1 deep).</summary>
     public static int GetDepth(this Transform transform, Transform root)
     {

@@ -1,4 +1,4 @@
-// Stand-in for uGUI's graphics: Graphic, Text, Image, RawImage and their assets (Font, Sprite). Nothing is drawn.
+// Stand-in for uGUI's graphics: Graphic, Text, Image, RawImage, the Shadow effect and their assets (Font, Sprite). Nothing is drawn.
 using System;
 using UnityEngine.EventSystems;
 
@@ -42,6 +42,14 @@ namespace UnityEngine.UI
 
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
+    }
+
+    /// <summary>A graphic's shadow effect: its colour is kept.</summary>
+    public class Shadow : UIBehaviour
+    {
+        [SerializeField] Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
+
+        public Color effectColor { get => m_EffectColor; set => m_EffectColor = value; }
     }
 }
 

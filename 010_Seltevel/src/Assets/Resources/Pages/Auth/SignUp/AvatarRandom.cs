@@ -187,7 +187,7 @@ namespace Seltevel
             if (RApp.DefaultInstance.IsAuthenticated)
             {
                 await UIManager.main.navigator.Go(
-                    $"/Pages/Auth/SignUp/AvatarSelect?rawData={Uri.EscapeDataString(rawData)}", 
+                    $"/Pages/Auth/SignUp/AvatarSelect?rawData={System.Uri.EscapeDataString(rawData ?? "")}", 
                     EPageNavigationFlags.LockCanvas);
             }
             else
@@ -201,7 +201,7 @@ namespace Seltevel
             if (RApp.DefaultInstance.IsAuthenticated)
             {
                 await UIManager.main.navigator.Go(
-                    $"/Pages/Auth/SignUp/AvatarCheck?rawData={Uri.EscapeDataString(rawData)}", 
+                    $"/Pages/Auth/SignUp/AvatarCheck?rawData={System.Uri.EscapeDataString(rawData ?? "")}", 
                     EPageNavigationFlags.LockCanvas);
             }
             else

@@ -174,7 +174,7 @@ namespace Seltevel
             if (RApp.DefaultInstance.IsAuthenticated)
             {
                 await UIManager.main.navigator.Go(
-                    $"/Pages/Auth/SignUp/AvatarCheck?rawData={Uri.EscapeDataString(rawData)}&src=avatarSelect", 
+                    $"/Pages/Auth/SignUp/AvatarCheck?rawData={System.Uri.EscapeDataString(rawData ?? "")}&src=avatarSelect", 
                     EPageNavigationFlags.LockCanvas);
             }
             else
