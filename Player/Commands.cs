@@ -30,6 +30,9 @@ namespace Seltevel.Player
                     if (parts.Length < 2 || !System.Enum.TryParse<KeyCode>(parts[1], true, out var key)) return "key <Escape|Return|…>";
                     EngineHost.PressKey(key);
                     return null;
+                case "shake":
+                    EngineHost.Shake(new Vector3(4f, 4f, 0f));
+                    return null;
                 case "wait":
                     waitUntil = Time.frameCount + (parts.Length > 1 && int.TryParse(parts[1], out var frames) ? frames : 1);
                     return null;
@@ -37,7 +40,7 @@ namespace Seltevel.Player
                     Application.Quit();
                     return null;
                 default:
-                    return "commands: tap, type, key, wait, quit";
+                    return "commands: tap, type, key, shake, wait, quit";
             }
         }
 

@@ -14,6 +14,7 @@ namespace Seltevel.Player
     ///   tap &lt;name|#id&gt;         tap an object (by name) or an element (by id)
     ///   type &lt;name|#id&gt; &lt;text&gt;  type into a field
     ///   key &lt;KeyCode&gt;          press a key (Escape is back)
+    ///   shake                  shake the device
     ///   wait &lt;frames&gt;          let frames pass before the next command
     ///   quit
     /// </summary>

@@ -127,7 +127,7 @@ namespace Seltevel.Tests
 
 namespace Seltevel.Tests
 {
-    /// <summary>Asset files for a test, in a content folder of their own that the engine reads through the Player's loader.</summary>
+    /// <summary>Asset files for a test, in a content folder of their own that the engine reads (before the program's) through the Player's loader.</summary>
     public static class TestContent
     {
         public static string Folder(params (string address, string text)[] files)
@@ -140,6 +140,8 @@ namespace Seltevel.Tests
                 System.IO.File.WriteAllText(file, text);
             }
             Seltevel.Player.Content.Use(folder);
+            EngineHost.contentFolders.Remove(folder);
+            EngineHost.contentFolders.Insert(0, folder);
             return folder;
         }
 

@@ -293,9 +293,9 @@ namespace Seltevel.Tests
             var app = App();
             var catalogue = Wait(app.Item.GetInitAsync());
             Assert.True(catalogue);
-            var hair = catalogue.Result.Single(i => i.Id == 101010101);
+            var hair = catalogue.Result.Single(i => i.Id == 101010100);
             Assert.Equal(("Hair", "AvatarParts"), (hair.Category, hair.Item.Type));
-            Assert.Equal("Parts/HairShort", JsonMapper.ToObject(hair.Item.Contents).GetString("Path"));
+            Assert.Equal("Avatars/Parts/HairLong", JsonMapper.ToObject(hair.Item.Contents).GetString("Path"));
 
             Assert.Equal(ResultStatus.Unauthorized, Wait(app.Item.InitItem("me", new[] { hair.Id }, new float[0])).Status);
             Assert.True(Wait(app.User.SignUpAnonymousAsync(true, "Avatar")));
@@ -303,7 +303,7 @@ namespace Seltevel.Tests
             Assert.Equal(ResultStatus.BadRequest, Wait(app.Item.InitItem("me", new[] { 7 }, new float[0])).Status);
 
             var texture = new Texture2D(2, 2);
-            var tokens = Wait(app.Item.PostItemImage("101010101", new IWritableContent[] { new ImageWritableContent("a.png", texture), new BinaryWritableContent("b.png", texture.EncodeToPNG()) }));
+            var tokens = Wait(app.Item.PostItemImage("101010100", new IWritableContent[] { new ImageWritableContent("a.png", texture), new BinaryWritableContent("b.png", texture.EncodeToPNG()) }));
             Assert.True(tokens);
             Assert.Equal(2, tokens.Result.Distinct().Count());
         }

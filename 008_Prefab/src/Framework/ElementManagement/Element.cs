@@ -204,7 +204,11 @@ namespace ElementManagement
             if (!href.IsEmpty()) Href(href).ContinueLogException();
         }
 
-        /// <summary>Runs an href: "Method(args)" calls it on the nearest script above; anything else is a URI to go to.</summary>
+        /// <summary>Whether an overload's parameters take the href's arguments: "this" an element, any other a text converted.</summary>
+        bool Takes(ParameterInfo[] parameters, string[] args) =>
+            parameters.Length == args.Length && parameters.Select((p, i) => args[i] == "this" ? p.ParameterType.IsInstanceOfType(this) : typeof(IConvertible).IsAssignableFrom(p.ParameterType)).All(ok => ok);
+
+        /// <summary>Runs an href: "Method(args)" calls it on the nearest script above (the overload that takes them); anything else is a URI to go to.</summary>
         public async Task Href(string href)
         {
             var open = href.IndexOf('(');
@@ -215,7 +219,7 @@ namespace ElementManagement
                 for (var t = transform; t != null; t = t.parent)
                     foreach (var script in t.GetComponents<MonoBehaviour>())
                     {
-                        var info = script.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(m => m.Name == method && m.GetParameters().Length == args.Length);
+                        var info = script.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(m => m.Name == method && Takes(m.GetParameters(), args));
                         if (info == null) continue;
                         var values = info.GetParameters().Select((p, i) => args[i] == "this" ? (object)this : System.Convert.ChangeType(args[i], p.ParameterType)).ToArray();
                         if (info.Invoke(script, values) is Task task) await task;

@@ -37,9 +37,10 @@ public static class ElementExtensions
         for (int i = 0; i < elements.Count; i++) elements[i].gameObject.SetActive(i == index);
     }
 
+    /// <summary>Sets the element at the index active or not, and the others the other way (a tab, a step of a tutorial).</summary>
     public static void SetGameObjectActive(this IList<Element> elements, int index, bool active)
     {
-        if (index >= 0 && index < elements.Count) elements[index].gameObject.SetActive(active);
+        for (int i = 0; i < elements.Count; i++) elements[i].gameObject.SetActive(i == index ? active : !active);
     }
 
     public static void SetOnClick(this IList<Element> elements, Action onClick)

@@ -52,19 +52,28 @@ namespace Seltevel
                 ActiveUser = MasterUser;
         }
 
-        /// <summary>Whether the user's avatar is made: its picture is on the account (the avatar maker uploads it last).</summary>
+        /// <summary>
+        /// Whether the user's avatar is made: its picture is on the account (the avatar maker uploads it last, then asks
+        /// this). The user found with it becomes the active user: the signed-in account, or a sub-account on its own app.
+        /// </summary>
         public async Task<bool> HasAvatarAsync(RApp app, string userId)
         {
             if (userId == app.User.CurrentUser.Id)
             {
                 await app.User.UpdateAsync(true);
-                return app.User.CurrentUser.PhotoUrl.IsExists();
+                if (!app.User.CurrentUser.PhotoUrl.IsExists()) return false;
+                ActiveUser = MasterUser != null && MasterUser.Id == userId ? MasterUser : new AppUser(app, app.User.CurrentUser);
+                return true;
             }
             using (var sub = app.ToClone(userId))
             {
                 await sub.InitAsync();
                 var user = await sub.Relation.SignIn(userId);
-                return user && user.Result.PhotoUrl.IsExists();
+                if (!user || !user.Result.PhotoUrl.IsExists()) return false;
+                var subUser = new AppUser(null, user.Result);
+                await subUser.InitAsync();
+                ActiveUser = subUser;
+                return true;
             }
         }
     }

@@ -282,7 +282,7 @@ namespace Seltevel
                 if (await DefaultInstance.User.ValidEmailAsync(id) == false)
                     throw new System.Exception("중복된 아이디입니다.");
                 else
-                    await UIManager.main.navigator.Go($"/Pages/Auth/SignUp/CreateAccount?userName={id}&password={pw}", EPageNavigationFlags.LockCanvas);
+                    await UIManager.main.navigator.Go($"/Pages/Auth/SignUp/CreateAccount?userName={id}&password={System.Uri.EscapeDataString(pw)}", EPageNavigationFlags.LockCanvas);
             }
             catch (Exception e)
             {
