@@ -60,8 +60,9 @@ namespace Seltevel.Player
             var mapper = new UtmlMapperInstancer();
             mapper.GetUnityObject = (uri, member, owner) =>
             {
-                if (uri.Scheme == "addr") return EngineHost.LoadAsset(uri.OriginalString.Substring("addr://".Length), member.ValueType);
-                var made = root.GetComponentsInChildren<UtmlElement>(true).FirstOrDefault(e => e.id == uri.Host)?.gameObject;
+                var reference = uri.OriginalString.Substring(uri.Scheme.Length + 3);
+                if (uri.Scheme == "addr") return EngineHost.LoadAsset(reference, member.ValueType);
+                var made = root.GetComponentsInChildren<UtmlElement>(true).FirstOrDefault(e => e.id == reference)?.gameObject;
                 if (made != null) return member.ValueType == typeof(GameObject) ? made : made.GetComponent(member.ValueType);
                 pending.Add((member, owner, uri));
                 return null;
@@ -70,7 +71,7 @@ namespace Seltevel.Player
             var byId = root.GetComponentsInChildren<UtmlElement>(true).ToDictionary(e => e.id, e => e.gameObject);
             foreach (var (member, owner, uri) in pending)
             {
-                var go = byId[uri.Host];
+                var go = byId[uri.OriginalString.Substring(uri.Scheme.Length + 3)];
                 member.SetValue(owner, member.ValueType == typeof(GameObject) ? go : (object)go.GetComponent(member.ValueType));
             }
             return root;
