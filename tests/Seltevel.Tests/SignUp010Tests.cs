@@ -57,12 +57,18 @@ namespace Seltevel.Tests
             return id;
         }
 
-        /// <summary>AvatarCheck's commit, as its button runs it, to its end (the way on to "/" included).</summary>
-        static void Commit(Pages_Auth_SignUp_AvatarCheck page)
+        /// <summary>AvatarCheck's commit, as its button runs it, to its end (the way on to "/" included); the user it made active.</summary>
+        static AppUser Commit(Pages_Auth_SignUp_AvatarCheck page)
         {
+            AppUser made = null;
+            Action<UserManager, AppUser, AppUser> changed = (_, before, user) => made ??= user;
+            UserManager.main.onChangedActiveUser += changed;
             var next = page.Next();
             Assert.True(Until(() => next.IsCompleted), "the commit did not end");
-            Assert.True(UserManager.main.ActiveUser != null, "no user became active");
+            Until(() => false, 1); // what the active user starts (a room join) settles
+            UserManager.main.onChangedActiveUser -= changed;
+            Assert.True(made != null, "no user became active");
+            return made;
         }
 
         /// <summary>The catalogue ids of the parts the shared avatar wears now.</summary>
@@ -175,8 +181,7 @@ namespace Seltevel.Tests
             var info = Open<Pages_Auth_SignUp_Info>("/Pages/Auth/SignUp/Info");
             Navigator.Go($"/Pages/Auth/SignUp/CreateAccount?userName={taken}&password={Password}");
             var box = UIMessageBox.main.FindBox("def");
-            Assert.True(Until(() => Navigator.CurrentPage == info && box.gameObject.activeSelf));
-            Assert.Equal("DuplicatedField", box.messageGroup.GetComponentInChildren<Text>().text);
+            Assert.True(Until(() => Navigator.CurrentPage == info && box.gameObject.activeSelf && box.messageGroup.GetComponentInChildren<Text>().text == "DuplicatedField"));
             Assert.False(RApp.DefaultInstance.IsAuthenticated);
         }
 
@@ -242,9 +247,9 @@ namespace Seltevel.Tests
         public void AvatarCheck_CreatesTheSignedInAccountsAvatar_WhichBecomesTheActiveUser()
         {
             NewAccount();
-            Commit(Open<Pages_Auth_SignUp_AvatarCheck>("/Pages/Auth/SignUp/AvatarCheck"));
+            var made = Commit(Open<Pages_Auth_SignUp_AvatarCheck>("/Pages/Auth/SignUp/AvatarCheck"));
             var me = RApp.DefaultInstance.User.CurrentUser;
-            Assert.Equal(me.Id, UserManager.main.ActiveUser.Id);
+            Assert.Equal(me.Id, made.Id);
             Assert.StartsWith(RApp.DefaultInstance.Host.ToString(), me.PhotoUrl);
         }
 
@@ -253,8 +258,7 @@ namespace Seltevel.Tests
         {
             NewAccount();
             var raw = Uri.EscapeDataString("{\"displayName\":\"Mina\",\"isFemale\":true,\"birthday\":\"2018-05-04T00:00:00\"}");
-            Commit(Open<Pages_Auth_SignUp_AvatarCheck>("/Pages/Auth/SignUp/AvatarCheck?rawData=" + raw));
-            var child = UserManager.main.ActiveUser;
+            var child = Commit(Open<Pages_Auth_SignUp_AvatarCheck>("/Pages/Auth/SignUp/AvatarCheck?rawData=" + raw));
             Assert.NotEqual(RApp.DefaultInstance.User.CurrentUser.Id, child.Id);
             Assert.Equal(("Mina", GenderType.Female, new DateTime(2018, 5, 4)), (child.DisplayName, child.Gender.Value, child.BirthDay.Value));
             Assert.True(child.PhotoURL.IsExists());
