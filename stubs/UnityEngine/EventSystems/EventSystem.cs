@@ -24,6 +24,8 @@ namespace UnityEngine.EventSystems
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
 
     public class BaseRaycaster : UIBehaviour
     {
@@ -62,6 +64,27 @@ namespace UnityEngine
                 foreach (var down in t.GetComponents<IPointerDownHandler>()) down.OnPointerDown(data);
                 foreach (var up in t.GetComponents<IPointerUpHandler>()) up.OnPointerUp(data);
                 foreach (var handler in handlers) handler.OnPointerClick(data);
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// A drag by the delta (in pixels) within one frame, as the event system delivers it: begin, drag and end go
+        /// to the first object, from the target up its parents, that handles drags. Says whether one got it.
+        /// </summary>
+        public static bool Drag(GameObject target, Vector2 delta)
+        {
+            if (target == null || !target.activeInHierarchy) return false;
+            for (var t = target.transform; t != null; t = t.parent)
+            {
+                var handlers = t.GetComponents<IDragHandler>();
+                if (handlers.Length == 0) continue;
+                var data = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
+                foreach (var begin in t.GetComponents<IBeginDragHandler>()) begin.OnBeginDrag(data);
+                data.position += delta;
+                foreach (var handler in handlers) handler.OnDrag(data);
+                foreach (var end in t.GetComponents<IEndDragHandler>()) end.OnEndDrag(data);
                 return true;
             }
             return false;
