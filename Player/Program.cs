@@ -15,6 +15,7 @@ namespace Seltevel.Player
     ///   type &lt;name|#id&gt; &lt;text&gt;  type into a field
     ///   drag &lt;name|#id&gt; &lt;dx&gt; &lt;dy&gt;  drag (a scroll view) by so many pixels
     ///   key &lt;KeyCode&gt;          press a key (Escape is back)
+    ///   shake                  shake the device
     ///   wait &lt;frames&gt;          let frames pass before the next command
     ///   quit
     /// </summary>
