@@ -16,6 +16,7 @@ namespace Seltevel.Player
     ///   drag &lt;name|#id&gt; &lt;dx&gt; &lt;dy&gt;  drag (a scroll view) by so many pixels
     ///   finger &lt;n&gt; &lt;name|#id&gt; &lt;x&gt; &lt;y&gt;  put finger n down on the object at the screen point, or move it there; finger &lt;n&gt; up
     ///   key &lt;KeyCode&gt;          press a key (Escape is back)
+    ///   shake                  shake the device
     ///   wait &lt;frames&gt;          let frames pass before the next command
     ///   quit
     /// </summary>

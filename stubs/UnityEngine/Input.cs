@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input: the keys the host presses, seen by the scripts over the next frames, and the fingers it holds down (finger 0 is the mouse).
+// Stand-in for UnityEngine.Input: the keys the host presses and the shakes it gives, seen by the scripts over the next frames, and the fingers it holds down (finger 0 is the mouse).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -37,6 +37,12 @@ namespace UnityEngine
             else s_Fingers.Remove(finger);
         }
 
+        /// <summary>The device's acceleration: at rest (zero) but in the frame after the host shakes it.</summary>
+        public static Vector3 acceleration { get; private set; }
+        static Vector3 s_Jolt;
+
+        internal static void Shake(Vector3 jolt) => s_Jolt = jolt;
+
         /// <summary>A press: down in the next frame, up in the one after.</summary>
         internal static void Press(KeyCode key) => s_Pressed.Enqueue(key);
 
@@ -46,6 +52,8 @@ namespace UnityEngine
             s_Up.UnionWith(s_Down);
             s_Down.Clear();
             while (s_Pressed.Count > 0) s_Down.Add(s_Pressed.Dequeue());
+            acceleration = s_Jolt;
+            s_Jolt = Vector3.zero;
         }
     }
 }
