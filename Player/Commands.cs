@@ -19,6 +19,11 @@ namespace Seltevel.Player
                     if (parts.Length < 2) return "tap <name|#id>";
                     var tapped = Find(parts[1]);
                     return tapped == null ? $"no active '{parts[1]}'" : EngineHost.Tap(tapped) ? null : $"'{parts[1]}' takes no tap";
+                case "touch":
+                    var numbers = line.Trim().Split(' ', System.StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(n => float.TryParse(n, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : float.NaN).ToArray();
+                    if (numbers.Length < 2 || numbers.Length % 2 != 0 || numbers.Any(float.IsNaN)) return "touch <x> <y> [<x> <y>…] (a tap, or a drag through the points)";
+                    var points = Enumerable.Range(0, numbers.Length / 2).Select(i => new Vector2(numbers[2 * i], numbers[2 * i + 1])).ToArray();
+                    return EngineHost.Touch(points) ? null : "nothing there takes a touch";
                 case "type":
                     if (parts.Length < 2) return "type <name|#id> <text>";
                     var field = Find(parts[1])?.GetComponentInChildren<InputField>();
@@ -37,7 +42,7 @@ namespace Seltevel.Player
                     Application.Quit();
                     return null;
                 default:
-                    return "commands: tap, type, key, wait, quit";
+                    return "commands: tap, touch, type, key, wait, quit";
             }
         }
 

@@ -13,7 +13,7 @@ namespace Seltevel.Player
 {
     /// <summary>
     /// Unity's asset loading, as the host does it: a view (.xml) is a prefab read with UTML, a data asset (.json) is
-    /// a ScriptableObject whose serialized fields the file sets, and art (images, fonts) is a blank placeholder.
+    /// a ScriptableObject whose serialized fields the file sets, and art (images, fonts, materials) is a blank placeholder.
     /// References in files are "id://id" (an object of the same view) or "addr://address" (another asset).
     /// </summary>
     public static class Content
@@ -37,6 +37,8 @@ namespace Seltevel.Player
                     asset.name = Path.GetFileNameWithoutExtension(file);
                     Fill(asset, JsonNode.Parse(File.ReadAllText(file)));
                     return asset;
+                case ".mat":
+                    return new Material(Shader.Find("Standard")) { name = Path.GetFileNameWithoutExtension(file) };
                 case ".ttf":
                 case ".otf":
                     return new Font(Path.GetFileNameWithoutExtension(file));
@@ -58,7 +60,7 @@ namespace Seltevel.Player
             var mapper = new UtmlMapperInstancer();
             mapper.GetUnityObject = (uri, member, owner) =>
             {
-                if (uri.Scheme == "addr") return EngineHost.LoadAsset(uri.Host + uri.AbsolutePath, member.ValueType);
+                if (uri.Scheme == "addr") return EngineHost.LoadAsset(uri.OriginalString.Substring("addr://".Length), member.ValueType); // as written: Uri lowercases the host
                 pending.Add((member, owner, uri));
                 return null;
             };

@@ -12,6 +12,7 @@ namespace Seltevel.Player
     /// Does what Unity does at start: runs the program's load-time methods, builds the boot scene, runs the frame
     /// loop, prints what is on screen when it changes and takes typed input:
     ///   tap &lt;name|#id&gt;         tap an object (by name) or an element (by id)
+    ///   touch &lt;x&gt; &lt;y&gt; [...]     tap the world at a screen point, or drag through the points
     ///   type &lt;name|#id&gt; &lt;text&gt;  type into a field
     ///   key &lt;KeyCode&gt;          press a key (Escape is back)
     ///   wait &lt;frames&gt;          let frames pass before the next command
@@ -45,13 +46,17 @@ namespace Seltevel.Player
             return 0;
         }
 
-        /// <summary>The texts of the active objects, in the order of the scene's tree.</summary>
+        /// <summary>The texts of the active objects, in the order of the scene's tree, then where the room's avatars and furniture stand (world units, whole).</summary>
         public static string Screen()
         {
             var lines = new List<string>();
             foreach (var root in EngineHost.Roots())
                 foreach (var text in root.GetComponentsInChildren<Text>())
                     if (!string.IsNullOrWhiteSpace(text.text)) lines.Add($"[{text.name}] {text.text}");
+            foreach (var root in EngineHost.Roots())
+                foreach (var item in root.GetComponentsInChildren<ItemBehaviour>())
+                    if (item.item is AvatarInstance || item.item is FurnitureInstance)
+                        lines.Add($"<{item.item.Type.Value} {item.item.Name.Value}> at {Vector3Int.RoundToInt(item.transform.position)}");
             return string.Join("\n", lines);
         }
     }

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using AlvoVel;
+using BeautifyEffect;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -95,9 +97,62 @@ namespace Seltevel.Player
             messageBox.GetComponent<UIMessageBox>().messages = new[] { MessageBox(Child(messageBox, "Alert", typeof(Canvas))) };
             Root("Managers", typeof(UserManager), typeof(InitItemManager), typeof(ItemManager), typeof(ClientSetting));
             Root("EventSystem", typeof(EventSystem));
+            Stage(Root, ui);
 
             foreach (var go in roots) go.SetActive(true);
             return startup;
+        }
+
+        /// <summary>
+        /// The room's objects: the stage (the items' root, with its fader and the camera image the loading shows, and
+        /// the tap-to-walk controller with its touch effect), the stage camera following the avatar through its default
+        /// virtual camera, the items' context menu (pick up, paint) and the icon capture.
+        /// </summary>
+        static void Stage(Func<string, Type[], GameObject> root, GameObject ui)
+        {
+            var stage = root("Stage", new[] { typeof(StageManager), typeof(StageController) });
+            var manager = stage.GetComponent<StageManager>();
+            manager.stageFader = Child(ui, "StageFader", typeof(Animator)).GetComponent<Animator>();
+            var fader = new RuntimeAnimatorController();
+            fader.states.Add(new AnimatorState { name = "FadeIn", transitions = { new AnimatorTransition { destination = "FadeOut", condition = "Complete" } } });
+            fader.states.Add(new AnimatorState { name = "FadeOut" });
+            manager.stageFader.runtimeAnimatorController = fader;
+            manager.stageCamImage = Child(manager.stageFader.gameObject, "StageCamImage", typeof(RawImage)).GetComponent<RawImage>();
+            stage.GetComponent<StageController>().touchEffect = new AssetReferenceGameObject("Effects/TouchEffect");
+
+            var rig = root("StageCamera", new[] { typeof(StageCamera) });
+            var camera = World(rig, "Camera", new Vector3(0f, 3f, -4f), typeof(Camera), typeof(Beautify), typeof(PhysicsRaycaster));
+            camera.tag = "MainCamera";
+            camera.transform.LookAt(Vector3.zero);
+            var stageCamera = rig.GetComponent<StageCamera>();
+            (stageCamera.cam, stageCamera.camBeautify, stageCamera.camTrans) = (camera.GetComponent<Camera>(), camera.GetComponent<Beautify>(), camera.transform);
+            stageCamera.awesomeOffset = new Vector3(0f, 0f, 0f);
+            stageCamera.defaultCam = World(rig, "DefaultCam", new Vector3(0f, 3f, -4f), typeof(StageVirtualCamera)).GetComponent<StageVirtualCamera>();
+            (stageCamera.defaultCam.nearClip, stageCamera.defaultCam.farClip) = (0.3f, 100f);
+
+            var menu = root("StageMenu", new[] { typeof(Canvas), typeof(UIStageContextMenu) }).GetComponent<UIStageContextMenu>();
+            menu.ui = Child(menu.gameObject, "Menu");
+            foreach (var (name, label, action) in new (string, string, UnityEngine.Events.UnityAction)[] { ("Pickup", "줍기", menu.Pickup), ("Paint", "칠하기", menu.Paint) })
+            {
+                var button = Child(menu.ui, name, typeof(Button));
+                button.GetComponent<Button>().onClick.AddListener(action);
+                Child(button, "Label", typeof(Text)).GetComponent<Text>().text = label;
+            }
+
+            var capture = root("IconCapture", new[] { typeof(IconCaptureSystem) }).GetComponent<IconCaptureSystem>();
+            (capture.size, capture.scaleFactor) = (new Vector2Int(128, 128), 2f);
+            capture.cam = World(capture.gameObject, "Camera", Vector3.zero, typeof(Camera)).GetComponent<Camera>();
+            capture.tempTransform = World(capture.gameObject, "Temp", new Vector3(0f, -100f, 0f)).transform;
+        }
+
+        /// <summary>A child object in the world (not UI) at the local position, with the components.</summary>
+        static GameObject World(GameObject parent, string name, Vector3 at, params Type[] components)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            go.transform.localPosition = at;
+            foreach (var type in components) go.AddComponent(type);
+            return go;
         }
 
         /// <summary>The "def" box: a title, a message, an OK button.</summary>

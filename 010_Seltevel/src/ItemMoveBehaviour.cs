@@ -103,6 +103,7 @@ namespace Seltevel
                         elapsedTime = 0f;
                         cc.Move(Vector3.zero);
                         yield return null;
+                        continue;
                     }
                     else
                     {

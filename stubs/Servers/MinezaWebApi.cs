@@ -105,7 +105,7 @@ public sealed partial class MinezaWebApi : IDisposable
     public int Port { get; }
     public Uri Address => new($"http://127.0.0.1:{Port}/");
     /// <summary>The room server's port, which a room entry names.</summary>
-    public int RoomPort { get; }
+    public int RoomPort { get; set; }
     /// <summary>Seconds between a device session's heartbeats, as told to the client.</summary>
     public int SessionInterval { get; set; } = 60;
     public int UserCount { get { lock (gate) return users.Count; } }
@@ -130,6 +130,15 @@ public sealed partial class MinezaWebApi : IDisposable
     public (string UserId, string RoomId)? Join(string accessToken)
     {
         lock (gate) return joins.TryGetValue(accessToken, out var join) ? join : null;
+    }
+
+    /// <summary>The catalogue entries of the user's init items (its avatar and parts) and its body weights.</summary>
+    public (JsonNode[] Items, float[] Weights) InitItems(string userId)
+    {
+        lock (gate)
+            return users.TryGetValue(userId, out var user)
+                ? (user.Items.Select(id => seed.Items.First(i => (int)i["Id"] == id)).ToArray(), user.Weights.ToArray())
+                : ([], []);
     }
 
     /// <summary>Ends when the host is told to stop (Ctrl+C, SIGTERM).</summary>

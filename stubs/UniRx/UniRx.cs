@@ -81,6 +81,28 @@ namespace UniRx
     {
         public static IObservable<T> ObserveOnMainThread<T>(this IObservable<T> source) => source.ObserveOn(MainThreadDispatcher.Context);
     }
+
+    public static class DisposableExtensions
+    {
+        /// <summary>Disposes the subscription when the component's object is destroyed.</summary>
+        public static T AddTo<T>(this T disposable, Component component) where T : IDisposable
+        {
+            var trigger = component.gameObject.GetComponent<ObservableDestroyTrigger>() ?? component.gameObject.AddComponent<ObservableDestroyTrigger>();
+            trigger.disposables.Add(disposable);
+            return disposable;
+        }
+    }
+
+    public class ObservableDestroyTrigger : MonoBehaviour
+    {
+        internal readonly List<IDisposable> disposables = new List<IDisposable>();
+
+        void OnDestroy()
+        {
+            foreach (var d in disposables) d.Dispose();
+            disposables.Clear();
+        }
+    }
 }
 
 namespace UniRx

@@ -29,12 +29,20 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>One state of a controller: what the Animator window holds (name, clip length, behaviours).</summary>
+    /// <summary>One state of a controller: what the Animator window holds (name, clip length, behaviours, transitions).</summary>
     public class AnimatorState
     {
         public string name;
         public float length = 1f;
         public readonly List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
+        public readonly List<AnimatorTransition> transitions = new List<AnimatorTransition>();
+    }
+
+    /// <summary>A way out of a state: taken once its bool parameter is true (no condition: when the state's clip ends).</summary>
+    public class AnimatorTransition
+    {
+        public string destination;
+        public string condition;
     }
 
     /// <summary>The controller asset: its states, the first one the default.</summary>
@@ -117,6 +125,8 @@ namespace UnityEngine
             m_Time += deltaTime;
             foreach (var b in m_State.behaviours.ToArray())
                 if (isActiveAndEnabled) b.OnStateUpdate(this, GetCurrentAnimatorStateInfo(0), 0);
+            var way = m_State.transitions.Find(t => t.condition != null ? GetBool(t.condition) : m_Time >= m_State.length);
+            if (way != null) Play(way.destination);
         }
     }
 

@@ -72,6 +72,7 @@ namespace UnityEngine
             BindMainThread();
             Time.Advance(frameStep);
             Input.NextFrame();
+            NextTouch();
             RunLater();
 
             while (Time.fixedTime + Time.fixedDeltaTime <= Time.time)

@@ -93,7 +93,7 @@ namespace Seltevel {
             rot = Quaternion.Lerp (rot, lt, lSpeed);
             camTrans.SetPositionAndRotation (pos, rot);
         }
-        public RenderTexture CaptureRT (bool forceRender) {
+        public RenderTexture CaptureRT (bool forceRender = false) {
             EnsureRenderTexture ();
             cam.targetTexture = rt;
             if (forceRender)

@@ -28,10 +28,18 @@ namespace UnityEngine.EventSystems
     public class BaseRaycaster : UIBehaviour
     {
     }
+
+    /// <summary>Hits the world's colliders for the event system, through the camera it sits on.</summary>
+    [RequireComponent(typeof(Camera))]
+    public class PhysicsRaycaster : BaseRaycaster
+    {
+    }
 }
 
 namespace UnityEngine
 {
+    using System;
+    using System.Collections.Generic;
     using UnityEngine.EventSystems;
     using UnityEngine.UI;
 
@@ -65,6 +73,65 @@ namespace UnityEngine
                 return true;
             }
             return false;
+        }
+
+        static readonly Queue<Action> s_Touch = new Queue<Action>();
+
+        /// <summary>
+        /// A touch on the screen reaching the world, as the physics raycaster and the event system deliver it, a step a
+        /// frame from the next one: each enabled PhysicsRaycaster's camera casts the ray through the point; the object hit,
+        /// or its first parent with handlers, gets pointer down at the first point, begin drag and drag at the next ones,
+        /// then pointer up and (when it did not move) a click. Says whether something with handlers is under the first point.
+        /// </summary>
+        public static bool Touch(params Vector2[] points)
+        {
+            GameObject Hit(Vector2 point, out RaycastResult result)
+            {
+                result = new RaycastResult { screenPosition = point };
+                foreach (var raycaster in FindObjects<PhysicsRaycaster>(false))
+                    if (Physics.Raycast(raycaster.GetComponent<Camera>().ScreenPointToRay(point), out var hit, float.PositiveInfinity, -1))
+                        return result.gameObject = hit.collider.gameObject;
+                return null;
+            }
+            T[] Handlers<T>(GameObject go)
+            {
+                for (var t = go != null ? go.transform : null; t != null; t = t.parent)
+                    if (t.GetComponents<T>() is T[] found && found.Length > 0) return found;
+                return new T[0];
+            }
+            PointerEventData data = null;
+            GameObject pressed = null;
+            s_Touch.Enqueue(() =>
+            {
+                pressed = Hit(points[0], out var first);
+                data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = points[0], pointerCurrentRaycast = first };
+                foreach (var down in Handlers<IPointerDownHandler>(pressed)) down.OnPointerDown(data);
+            });
+            for (int i = 1; i < points.Length; i++)
+            {
+                var point = points[i];
+                var begin = i == 1;
+                s_Touch.Enqueue(() =>
+                {
+                    Hit(point, out var now);
+                    (data.position, data.pointerCurrentRaycast) = (point, now);
+                    if (begin) foreach (var handler in Handlers<IBeginDragHandler>(pressed)) handler.OnBeginDrag(data);
+                    foreach (var drag in Handlers<IDragHandler>(pressed)) drag.OnDrag(data);
+                });
+            }
+            s_Touch.Enqueue(() =>
+            {
+                foreach (var up in Handlers<IPointerUpHandler>(pressed)) up.OnPointerUp(data);
+                if (points.Length == 1) foreach (var click in Handlers<IPointerClickHandler>(pressed)) click.OnPointerClick(data);
+            });
+            var under = Hit(points[0], out _);
+            return Handlers<IPointerDownHandler>(under).Length + Handlers<IPointerClickHandler>(under).Length > 0;
+        }
+
+        /// <summary>The next step of the touches under way, at the start of a frame.</summary>
+        static void NextTouch()
+        {
+            if (s_Touch.Count > 0) s_Touch.Dequeue()();
         }
     }
 }

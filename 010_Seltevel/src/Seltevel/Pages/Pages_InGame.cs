@@ -26,7 +26,7 @@ namespace Seltevel
         // 준비중 팝업
         public void OnClickQuickStart()
         {
-            UIMessageBox.UIMessageBox.Show("준비중입니다.", "해당 항목은 아직 준비중인 기능입니다.", null, "확인");
+            UIMessageBox.Show("준비중입니다.", "해당 항목은 아직 준비중인 기능입니다.", null, "확인");
         }
 
         public void OnCLickMiniGame()

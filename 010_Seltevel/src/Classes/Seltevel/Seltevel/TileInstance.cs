@@ -36,7 +36,8 @@ namespace Seltevel
             }
             if (r == null)
             {
-                r = UnityEngine.Object.Instantiate((UnityEngine.GameObject)(object)UnityObject.Value).GetComponent<TileBehaviour>();
+                r = UnityEngine.Object.Instantiate((UnityEngine.GameObject)(object)UnityObject.Value).GetComponentOrAdd<TileBehaviour>();
+                r.item = this;
                 r.AwakeAfter();
             }
 

@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using MINEZA;
+using Seltevel.NetPack;
+using Seltevel.Servers;
+using UnityEngine;
+using Xunit;
+using static Seltevel.Tests.Frames;
+
+namespace Seltevel.Tests
+{
+    /// <summary>The boot scene against the web API and the room server stand-ins, with a user whose avatar is made, in the room.</summary>
+    public sealed class RoomFixture : IDisposable
+    {
+        public readonly AppFixture App = new AppFixture();
+        public readonly RoomServer Room;
+
+        public RoomFixture()
+        {
+            Room = new RoomServer(0, App.Server);
+            App.Server.RoomPort = Room.Port;
+            TestContent.Folder(("Avatars/Basic.xml", TestContent.View(
+                "<Object data:name=\"Basic\"><Component type=\"MIDERIX.CharacterModel\" /><Component type=\"UnityEngine.Animator\" />" +
+                "<Component type=\"UnityEngine.BoxCollider\"><center data:x=\"0\" data:y=\"0.8\" data:z=\"0\" /><size data:x=\"0.4\" data:y=\"1.6\" data:z=\"0.4\" /></Component></Object>")));
+            Assert.True(Until(() => App.Startup.IsInitialized), "the start did not finish");
+            var app = RApp.DefaultInstance;
+            Assert.True(Wait(app.User.SignUpAnonymousAsync(true, "Kid")));
+            Assert.True(Wait(app.Item.InitItem("me", new[] { 1 }, new[] { 0.5f, 0.25f })));
+            Assert.True(Wait(app.User.UploadPhotoAsync(new Texture2D(2, 2))));
+            Wait(UserManager.main.UpdateUsers(true));
+        }
+
+        public void Dispose()
+        {
+            Room.Dispose();
+            App.Dispose();
+        }
+
+        /// <summary>A second player's entry: a new account signed up on its own app, and the room entry the web API gives it.</summary>
+        public Bot Bot(string name)
+        {
+            var app = new RApp(App.Server.Address, "seltevel-test", "1.0.0.0", Guid.NewGuid().ToString("N"));
+            Assert.True(Wait(app.InitAsync()));
+            Assert.True(Wait(app.User.SignUpAnonymousAsync(true, name)));
+            Assert.True(Wait(app.Item.InitItem("me", new[] { 1 }, new float[0])));
+            var join = Wait(app.Game.JoinAsync("me", ""));
+            return new Bot(Room.Port, join.Result.AccessToken, app.User.CurrentUser.Id) { UserId = app.User.CurrentUser.Id };
+        }
+    }
+
+    /// <summary>
+    /// A second player for the tests: the protocol spoken with the program's own packets, writer and ciphers over a socket,
+    /// every packet the server sends kept as (opcode, its fields).
+    /// </summary>
+    public sealed class Bot : IDisposable
+    {
+        readonly TcpClient client = new TcpClient();
+        readonly NetworkStream stream;
+        readonly byte[] key = AesCipher.MakeRandomBytes(12);
+        AesCipher cipher;
+        public string UserId;
+        public readonly BlockingCollection<(Opcodes op, BinaryReader fields)> Received = new BlockingCollection<(Opcodes, BinaryReader)>();
+
+        public Bot(int port, string token, string userId)
+        {
+            client.Connect("127.0.0.1", port);
+            stream = client.GetStream();
+            Send(C_VersionPacket.Take(key, token, userId, DateTime.Now, DateTime.UtcNow));
+            new System.Threading.Thread(Read) { IsBackground = true }.Start();
+        }
+
+        public void Send(SWriter writer)
+        {
+            var buffer = ((MemoryStream)writer.BaseStream).ToArray();
+            int size = buffer.Length - 2 + (16 - (buffer.Length - 2) % 16) % 16;
+            Array.Resize(ref buffer, size + 2);
+            (buffer[0], buffer[1]) = ((byte)size, (byte)(size >> 8));
+            IndexCipher.Encryption(buffer, 0, 2);
+            if (cipher == null) IndexCipher.Encryption(buffer, 2, size);
+            else { var encrypted = new byte[size]; cipher.Encrypt(buffer, 2, size, ref encrypted); Buffer.BlockCopy(encrypted, 0, buffer, 2, size); }
+            stream.Write(buffer, 0, buffer.Length);
+            writer.Release();
+        }
+
+        void Read()
+        {
+            try
+            {
+                var header = new byte[2];
+                while (true)
+                {
+                    stream.ReadExactly(header);
+                    IndexCipher.Decryption(header, 0, 2);
+                    var payload = new byte[header[0] | header[1] << 8];
+                    stream.ReadExactly(payload);
+                    if (cipher == null) IndexCipher.Decryption(payload, 0, payload.Length);
+                    else { var plain = new byte[payload.Length]; cipher.Decrypt(payload, 0, payload.Length, ref plain); payload = plain; }
+                    var reader = new BinaryReader(new MemoryStream(payload, 1, payload.Length - 1), Encoding.UTF8);
+                    if ((Opcodes)payload[0] == Opcodes.S_VERSION_INFO) cipher = new AesCipher(reader.ReadBytes(12), key);
+                    Received.Add(((Opcodes)payload[0], reader));
+                }
+            }
+            catch (Exception) { Received.CompleteAdding(); }
+        }
+
+        /// <summary>The next packet of the kind (others passed over), frames running meanwhile; fails after 10 s.</summary>
+        public BinaryReader Next(Opcodes op)
+        {
+            BinaryReader found = null;
+            Assert.True(Until(() => { while (found == null && Received.TryTake(out var packet)) if (packet.op == op) found = packet.fields; return found != null; }, 10), $"no {op}");
+            return found;
+        }
+
+        public void Dispose() => client.Dispose();
+    }
+
+    /// <summary>010's room: joining the room server, mirroring its items, walking, picking up and dropping, the in-game pages.</summary>
+    [Collection("Engine")]
+    public class Room010Tests : IClassFixture<RoomFixture>
+    {
+        readonly RoomFixture room;
+        public Room010Tests(RoomFixture room) => this.room = room;
+
+        static ItemManager Items => ItemManager.main;
+        static PageNavigator Navigator => UIManager.main.navigator;
+
+        /// <summary>In the room, on the hub, every item's view loaded.</summary>
+        static void InRoom()
+        {
+            Assert.True(Until(() => Navigator.CurrentPage is Pages_InGame && !StageManager.main.IsLoading
+                && Items.CurrentMap.Children.All(i => i.IsLoaded) && Items.CurrentAvatar.IsLoaded), "the room did not load");
+        }
+
+        static FurnitureInstance OnMap(string name) => Items.CurrentMap.Children.OfType<FurnitureInstance>().FirstOrDefault(f => f.Name.Value == name);
+        static GameObject View(ItemInstance item) => (GameObject)item.UnityObject.Value;
+        static Vector2 ScreenPoint(Vector3 world) => StageCamera.main.cam.WorldToScreenPoint(world);
+
+        [Fact]
+        public void Join_LoadsTheRoom_ThenTheLoadingPageLeavesForTheHub()
+        {
+            InRoom();
+            Assert.True(room.Room.Actions.Any(a => a.Uri == "@UI/Pages/InGame/Loading") || room.Room.Actions.Any(a => a.Uri == "@UI/"), "no page change reached the server");
+            Assert.Equal(new Vector3Int(50, 0, 30), Items.CurrentAvatar.Pos.Value);
+        }
+
+        [Fact]
+        public void Items_MirrorTheServersTree()
+        {
+            InRoom();
+            var map = Items.CurrentMap;
+            Assert.Contains(map.Children, i => i is GroundInstance);
+            Assert.Contains(map.Children, i => i == Items.CurrentAvatar);
+            Assert.Single(Items.MainInventory.Children, i => i.Name.Value == "Box");
+            Assert.Same(Items.MainInventory, Items.FindById<FurnitureInstance>(Items.MainInventory.Children[0].Id.Value).Parent.Value);
+            Assert.Equal(Items.CurrentMap.Id.ToString(), Items.MapInventory.MapId);
+            Assert.Equal(new[] { 0.5f, 0.25f }, Items.CurrentAvatar.Weights.Value.Select(w => (float)Math.Round(w, 3)));
+        }
+
+        [Fact]
+        public void Views_AreLoadedWithTheirBehaviours_TexturesApplied_TheGroundLaidAsTiles()
+        {
+            InRoom();
+            var lamp = OnMap("Lamp");
+            Assert.NotNull(View(lamp).GetComponent<FurnitureBehaviour>());
+            Assert.Same(View(Items.CurrentMap).transform, View(lamp).transform.parent);
+            Assert.Equal(new Vector3(2f, 0f, 8f), View(lamp).transform.position);
+            Assert.True(Until(() => View(lamp).transform.Find("Body").GetComponent<Renderer>().material.mainTexture?.name == "Blank"), "the lamp's texture was not applied");
+            Assert.NotNull(View(Items.CurrentAvatar).GetComponent<AvatarBehaviour>());
+            Assert.NotNull(View(Items.CurrentAvatar).GetComponent<ItemMoveBehaviour>());
+            Assert.False(View(Items.MainInventory).activeSelf);
+
+            var ground = Items.CurrentMap.Children.OfType<GroundInstance>().Single();
+            var tiles = View(ground).GetComponentsInChildren<TileBehaviour>();
+            Assert.Equal(100, tiles.Length);
+            Assert.All(tiles, t => Assert.Same(ground.Tiles[ground.Indices.Value[(int)(t.transform.localPosition.z * 10 + t.transform.localPosition.x + 0.5f)]], t.item));
+        }
+
+        [Fact]
+        public void TouchOnTheGround_WalksTheAvatarStepByStep_TheOtherPlayerSeesItAndTheCameraFollows()
+        {
+            InRoom();
+            using var bot = room.Bot("Walker");
+            Assert.True(Until(() => Items.CurrentMap.Children.OfType<AvatarInstance>().Count(a => a.IsLoaded) == 2), "the other player did not come in");
+            var avatar = Items.CurrentAvatar;
+            var from = avatar.Pos.Value;
+            var target = ItemManager.ServerToWorldPosition(from + new Vector3Int(0, 0, 10));
+            Assert.True(EngineHost.Touch(ScreenPoint(target)));
+            var move = bot.Next(Opcodes.S_ITEM_MOVE);
+            Assert.Equal((int)avatar.Id, move.ReadInt32());
+            Assert.Equal(from, new Vector3Int(move.ReadInt32(), move.ReadInt32(), move.ReadInt32()));
+            Assert.Equal(from + new Vector3Int(0, 0, 1), new Vector3Int(move.ReadInt32(), move.ReadInt32(), move.ReadInt32()));
+            Assert.True(Until(() => avatar.Pos.Value == from + new Vector3Int(0, 0, 10)), $"the avatar stopped at {avatar.Pos.Value}");
+            Assert.True(Until(() => (StageCamera.main.transform.position - View(avatar).transform.position).magnitude < 0.1f), "the camera did not follow");
+
+            var other = Items.CurrentMap.Children.OfType<AvatarInstance>().Single(a => a != avatar);
+            var at = other.Pos.Value;
+            bot.Send(C_MovePacketPacket.Take(other.Id, at, at + new Vector3Int(1, 0, 0), Heading.Compress(90)));
+            Assert.True(Until(() => other.Pos.Value == at + new Vector3Int(1, 0, 0)), "the other player's move was not seen");
+            bot.Send(C_DisconnectPacket.Take("bye"));
+            Assert.True(Until(() => !Items.CurrentMap.Children.Contains(other)), "the other player's avatar stayed");
+        }
+    }
+}
