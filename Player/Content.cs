@@ -65,10 +65,13 @@ namespace Seltevel.Player
                 return null;
             };
             mapper.ToObject(xml, root);
+            foreach (var canvas in root.GetComponentsInChildren<Canvas>(true)) // the editor makes UI objects with RectTransforms
+                foreach (var t in canvas.GetComponentsInChildren<Transform>(true))
+                    if (!(t is RectTransform)) t.gameObject.AddComponent<RectTransform>();
             var byId = root.GetComponentsInChildren<UtmlElement>(true).ToDictionary(e => e.id, e => e.gameObject);
             foreach (var (member, owner, uri) in pending)
             {
-                var go = byId[uri.Host];
+                var go = byId[uri.OriginalString.Substring("id://".Length)];
                 member.SetValue(owner, member.ValueType == typeof(GameObject) ? go : (object)go.GetComponent(member.ValueType));
             }
             return root;

@@ -127,7 +127,7 @@ namespace Seltevel.Tests
 
 namespace Seltevel.Tests
 {
-    /// <summary>Asset files for a test, in a content folder of their own that the engine reads through the Player's loader.</summary>
+    /// <summary>Asset files for a test, in a content folder of their own, read first, through the Player's loader.</summary>
     public static class TestContent
     {
         public static string Folder(params (string address, string text)[] files)
@@ -139,7 +139,8 @@ namespace Seltevel.Tests
                 System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
                 System.IO.File.WriteAllText(file, text);
             }
-            Seltevel.Player.Content.Use(folder);
+            EngineHost.contentFolders.Insert(0, folder); // a test's own files come before the parts' (Localize.json…)
+            Seltevel.Player.Content.Use();
             return folder;
         }
 

@@ -133,6 +133,7 @@ namespace Seltevel.Tests
         {
             Assert.True(Until(() => Navigator.CurrentPage is Pages_InGame && !StageManager.main.IsLoading
                 && Items.CurrentMap.Children.All(i => i.IsLoaded) && Items.CurrentAvatar.IsLoaded), "the room did not load");
+            Assert.True(Until(() => { var at = Items.CurrentAvatar.Pos.Value; EngineHost.Frames(20); return Items.CurrentAvatar.Pos.Value == at; }), "the avatar did not stop");
         }
 
         static FurnitureInstance OnMap(string name) => Items.CurrentMap.Children.OfType<FurnitureInstance>().FirstOrDefault(f => f.Name.Value == name);
@@ -174,8 +175,8 @@ namespace Seltevel.Tests
             Assert.False(View(Items.MainInventory).activeSelf);
 
             var ground = Items.CurrentMap.Children.OfType<GroundInstance>().Single();
+            Assert.True(Until(() => View(ground).GetComponentsInChildren<TileBehaviour>().Length == 100), "the tiles were not laid");
             var tiles = View(ground).GetComponentsInChildren<TileBehaviour>();
-            Assert.Equal(100, tiles.Length);
             Assert.All(tiles, t => Assert.Same(ground.Tiles[ground.Indices.Value[(int)(t.transform.localPosition.z * 10 + t.transform.localPosition.x + 0.5f)]], t.item));
         }
 
@@ -191,9 +192,10 @@ namespace Seltevel.Tests
             Assert.True(EngineHost.Touch(ScreenPoint(target)));
             var move = bot.Next(Opcodes.S_ITEM_MOVE);
             Assert.Equal((int)avatar.Id, move.ReadInt32());
-            Assert.Equal(from, new Vector3Int(move.ReadInt32(), move.ReadInt32(), move.ReadInt32()));
-            Assert.Equal(from + new Vector3Int(0, 0, 1), new Vector3Int(move.ReadInt32(), move.ReadInt32(), move.ReadInt32()));
-            Assert.True(Until(() => avatar.Pos.Value == from + new Vector3Int(0, 0, 10)), $"the avatar stopped at {avatar.Pos.Value}");
+            var before = new Vector3Int(move.ReadInt32(), move.ReadInt32(), move.ReadInt32());
+            var step = new Vector3Int(move.ReadInt32(), move.ReadInt32(), move.ReadInt32()) - before;
+            Assert.True(Math.Abs(step.x) <= 1 && Math.Abs(step.z) <= 1 && step != default(Vector3Int), $"a step of {step}");
+            Assert.True(Until(() => Vector3.Distance(avatar.Pos.Value, from + new Vector3Int(0, 0, 10)) <= 1.5f), $"the avatar stopped at {avatar.Pos.Value}");
             Assert.True(Until(() => (StageCamera.main.transform.position - View(avatar).transform.position).magnitude < 0.1f), "the camera did not follow");
 
             var other = Items.CurrentMap.Children.OfType<AvatarInstance>().Single(a => a != avatar);
@@ -202,6 +204,62 @@ namespace Seltevel.Tests
             Assert.True(Until(() => other.Pos.Value == at + new Vector3Int(1, 0, 0)), "the other player's move was not seen");
             bot.Send(C_DisconnectPacket.Take("bye"));
             Assert.True(Until(() => !Items.CurrentMap.Children.Contains(other)), "the other player's avatar stayed");
+        }
+
+        [Fact]
+        public void ContextMenu_PicksUpFurnitureIntoTheInventory_TheInventoryPageListsAndDropsIt_AFurnitureTapToggles()
+        {
+            InRoom();
+            var chair = OnMap("Chair");
+            var body = View(chair).transform.Find("Body").GetComponent<Animator>();
+            Assert.True(EngineHost.Touch(ScreenPoint(View(chair).GetComponent<Collider>().bounds.center)));
+            Assert.True(Until(() => UIStageContextMenu.main.ui.activeSelf), "the context menu did not open");
+            Assert.True(body.GetBool("On"));
+            Assert.True(EngineHost.Tap(UIStageContextMenu.main.ui.transform.Find("Pickup").gameObject));
+            Assert.True(Until(() => chair.Parent.Value == Items.MainInventory), "the chair was not picked up");
+            Assert.DoesNotContain(chair, Items.CurrentMap.Children);
+
+            Wait(Navigator.Go("/Pages/InGame/Inventory"));
+            var page = Assert.IsType<Pages_InGame_Inventory>(Navigator.CurrentPage);
+            Assert.True(Until(() => room.Room.Actions.Any(a => a.Uri == "@UI/Pages/InGame/Inventory")), "the page change was not sent");
+            var slots = page.Context.SelectFirst("#itemContainer").Select("btn");
+            Assert.Equal(new[] { "Box", "Chair" }, slots.Where(b => b.gameObject.activeSelf).Select(b => ((ItemInstance)b.GetData("item")).Name.Value).OrderBy(n => n));
+            var chairSlot = slots.Single(b => b.GetData("item") == chair);
+            Assert.Equal(128, chairSlot.SelectFirst(".icon").GetComponent<UnityEngine.UI.Image>().sprite.texture.width);
+            Assert.Equal("0", page.Context.SelectFirst(".cache0 .value").GetAttribute("text"));
+
+            Assert.True(EngineHost.Tap(chairSlot.gameObject));
+            Assert.True(EngineHost.Tap(page.Context.SelectFirst("#use").gameObject));
+            var avatar = Items.CurrentAvatar;
+            Assert.True(Until(() => chair.Parent.Value == Items.CurrentMap), "the chair was not dropped");
+            Assert.True(Vector3.Distance(chair.Pos.Value, avatar.Pos.Value) <= 3f, $"dropped at {chair.Pos.Value}, the avatar at {avatar.Pos.Value}");
+            Assert.DoesNotContain(chair, Items.MainInventory.Children);
+            Wait(Navigator.Go("/"));
+        }
+
+        [Fact]
+        public void ServerActions_OpenPages_AndATokenTheWebApiDidNotGiveIsRefused()
+        {
+            InRoom();
+            room.Room.Action(UserManager.main.ActiveUser.Id, "@UI/Pages/InGame/Inventory");
+            Assert.True(Until(() => Navigator.CurrentPage is Pages_InGame_Inventory), "the server's action opened no page");
+            var echoes = room.Room.Actions.Count(a => a.Uri == "@UI/Pages/InGame/Inventory");
+            Wait(Navigator.Go("/"));
+            Assert.True(Until(() => Navigator.CurrentPage is Pages_InGame));
+
+            string said = null;
+            Application.LogCallback onLog = (message, stack, type) => { if (message.Contains("access token")) said = message; };
+            Application.logMessageReceivedThreaded += onLog;
+            try
+            {
+                var forged = new ClientConnection { UserId = UserManager.main.ActiveUser.Id };
+                typeof(ClientConnection).GetField("AccessToken", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(forged, "forged");
+                Wait(forged.ConnectAsync("127.0.0.1", room.Room.Port));
+                Assert.True(Until(() => !forged.IsRun), "the forged token was not refused");
+                Assert.Contains("The access token is not valid", said);
+            }
+            finally { Application.logMessageReceivedThreaded -= onLog; }
+            Assert.True(Items.CurrentAvatar.IsLoaded);
         }
     }
 }

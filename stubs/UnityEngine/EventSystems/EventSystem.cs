@@ -105,6 +105,7 @@ namespace UnityEngine
             {
                 pressed = Hit(points[0], out var first);
                 data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = points[0], pointerCurrentRaycast = first };
+                if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(null); // a press on the world selects nothing
                 foreach (var down in Handlers<IPointerDownHandler>(pressed)) down.OnPointerDown(data);
             });
             for (int i = 1; i < points.Length; i++)

@@ -216,6 +216,7 @@ namespace Seltevel
             {
                 Parent.Value = null;
             }
+            bid = pid;
         }
 
         // called in main thread
