@@ -14,6 +14,7 @@ namespace Seltevel.Player
     ///   tap &lt;name|#id&gt;         tap an object (by name) or an element (by id)
     ///   touch &lt;x&gt; &lt;y&gt; [...]     tap the world at a screen point, or drag through the points
     ///   type &lt;name|#id&gt; &lt;text&gt;  type into a field
+    ///   drag &lt;name|#id&gt; &lt;dx&gt; &lt;dy&gt;  drag (a scroll view) by so many pixels
     ///   key &lt;KeyCode&gt;          press a key (Escape is back)
     ///   wait &lt;frames&gt;          let frames pass before the next command
     ///   quit
@@ -26,6 +27,7 @@ namespace Seltevel.Player
             var commands = new BlockingCollection<string>();
             new Thread(() => { string line; while ((line = Console.ReadLine()) != null) commands.Add(line); commands.Add("quit"); }) { IsBackground = true }.Start();
 
+            EngineHost.audioPlayed += (source, clip) => Console.WriteLine($"--- sound --- {clip?.name} ({source.name})");
             Scene.Start(settings);
             string shown = null;
             int waitUntil = 0;
@@ -46,18 +48,23 @@ namespace Seltevel.Player
             return 0;
         }
 
-        /// <summary>The texts of the active objects, in the order of the scene's tree, then where the room's avatars and furniture stand (world units, whole).</summary>
+        /// <summary>The texts of the active objects, in the order of the scene's tree, the sizes of the images shown (once each), then where the room's avatars and furniture stand (world units, whole).</summary>
         public static string Screen()
         {
             var lines = new List<string>();
+            var images = new List<string>();
             foreach (var root in EngineHost.Roots())
+            {
                 foreach (var text in root.GetComponentsInChildren<Text>())
                     if (!string.IsNullOrWhiteSpace(text.text)) lines.Add($"[{text.name}] {text.text}");
+                foreach (var image in root.GetComponentsInChildren<RawImage>())
+                    if (image.texture != null) images.Add($"[{image.name}] image {image.texture.width}x{image.texture.height}");
+            }
             foreach (var root in EngineHost.Roots())
                 foreach (var item in root.GetComponentsInChildren<ItemBehaviour>())
                     if (item.item is AvatarInstance || item.item is FurnitureInstance)
-                        lines.Add($"<{item.item.Type.Value} {item.item.Name.Value}> at {Vector3Int.RoundToInt(item.transform.position)}");
-            return string.Join("\n", lines);
+                        images.Add($"<{item.item.Type.Value} {item.item.Name.Value}> at {Vector3Int.RoundToInt(item.transform.position)}");
+            return string.Join("\n", lines.Concat(images.Distinct()));
         }
     }
 }
