@@ -165,6 +165,7 @@ namespace Seltevel
 
                     SetStatus(0);
 
+                    if (item != SingletonBehaviour<ItemManager>.main.CurrentAvatar) break; // only the player's own avatar is its picture
                     var tex = SingletonBehaviour<IconCaptureSystem>.main.Capture(gameObject);
                     var response = await SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.User
                         .UploadPhotoAsync(tex, "me");

@@ -261,5 +261,36 @@ namespace Seltevel.Tests
             finally { Application.logMessageReceivedThreaded -= onLog; }
             Assert.True(Items.CurrentAvatar.IsLoaded);
         }
+
+        [Fact]
+        public void ATextureChange_ReSendsTheItem_WithTheNewPicture()
+        {
+            InRoom();
+            var app = RApp.DefaultInstance;
+            Assert.True(Wait(app.User.UploadPhotoAsync(new Texture2D(3, 2))));
+            Wait(app.User.UpdateAsync(true));
+            var lamp = OnMap("Lamp");
+            var texture = lamp.Children.OfType<TextureInstance>().Single();
+            StageManager.main.Send(C_ItemChangeTexturePacket.Take(lamp.Id.Value, new[] { new System.Collections.Generic.KeyValuePair<int, string>(texture.Id.Value, app.User.CurrentUser.PhotoUrl) }));
+            Assert.True(Until(() => View(lamp).transform.Find("Body").GetComponent<Renderer>().material.mainTexture?.width == 3), "the new picture was not applied");
+            Assert.Same(texture, lamp.Children.OfType<TextureInstance>().Single());
+            StageManager.main.Send(C_ItemChangeTexturePacket.Take(lamp.Id.Value, new[] { new System.Collections.Generic.KeyValuePair<int, string>(texture.Id.Value, "Items/Textures/Blank") }));
+            Assert.True(Until(() => View(lamp).transform.Find("Body").GetComponent<Renderer>().material.mainTexture?.name == "Blank"), "the seed's picture was not applied again");
+        }
+
+        [Fact]
+        public void AnotherPlayersAvatar_IsNotUploadedAsMyPicture()
+        {
+            InRoom();
+            var app = RApp.DefaultInstance;
+            EngineHost.Frames(30);
+            Wait(app.User.UpdateAsync(true));
+            var mine = app.User.CurrentUser.PhotoUrl;
+            using var bot = room.Bot("Visitor");
+            Assert.True(Until(() => Items.CurrentMap.Children.OfType<AvatarInstance>().Count(a => a.IsLoaded) == 2), "the other player did not come in");
+            EngineHost.Frames(30);
+            Wait(app.User.UpdateAsync(true));
+            Assert.Equal(mine, app.User.CurrentUser.PhotoUrl);
+        }
     }
 }
