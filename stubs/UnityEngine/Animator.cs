@@ -74,8 +74,8 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>Binds the animated properties to the hierarchy again; no pose is animated, so there is nothing to bind.</summary>
-        public void Rebind() { }
+        /// <summary>Binds the animated properties to the hierarchy again and starts over from the default state (no pose is animated, so there is nothing to bind).</summary>
+        public void Rebind() { m_State = null; }
 
         public RuntimeAnimatorController runtimeAnimatorController
         {

@@ -132,8 +132,16 @@ namespace Seltevel.Tests
         static void InRoom()
         {
             Assert.True(Until(() => Navigator.CurrentPage is Pages_InGame && !StageManager.main.IsLoading
-                && Items.CurrentMap.Children.All(i => i.IsLoaded) && Items.CurrentAvatar.IsLoaded), "the room did not load");
+                && Items.CurrentMap.Children.All(i => i.IsLoaded) && Items.CurrentAvatar.IsLoaded), $"the room did not load: {Navigator.CurrentPage} {StageManager.main.IsLoading} {string.Join(",", Items.CurrentMap?.Children.Where(i => !i.IsLoaded).Select(i => i.ToString()) ?? new string[0])} {Items.CurrentAvatar?.IsLoaded}");
             Assert.True(Until(() => { var at = Items.CurrentAvatar.Pos.Value; EngineHost.Frames(20); return Items.CurrentAvatar.Pos.Value == at; }), "the avatar did not stop");
+        }
+
+        /// <summary>The avatars on the map (copied again when the reader thread adds one meanwhile).</summary>
+        static AvatarInstance[] Avatars()
+        {
+            while (true)
+                try { return Items.CurrentMap.Children.OfType<AvatarInstance>().ToArray(); }
+                catch (InvalidOperationException) { }
         }
 
         static FurnitureInstance OnMap(string name) => Items.CurrentMap.Children.OfType<FurnitureInstance>().FirstOrDefault(f => f.Name.Value == name);
@@ -185,7 +193,7 @@ namespace Seltevel.Tests
         {
             InRoom();
             using var bot = room.Bot("Walker");
-            Assert.True(Until(() => Items.CurrentMap.Children.OfType<AvatarInstance>().Count(a => a.IsLoaded) == 2), "the other player did not come in");
+            Assert.True(Until(() => Avatars().Count(a => a.IsLoaded) == 2), "the other player did not come in");
             var avatar = Items.CurrentAvatar;
             var from = avatar.Pos.Value;
             var target = ItemManager.ServerToWorldPosition(from + new Vector3Int(0, 0, 10));
@@ -198,7 +206,7 @@ namespace Seltevel.Tests
             Assert.True(Until(() => Vector3.Distance(avatar.Pos.Value, from + new Vector3Int(0, 0, 10)) <= 1.5f), $"the avatar stopped at {avatar.Pos.Value}");
             Assert.True(Until(() => (StageCamera.main.transform.position - View(avatar).transform.position).magnitude < 0.1f), "the camera did not follow");
 
-            var other = Items.CurrentMap.Children.OfType<AvatarInstance>().Single(a => a != avatar);
+            var other = Avatars().Single(a => a != avatar);
             var at = other.Pos.Value;
             bot.Send(C_MovePacketPacket.Take(other.Id, at, at + new Vector3Int(1, 0, 0), Heading.Compress(90)));
             Assert.True(Until(() => other.Pos.Value == at + new Vector3Int(1, 0, 0)), "the other player's move was not seen");
@@ -287,10 +295,30 @@ namespace Seltevel.Tests
             Wait(app.User.UpdateAsync(true));
             var mine = app.User.CurrentUser.PhotoUrl;
             using var bot = room.Bot("Visitor");
-            Assert.True(Until(() => Items.CurrentMap.Children.OfType<AvatarInstance>().Count(a => a.IsLoaded) == 2), "the other player did not come in");
+            Assert.True(Until(() => Avatars().Count(a => a.IsLoaded) == 2), "the other player did not come in");
             EngineHost.Frames(30);
             Wait(app.User.UpdateAsync(true));
             Assert.Equal(mine, app.User.CurrentUser.PhotoUrl);
+        }
+
+        [Fact]
+        public void JoiningFromAnotherConnection_DisconnectsThisOne_WhichLeavesTheRoomOnTheMainThread()
+        {
+            InRoom();
+            var me = UserManager.main.ActiveUser.Id;
+            var join = Wait(RApp.DefaultInstance.Game.JoinAsync("me", ""));
+            var leftOn = -1;
+            Action<UserManager, AppUser, AppUser> onUser = (m, before, after) => leftOn = System.Threading.Thread.CurrentThread.ManagedThreadId;
+            UserManager.main.onChangedActiveUser += onUser;
+            try
+            {
+                using (new Bot(room.Room.Port, join.Result.AccessToken, me))
+                    Assert.True(Until(() => UserManager.main.ActiveUser == null && StageManager.main.Connection == null), "the session did not end");
+                Assert.Equal(System.Threading.Thread.CurrentThread.ManagedThreadId, leftOn);
+            }
+            finally { UserManager.main.onChangedActiveUser -= onUser; }
+            Wait(UserManager.main.UpdateUsers(true));
+            InRoom();
         }
     }
 }
