@@ -317,8 +317,13 @@ namespace Seltevel.Tests
                 Assert.Equal(System.Threading.Thread.CurrentThread.ManagedThreadId, leftOn);
             }
             finally { UserManager.main.onChangedActiveUser -= onUser; }
+            var ground = Items.CurrentMap.Children.OfType<GroundInstance>().Single();
+            var tiles = ground.Tiles.ToArray();
             Wait(UserManager.main.UpdateUsers(true));
+            Assert.True(Until(() => Navigator.CurrentPage is Pages_InGame_Loading), "the room was not joined again");
             InRoom();
+            Assert.Equal(tiles, ground.Tiles);
+            Assert.Equal(2, ground.Children.Count);
         }
     }
 }

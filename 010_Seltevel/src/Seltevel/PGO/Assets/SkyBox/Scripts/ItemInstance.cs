@@ -389,7 +389,7 @@ namespace Seltevel
                         isNew = instance == null;
                         if (isNew)
                         {
-                            AddChild(instance = new T());
+                            AddChild(instance = new T { Id = id });
                         }
                         else
                         {
