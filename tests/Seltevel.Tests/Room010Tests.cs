@@ -287,15 +287,20 @@ namespace Seltevel.Tests
         }
 
         [Fact]
-        public void AnotherPlayersAvatar_IsNotUploadedAsMyPicture()
+        public void AnotherPlayer_IsAnnouncedByAServerMessage_AndItsAvatarIsNotUploadedAsMyPicture()
         {
             InRoom();
             var app = RApp.DefaultInstance;
             EngineHost.Frames(30);
             Wait(app.User.UpdateAsync(true));
             var mine = app.User.CurrentUser.PhotoUrl;
+            string told = null;
+            Application.LogCallback onLog = (message, stack, type) => { if (message.Contains("[SERVER]")) told = message; };
+            Application.logMessageReceivedThreaded += onLog;
             using var bot = room.Bot("Visitor");
-            Assert.True(Until(() => Avatars().Count(a => a.IsLoaded) == 2), "the other player did not come in");
+            Assert.True(Until(() => Avatars().Count(a => a.IsLoaded) == 2 && told != null), "the other player did not come in");
+            Application.logMessageReceivedThreaded -= onLog;
+            Assert.Contains(bot.UserId + " came in", told);
             EngineHost.Frames(30);
             Wait(app.User.UpdateAsync(true));
             Assert.Equal(mine, app.User.CurrentUser.PhotoUrl);
