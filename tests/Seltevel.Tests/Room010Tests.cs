@@ -233,7 +233,7 @@ namespace Seltevel.Tests
             var slots = page.Context.SelectFirst("#itemContainer").Select("btn");
             Assert.Equal(new[] { "Box", "Chair" }, slots.Where(b => b.gameObject.activeSelf).Select(b => ((ItemInstance)b.GetData("item")).Name.Value).OrderBy(n => n));
             var chairSlot = slots.Single(b => b.GetData("item") == chair);
-            Assert.Equal(128, chairSlot.SelectFirst(".icon").GetComponent<UnityEngine.UI.Image>().sprite.texture.width);
+            Assert.Equal(IconCaptureSystem.main.size.x, chairSlot.SelectFirst(".icon").GetComponent<UnityEngine.UI.Image>().sprite.texture.width);
             Assert.Equal("0", page.Context.SelectFirst(".cache0 .value").GetAttribute("text"));
 
             Assert.True(EngineHost.Tap(chairSlot.gameObject));
