@@ -63,7 +63,8 @@ namespace Seltevel.Player
         /// <summary>
         /// The boot scene's objects with their inspector values: the loading canvas and Startup (its server list
         /// is the setting), the UI root with the page navigator and router, the managers the start looks up, the
-        /// message box, the sound manager and the event system. They wake together once built, Startup first.
+        /// icon capture (pictures of avatars), the message box, the sound manager and the event system. They wake
+        /// together once built, Startup first.
         /// </summary>
         public static Startup Build(Settings settings)
         {
@@ -103,6 +104,11 @@ namespace Seltevel.Player
             messageBox.GetComponent<UIMessageBox>().messages = new[] { MessageBox(Child(messageBox, "Alert", typeof(Canvas))) };
             Samples.Sound(Root("Sound", typeof(SoundManager), typeof(RwAudioMixer)));
             Root("Managers", typeof(UserManager), typeof(InitItemManager), typeof(ItemManager), typeof(ClientSetting));
+            var capture = Root("IconCapture", typeof(IconCaptureSystem)).GetComponent<IconCaptureSystem>();
+            capture.size = new Vector2Int(64, 64);
+            capture.scaleFactor = 1f;
+            capture.cam = Child(capture.gameObject, "Camera", typeof(Camera)).GetComponent<Camera>();
+            capture.tempTransform = Child(capture.gameObject, "Temp").transform;
             Root("EventSystem", typeof(EventSystem));
             Stage(Root, ui);
 
@@ -113,7 +119,7 @@ namespace Seltevel.Player
         /// <summary>
         /// The room's objects: the stage (the items' root, with its fader and the camera image the loading shows, and
         /// the tap-to-walk controller with its touch effect), the stage camera following the avatar through its default
-        /// virtual camera, the items' context menu (pick up, paint) and the icon capture.
+        /// virtual camera, the items' context menu (pick up, paint).
         /// </summary>
         static void Stage(Func<string, Type[], GameObject> root, GameObject ui)
         {
@@ -146,10 +152,6 @@ namespace Seltevel.Player
                 Child(button, "Label", typeof(Text)).GetComponent<Text>().text = label;
             }
 
-            var capture = root("IconCapture", new[] { typeof(IconCaptureSystem) }).GetComponent<IconCaptureSystem>();
-            (capture.size, capture.scaleFactor) = (new Vector2Int(128, 128), 2f);
-            capture.cam = World(capture.gameObject, "Camera", Vector3.zero, typeof(Camera)).GetComponent<Camera>();
-            capture.tempTransform = World(capture.gameObject, "Temp", new Vector3(0f, -100f, 0f)).transform;
         }
 
         /// <summary>A child object in the world (not UI) at the local position, with the components.</summary>

@@ -23,13 +23,10 @@ namespace Seltevel.Tests
         {
             Room = new RoomServer(0, App.Server);
             App.Server.RoomPort = Room.Port;
-            TestContent.Folder(("Avatars/Basic.xml", TestContent.View(
-                "<Object data:name=\"Basic\"><Component type=\"MIDERIX.CharacterModel\" /><Component type=\"UnityEngine.Animator\" />" +
-                "<Component type=\"UnityEngine.BoxCollider\"><center data:x=\"0\" data:y=\"0.8\" data:z=\"0\" /><size data:x=\"0.4\" data:y=\"1.6\" data:z=\"0.4\" /></Component></Object>")));
             Assert.True(Until(() => App.Startup.IsInitialized), "the start did not finish");
             var app = RApp.DefaultInstance;
             Assert.True(Wait(app.User.SignUpAnonymousAsync(true, "Kid")));
-            Assert.True(Wait(app.Item.InitItem("me", new[] { 1 }, new[] { 0.5f, 0.25f })));
+            Assert.True(Wait(app.Item.InitItem("me", new[] { 1, 400000100, 100000100, 200000100, 300000100 }, new[] { 0.5f, 0.25f })));
             Assert.True(Wait(app.User.UploadPhotoAsync(new Texture2D(2, 2))));
             Wait(UserManager.main.UpdateUsers(true));
         }
@@ -177,7 +174,8 @@ namespace Seltevel.Tests
             Assert.NotNull(View(lamp).GetComponent<FurnitureBehaviour>());
             Assert.Same(View(Items.CurrentMap).transform, View(lamp).transform.parent);
             Assert.Equal(new Vector3(2f, 0f, 8f), View(lamp).transform.position);
-            Assert.True(Until(() => View(lamp).transform.Find("Body").GetComponent<Renderer>().material.mainTexture?.name == "Blank"), "the lamp's texture was not applied");
+            var blank = lamp.Children.OfType<TextureInstance>().Single();
+            Assert.True(Until(() => blank.IsLoaded && View(lamp).transform.Find("Body").GetComponent<Renderer>().material.mainTexture == blank.UnityObject.Value), "the lamp's texture was not applied");
             Assert.NotNull(View(Items.CurrentAvatar).GetComponent<AvatarBehaviour>());
             Assert.NotNull(View(Items.CurrentAvatar).GetComponent<ItemMoveBehaviour>());
             Assert.False(View(Items.MainInventory).activeSelf);
@@ -283,7 +281,7 @@ namespace Seltevel.Tests
             Assert.True(Until(() => View(lamp).transform.Find("Body").GetComponent<Renderer>().material.mainTexture?.width == 3), "the new picture was not applied");
             Assert.Same(texture, lamp.Children.OfType<TextureInstance>().Single());
             StageManager.main.Send(C_ItemChangeTexturePacket.Take(lamp.Id.Value, new[] { new System.Collections.Generic.KeyValuePair<int, string>(texture.Id.Value, "Items/Textures/Blank") }));
-            Assert.True(Until(() => View(lamp).transform.Find("Body").GetComponent<Renderer>().material.mainTexture?.name == "Blank"), "the seed's picture was not applied again");
+            Assert.True(Until(() => texture.AssetPath.Value == "Items/Textures/Blank" && View(lamp).transform.Find("Body").GetComponent<Renderer>().material.mainTexture == texture.UnityObject.Value), "the seed's picture was not applied again");
         }
 
         [Fact]
@@ -329,6 +327,18 @@ namespace Seltevel.Tests
             InRoom();
             Assert.Equal(tiles, ground.Tiles);
             Assert.Equal(2, ground.Children.Count);
+        }
+
+        [Fact]
+        public void TheAvatar_IsBuiltFromTheServersPartsAndWeights()
+        {
+            InRoom();
+            var avatar = Items.CurrentAvatar;
+            Assert.Equal(new[] { "Avatars/Parts/Body", "Avatars/Parts/HairShort", "Avatars/Parts/TShirt", "Avatars/Parts/Pants" }, avatar.Parts.Select(p => p.AssetPath.Value));
+            var model = View(avatar).GetComponent<MIDERIX.CharacterModel>();
+            Assert.True(Until(() => model.Parts.Count == 4 && !model.IsProcessing), $"the avatar has {model.Parts.Count} parts");
+            Assert.Equal(new[] { 0.5f, 0.25f }, model.Weights.Select(w => (float)Math.Round(w.Value, 3)));
+            Assert.NotNull(View(avatar).GetComponent<AvatarBehaviour>().GetBone(HumanBodyBones.Head));
         }
     }
 }
