@@ -141,6 +141,12 @@ public sealed partial class MinezaWebApi : IDisposable
                 : ([], []);
     }
 
+    /// <summary>The catalogue entry whose item has the id (a part's ClassId names its avatar base), or null.</summary>
+    public JsonNode CatalogueItem(string itemId)
+    {
+        lock (gate) return seed.Items.FirstOrDefault(i => (string)i["Item"]["Id"] == itemId);
+    }
+
     /// <summary>Ends when the host is told to stop (Ctrl+C, SIGTERM).</summary>
     public Task WaitForShutdownAsync() => web.WaitForShutdownAsync();
 

@@ -14,7 +14,7 @@ namespace Seltevel.Servers;
 /// SWriter and field serializers): a frame is a u16 length (IndexCipher) and a payload padded to 16 bytes, IndexCipher'd
 /// until S_VERSION_INFO, AES after it. C_VERSION must carry an access token the web API gave for that user. Each room
 /// is built from the seed (map, ground with tiles, map inventory, furniture); each user gets an avatar from the init
-/// items the web API holds for it and a main inventory holding the seed's inventory furniture. Items in a user's main
+/// items the web API holds for it (its base, else the one its parts' ClassId names) and a main inventory holding the seed's inventory furniture. Items in a user's main
 /// inventory are seen by that user only; an avatar by everyone in the room while its user is there.
 /// </summary>
 public sealed class RoomServer : IDisposable
@@ -305,6 +305,8 @@ public sealed class RoomServer : IDisposable
                 case "AvatarParts": item.Parts.Add((++lastId, contents)); break;
             }
         }
+        if (item.AssetPath == "" && item.Parts.Count > 0 && webApi.CatalogueItem((string)item.Parts[0].Part["ClassId"]) is JsonNode avatarBase)
+            item.AssetPath = (string)JsonNode.Parse((string)avatarBase["Item"]["Contents"])["Path"];
         return Add(room, item);
     }
 

@@ -224,6 +224,7 @@ namespace Seltevel.Tests
             Assert.True(EngineHost.Tap(UIStageContextMenu.main.ui.transform.Find("Pickup").gameObject));
             Assert.True(Until(() => chair.Parent.Value == Items.MainInventory), "the chair was not picked up");
             Assert.DoesNotContain(chair, Items.CurrentMap.Children);
+            Assert.True(Until(() => !View(chair).activeInHierarchy), "the picked-up chair stayed in the room");
 
             Wait(Navigator.Go("/Pages/InGame/Inventory"));
             var page = Assert.IsType<Pages_InGame_Inventory>(Navigator.CurrentPage);
@@ -240,6 +241,7 @@ namespace Seltevel.Tests
             Assert.True(Until(() => chair.Parent.Value == Items.CurrentMap), "the chair was not dropped");
             Assert.True(Vector3.Distance(chair.Pos.Value, avatar.Pos.Value) <= 3f, $"dropped at {chair.Pos.Value}, the avatar at {avatar.Pos.Value}");
             Assert.DoesNotContain(chair, Items.MainInventory.Children);
+            Assert.True(Until(() => View(chair).activeInHierarchy && View(chair).transform.position == ItemManager.ServerToWorldPosition(chair.Pos.Value)), "the dropped chair is not in the room");
             Wait(Navigator.Go("/"));
         }
 

@@ -119,6 +119,10 @@ namespace Seltevel
                 .ObserveOnMainThread()
                 .Subscribe(OnChangedUnityObject)
                 ;
+            Parent
+                .ObserveOnMainThread()
+                .Subscribe(OnChangedParent)
+                ;
         }
 
         public void AddChild(ItemInstance child)
