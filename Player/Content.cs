@@ -68,6 +68,9 @@ namespace Seltevel.Player
                 return null;
             };
             mapper.ToObject(xml, root);
+            foreach (var canvas in root.GetComponentsInChildren<Canvas>(true)) // the editor makes UI objects with RectTransforms
+                foreach (var t in canvas.GetComponentsInChildren<Transform>(true))
+                    if (!(t is RectTransform)) t.gameObject.AddComponent<RectTransform>();
             var byId = root.GetComponentsInChildren<UtmlElement>(true).ToDictionary(e => e.id, e => e.gameObject);
             foreach (var (member, owner, uri) in pending)
             {
