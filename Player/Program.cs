@@ -12,6 +12,7 @@ namespace Seltevel.Player
     /// Does what Unity does at start: runs the program's load-time methods, builds the boot scene, runs the frame
     /// loop, prints what is on screen when it changes and takes typed input:
     ///   tap &lt;name|#id&gt;         tap an object (by name) or an element (by id)
+    ///   touch &lt;x&gt; &lt;y&gt; [...]     tap the world at a screen point, or drag through the points
     ///   type &lt;name|#id&gt; &lt;text&gt;  type into a field
     ///   drag &lt;name|#id&gt; &lt;dx&gt; &lt;dy&gt;  drag (a scroll view) by so many pixels
     ///   finger &lt;n&gt; &lt;name|#id&gt; &lt;x&gt; &lt;y&gt;  put finger n down on the object at the screen point, or move it there; finger &lt;n&gt; up
@@ -49,7 +50,7 @@ namespace Seltevel.Player
             return 0;
         }
 
-        /// <summary>The texts of the active objects, in the order of the scene's tree, then the sizes of the images shown (once each).</summary>
+        /// <summary>The texts of the active objects, in the order of the scene's tree, the sizes of the images shown (once each), then where the room's avatars and furniture stand (world units, whole).</summary>
         public static string Screen()
         {
             var lines = new List<string>();
@@ -61,6 +62,10 @@ namespace Seltevel.Player
                 foreach (var image in root.GetComponentsInChildren<RawImage>())
                     if (image.texture != null) images.Add($"[{image.name}] image {image.texture.width}x{image.texture.height}");
             }
+            foreach (var root in EngineHost.Roots())
+                foreach (var item in root.GetComponentsInChildren<ItemBehaviour>())
+                    if (item.item is AvatarInstance || item.item is FurnitureInstance)
+                        images.Add($"<{item.item.Type.Value} {item.item.Name.Value}> at {Vector3Int.RoundToInt(item.transform.position)}");
             return string.Join("\n", lines.Concat(images.Distinct()));
         }
     }

@@ -73,6 +73,7 @@ namespace UnityEngine
             BindMainThread();
             Time.Advance(frameStep);
             Input.NextFrame();
+            NextTouch();
             RunLater();
 
             while (Time.fixedTime + Time.fixedDeltaTime <= Time.time)

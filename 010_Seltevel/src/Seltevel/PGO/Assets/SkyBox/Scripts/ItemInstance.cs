@@ -119,6 +119,10 @@ namespace Seltevel
                 .ObserveOnMainThread()
                 .Subscribe(OnChangedUnityObject)
                 ;
+            Parent
+                .ObserveOnMainThread()
+                .Subscribe(OnChangedParent)
+                ;
         }
 
         public void AddChild(ItemInstance child)
@@ -216,6 +220,7 @@ namespace Seltevel
             {
                 Parent.Value = null;
             }
+            bid = pid;
         }
 
         // called in main thread
@@ -388,7 +393,7 @@ namespace Seltevel
                         isNew = instance == null;
                         if (isNew)
                         {
-                            AddChild(instance = new T());
+                            AddChild(instance = new T { Id = id });
                         }
                         else
                         {
