@@ -10,21 +10,17 @@ using static Seltevel.Tests.Frames;
 
 namespace Seltevel.Tests
 {
-    /// <summary>010's contents pages, opened through the boot scene by a signed-in user with an avatar, against the web API stand-in.</summary>
+    /// <summary>010's contents pages, opened through the boot scene by a user in the room, against the web API and room server stand-ins.</summary>
     [Collection("Engine")]
-    public class Contents010Tests : IClassFixture<AppFixture>
+    public class Contents010Tests : IClassFixture<RoomFixture>
     {
-        public Contents010Tests(AppFixture app)
+        static bool inRoom;
+
+        public Contents010Tests(RoomFixture room)
         {
-            Assert.True(Until(() => app.Startup.IsInitialized), "the start did not finish");
-            if (UserManager.main.ActiveUser == null)
-            {
-                var user = RApp.DefaultInstance.User;
-                Assert.True(Wait(user.SignUpAsync(false, "contents@localhost", "pw", "contents@localhost", "Kid")));
-                Assert.True(Wait(user.UploadPhotoAsync(new Texture2D(2, 2))));
-                Wait(UserManager.main.UpdateUsers(true));
-            }
-            Assert.NotNull(UserManager.main.ActiveUser);
+            // in the room: its loading page has gone to the hub once
+            Assert.True(Until(() => !StageManager.main.IsLoading && ItemManager.main.CurrentAvatar?.IsLoaded == true && (inRoom || Navigator.CurrentPage is Pages_InGame)), "the room did not load");
+            inRoom = true;
         }
 
         static string Root
@@ -236,55 +232,62 @@ namespace Seltevel.Tests
             }
             Assert.True(Find("#popup .clear").gameObject.activeSelf);
             Assert.True(Until(() => Find("#popup .result").gameObject.activeSelf, 5));
-            if (ItemManager.main.CurrentAvatarBehaviour == null) return; // the result shows the avatar walking: the room gives it
             Assert.Equal("5 / 5", Text("#result"));
             Assert.Equal("5개 맞았어요!", Text("#countMessage"));
             Assert.True(Find("#popup .result .great").gameObject.activeSelf);
             Assert.Matches("^<size=96>[0-9]+</size>초 걸렸어요!$", Text("#timeMessage"));
+            Assert.NotNull(Page.transform.Find("Model").GetComponentInChildren<AvatarBehaviour>());
         }
 
-        /// <summary>A furniture item with a texture on its child Body, loaded as the room loads one.</summary>
-        static ItemInstance Furniture(int id)
+        static FurnitureInstance OnMap(string name) => ItemManager.main.CurrentMap.Children.OfType<FurnitureInstance>().First(f => f.Name.Value == name);
+
+        /// <summary>A stroke over the model's first paintable renderer; its texture.</summary>
+        static Texture2D Stroke(Pages_Contents_Paint paint)
         {
-            var item = ItemInstance.Create("Furniture", id);
-            var texture = (TextureInstance)ItemInstance.Create("Texture", id + 1);
-            texture.Target.Value = "Body";
-            item.AddChild(texture);
-            ItemManager.main.AddItem(item);
-            ItemManager.main.AddItem(texture);
-            EngineHost.Frames(2); // the items' empty asset paths come through first
-            var model = new GameObject("Chair");
-            var body = new GameObject("Body");
-            body.transform.SetParent(model.transform, false);
-            body.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
-            item.UnityObject.Value = model;
-            texture.UnityObject.Value = new Texture2D(8, 8);
-            return item;
+            var cam = paint.transform.Find("PreviewCam").GetComponent<Camera>();
+            var body = paint.transform.Find("PaintObject").GetComponentsInChildren<PaintIn3D.P3dPaintableTexture>().First();
+            EngineHost.FingerDown(paint.transform.Find("Preview").gameObject, 0, cam.WorldToScreenPoint(body.transform.position));
+            EngineHost.Frames(2);
+            EngineHost.FingerUp(0);
+            return body.Texture;
         }
 
         [Fact]
-        public void Paint_AnItemWithAPen_AStroke_UndoAndRedo()
+        public void Paint_ARoomItemWithAPen_AStroke_UndoAndRedo()
         {
-            var item = Furniture(9100);
-            var paint = Open<Pages_Contents_Paint>("/Pages/Contents/Paint?item=9100");
-            var cam = paint.transform.Find("PreviewCam").GetComponent<Camera>();
-            var body = paint.transform.Find("PaintObject").GetComponentsInChildren<Renderer>().Single();
-            var texture = (Texture2D)body.material.mainTexture;
+            var paint = Open<Pages_Contents_Paint>("/Pages/Contents/Paint?item=" + OnMap("Chair").Id);
             Assert.Equal(Color.red, paint.GetComponent<PaintIn3D.P3dPaintSphere>().Color);
             Tap("#pen1");
             Assert.Equal(Color.blue, paint.GetComponent<PaintIn3D.P3dPaintSphere>().Color);
             Assert.Equal(Color.blue, Find("#colorBtn").GetComponent<Image>().color);
             Assert.Equal(new[] { false, true, false }, Page.Context.Select("#pens .active").Select(e => e.gameObject.activeSelf));
 
-            EngineHost.FingerDown(paint.transform.Find("Preview").gameObject, 0, cam.WorldToScreenPoint(body.transform.position));
-            EngineHost.Frames(2);
-            EngineHost.FingerUp(0);
-            Assert.Equal(Color.blue, texture.GetPixel(4, 4));
-            Assert.NotEqual(Color.blue, texture.GetPixel(0, 0));
+            var texture = Stroke(paint);
+            var middle = new Vector2Int(texture.width / 2, texture.height / 2);
+            Assert.Equal(Color.blue, texture.GetPixel(middle.x, middle.y));
             Tap("#undo");
-            Assert.NotEqual(Color.blue, texture.GetPixel(4, 4));
+            Assert.NotEqual(Color.blue, texture.GetPixel(middle.x, middle.y));
             Tap("#redo");
-            Assert.Equal(Color.blue, texture.GetPixel(4, 4));
+            Assert.Equal(Color.blue, texture.GetPixel(middle.x, middle.y));
+        }
+
+        [Fact]
+        public void Paint_FromTheHubTakesAFurniture_SaveUploadsAndTheRoomShowsTheNewTexture_ThenTheReward()
+        {
+            Go("/");
+            Assert.IsType<Pages_InGame>(Page);
+            Tap("#paint");
+            Assert.True(Until(() => Page is Pages_Contents_Paint page && page.isReady));
+            var paint = (Pages_Contents_Paint)Page;
+            var item = (ItemInstance)typeof(Pages_Contents_Paint).GetField("item", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(paint);
+            Assert.IsType<FurnitureInstance>(item);
+            Stroke(paint);
+            Tap("#save");
+            Assert.True(Until(() => Page is Pages_Contents_Reward));
+            var texture = item.Children.OfType<TextureInstance>().First();
+            Assert.True(Until(() => texture.AssetPath.Value.StartsWith(UserManager.main.ActiveUser.MinezaApp.Host + "Files/") && texture.UnityObject.Value is Texture2D));
+            var target = ((GameObject)item.UnityObject.Value).transform.Find(texture.Target.Value).GetComponent<Renderer>();
+            Assert.Same(texture.UnityObject.Value, target.material.mainTexture);
         }
 
         [Fact]
@@ -329,8 +332,7 @@ namespace Seltevel.Tests
         [Fact]
         public void RawImageFromCamera_ThePaintPreviewShowsTheCamerasTexture_TwoFingersTurnTheModel()
         {
-            Furniture(9200);
-            var paint = Open<Pages_Contents_Paint>("/Pages/Contents/Paint?item=9200");
+            var paint = Open<Pages_Contents_Paint>("/Pages/Contents/Paint?item=" + OnMap("Lamp").Id);
             var preview = paint.transform.Find("Preview").gameObject;
             var cam = paint.transform.Find("PreviewCam").GetComponent<Camera>();
             var rt = (RenderTexture)preview.GetComponent<RawImage>().texture;
