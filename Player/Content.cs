@@ -13,7 +13,7 @@ namespace Seltevel.Player
 {
     /// <summary>
     /// Unity's asset loading, as the host does it: a view (.xml) is a prefab read with UTML, a data asset (.json) is
-    /// a ScriptableObject (or a mesh) whose serialized fields and properties the file sets, and art (images, fonts,
+    /// a ScriptableObject (or a mesh or a clip) whose serialized fields and properties the file sets, and art (images, fonts,
     /// materials) is a blank placeholder.
     /// References in files are "id://id" (an object of the same view) or "addr://address" (another asset).
     /// </summary>
@@ -75,7 +75,7 @@ namespace Seltevel.Player
             foreach (var (member, owner, uri) in pending)
             {
                 var go = byId[uri.OriginalString.Substring(uri.Scheme.Length + 3)];
-                member.SetValue(owner, member.ValueType == typeof(GameObject) ? go : (object)go.GetComponent(member.ValueType));
+                member.SetValue(owner, member.ValueType.IsAssignableFrom(typeof(GameObject)) ? go : (object)go.GetComponent(member.ValueType));
             }
             return root;
         }

@@ -54,6 +54,7 @@ namespace Seltevel.Player
             var program = typeof(SLog).Assembly;
             EngineHost.Boot(program);
             Content.Use(ContentFolders(settings.root).ToArray());
+            Directory.SetCurrentDirectory(ContentFolders(settings.root).First(f => f.Contains("010_Seltevel"))); // the app's local files (Music/Play's lyrics) resolve here
             var startup = settings.scene == null ? Build(settings) : null;
             if (settings.scene != null && Samples.Build(settings.scene, settings) == null) throw new ArgumentException($"no scene {settings.scene}: astar, scroll or images");
             EngineHost.SceneLoaded(program);
@@ -103,7 +104,7 @@ namespace Seltevel.Player
             var messageBox = Root("MessageBox", typeof(UIMessageBox));
             messageBox.GetComponent<UIMessageBox>().messages = new[] { MessageBox(Child(messageBox, "Alert", typeof(Canvas))) };
             Samples.Sound(Root("Sound", typeof(SoundManager), typeof(RwAudioMixer)));
-            Root("Managers", typeof(UserManager), typeof(InitItemManager), typeof(ItemManager), typeof(ClientSetting));
+            Root("Managers", typeof(UserManager), typeof(InitItemManager), typeof(ItemManager), typeof(ClientSetting), typeof(MiniGameImageCache));
             var capture = Root("IconCapture", typeof(IconCaptureSystem)).GetComponent<IconCaptureSystem>();
             capture.size = new Vector2Int(64, 64);
             capture.scaleFactor = 1f;

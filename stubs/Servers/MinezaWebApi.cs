@@ -28,8 +28,11 @@ public sealed partial class MinezaWebApi : IDisposable
         public Dictionary<string, string> App { get; set; }
         public List<Header> Properties { get; set; }
         public List<string> Boards { get; set; }
+        public List<SeedDoc> Documents { get; set; } = new();
         public JsonArray Items { get; set; }
     }
+
+    sealed record SeedDoc(string BoardId, string UserName, string Subject, string Content);
 
     sealed class Header
     {
@@ -114,6 +117,11 @@ public sealed partial class MinezaWebApi : IDisposable
     {
         RoomPort = roomPort;
         seed = JsonSerializer.Deserialize<Seed>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "mineza-seed.json")));
+        foreach (var d in seed.Documents)
+        {
+            var doc = new Doc { Id = NewId(), BoardId = d.BoardId, UserId = "", UserName = d.UserName, Subject = d.Subject, Content = d.Content, CreationTime = DateTime.UtcNow, ModifiedTime = DateTime.UtcNow, Seq = ++docSeq };
+            docs[doc.Id] = doc;
+        }
         var builder = WebApplication.CreateSlimBuilder();
         builder.Logging.ClearProviders();
         builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
@@ -366,7 +374,7 @@ public sealed partial class MinezaWebApi : IDisposable
         OnAuth("POST", "/Item/{id}/Image", (c, me) =>
         {
             var images = c.Files.Where(f => f.Name == "image").ToList();
-            return images.Count == 0 ? Fail("BadRequest", "No image") : Ok(images.Select(i => Store(i, me.Id).Id).ToList());
+            return images.Count == 0 ? Fail("BadRequest", "No image") : Ok(images.Select(i => Store(i, me.Id).Url).ToList());
         });
 
         OnAuth("GET", "/Game/{id}/Join", (c, me) =>

@@ -33,7 +33,9 @@ namespace UnityEngine
 
     public sealed class AudioClip : Object
     {
-        public float length { get; private set; }
+        [SerializeField] float m_Length;
+
+        public float length { get => m_Length; private set => m_Length = value; }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
             => new AudioClip { name = name, length = (float)lengthSamples / frequency };

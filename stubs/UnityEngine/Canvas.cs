@@ -8,10 +8,13 @@ namespace UnityEngine
         WorldSpace = 2
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
         public int targetDisplay { get; set; }
+        /// <summary>Whether no canvas is above this one.</summary>
+        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
     }
 }

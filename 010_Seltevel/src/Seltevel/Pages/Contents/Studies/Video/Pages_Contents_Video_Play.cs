@@ -94,7 +94,7 @@ namespace Seltevel
         public override async Task OnLoad()
         {
             isLoad = false;
-            boardId = System.Uri.UnescapeDataString(Parameters.Get("board"));
+            boardId = System.Uri.UnescapeDataString(Parameters.Get("board", ""));
             docId = System.Uri.UnescapeDataString(Parameters.Get("doc"));
             isFullScreen = Parameters.Get("isFullScreen", "false").ToBool();
          
@@ -102,7 +102,7 @@ namespace Seltevel
             var response = await RApp.DefaultInstance.Document.GetDocument(boardId, docId);
             if (!response)
             {
-                UIMessageBox.UIMessageBox.Alert("Error", response.Message);
+                UIMessageBox.Alert("Error", response.Message);
                 ForceBack();
                 
                 loading?.Dispose();
