@@ -41,6 +41,7 @@ namespace UnityEngine
             BindMainThread();
             Application.isPlaying = true;
             isQuitting = false;
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance); // Unity's runtime has the code pages (EUC-KR lyrics)
             foreach (var type in new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded, RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad })
                 RunInitializers(assemblies, type);
         }

@@ -62,7 +62,6 @@ namespace Seltevel
             Application.targetFrameRate = 60;
             Screen.sleepTimeout = 0;
             SLogger.logType = SLogType.Console;
-            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance); // the lyrics (RwSmiReader) are EUC-KR
 
             UniRx.MainThreadDispatcher.Initialize();
 
