@@ -16,3 +16,7 @@ public class SelectAccountItem : MonoBehaviour
     {
     }
 }
+
+// The namespaces this file names in its usings, which no other part declares.
+namespace IconCapture { }
+namespace MineZa.Legacy.Utility { }
