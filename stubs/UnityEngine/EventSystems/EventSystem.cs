@@ -63,29 +63,32 @@ namespace UnityEngine
                 var raycaster = t.GetComponent<GraphicRaycaster>();
                 if (raycaster != null && t.GetComponent<Canvas>() != null && !raycaster.enabled) return false;
             }
-            for (var t = target.transform; t != null; t = t.parent)
-            {
-                var handlers = t.GetComponents<IPointerClickHandler>();
-                if (handlers.Length == 0) continue;
-                var data = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
-                if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(t.gameObject);
-                foreach (var down in t.GetComponents<IPointerDownHandler>()) down.OnPointerDown(data);
-                foreach (var up in t.GetComponents<IPointerUpHandler>()) up.OnPointerUp(data);
-                foreach (var handler in handlers) handler.OnPointerClick(data);
-                return true;
-            }
-            return false;
+            var clicked = HandlerOf<IPointerClickHandler>(target);
+            if (clicked == null) return false;
+            var data = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
+            if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(clicked.gameObject);
+            foreach (var down in clicked.GetComponents<IPointerDownHandler>()) down.OnPointerDown(data);
+            foreach (var up in clicked.GetComponents<IPointerUpHandler>()) up.OnPointerUp(data);
+            foreach (var handler in clicked.GetComponents<IPointerClickHandler>()) handler.OnPointerClick(data);
+            return true;
         }
 
-        static readonly System.Collections.Generic.Dictionary<int, (GameObject target, PointerEventData data)> s_Drags = new System.Collections.Generic.Dictionary<int, (GameObject, PointerEventData)>();
+        /// <summary>The first object, from the target up its parents, with a handler of the kind; null when none has one.</summary>
+        static Transform HandlerOf<T>(GameObject target)
+        {
+            var t = target != null ? target.transform : null;
+            while (t != null && t.GetComponents<T>().Length == 0) t = t.parent;
+            return t;
+        }
+
+        static readonly Dictionary<int, (GameObject target, PointerEventData data)> s_Drags = new Dictionary<int, (GameObject, PointerEventData)>();
 
         /// <summary>A finger put down on the object: Input holds it, and the first object from the target up that handles drags gets the potential drag and the drag's begin.</summary>
         public static void FingerDown(GameObject target, int finger, Vector2 position)
         {
             Input.SetFinger(finger, position);
             var data = new PointerEventData(null) { button = PointerEventData.InputButton.Left, pointerId = finger, position = position, pressPosition = position };
-            var t = target != null ? target.transform : null;
-            while (t != null && t.GetComponents<IBeginDragHandler>().Length == 0) t = t.parent;
+            var t = HandlerOf<IBeginDragHandler>(target);
             s_Drags[finger] = (t != null ? t.gameObject : null, data);
             if (t == null) return;
             foreach (var h in t.GetComponents<IInitializePotentialDragHandler>()) h.OnInitializePotentialDrag(data);
@@ -129,12 +132,7 @@ namespace UnityEngine
                         return result.gameObject = hit.collider.gameObject;
                 return null;
             }
-            T[] Handlers<T>(GameObject go)
-            {
-                for (var t = go != null ? go.transform : null; t != null; t = t.parent)
-                    if (t.GetComponents<T>() is T[] found && found.Length > 0) return found;
-                return new T[0];
-            }
+            T[] Handlers<T>(GameObject go) => HandlerOf<T>(go) is Transform t ? t.GetComponents<T>() : new T[0];
             PointerEventData data = null;
             GameObject pressed = null;
             s_Touch.Enqueue(() =>
@@ -178,18 +176,14 @@ namespace UnityEngine
         public static bool Drag(GameObject target, Vector2 delta)
         {
             if (target == null || !target.activeInHierarchy) return false;
-            for (var t = target.transform; t != null; t = t.parent)
-            {
-                var handlers = t.GetComponents<IDragHandler>();
-                if (handlers.Length == 0) continue;
-                var data = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
-                foreach (var begin in t.GetComponents<IBeginDragHandler>()) begin.OnBeginDrag(data);
-                data.position += delta;
-                foreach (var handler in handlers) handler.OnDrag(data);
-                foreach (var end in t.GetComponents<IEndDragHandler>()) end.OnEndDrag(data);
-                return true;
-            }
-            return false;
+            var t = HandlerOf<IDragHandler>(target);
+            if (t == null) return false;
+            var data = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
+            foreach (var begin in t.GetComponents<IBeginDragHandler>()) begin.OnBeginDrag(data);
+            data.position += delta;
+            foreach (var handler in t.GetComponents<IDragHandler>()) handler.OnDrag(data);
+            foreach (var end in t.GetComponents<IEndDragHandler>()) end.OnEndDrag(data);
+            return true;
         }
     }
 }
