@@ -25,12 +25,13 @@ public sealed class LogCollector : IDisposable
     {
         listener = new TcpListener(IPAddress.Loopback, port);
         listener.Start();
-        _ = AcceptLoop();
+        _ = AcceptLoop(listener, Read);
     }
 
     public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
-    async Task AcceptLoop()
+    /// <summary>Hands each connection to serve on the thread pool until the listener stops (the TCP stand-ins share it).</summary>
+    internal static async Task AcceptLoop(TcpListener listener, Action<TcpClient> serve)
     {
         while (true)
         {
@@ -38,7 +39,7 @@ public sealed class LogCollector : IDisposable
             try { client = await listener.AcceptTcpClientAsync(); }
             catch (ObjectDisposedException) { return; }
             catch (SocketException) { return; }
-            _ = Task.Run(() => Read(client));
+            _ = Task.Run(() => serve(client));
         }
     }
 

@@ -49,7 +49,6 @@ public sealed class RoomServer : IDisposable
         public TcpClient Client;
         public NetworkStream Stream;
         public AesCipher Cipher;
-        public byte[] Buffer;
         public string UserId;
         public Room Room;
         public Item Avatar, Inventory;
@@ -74,7 +73,7 @@ public sealed class RoomServer : IDisposable
         seed = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "room-seed.json")));
         listener = new TcpListener(IPAddress.Loopback, port);
         listener.Start();
-        _ = AcceptLoop();
+        _ = LogCollector.AcceptLoop(listener, client => Serve(new Player { Client = client, Stream = client.GetStream() }));
     }
 
     public void Dispose()
@@ -89,18 +88,6 @@ public sealed class RoomServer : IDisposable
         lock (gate)
             foreach (var player in rooms.Values.SelectMany(r => r.Players).Where(p => p.UserId == userId))
                 Send(player, Opcodes.ACTION, w => { w.SerializeUInt8((byte)EActionRequestType.Default); w.SerializeString(uri); w.SerializeString(action); });
-    }
-
-    async Task AcceptLoop()
-    {
-        while (true)
-        {
-            TcpClient client;
-            try { client = await listener.AcceptTcpClientAsync(); }
-            catch (ObjectDisposedException) { return; }
-            catch (SocketException) { return; }
-            _ = Task.Run(() => Serve(new Player { Client = client, Stream = client.GetStream() }));
-        }
     }
 
     async Task Serve(Player player)
@@ -422,7 +409,7 @@ public sealed class RoomServer : IDisposable
         }
     }
 
-    /// <summary>Writes a packet as ClientConnection.Send frames it: padded to 16, the length IndexCipher'd, the payload AES'd once the key is agreed.</summary>
+    /// <summary>Writes a packet to the player, framed as ClientConnection.Send frames it.</summary>
     static void Send(Player player, Opcodes op, Action<SWriter> write)
     {
         var writer = SWriter.Take();
@@ -430,44 +417,53 @@ public sealed class RoomServer : IDisposable
         {
             writer.SerializeOpcode(op);
             write(writer);
-            var stream = (MemoryStream)writer.BaseStream;
-            int size = (int)stream.Length - SWriter.HeaderSize;
-            size += (16 - size % 16) % 16;
-            stream.SetLength(size + SWriter.HeaderSize);
-            var buffer = stream.GetBuffer();
-            buffer[0] = (byte)size;
-            buffer[1] = (byte)(size >> 8);
-            IndexCipher.Encryption(buffer, 0, SWriter.HeaderSize);
-            lock (player)
-            {
-                if (player.Cipher == null) IndexCipher.Encryption(buffer, SWriter.HeaderSize, size);
-                else
-                {
-                    player.Cipher.Encrypt(buffer, SWriter.HeaderSize, size, ref player.Buffer);
-                    System.Buffer.BlockCopy(player.Buffer, 0, buffer, SWriter.HeaderSize, size);
-                }
-                player.Stream.Write(buffer, 0, size + SWriter.HeaderSize);
-            }
+            lock (player) player.Stream.Write(Frame(writer, player.Cipher));
         }
         catch (Exception e) when (e is IOException or ObjectDisposedException or SocketException) { }
         finally { writer.Release(); }
     }
 
-    /// <summary>Reads one frame as ClientConnection.RunReader does and hands back its payload.</summary>
-    static async Task<BinaryReader> Read(Player player)
+    /// <summary>
+    /// A written packet framed as ClientConnection.Send frames it: padded to 16, the length IndexCipher'd, the payload
+    /// IndexCipher'd until the key is agreed (a null cipher), AES'd after it. The tests' second player frames with it too.
+    /// </summary>
+    public static byte[] Frame(SWriter writer, AesCipher cipher)
+    {
+        var stream = (MemoryStream)writer.BaseStream;
+        int size = (int)stream.Length - SWriter.HeaderSize;
+        size += (16 - size % 16) % 16;
+        stream.SetLength(size + SWriter.HeaderSize);
+        var buffer = stream.ToArray();
+        buffer[0] = (byte)size;
+        buffer[1] = (byte)(size >> 8);
+        IndexCipher.Encryption(buffer, 0, SWriter.HeaderSize);
+        if (cipher == null) IndexCipher.Encryption(buffer, SWriter.HeaderSize, size);
+        else
+        {
+            var encrypted = new byte[size];
+            cipher.Encrypt(buffer, SWriter.HeaderSize, size, ref encrypted);
+            System.Buffer.BlockCopy(encrypted, 0, buffer, SWriter.HeaderSize, size);
+        }
+        return buffer;
+    }
+
+    /// <summary>Reads one frame as ClientConnection.RunReader does and hands back its payload, the opcode first.</summary>
+    public static async Task<byte[]> ReadFrame(Stream stream, AesCipher cipher)
     {
         var header = new byte[SWriter.HeaderSize];
-        await player.Stream.ReadExactlyAsync(header);
+        await stream.ReadExactlyAsync(header);
         IndexCipher.Decryption(header, 0, header.Length);
         var payload = new byte[header[0] | header[1] << 8];
-        await player.Stream.ReadExactlyAsync(payload);
-        if (player.Cipher == null) IndexCipher.Decryption(payload, 0, payload.Length);
+        await stream.ReadExactlyAsync(payload);
+        if (cipher == null) IndexCipher.Decryption(payload, 0, payload.Length);
         else
         {
             var plain = new byte[payload.Length];
-            player.Cipher.Decrypt(payload, 0, payload.Length, ref plain);
+            cipher.Decrypt(payload, 0, payload.Length, ref plain);
             payload = plain;
         }
-        return new BinaryReader(new MemoryStream(payload), Encoding.UTF8);
+        return payload;
     }
+
+    static async Task<BinaryReader> Read(Player player) => new BinaryReader(new MemoryStream(await ReadFrame(player.Stream, player.Cipher)), Encoding.UTF8);
 }

@@ -72,14 +72,7 @@ namespace Seltevel.Tests
 
         public void Send(SWriter writer)
         {
-            var buffer = ((MemoryStream)writer.BaseStream).ToArray();
-            int size = buffer.Length - 2 + (16 - (buffer.Length - 2) % 16) % 16;
-            Array.Resize(ref buffer, size + 2);
-            (buffer[0], buffer[1]) = ((byte)size, (byte)(size >> 8));
-            IndexCipher.Encryption(buffer, 0, 2);
-            if (cipher == null) IndexCipher.Encryption(buffer, 2, size);
-            else { var encrypted = new byte[size]; cipher.Encrypt(buffer, 2, size, ref encrypted); Buffer.BlockCopy(encrypted, 0, buffer, 2, size); }
-            stream.Write(buffer, 0, buffer.Length);
+            stream.Write(RoomServer.Frame(writer, cipher));
             writer.Release();
         }
 
@@ -87,15 +80,9 @@ namespace Seltevel.Tests
         {
             try
             {
-                var header = new byte[2];
                 while (true)
                 {
-                    stream.ReadExactly(header);
-                    IndexCipher.Decryption(header, 0, 2);
-                    var payload = new byte[header[0] | header[1] << 8];
-                    stream.ReadExactly(payload);
-                    if (cipher == null) IndexCipher.Decryption(payload, 0, payload.Length);
-                    else { var plain = new byte[payload.Length]; cipher.Decrypt(payload, 0, payload.Length, ref plain); payload = plain; }
+                    var payload = RoomServer.ReadFrame(stream, cipher).GetAwaiter().GetResult();
                     var reader = new BinaryReader(new MemoryStream(payload, 1, payload.Length - 1), Encoding.UTF8);
                     if ((Opcodes)payload[0] == Opcodes.S_VERSION_INFO) cipher = new AesCipher(reader.ReadBytes(12), key);
                     Received.Add(((Opcodes)payload[0], reader));
