@@ -56,7 +56,7 @@ namespace Seltevel.Player
         {
             var root = new GameObject();
             root.transform.SetParent(parent, false);
-            var pending = new List<(ParsedMember member, object owner, Uri uri)>();
+            var pending = new List<(ParsedMember member, object owner, string id)>();
             var mapper = new UtmlMapperInstancer();
             mapper.GetUnityObject = (uri, member, owner) =>
             {
@@ -64,7 +64,7 @@ namespace Seltevel.Player
                 if (uri.Scheme == "addr") return EngineHost.LoadAsset(reference, member.ValueType);
                 var made = root.GetComponentsInChildren<UtmlElement>(true).FirstOrDefault(e => e.id == reference)?.gameObject;
                 if (made != null) return member.ValueType == typeof(GameObject) ? made : made.GetComponent(member.ValueType);
-                pending.Add((member, owner, uri));
+                pending.Add((member, owner, reference));
                 return null;
             };
             mapper.ToObject(xml, root);
@@ -72,9 +72,9 @@ namespace Seltevel.Player
                 foreach (var t in canvas.GetComponentsInChildren<Transform>(true))
                     if (!(t is RectTransform)) t.gameObject.AddComponent<RectTransform>();
             var byId = root.GetComponentsInChildren<UtmlElement>(true).ToDictionary(e => e.id, e => e.gameObject);
-            foreach (var (member, owner, uri) in pending)
+            foreach (var (member, owner, id) in pending)
             {
-                var go = byId[uri.OriginalString.Substring(uri.Scheme.Length + 3)];
+                var go = byId[id];
                 member.SetValue(owner, member.ValueType.IsAssignableFrom(typeof(GameObject)) ? go : (object)go.GetComponent(member.ValueType));
             }
             return root;
