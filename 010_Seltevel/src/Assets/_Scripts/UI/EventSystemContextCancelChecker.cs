@@ -15,7 +15,7 @@ namespace Seltevel
 
         public static void StartCancelCheck(GameObject menu, Action onCancel)
         {
-            var checker = menu.GetComponent<EventSystemContextCancelChecker>() ?? menu.AddComponent<EventSystemContextCancelChecker>();
+            var checker = menu.GetComponentOrAdd<EventSystemContextCancelChecker>();
             checker.onCancel = onCancel;
             checker.opener = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
         }
