@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using ElementManagement;
 using MINEZA;
+using Seltevel.Servers;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -14,9 +15,11 @@ namespace Seltevel.Tests
     public class SignUp010Tests : IClassFixture<AppFixture>
     {
         const string Password = "pass123!";
+        readonly AppFixture app;
 
         public SignUp010Tests(AppFixture app)
         {
+            this.app = app;
             Assert.True(Until(() => app.Startup.IsInitialized && InitItemManager.main.Inited), "the start did not finish");
         }
 
@@ -263,6 +266,40 @@ namespace Seltevel.Tests
             Assert.Equal(("Mina", GenderType.Female, new DateTime(2018, 5, 4)), (child.DisplayName, child.Gender.Value, child.BirthDay.Value));
             Assert.True(child.PhotoURL.IsExists());
             Assert.Equal(child.Id, Wait(child.MinezaApp.User.UpdateAsync(true)) ? child.MinezaApp.User.CurrentUser.Id : null);
+        }
+
+        /// <summary>Signed out, from the title: the sign-in page with the id and password typed and its button tapped.</summary>
+        static void SignIn(string id)
+        {
+            SignOut();
+            Open<Pages_Auth_Title>("/");
+            Tap("#signIn");
+            Ready<Pages_Auth_SignIn>();
+            Type("id", id);
+            Type("pw", Password);
+            Tap("#signInBtn");
+        }
+
+        [Fact]
+        public void SignIn_TakesAnAccountWithItsAvatarIntoTheRoom_AndOneWithoutToTheWelcome()
+        {
+            using var room = new RoomServer(0, app.Server);
+            app.Server.RoomPort = room.Port;
+            var bare = NewAccount();
+            var id = NewAccount();
+            var made = Commit(Open<Pages_Auth_SignUp_AvatarCheck>("/Pages/Auth/SignUp/AvatarCheck"));
+            var before = StageManager.main.Connection;
+
+            SignIn(bare);
+            Ready<Pages_Auth_Welcome>();
+            Assert.Null(UserManager.main.ActiveUser);
+
+            SignIn(id);
+            Assert.True(Until(() => Navigator.CurrentPage is Pages_InGame && StageManager.main.Connection != before && !StageManager.main.IsLoading
+                && ItemManager.main.CurrentAvatar?.IsLoaded == true), $"the room was not joined: {Navigator.CurrentPage}");
+            Assert.Equal((made.Id, made.Id), (UserManager.main.ActiveUser.Id, StageManager.main.Connection.UserId));
+            SignOut();
+            Ready<Pages_Auth_Title>();
         }
     }
 }

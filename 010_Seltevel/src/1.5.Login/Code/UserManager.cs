@@ -38,13 +38,23 @@ namespace Seltevel
         public async Task UpdateUsers(bool force = false)
         {
             var app = RApp.DefaultInstance;
+            if (app != null && app.IsAuthenticated && (force || ActiveUser == null)) await app.User.UpdateAsync(true);
+            TakeSignedInUser();
+        }
+
+        /// <summary>
+        /// Takes the signed-in account as the default app has read it last (a sign-in reads it): the master user, and the
+        /// active user when none is and its avatar is made; signed out, neither.
+        /// </summary>
+        public void TakeSignedInUser()
+        {
+            var app = RApp.DefaultInstance;
             if (app == null || !app.IsAuthenticated)
             {
                 MasterUser = null;
                 ActiveUser = null;
                 return;
             }
-            if (force || ActiveUser == null) await app.User.UpdateAsync(true);
             if (MasterUser == null || MasterUser.MinezaApp != app || MasterUser.Id != app.User.CurrentUser.Id)
                 MasterUser = new AppUser(app, app.User.CurrentUser);
             SLog.Debug(TAG, $"UpdateUsers master {MasterUser.Id}");

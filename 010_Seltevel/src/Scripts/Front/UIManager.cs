@@ -38,12 +38,14 @@ namespace Seltevel
 
         /// <summary>
         /// "/" is the title while nobody is signed in, the world once a user is active, and the welcome (which leads
-        /// to the avatar maker) for a signed-in account with no active user yet.
+        /// to the avatar maker) for a signed-in account with no active user yet. An account just signed in is taken first.
         /// </summary>
         PageUri RouteRoot(PageUri uri)
         {
             if (uri.Path != "/") return uri;
             var app = RApp.DefaultInstance;
+            if (app != null && app.IsAuthenticated && UserManager.main.MasterUser?.Id != app.User.CurrentUser.Id)
+                UserManager.main.TakeSignedInUser(); // a sign-in not handed on yet
             var page = app == null || !app.IsAuthenticated ? "/Pages/Auth/Title"
                 : UserManager.main.ActiveUser != null ? "/Pages/InGame"
                 : "/Pages/Auth/Welcome";
