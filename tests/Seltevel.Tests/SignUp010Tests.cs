@@ -280,6 +280,17 @@ namespace Seltevel.Tests
             Tap("#signInBtn");
         }
 
+        /// <summary>Runs the step, then frames until the room it joins has loaded: the loading page came and the hub is back.</summary>
+        static void JoinsTheRoom(Action step)
+        {
+            var loading = false;
+            Action<PageNavigator, BasePage, BasePage> changed = (_, before, next) => loading |= next is Pages_InGame_Loading;
+            Navigator.OnChangedCurrentPage += changed;
+            step();
+            Assert.True(Until(() => loading && Navigator.CurrentPage is Pages_InGame && !StageManager.main.IsLoading), $"the room was not joined: {Navigator.CurrentPage}");
+            Navigator.OnChangedCurrentPage -= changed;
+        }
+
         [Fact]
         public void SignIn_TakesAnAccountWithItsAvatarIntoTheRoom_AndOneWithoutToTheWelcome()
         {
@@ -287,17 +298,16 @@ namespace Seltevel.Tests
             app.Server.RoomPort = room.Port;
             var bare = NewAccount();
             var id = NewAccount();
-            var made = Commit(Open<Pages_Auth_SignUp_AvatarCheck>("/Pages/Auth/SignUp/AvatarCheck"));
-            var before = StageManager.main.Connection;
+            AppUser made = null;
+            JoinsTheRoom(() => made = Commit(Open<Pages_Auth_SignUp_AvatarCheck>("/Pages/Auth/SignUp/AvatarCheck")));
 
             SignIn(bare);
             Ready<Pages_Auth_Welcome>();
             Assert.Null(UserManager.main.ActiveUser);
 
-            SignIn(id);
-            Assert.True(Until(() => Navigator.CurrentPage is Pages_InGame && StageManager.main.Connection != before && !StageManager.main.IsLoading
-                && ItemManager.main.CurrentAvatar?.IsLoaded == true), $"the room was not joined: {Navigator.CurrentPage}");
+            JoinsTheRoom(() => SignIn(id));
             Assert.Equal((made.Id, made.Id), (UserManager.main.ActiveUser.Id, StageManager.main.Connection.UserId));
+            Assert.True(ItemManager.main.CurrentAvatar.IsLoaded);
             SignOut();
             Ready<Pages_Auth_Title>();
         }
