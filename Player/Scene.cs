@@ -53,6 +53,7 @@ namespace Seltevel.Player
             EngineHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "seltevel-player");
             var program = typeof(SLog).Assembly;
             EngineHost.Boot(program);
+            settings.root = Path.GetFullPath(settings.root); // the samples read it after the working folder changes below
             Content.Use(ContentFolders(settings.root).ToArray());
             Directory.SetCurrentDirectory(ContentFolders(settings.root).First(f => f.Contains("010_Seltevel"))); // the app's local files (Music/Play's lyrics) resolve here
             var startup = settings.scene == null ? Build(settings) : null;

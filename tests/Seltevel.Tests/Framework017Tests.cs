@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
 using AlvoVel;
 using Seltevel.Servers;
 using UnityEngine;
@@ -91,27 +95,27 @@ namespace Seltevel.Tests
         }
 
         [Fact]
-        public void Scene_TheTesterShowsTheServersImages()
+        public void Scene_ThePlayersImagesCommandShowsTheServersImages()
         {
-            var settings = new Seltevel.Player.Settings { root = AppContext.BaseDirectory, imageServer = server.Address.ToString() };
-            while (!File.Exists(Path.Combine(settings.root, "Seltevel.sln"))) settings.root = Path.GetDirectoryName(settings.root);
-            var roots = Seltevel.Player.Samples.Build("images", settings);
-            try
+            var root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Seltevel.sln"))) root = Path.GetDirectoryName(root);
+            var start = new ProcessStartInfo("dotnet") { WorkingDirectory = root, RedirectStandardInput = true, RedirectStandardOutput = true };
+            foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Player.dll"), "--scene", "images", "--images", server.Address.ToString() }) start.ArgumentList.Add(arg);
+            var shown = new ConcurrentDictionary<string, string>();
+            var problems = new ConcurrentQueue<string>();
+            using var player = Process.Start(start); // as `dotnet run --project Player -- --scene images` from the repo, its root the default
+            player.OutputDataReceived += (_, e) =>
             {
-                var shown = new HashSet<string>();
-                Assert.True(Until(() =>
-                {
-                    foreach (var image in roots[0].GetComponentsInChildren<RawImage>())
-                        if (image.texture) shown.Add($"{image.texture.width}x{image.texture.height}");
-                    return shown.Count == 3;
-                }));
-                Assert.Equal(new[] { "16x16", "32x24", "48x48" }, shown.OrderBy(s => s));
-                Assert.Empty(errors);
-            }
-            finally
-            {
-                foreach (var root in roots) UnityEngine.Object.DestroyImmediate(root);
-            }
+                var image = Regex.Match(e.Data ?? "", @"\] image (\d+x\d+)$");
+                if (image.Success) shown[image.Groups[1].Value] = e.Data;
+                if (Regex.IsMatch(e.Data ?? "", "^(Warning|Error|Exception): ")) problems.Enqueue(e.Data);
+            };
+            player.BeginOutputReadLine();
+            SpinWait.SpinUntil(() => shown.Count == 3 || player.HasExited, 30000);
+            player.StandardInput.WriteLine("quit");
+            Assert.True(player.WaitForExit(10000));
+            Assert.Equal(new[] { "16x16", "32x24", "48x48" }, shown.Keys.OrderBy(s => s));
+            Assert.Empty(problems);
         }
     }
 }
