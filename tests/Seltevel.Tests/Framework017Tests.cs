@@ -100,10 +100,10 @@ namespace Seltevel.Tests
             var root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "Seltevel.sln"))) root = Path.GetDirectoryName(root);
             var start = new ProcessStartInfo("dotnet") { WorkingDirectory = root, RedirectStandardInput = true, RedirectStandardOutput = true };
-            foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Player.dll"), "--scene", "images", "--images", server.Address.ToString() }) start.ArgumentList.Add(arg);
+            foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Player.dll"), "--scene", "images", "--images", server.Address.ToString(), "--log", $"{SLogger.networkServerAddress}:{SLogger.networkServerPort}" }) start.ArgumentList.Add(arg);
             var shown = new ConcurrentDictionary<string, string>();
             var problems = new ConcurrentQueue<string>();
-            using var player = Process.Start(start); // as `dotnet run --project Player -- --scene images` from the repo, its root the default
+            using var player = Process.Start(start); // as `dotnet run --project Player -- --scene images` from the repo, its root the default, logging to the tests' collector
             player.OutputDataReceived += (_, e) =>
             {
                 var image = Regex.Match(e.Data ?? "", @"\] image (\d+x\d+)$");
