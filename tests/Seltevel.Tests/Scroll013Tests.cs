@@ -52,6 +52,20 @@ namespace Seltevel.Tests
         }
 
         [Fact]
+        public void ForceAll_MakesEveryRow_AlsoTheRowsAddedLater()
+        {
+            var rows = typeof(AdaptiveMappingDataProvider).GetField("appendDummyData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            scroll.GetComponent<AdaptiveScrollList>().forceAll = true;
+            rows.SetValue(provider, 3);
+            EngineHost.Frames(2);
+            Assert.Equal("1,2,3 of 3", Rows());
+            rows.SetValue(provider, 6); // a 600 px view shows four of them
+            EngineHost.Frame();
+            Assert.Equal("1,2,3,4,5,6 of 6", Rows());
+            Assert.Equal(6 * 150f + 20f, scroll.content.sizeDelta.y);
+        }
+
+        [Fact]
         public void ARowWhoseDataLoads_ShowsItsLoadingViewUntilLoaded()
         {
             EngineHost.Frames(2);

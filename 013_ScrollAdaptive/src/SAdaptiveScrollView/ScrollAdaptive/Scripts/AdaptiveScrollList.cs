@@ -88,7 +88,7 @@ public class AdaptiveScrollList : MonoBehaviour
 		if (forceAll)
 		{
 			// already done
-			if (viewList.Count != 0)
+			if (viewList.Count != 0 && !isDataDirty)
 			{
 				return;
 			}
