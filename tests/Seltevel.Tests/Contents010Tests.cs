@@ -144,6 +144,21 @@ namespace Seltevel.Tests
             finally { Directory.SetCurrentDirectory(cwd); }
         }
 
+        [Fact]
+        public void Music_LyricsWithACommentAndALastCaptionOfSeveralLines_AreRead()
+        {
+            var folder = TestContent.Folder(("Many.mp3.json", "{ \"m_Length\": 6 }"),
+                ("Many.smi", "<SAMI>\r\n<BODY>\r\n<!-- verse one -->\r\n<SYNC Start=500><P Class=KRCC>\r\nTwinkle twinkle<br>\r\nlittle star\r\n</BODY>\r\n</SAMI>\r\n"));
+            var cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(folder);
+            try
+            {
+                Open<Pages_Contents_Music_Play>("/Pages/Contents/Music/Play?musicPath=Many.mp3");
+                Assert.True(Until(() => Text("#caption") == "Twinkle twinkle\nlittle star"));
+            }
+            finally { Directory.SetCurrentDirectory(cwd); }
+        }
+
         static int Tickets() => UserManager.main.ActiveUser.MinezaApp.UserProperty.GetInt("cache0");
 
         /// <summary>The list's games once it has loaded.</summary>

@@ -117,7 +117,7 @@ namespace Seltevel
 
                 if (str[0].Equals('<'))
                 {
-                    if (!str.Contains("<--")) //주석처리된 문장 넘기기
+                    if (!str.Contains("<!--")) //주석처리된 문장 넘기기
                     {
 
                         end = str.IndexOf('>'); //내용중 앞쪽 > 기호 위치 저장
@@ -152,7 +152,7 @@ namespace Seltevel
 
                             while (true)
                             {
-                                if ((str = sr.ReadLine()).Contains("<SYNC"))
+                                if ((str = sr.ReadLine()) == null || str.Contains("<SYNC") || str.Contains("</BODY>"))
                                 {
                                     break;
                                 }
