@@ -56,8 +56,8 @@ namespace Seltevel {
         
         public CloudGameInfo(int type, int themeType, int[] questionList, int[] answerList, string[] tagList, string gameMaker)
         {
-            m_LayoutType = 0;
-            m_themeType = 0;
+            m_LayoutType = type;
+            m_themeType = themeType;
             m_QuestionList = questionList;
             m_AnswerList = answerList;
             m_tagList = tagList;
