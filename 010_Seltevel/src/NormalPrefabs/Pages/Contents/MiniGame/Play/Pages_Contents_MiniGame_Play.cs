@@ -177,17 +177,13 @@ namespace Seltevel
 			}
 			else
 			{
-				var type = 0;
 				if (Parameters.TryGetValue("type", out var value) && value.IsExists())
 				{
-					type = value.ToInt();
-				}
-				else
-				{
-					typeObjects.SetActive(type);
+					layoutType = value.ToInt();
 				}
 			}
 
+			typeObjects.SetActive(layoutType);
 			isInitialized = true;
 		}
 

@@ -74,9 +74,8 @@ namespace Seltevel {
 
             if (Parameters.TryGetValue("type", out string value) && value.IsExists()) {
                 layoutType = value.ToInt();
-            } else {
-                typeObjects.SetActive(layoutType);   
             }
+            typeObjects.SetActive(layoutType);
             return base.OnLoad();
         }
 
