@@ -64,6 +64,9 @@ namespace UnityEngine.AddressableAssets
             });
         }
 
+        /// <summary>Each load reads its file and holds nothing, so there is nothing to free.</summary>
+        public static void Release<TObject>(AsyncOperationHandle<TObject> handle) { }
+
         /// <summary>Nothing is cached from a server, so there is nothing to clear.</summary>
         public static void ClearDependencyCacheAsync(object key) { }
     }

@@ -50,6 +50,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         readonly Operation<TObject> m_Op;
         internal AsyncOperationHandle(Operation<TObject> op) { m_Op = op; }
 
+        public bool IsValid() => m_Op != null;
         public bool IsDone => m_Op.status != AsyncOperationStatus.None;
         public AsyncOperationStatus Status => m_Op.status;
         public TObject Result => m_Op.result;

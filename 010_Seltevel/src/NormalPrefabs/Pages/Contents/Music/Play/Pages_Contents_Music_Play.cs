@@ -22,6 +22,7 @@ namespace Seltevel
 		int index;
 		Coroutine lyricCoroutine;
 		Image progress;
+		UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<AudioClip> clipHandle;
 
 		protected override void OnEnable()
 		{
@@ -41,6 +42,14 @@ namespace Seltevel
 			}
 		}
 
+		void OnDestroy()
+		{
+			if (clipHandle.IsValid())
+			{
+				Addressables.Release(clipHandle);
+			}
+		}
+
 		void LoadCharacter()
 		{
 			avatar = Instantiate(SingletonBehaviour<ItemManager>.main.CurrentAvatarBehaviour, characterModel);
@@ -56,7 +65,8 @@ namespace Seltevel
 			Body.SelectFirst<Element>("#exitPopup").SetActive(false);
 			source.Stop();
 			var loading = LoadingProcessSystem.Take(LoadingType.ADDRESSABLE, this, "OnReady", musicPath);
-			Addressables.LoadAssetAsync<AudioClip>(musicPath).Completed += handler =>
+			clipHandle = Addressables.LoadAssetAsync<AudioClip>(musicPath);
+			clipHandle.Completed += handler =>
 			{
 				try
 				{
@@ -108,7 +118,11 @@ namespace Seltevel
 		{
 			index = 0;
 			source.Play();
-			StartCoroutine(PlayLyric());
+			if (lyricCoroutine != null)
+			{
+				StopCoroutine(lyricCoroutine);
+			}
+			lyricCoroutine = StartCoroutine(PlayLyric());
 		}
 
 		IEnumerator PlayLyric()
