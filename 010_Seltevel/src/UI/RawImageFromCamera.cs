@@ -64,7 +64,7 @@ namespace Seltevel
                     && ch == rt.height) return;
 
             if (rt != null) { Destroy(rt); }
-            rt = new RenderTexture(cw, ch, 24, RenderTextureFormat.ARGB32, 0);
+            rt = new RenderTexture(cw, ch, depthBuffer, format, 0);
             img.texture = rt;
             cam.targetTexture = rt;
         }
