@@ -22,6 +22,11 @@ namespace Seltevel.Tests
             Localize.Initialize(true);
             Assert.Equal("Hello {0}", Localize.Get<string>("HELLO").value);
             Assert.Null(Localize.GetOrNull<string>("NOPE"));
+            Assert.Equal("HELLO", Localize.FindKey("Hello {0}"));
+            Localize.Countries[0].Add(new LocalizeItemString { key = "BYE", value = "Bye" });
+            Assert.Equal("Bye", Localize.Get<string>("BYE").value);
+            Localize.Countries[0].Remove("BYE");
+            Assert.Null(Localize.GetOrNull<string>("BYE"));
 
             var go = new GameObject("label", typeof(Text), typeof(LocalizeText), typeof(Image), typeof(LocalizeImage), typeof(LocalizeFont));
             var text = go.GetComponent<LocalizeText>();

@@ -111,7 +111,7 @@ namespace Seltevel
                 if (item is LocalizeItem<T>)
                 {
                     var insItem = (LocalizeItem<T>)item;
-                    if (insItem.value == value)
+                    if (Equals( insItem.value, value ))
                     {
                         return insItem.key;
                     }
@@ -174,6 +174,8 @@ namespace Seltevel
             {
                 throw new System.NotImplementedException( "Can't defined type." );
             }
+
+            dictionary?.Add( item.key, item );
         }
 
         public void Remove(string key)
@@ -193,6 +195,8 @@ namespace Seltevel
                     this.sprites = this.sprites.RemoveAt( i-- );
                 }
             }
+
+            dictionary?.Remove( key );
         }
 
         public bool IsMatch(string selectLanguageCode)
