@@ -37,6 +37,13 @@ namespace Seltevel.Tests
             Assert.Equal("Hello Tom", go.GetComponent<Text>().text);
             Assert.Equal("en", go.GetComponent<Image>().sprite.name);
             Assert.Equal("Latin", go.GetComponent<Text>().font.name);
+            text.ForceText = "Hi";
+            var forced = Sprite.Create(null, default, default);
+            go.GetComponent<LocalizeImage>().ForceSprite = forced;
+            Assert.Equal("Hi", go.GetComponent<Text>().text);
+            Assert.Same(forced, go.GetComponent<Image>().sprite);
+            text.ForceText = null;
+            go.GetComponent<LocalizeImage>().ForceSprite = null;
 
             Localize.SetLanguage("KO_KR");
             Assert.Equal("안녕 Tom", go.GetComponent<Text>().text);

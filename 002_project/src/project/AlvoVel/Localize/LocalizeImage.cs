@@ -95,6 +95,11 @@ namespace Seltevel
                     dirtyChanged = true;
                 }
             }
+            else if (this.forceSprite != null && this.forceSprite != this.Component.sprite)
+            {
+                this.Component.sprite = this.forceSprite;
+                dirtyChanged = true;
+            }
 
             if (dirtyChanged)
             {

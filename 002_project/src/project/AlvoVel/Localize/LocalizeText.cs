@@ -142,6 +142,11 @@ namespace Seltevel
                     dirtyChanged = true;
                 }
             }
+            else if (!this.forceText.IsEmpty() && this.Component.text != this.forceText)
+            {
+                this.Component.text = this.forceText;
+                dirtyChanged = true;
+            }
 
             var font = item.GetFont( this.IsBold );
             if (!font)
