@@ -27,8 +27,9 @@ namespace Seltevel.Tests
         [Fact]
         public void IncludePrefab_ReplacesPlaceholdersWithThePrefabAndItsIdClassesAttributesAndChildren()
         {
-            TestContent.Folder(("Includes/Card.xml", TestContent.View(Card)));
-            var page = Page(Placeholder("Resources", "Includes/Card") + Placeholder("Addressables", "Includes/Card") + Placeholder("Resources", "Includes/Missing"));
+            TestContent.Folder(("Includes/Card.xml", TestContent.View(Card)), ("Includes/Plain.xml", TestContent.View("<Object data:name=\"Plain\"/>")));
+            var page = Page(Placeholder("Resources", "Includes/Card") + Placeholder("Addressables", "Includes/Card") + Placeholder("Resources", "Includes/Missing")
+                + Placeholder("Resources", "Includes/Plain"));
             var context = page.GetComponent<ElementContextBehaviour>().Context;
 
             var first = context.SelectFirst("#first.big");
@@ -40,7 +41,24 @@ namespace Seltevel.Tests
             var slots = page.GetComponentsInChildren<Seltevel.IncludePrefab>(true);
             Assert.Empty(slots);
             Assert.NotNull(page.transform.Find("slot"));
+            Assert.NotNull(page.transform.Find("Plain(Clone)/inner"));
             Object.Destroy(page);
+            EngineHost.Frame();
+        }
+
+        [Fact]
+        public void IncludeAllElements_EachPageSeesItsOwnIncludesEnd_WhenASecondPageIncludesMeanwhile()
+        {
+            TestContent.Folder(("Includes/Later.xml", TestContent.View(Card)));
+            var first = Page(Placeholder("Addressables", "Includes/Later")).GetComponent<ElementContextBehaviour>();
+            first.IncludeAllElements();
+            var second = Page(Placeholder("Addressables", "Includes/Later")).GetComponent<ElementContextBehaviour>();
+            second.IncludeAllElements();
+            Assert.True(first.IsIncluding);
+            EngineHost.Frames(2);
+            Assert.False(first.IsIncluding || second.IsIncluding);
+            Object.Destroy(first.gameObject);
+            Object.Destroy(second.gameObject);
             EngineHost.Frame();
         }
 

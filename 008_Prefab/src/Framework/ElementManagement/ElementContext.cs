@@ -27,11 +27,12 @@ namespace ElementManagement
 
     /// <summary>
     /// Holds a page's ElementContext. The "current" context is the one whose includes are loading: IncludePrefab
-    /// reports its request and its response to it.
+    /// reports its request to it, and its response to the context that took the request.
     /// </summary>
     public class ElementContextBehaviour : SMonoBehaviour
     {
         static ElementContextBehaviour current;
+        static readonly Dictionary<IncludePrefab, ElementContextBehaviour> requests = new Dictionary<IncludePrefab, ElementContextBehaviour>();
         readonly HashSet<IncludePrefab> pending = new HashSet<IncludePrefab>();
         ElementContext context;
 
@@ -48,8 +49,17 @@ namespace ElementManagement
             foreach (var include in GetComponentsInChildren<IncludePrefab>(true)) include.LoadAsset();
         }
 
-        public static void AddCurrentRequest(IncludePrefab include) => current?.pending.Add(include);
-        public static void AddCurrentResponse(IncludePrefab include) => current?.pending.Remove(include);
+        public static void AddCurrentRequest(IncludePrefab include)
+        {
+            if (current is null) return;
+            if (requests.TryGetValue(include, out var before)) before.pending.Remove(include);
+            requests[include] = current;
+            current.pending.Add(include);
+        }
+        public static void AddCurrentResponse(IncludePrefab include)
+        {
+            if (requests.Remove(include, out var context)) context.pending.Remove(include);
+        }
     }
 
     /// <summary>A pointer position in the UI.</summary>

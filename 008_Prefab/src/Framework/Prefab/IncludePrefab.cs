@@ -108,7 +108,7 @@ namespace Seltevel
 
                     PrepareElement(inst);
 
-                    Transform context = elem.Container;
+                    Transform context = elem != null ? elem.Container : inst.transform;
                     if (context == null) context = elem.transform;
                     while (transform.childCount != 0)
                     {
