@@ -268,6 +268,21 @@ namespace Seltevel.Tests
         }
 
         [Fact]
+        public void CreateParts_OptimisesTheTexturedParts_WhenAPartsMaterialHasNoTexture()
+        {
+            var shader = new Shader();
+            var body = new Part { CanRoot = true, IsSkin = true, BodyFlags = EBodyFlag.Pelvis, Model = Prefab("body", true, ("Body", Mat(shader, Color.red), Quad("Hips"))) };
+            var top = new Part { BodyFlags = EBodyFlag.Chest, Model = Prefab("top", false, ("Top", new Material(shader), Quad("Hips/Spine"))) };
+            var model = NewModel(true);
+            model.Parts.Add(body);
+            model.Parts.Add(top);
+
+            Run(model.CreateParts());
+
+            Assert.Contains(model.GetComponentsInChildren<SkinnedMeshRenderer>(true), r => r.sharedMaterial.name.StartsWith("GeneratedMaterial-"));
+        }
+
+        [Fact]
         public void MergeVertex_WeldsOnlyCloseVerticesWithNearNormalsAndEqualUvs()
         {
             var tilted = Quaternion.Euler(3f, 0f, 0f) * Vector3.up;

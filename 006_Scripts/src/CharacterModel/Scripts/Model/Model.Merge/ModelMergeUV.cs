@@ -20,7 +20,7 @@ namespace MIDERIX
             using var groups = model.renderers
                 .Select(rend => (rend, mat: rend.material))
                 //Readに設定されているTextureのMaterialのみ統合
-                .Where((b) => b.mat.mainTexture.isReadable)
+                .Where((b) => b.mat.mainTexture != null && b.mat.mainTexture.isReadable)
                 .GroupBy(
                     (b) => b.mat.shader,
                     (b) => (b.rend, b.mat)
