@@ -169,6 +169,12 @@ namespace Seltevel.Tests
             Assert.False(parts.Add(top2));
             Assert.True(parts.Add(top2, true));
             Assert.Equal(new IPartsEntity[] { body, arms2, top2 }, parts.GetCulledParts());
+            Assert.True(parts.ContainsType(arms));
+            Assert.False(parts.ContainsType(new Part { BodyFlags = EBodyFlag.LegSet }));
+            IPartsEntity removed = null;
+            parts.onRemoveParts += p => removed = p;
+            Assert.True(parts.Remove(top2));
+            Assert.Same(top2, removed);
 
             var other = new Part { CanRoot = true, IsSkin = true, ClassId = "B", BodyFlags = EBodyFlag.BodySet };
             Assert.False(parts.Add(other));

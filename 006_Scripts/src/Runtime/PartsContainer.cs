@@ -240,6 +240,8 @@ namespace MIDERIX
             else
             {
                 var result = partsList.Remove(parts);
+                if (result)
+                    onRemoveParts?.Invoke(parts);
                 CalculateFlags();
                 return result;
             }
@@ -275,11 +277,11 @@ namespace MIDERIX
             {
                 if ((partsList[i].BodyFlags & parts.BodyFlags) != 0)
                 {
-                    return false;
+                    return true;
                 }
             }
 
-            return true;
+            return false;
         }
 
         private void CalculateFlags()
