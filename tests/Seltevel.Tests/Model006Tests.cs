@@ -213,6 +213,7 @@ namespace Seltevel.Tests
             Assert.Equal(2f * Vector3.up, hips.localPosition);
             Assert.Equal(Quaternion.identity, spine.localRotation);
             Assert.Equal(2f * Vector3.one, spine.localScale);
+            Assert.IsType<CharacterWeight>(new CharacterWeight().Clone());
         }
 
         [Fact]

@@ -8,7 +8,7 @@ namespace MIDERIX
 #region old character weight, do not use
     [Obsolete("err")]
     [System.Serializable]
-    public class CharacterWeight
+    public class CharacterWeight : IWeightParameter
     {
         [SerializeField]
         private string                      mId;
