@@ -69,7 +69,7 @@ namespace MIDERIX
 
         public IEnumerable<AvatarPresetWeightParam> CreateWeights(CharacterModel cls)
         {            
-            for (int i = 0, iLen = cls.Weights.Length; i < iLen; i++)
+            for (int i = 0, iLen = Math.Min(cls.Weights.Length, Weights.Length); i < iLen; i++)
             {
                 var weight = cls.Weights[i];
                 var data = Weights[i];

@@ -72,6 +72,8 @@ namespace Seltevel
                 var useForce = this.IsRefreshRuntime && this.EditVersion != Localize.EditVersion;
                 if (!this.OnRefresh(useForce))
                     return;
+
+                this.OnInit();
             }
         }
 
