@@ -169,6 +169,12 @@ namespace Seltevel.Tests
             Assert.False(parts.Add(top2));
             Assert.True(parts.Add(top2, true));
             Assert.Equal(new IPartsEntity[] { body, arms2, top2 }, parts.GetCulledParts());
+            Assert.True(parts.ContainsType(arms));
+            Assert.False(parts.ContainsType(new Part { BodyFlags = EBodyFlag.LegSet }));
+            IPartsEntity removed = null;
+            parts.onRemoveParts += p => removed = p;
+            Assert.True(parts.Remove(top2));
+            Assert.Same(top2, removed);
 
             var other = new Part { CanRoot = true, IsSkin = true, ClassId = "B", BodyFlags = EBodyFlag.BodySet };
             Assert.False(parts.Add(other));
@@ -207,6 +213,7 @@ namespace Seltevel.Tests
             Assert.Equal(2f * Vector3.up, hips.localPosition);
             Assert.Equal(Quaternion.identity, spine.localRotation);
             Assert.Equal(2f * Vector3.one, spine.localScale);
+            Assert.IsType<CharacterWeight>(new CharacterWeight().Clone());
         }
 
         [Fact]
@@ -265,6 +272,21 @@ namespace Seltevel.Tests
             var mesh = Assert.Single(model.GetComponentsInChildren<SkinnedMeshRenderer>(true)).sharedMesh;
             Assert.Equal(4 + 4, mesh.vertices.Length);
             Assert.Equal(new[] { Color.white, Color.red }, mesh.colors.Distinct());
+        }
+
+        [Fact]
+        public void CreateParts_OptimisesTheTexturedParts_WhenAPartsMaterialHasNoTexture()
+        {
+            var shader = new Shader();
+            var body = new Part { CanRoot = true, IsSkin = true, BodyFlags = EBodyFlag.Pelvis, Model = Prefab("body", true, ("Body", Mat(shader, Color.red), Quad("Hips"))) };
+            var top = new Part { BodyFlags = EBodyFlag.Chest, Model = Prefab("top", false, ("Top", new Material(shader), Quad("Hips/Spine"))) };
+            var model = NewModel(true);
+            model.Parts.Add(body);
+            model.Parts.Add(top);
+
+            Run(model.CreateParts());
+
+            Assert.Contains(model.GetComponentsInChildren<SkinnedMeshRenderer>(true), r => r.sharedMaterial.name.StartsWith("GeneratedMaterial-"));
         }
 
         [Fact]

@@ -22,6 +22,11 @@ namespace Seltevel.Tests
             Localize.Initialize(true);
             Assert.Equal("Hello {0}", Localize.Get<string>("HELLO").value);
             Assert.Null(Localize.GetOrNull<string>("NOPE"));
+            Assert.Equal("HELLO", Localize.FindKey("Hello {0}"));
+            Localize.Countries[0].Add(new LocalizeItemString { key = "BYE", value = "Bye" });
+            Assert.Equal("Bye", Localize.Get<string>("BYE").value);
+            Localize.Countries[0].Remove("BYE");
+            Assert.Null(Localize.GetOrNull<string>("BYE"));
 
             var go = new GameObject("label", typeof(Text), typeof(LocalizeText), typeof(Image), typeof(LocalizeImage), typeof(LocalizeFont));
             var text = go.GetComponent<LocalizeText>();
@@ -32,6 +37,13 @@ namespace Seltevel.Tests
             Assert.Equal("Hello Tom", go.GetComponent<Text>().text);
             Assert.Equal("en", go.GetComponent<Image>().sprite.name);
             Assert.Equal("Latin", go.GetComponent<Text>().font.name);
+            text.ForceText = "Hi";
+            var forced = Sprite.Create(null, default, default);
+            go.GetComponent<LocalizeImage>().ForceSprite = forced;
+            Assert.Equal("Hi", go.GetComponent<Text>().text);
+            Assert.Same(forced, go.GetComponent<Image>().sprite);
+            text.ForceText = null;
+            go.GetComponent<LocalizeImage>().ForceSprite = null;
 
             Localize.SetLanguage("KO_KR");
             Assert.Equal("안녕 Tom", go.GetComponent<Text>().text);
