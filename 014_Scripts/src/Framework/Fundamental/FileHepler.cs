@@ -40,7 +40,7 @@ public static class FileHelper
 		if (folderCheck)
 		{
 			string dirPath = Path.GetDirectoryName(path);
-			if (!Directory.Exists(dirPath)) Directory.CreateDirectory(dirPath);
+			if (dirPath.IsExists() && !Directory.Exists(dirPath)) Directory.CreateDirectory(dirPath);
 		}
 		return File.Open(path, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
 	}
@@ -136,7 +136,7 @@ public static class FileHelper
         bool useBOM = true;
 
         for (int i = 0; i < bom.Length; i++)
-            if (bom[i] != data[i])
+            if (i >= data.Length || bom[i] != data[i])
             { 
                 useBOM = false;
                 break;
@@ -156,7 +156,7 @@ public static class FileHelper
         bool useBOM = true;
 
         for (int i = 0; i < bom.Length; i++)
-            if (bom[i] != data[i])
+            if (i >= data.Length || bom[i] != data[i])
             {
                 useBOM = false;
                 break;
@@ -177,7 +177,7 @@ public static class FileHelper
 
         for (int i = 0; i < bytes.Length; i++)
         {
-            if (bytes[i] == '\n')
+            if (bytes[i] == '\n' || bytes[i] == '\r')
             {
                 if (i + 1 < bytes.Length) count++;
             }
@@ -185,7 +185,7 @@ public static class FileHelper
 
         string[] data = new string[count];
         int inputIndex = 0;
-        int offset = 0;
+        int offset = TryGetBom(enc, out byte[] bom, ref bytes) ? bom.Length : 0;
 
         for (int i = 0; i < bytes.Length; i++)
         {
@@ -193,7 +193,7 @@ public static class FileHelper
             {
                 case (byte)'\n':
                 case (byte)'\r':
-                    if (i != offset)
+                    if (bytes[i] == '\r' || i == 0 || bytes[i - 1] != '\r')
                     {
                         data[inputIndex++] = enc.GetString(bytes, offset, i - offset);
                         offset = i;
@@ -223,7 +223,7 @@ public static class FileHelper
 
         for (int i = 0; i < bytes.Length; i++)
         {
-            if (bytes[i] == '\n')
+            if (bytes[i] == '\n' || bytes[i] == '\r')
             {
                 if (i + 1 < bytes.Length) count++;
             }
@@ -231,7 +231,7 @@ public static class FileHelper
 
         string[] data = new string[count];
         int inputIndex = 0;
-        int offset = 0;
+        int offset = TryGetBom(enc, out byte[] bom, ref bytes) ? bom.Length : 0;
 
         for (int i = 0; i < bytes.Length; i++)
         {
@@ -239,7 +239,7 @@ public static class FileHelper
             {
                 case (byte)'\n':
                 case (byte)'\r':
-                    if (i != offset)
+                    if (bytes[i] == '\r' || i == 0 || bytes[i - 1] != '\r')
                     {
                         data[inputIndex++] = enc.GetString(bytes, offset, i - offset);
                         offset = i;
