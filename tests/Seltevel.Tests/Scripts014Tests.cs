@@ -239,13 +239,14 @@ namespace Seltevel.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             props.Save(path, "settings");
 
-            File.AppendAllText(path, "  indented = yes\r\n# comment = no\r\nspaced : v\r\n");
+            File.AppendAllText(path, "  indented = yes\r\n# comment = no\r\nspaced : v\r\nmulti = one, \\\r\n    two\r\n");
             var loaded = new Properties(path);
             Assert.Equal("Seltevel 한글", loaded.GetString("name"));
             Assert.Equal(3, loaded.GetInt("count"));
             Assert.True(loaded.GetBool("on"));
             Assert.Equal("yes", loaded.GetString("indented"));
             Assert.Equal("v", loaded.GetString("spaced"));
+            Assert.Equal("one, two", loaded.GetString("multi"));
             Assert.False(loaded.Contains("# comment"));
 
             var xml = TempFile("app.xml");

@@ -74,6 +74,8 @@ public class Properties : IEnumerable<KeyValuePair<string, string>>
             while (!reader.EndOfStream)
             {
                 string line = reader.ReadLine().TrimStart(' ', '\t', '\f');
+                while ((line.Length - line.TrimEnd('\\').Length) % 2 == 1 && line[0] != '#')
+                    line = line.Remove(line.Length - 1) + (reader.EndOfStream ? "" : reader.ReadLine().TrimStart(' ', '\t', '\f'));
                 len = line.Length;
                 loadedBufferSize += len + 2;
 
