@@ -307,6 +307,10 @@ namespace Seltevel.Tests
             var when = new DateTime(2026, 1, 2, 3, 4, 5);
             dict.SetDateTime("t", when);
             Assert.Equal(when, dict.GetDateTime("t"));
+            Assert.Throws<OverflowException>(() => new Dictionary<string, int>().SetDateTime("t", when));
+            Assert.Throws<OverflowException>(() => new Dictionary<string, uint>().SetDateTime("t", when));
+            Assert.False(ValueConvert.TryConvert("x", typeof(string), typeof(int), out _));
+            Assert.False(ValueConvert.TryConvert("x", typeof(string), typeof(Kind), out _));
             var counts = new Dictionary<string, int>();
             counts.OpAdd("a", 2); counts.OpAdd("a", 3);
             Assert.Equal(5, counts["a"]);

@@ -454,7 +454,7 @@ public static class DictionaryExtension
         else if (type == typeof(int))
         {
             IDictionary<TKey, int> _dic = dic as IDictionary<TKey, int>;
-            _dic[key] = (int)value.Ticks;
+            _dic[key] = checked((int)value.Ticks);
         }
         else if (type == typeof(long))
         {
@@ -464,7 +464,7 @@ public static class DictionaryExtension
         else if (type == typeof(uint))
         {
             IDictionary<TKey, uint> _dic = dic as IDictionary<TKey, uint>;
-            _dic[key] = (uint)value.Ticks;
+            _dic[key] = checked((uint)value.Ticks);
         }
         else if (type == typeof(ulong))
         {

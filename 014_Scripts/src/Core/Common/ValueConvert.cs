@@ -52,7 +52,15 @@ namespace AlvoVel
         public static bool TryConvert(object value, Type from, Type to, out object result)
         {
             var f = Find(from, to);
-            result = f?.Invoke(value);
+            try
+            {
+                result = f?.Invoke(value);
+            }
+            catch (Exception e) when (e is FormatException || e is OverflowException || e is ArgumentException)
+            {
+                result = null;
+                return false;
+            }
             return f != null;
         }
 
