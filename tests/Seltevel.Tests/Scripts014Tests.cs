@@ -198,6 +198,7 @@ namespace Seltevel.Tests
             w.WriteHalf(-0.5f); w.WriteUHalf(0.25f); w.WriteFixed(0.5f); w.WriteUFixed(1f);
             w.WriteEC(Kind.C); w.WriteEH(Kind.B);
             w.SerializeString("hé"); w.SerializeBytesUInt8(new byte[] { 9, 8 }); w.SerializeInt32ListUInt16(new List<int> { 5, -6 });
+            w.SerializeInt32ListUInt8(new List<int> { 7 }); w.SerializeInt32ListInt32(new List<int>());
             w.Flush();
             stream.Position = 0;
             var r = new BinaryReader(stream);
@@ -216,7 +217,9 @@ namespace Seltevel.Tests
             Assert.Equal(Kind.C, r.ReadEC<Kind>()); Assert.Equal(Kind.B, r.ReadEH<Kind>());
             r.SerializeString(out string s); Assert.Equal("hé", s);
             r.SerializeBytesUInt8(out byte[] bytes); Assert.Equal(new byte[] { 9, 8 }, bytes);
-            var ints = new List<int>(); r.SerializeInt32ListUInt16(ints); Assert.Equal(new[] { 5, -6 }, ints);
+            var ints = new List<int> { 1, 2, 3 }; r.SerializeInt32ListUInt16(ints); Assert.Equal(new[] { 5, -6 }, ints);
+            r.SerializeInt32ListUInt8(ints); Assert.Equal(new[] { 7 }, ints);
+            r.SerializeInt32ListInt32(ints); Assert.Empty(ints);
             Assert.Equal(stream.Length, stream.Position);
 
             Assert.Throws<ArgumentOutOfRangeException>(() => w.SerializeBytesUInt8(new byte[255]));

@@ -813,6 +813,7 @@ public static class BinaryStreamExtension
                 v.Add(value);
             }
         }
+        while (v.Count > length) v.RemoveAt(v.Count - 1);
     }
 
     public static void SerializeInt32ListUInt16(this System.IO.BinaryReader self, IList<int> v)
@@ -833,11 +834,13 @@ public static class BinaryStreamExtension
                 v.Add(value);
             }
         }
+        while (v.Count > length) v.RemoveAt(v.Count - 1);
     }
 
     public static void SerializeInt32ListInt32(this System.IO.BinaryReader self, IList<int> v)
     {
-        for (int length = self.ReadInt32(), i = 0; i < length; ++i)
+        int length = self.ReadInt32();
+        for (int i = 0; i < length; ++i)
         {
             int value = self.ReadInt32();
             if (i < v.Count)
@@ -852,6 +855,7 @@ public static class BinaryStreamExtension
                 v.Add(value);
             }
         }
+        while (v.Count > length) v.RemoveAt(v.Count - 1);
     }
     #endregion
 }
