@@ -373,6 +373,14 @@ namespace Seltevel.Tests
                 Assert.True(EngineHost.RunUntil(() => log.Count == 7, 200));
                 Assert.Equal(new[] { "wait True", "realtime True", "frames 3", "conditional", "made runner(Clone)", "made runner(Clone)", "made runner(Clone)" }, log);
 
+                var waited = new List<float>();
+                IEnumerator Realtime() { float start = Time.realtimeSinceStartup; yield return Waits.Realtime(0.5f); waited.Add(Time.realtimeSinceStartup - start); }
+                runner.StartCoroutine(Realtime());
+                EngineHost.Frames(10);
+                runner.StartCoroutine(Realtime());
+                Assert.True(EngineHost.RunUntil(() => waited.Count == 2, 200));
+                Assert.All(waited, w => Assert.InRange(w, 0.5f, 0.6f));
+
                 UpdateTimer.Clear();
                 Assert.False(UpdateTimer.Wait1s("tick"));
                 EngineHost.RunUntil(() => false, 61);

@@ -95,7 +95,7 @@ public class Waits
             return null;
         else if (index < waitForSecondsRealtime.Length)
         {
-            return waitForSecondsRealtime[index];
+            return new WaitForSecondsRealtime(index * 0.01f);
         }
         else
         {
@@ -107,10 +107,10 @@ public class Waits
     {
         int index = (int)(time * 100);
         if (index < 1)
-            return waitForSecondsRealtime[1];
+            return new WaitForSecondsRealtime(0.01f);
         else if (index < waitForSeconds.Length)
         {
-            return waitForSecondsRealtime[index];
+            return new WaitForSecondsRealtime(index * 0.01f);
         }
         else
         {
@@ -123,10 +123,10 @@ public class Waits
     {
         int index = time * 100;
         if (index < 1)
-            return waitForSecondsRealtime[1];
+            return new WaitForSecondsRealtime(0.01f);
         else if (index < waitForSecondsRealtime.Length)
         {
-            return waitForSecondsRealtime[index];
+            return new WaitForSecondsRealtime(index * 0.01f);
         }
         else
         {
