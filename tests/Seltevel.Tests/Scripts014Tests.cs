@@ -148,7 +148,8 @@ namespace Seltevel.Tests
 
             ListPoolHelper.Clear();
             Assert.NotSame(again, PList.Take<Nested>());
-            ListPoolHelper.ClearNull();
+            DictionaryPoolHelper.ClearNull();
+            DictionaryPoolHelper.Clear();
             Assert.NotSame(dict, DictionaryPool<string, int>.Take());
             ListPoolHelper.Clear();
         }

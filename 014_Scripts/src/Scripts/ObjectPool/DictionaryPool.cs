@@ -20,6 +20,8 @@ namespace AlvoVel
         public static void ClearNull()
         {
             for (int i = 0; i < clearNullEvent.Count; i++) clearNullEvent[i]();
+            clearEvent.Clear();
+            clearNullEvent.Clear();
         }
 
         public static void Release<K, T>(this PDictionary<K, T> list) => DictionaryPool<K, T>.Release(list);
@@ -35,8 +37,8 @@ namespace AlvoVel
             if (pool == null)
             {
                 pool = new Stack<PDictionary<K, T>>();
-                ListPoolHelper.clearEvent.Add(Clear);
-                ListPoolHelper.clearNullEvent.Add(ClearNull);
+                DictionaryPoolHelper.clearEvent.Add(Clear);
+                DictionaryPoolHelper.clearNullEvent.Add(ClearNull);
             }
 
             if (pool.Count == 0)
