@@ -40,6 +40,7 @@ namespace Seltevel.Tests
                 SLog.DevelogFormat("Dev", "a {0}", 1);
                 SLog.InfoFormatNT("b {0}", 2);
                 SLogger.logType = SLogType.Warning;
+                Assert.Equal((false, false, true), (SLogger.IsDebug, SLogger.IsInfo, SLogger.IsWarning));
                 SLog.Debug("Hidden", "not shown");
                 SLog.Info("Hidden", "not shown");
                 SLog.Warn("W", "shown");

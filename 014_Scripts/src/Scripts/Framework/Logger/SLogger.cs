@@ -61,18 +61,18 @@ public class SLogger : ISLog {
 
 	public static bool IsDebug {
 		get {
-			return logType >= SLogType.Debug;
+			return logType <= SLogType.Debug;
 		}
 	}
 
 	public static bool IsDevelopment {
 		get {
-			return logType >= SLogType.Development;
+			return logType <= SLogType.Development;
 		}
 	}
 	public static bool IsWarning {
 		get {
-			return logType >= SLogType.Warning;
+			return logType <= SLogType.Warning;
 		}
 	}
 
@@ -80,7 +80,7 @@ public class SLogger : ISLog {
     {
 		get
         {
-			return logType >= SLogType.Info;
+			return logType <= SLogType.Info;
 		}
 	}
 
