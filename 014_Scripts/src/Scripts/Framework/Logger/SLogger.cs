@@ -305,6 +305,7 @@ public class SLogger : ISLog {
 			catch (Exception e)
 			{
 				UnityEngine.Debug.LogException(e);
+				if (bw == null) sendList.Clear(); // no collector reached: drop the batch so the queue keeps draining
 				try
 				{
 					bw.Flush();
