@@ -101,7 +101,7 @@ public class SLogger : ISLog {
 			networkUUID = UnityEngine.PlayerPrefs.GetString("slog.uuid", null);
 			if (networkUUID.IsEmpty())
             {
-				UnityEngine.PlayerPrefs.GetString("slog.uuid", networkUUID = "Unkown-" + Guid.NewGuid().ToString("N"));
+				UnityEngine.PlayerPrefs.SetString("slog.uuid", networkUUID = "Unkown-" + Guid.NewGuid().ToString("N"));
 				UnityEngine.PlayerPrefs.Save();
             }
         }
