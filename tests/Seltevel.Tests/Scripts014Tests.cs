@@ -40,6 +40,7 @@ namespace Seltevel.Tests
                 SLog.DevelogFormat("Dev", "a {0}", 1);
                 SLog.InfoFormatNT("b {0}", 2);
                 SLogger.logType = SLogType.Warning;
+                Assert.Equal((false, false, true), (SLogger.IsDebug, SLogger.IsInfo, SLogger.IsWarning));
                 SLog.Debug("Hidden", "not shown");
                 SLog.Info("Hidden", "not shown");
                 SLog.Warn("W", "shown");
@@ -148,7 +149,8 @@ namespace Seltevel.Tests
 
             ListPoolHelper.Clear();
             Assert.NotSame(again, PList.Take<Nested>());
-            ListPoolHelper.ClearNull();
+            DictionaryPoolHelper.ClearNull();
+            DictionaryPoolHelper.Clear();
             Assert.NotSame(dict, DictionaryPool<string, int>.Take());
             ListPoolHelper.Clear();
         }
@@ -198,6 +200,7 @@ namespace Seltevel.Tests
             w.WriteHalf(-0.5f); w.WriteUHalf(0.25f); w.WriteFixed(0.5f); w.WriteUFixed(1f);
             w.WriteEC(Kind.C); w.WriteEH(Kind.B);
             w.SerializeString("hé"); w.SerializeBytesUInt8(new byte[] { 9, 8 }); w.SerializeInt32ListUInt16(new List<int> { 5, -6 });
+            w.SerializeInt32ListUInt8(new List<int> { 7 }); w.SerializeInt32ListInt32(new List<int>());
             w.Flush();
             stream.Position = 0;
             var r = new BinaryReader(stream);
@@ -216,7 +219,9 @@ namespace Seltevel.Tests
             Assert.Equal(Kind.C, r.ReadEC<Kind>()); Assert.Equal(Kind.B, r.ReadEH<Kind>());
             r.SerializeString(out string s); Assert.Equal("hé", s);
             r.SerializeBytesUInt8(out byte[] bytes); Assert.Equal(new byte[] { 9, 8 }, bytes);
-            var ints = new List<int>(); r.SerializeInt32ListUInt16(ints); Assert.Equal(new[] { 5, -6 }, ints);
+            var ints = new List<int> { 1, 2, 3 }; r.SerializeInt32ListUInt16(ints); Assert.Equal(new[] { 5, -6 }, ints);
+            r.SerializeInt32ListUInt8(ints); Assert.Equal(new[] { 7 }, ints);
+            r.SerializeInt32ListInt32(ints); Assert.Empty(ints);
             Assert.Equal(stream.Length, stream.Position);
 
             Assert.Throws<ArgumentOutOfRangeException>(() => w.SerializeBytesUInt8(new byte[255]));
@@ -239,13 +244,14 @@ namespace Seltevel.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             props.Save(path, "settings");
 
-            File.AppendAllText(path, "  indented = yes\r\n# comment = no\r\nspaced : v\r\n");
+            File.AppendAllText(path, "  indented = yes\r\n# comment = no\r\nspaced : v\r\nmulti = one, \\\r\n    two\r\n");
             var loaded = new Properties(path);
             Assert.Equal("Seltevel 한글", loaded.GetString("name"));
             Assert.Equal(3, loaded.GetInt("count"));
             Assert.True(loaded.GetBool("on"));
             Assert.Equal("yes", loaded.GetString("indented"));
             Assert.Equal("v", loaded.GetString("spaced"));
+            Assert.Equal("one, two", loaded.GetString("multi"));
             Assert.False(loaded.Contains("# comment"));
 
             var xml = TempFile("app.xml");
@@ -263,8 +269,20 @@ namespace Seltevel.Tests
             SimpleTextParser.WriteFileDictionary(path, new Dictionary<string, int> { ["a"] = 1, ["b"] = 2 }, "numbers");
             File.AppendAllText(path, "\r\n\r\nc\t3\r\n");
             Assert.Equal(new Dictionary<string, int> { ["a"] = 1, ["b"] = 2, ["c"] = 3 }, SimpleTextParser.ReadFileDictionary<string, int>(path));
-            Assert.Equal(4, FileHelper.ReadAllLines(path).Length);
-            Assert.Equal(4, FileHelper.ReadAllLinesAsync(path).Result.Length);
+            var lines = new[] { "#numbers", "a\t1", "b\t2", "", "", "c\t3" };
+            Assert.Equal(lines, FileHelper.ReadAllLines(path));
+            Assert.Equal(lines, FileHelper.ReadAllLinesAsync(path).Result);
+            var crOnly = TempFile("cr.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(crOnly));
+            File.WriteAllBytes(crOnly, new byte[] { 0xEF, 0xBB, 0xBF, (byte)'x', (byte)'\r', (byte)'y', (byte)'\r', (byte)'z' });
+            Assert.Equal(new[] { "x", "y", "z" }, FileHelper.ReadAllLines(crOnly, System.Text.Encoding.UTF8));
+            Assert.Equal(new[] { "x", "y", "z" }, FileHelper.ReadAllLinesAsync(crOnly, System.Text.Encoding.UTF8).Result);
+            File.WriteAllBytes(crOnly, new byte[0]);
+            Assert.Equal("", FileHelper.ReadAllTextAsync(crOnly, System.Text.Encoding.UTF8).Result);
+            Assert.Equal("", FileHelper.ReadAllText(new byte[0], System.Text.Encoding.UTF8));
+            var bare = Guid.NewGuid().ToString("N") + ".txt";
+            FileHelper.WriteAllText(bare, "x", null, true);
+            File.Delete(bare);
 
             var copyDir = TempFile("copy");
             FileHelper.CopyToDir(Path.GetDirectoryName(path), copyDir);
@@ -294,6 +312,10 @@ namespace Seltevel.Tests
             var when = new DateTime(2026, 1, 2, 3, 4, 5);
             dict.SetDateTime("t", when);
             Assert.Equal(when, dict.GetDateTime("t"));
+            Assert.Throws<OverflowException>(() => new Dictionary<string, int>().SetDateTime("t", when));
+            Assert.Throws<OverflowException>(() => new Dictionary<string, uint>().SetDateTime("t", when));
+            Assert.False(ValueConvert.TryConvert("x", typeof(string), typeof(int), out _));
+            Assert.False(ValueConvert.TryConvert("x", typeof(string), typeof(Kind), out _));
             var counts = new Dictionary<string, int>();
             counts.OpAdd("a", 2); counts.OpAdd("a", 3);
             Assert.Equal(5, counts["a"]);
@@ -352,6 +374,14 @@ namespace Seltevel.Tests
                 runner.StartCoroutine(Routine());
                 Assert.True(EngineHost.RunUntil(() => log.Count == 7, 200));
                 Assert.Equal(new[] { "wait True", "realtime True", "frames 3", "conditional", "made runner(Clone)", "made runner(Clone)", "made runner(Clone)" }, log);
+
+                var waited = new List<float>();
+                IEnumerator Realtime() { float start = Time.realtimeSinceStartup; yield return Waits.Realtime(0.5f); waited.Add(Time.realtimeSinceStartup - start); }
+                runner.StartCoroutine(Realtime());
+                EngineHost.Frames(10);
+                runner.StartCoroutine(Realtime());
+                Assert.True(EngineHost.RunUntil(() => waited.Count == 2, 200));
+                Assert.All(waited, w => Assert.InRange(w, 0.5f, 0.6f));
 
                 UpdateTimer.Clear();
                 Assert.False(UpdateTimer.Wait1s("tick"));

@@ -61,18 +61,18 @@ public class SLogger : ISLog {
 
 	public static bool IsDebug {
 		get {
-			return logType >= SLogType.Debug;
+			return logType <= SLogType.Debug;
 		}
 	}
 
 	public static bool IsDevelopment {
 		get {
-			return logType >= SLogType.Development;
+			return logType <= SLogType.Development;
 		}
 	}
 	public static bool IsWarning {
 		get {
-			return logType >= SLogType.Warning;
+			return logType <= SLogType.Warning;
 		}
 	}
 
@@ -80,7 +80,7 @@ public class SLogger : ISLog {
     {
 		get
         {
-			return logType >= SLogType.Info;
+			return logType <= SLogType.Info;
 		}
 	}
 
@@ -101,7 +101,7 @@ public class SLogger : ISLog {
 			networkUUID = UnityEngine.PlayerPrefs.GetString("slog.uuid", null);
 			if (networkUUID.IsEmpty())
             {
-				UnityEngine.PlayerPrefs.GetString("slog.uuid", networkUUID = "Unkown-" + Guid.NewGuid().ToString("N"));
+				UnityEngine.PlayerPrefs.SetString("slog.uuid", networkUUID = "Unkown-" + Guid.NewGuid().ToString("N"));
 				UnityEngine.PlayerPrefs.Save();
             }
         }
@@ -305,6 +305,7 @@ public class SLogger : ISLog {
 			catch (Exception e)
 			{
 				UnityEngine.Debug.LogException(e);
+				if (bw == null) sendList.Clear(); // no collector reached: drop the batch so the queue keeps draining
 				try
 				{
 					bw.Flush();
