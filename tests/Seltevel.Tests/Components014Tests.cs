@@ -386,6 +386,12 @@ namespace Seltevel.Tests
             Assert.True(EngineHost.RunUntil(() => tracker.CurrentFPS > 0, 90));
             Assert.InRange(tracker.CurrentFPS, 59f, 61f);
             Assert.Equal($"{tracker.CurrentFPS:f0} fps, average {tracker.AverageFPS:f0}", text.text);
+            go.SetActive(false);
+            var step = EngineHost.frameStep;
+            EngineHost.frameStep = 1f / 30f; // a slow second: its real count is what the figures keep
+            try { go.SetActive(true); Assert.True(EngineHost.RunUntil(() => tracker.CurrentFPS > 0, 60)); }
+            finally { EngineHost.frameStep = step; }
+            Assert.Equal((tracker.CurrentFPS, tracker.CurrentFPS), (tracker.AverageFPS, tracker.MinFPS));
         }
 
         [Fact]

@@ -44,8 +44,6 @@ namespace AlvoVel {
 				elapsedTime--;
 				CurrentFPS = frame;
 
-				if (frame < 45) frame = 40.RandomTo(45);
-
 				totalFPS += frame;
 				totalCount++;
 				AverageFPS = (float)(totalFPS / totalCount);
