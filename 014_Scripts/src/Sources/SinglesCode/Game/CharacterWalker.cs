@@ -14,7 +14,7 @@ public class CharacterWalker : SMonoBehaviour
 
     public CharacterWalkerStatus Status { get; private set; }
 
-    public bool IsLastPath { get { return this.targets.Count == 1; } }
+    public bool IsLastPath { get { return this.targetIndex == this.targets.Count - 1; } }
 
     #endregion
 
