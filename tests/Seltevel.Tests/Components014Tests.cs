@@ -332,6 +332,17 @@ namespace Seltevel.Tests
             once.states.Add(new AnimatorState { name = "Play", length = 0.25f, behaviours = { ScriptableObject.CreateInstance<DeactiveStateMachine>() } });
             effect.AddComponent<Animator>().runtimeAnimatorController = once;
             Assert.True(EngineHost.RunUntil(() => !effect.activeSelf, 30));
+
+            var loopEnd = ScriptableObject.CreateInstance<EndActionStateMachine>(); // useLoopEnd: once, when the first loop ends
+            loopEnd.actionValue = 1f;
+            var looped = new RuntimeAnimatorController();
+            looped.states.Add(new AnimatorState { name = "Loop", length = 0.25f, behaviours = { loopEnd } });
+            var looping = Make("looping").AddComponent<Animator>();
+            looping.runtimeAnimatorController = looped;
+            Assert.True(EngineHost.RunUntil(() => looping.GetInteger("status") == 1, 30));
+            looping.SetInteger("status", 0);
+            EngineHost.Frames(10);
+            Assert.Equal(0, looping.GetInteger("status"));
         }
 
         [Fact]

@@ -29,6 +29,11 @@ namespace AlvoVel
                 return actionValue != 0;
             }
         }
+        private bool loopEnded;
+        public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+            loopEnded = false;
+        }
         public override void OnStateMachineExit(Animator animator, int stateMachinePathHash)
         {
             if (useMachineEnd)
@@ -41,8 +46,9 @@ namespace AlvoVel
         }
         public override void OnStateUpdate(Animator animator, AnimatorStateInfo animatorStateInfo, int layerIndex)
         {
-            if (useLoopEnd && animatorStateInfo.normalizedTime > 1)
+            if (useLoopEnd && !loopEnded && animatorStateInfo.normalizedTime > 1)
             {
+                loopEnded = true;
                 Action(animator);
             }
         }
