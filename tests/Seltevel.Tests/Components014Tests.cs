@@ -261,6 +261,16 @@ namespace Seltevel.Tests
             EngineHost.Frame();
             Near(new Vector3(6f, 0f, 0f), follower.transform.position);
             Near((board.transform.position - camera.transform.position).normalized, board.transform.forward);
+
+            var last = Make("last", at: new Vector3(0f, 10f, 3f)).AddComponent<Billboard>(); // a once chain places itself and its next on enable
+            var once = Make("once", active: false).AddComponent<CameraPositionTracker>();
+            once._once = true;
+            once.rotationOffset = new Vector3(0f, 90f, 0f);
+            once._next = last;
+            once.gameObject.SetActive(true);
+            EngineHost.Frame();
+            Assert.True(once.transform.rotation == camera.transform.rotation * Quaternion.Euler(0f, 90f, 0f));
+            Near(new Vector3(-0.8f, 0f, 0.6f), last.transform.forward);
         }
 
         [Fact]

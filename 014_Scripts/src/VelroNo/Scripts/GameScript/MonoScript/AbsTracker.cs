@@ -38,6 +38,9 @@ public abstract class AbsTracker : SMonoBehaviour, ITracker
             // 바로 초기화 처리한다!
             ((AbsTracker)_nextTracker).Start();
         }
+
+        if (_once)
+            Reposition();
     }
 
     protected virtual void LateUpdate()

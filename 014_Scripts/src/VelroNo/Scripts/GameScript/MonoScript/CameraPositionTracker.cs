@@ -16,6 +16,12 @@ public class CameraPositionTracker : AbsTracker
     public bool useOnlyHeading = false;
     Quaternion _rotationOffset;
 
+    protected override void OnEnable()
+    {
+        _rotationOffset = Quaternion.Euler(rotationOffset);
+        base.OnEnable();
+    }
+
     protected override void Start()
     {
         base.Start();
