@@ -391,6 +391,12 @@ namespace Seltevel.Tests
             var renderer = a.GetComponent<Renderer>();
             Object.DestroyImmediate(a);
             Assert.Same(body, renderer.sharedMaterial);
+            Material red = MaterialOf(b), ownRed = MaterialOf(own); // materials left behind are destroyed
+            Object.DestroyImmediate(b);
+            own.Color = Color.blue;
+            EngineHost.Frame();
+            Assert.True(red == null);
+            Assert.True(ownRed == null);
         }
 
         // ---- fps, links, pool, radio, coroutine helper --------------------------------------------------

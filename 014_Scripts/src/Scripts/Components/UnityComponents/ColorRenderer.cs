@@ -66,6 +66,12 @@ namespace AlvoVel
             if (mat != null && s_instances.TryGetValue(mat, out cached))
             {
                 cached.referenceCount--;
+                if (cached.referenceCount == 0)
+                {
+                    s_instances.Remove(mat);
+                    s_materials[cached.original].Remove(cached.color);
+                    Destroy(mat);
+                }
             }
         }
 
@@ -204,6 +210,13 @@ namespace AlvoVel
                     {
                         Release(materials[i]);
                         materials[i] = null;
+                    }
+                }
+                else
+                {
+                    for (int i = 0; i < materials.Length; i++)
+                    {
+                        if (materials[i]) Destroy(materials[i]);
                     }
                 }
             }
