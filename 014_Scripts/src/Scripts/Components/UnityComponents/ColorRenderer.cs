@@ -98,6 +98,7 @@ namespace AlvoVel
         private void Reset()
         {
             rend = GetComponent<Renderer>();
+            shared = rend.sharedMaterials;
             if (rend.sharedMaterial)
             {
                 color = GetSharedMaterialColor();
