@@ -34,7 +34,7 @@ namespace Seltevel.Tests
             float value = -1f;
             bool done = false;
             STween.value(0f, 10f, 0.5f, v => value = v).SetEasing(SEasingType.InQuad).SetOnComplete(() => done = true);
-            var turn = go.transform.twnRotateLocalQ(Quaternion.Euler(0f, 90f, 0f), 0.5f);
+            var turn = go.transform.twnRotateLocalQ(Quaternion.Euler(0f, 90f, 0f), 0.5f).SetEasing(SEasingType.OutBack);
             STween.alpha(go, 0f, 0.5f);
             selectable.twnNormalColor(Color.red, 0.5f);
             knobs.twnFloatField("speed", 4f, 0.5f);
@@ -46,6 +46,7 @@ namespace Seltevel.Tests
             Assert.InRange(value, 2.4f, 2.6f);
             Assert.InRange(label.color.a, 0.45f, 0.55f);
             Assert.True(turn.IsPlaying);
+            Assert.InRange(go.transform.localEulerAngles.y, 97f, 99f); // OutBack's overshoot at half time, 1.088
             Assert.True(EngineHost.RunUntil(() => done, 60));
             Assert.Equal(10f, value);
             Assert.False(turn.IsPlaying);

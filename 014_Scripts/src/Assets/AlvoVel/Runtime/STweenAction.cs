@@ -54,7 +54,7 @@ namespace AlvoVel.TweenAction
 
     public class ActionQuaternionObject<T> : STweenAction<T, Quaternion>
     {
-        protected override Quaternion Lerp(Quaternion a, Quaternion b, float t) => Quaternion.Slerp(a, b, t);
+        protected override Quaternion Lerp(Quaternion a, Quaternion b, float t) => Quaternion.SlerpUnclamped(a, b, t);
     }
 
     public class ActionColorObject<T> : STweenAction<T, Color>
