@@ -434,7 +434,7 @@ namespace Seltevel.Tests
             mail.Send();
             var url = EngineHost.openedURLs.Last();
             Assert.StartsWith($"mailto:?subject=Report%20{Application.identifier}&body=Sent%20{DateTime.Now.Year}%0D%0A%0D%0A", url);
-            Assert.Contains("deviceModel:%20" + SystemInfo.deviceModel.Replace(" ", "%20") + "%0D%0A", url);
+            Assert.Contains("deviceModel%3A%20" + SystemInfo.deviceModel.Replace(" ", "%20") + "%0D%0A", url);
         }
 
         class PoolReceiver : MonoBehaviour

@@ -14,11 +14,11 @@ namespace AlvoVel
         /// <summary>The items, in order; the RadioItems under the group when none were set.</summary>
         public List<RadioItem> Children => children;
 
-        /// <summary>The index of the item that is on, or -1; setting it turns that item on.</summary>
+        /// <summary>The index of the item that is on, or -1; setting it turns that item on (-1: turns them all off).</summary>
         public int SelectedIndex
         {
             get => children.FindIndex(item => item && item.IsOn);
-            set => children[value].IsOn = true;
+            set { if (value == -1) TurnOthersOff(null); else children[value].IsOn = true; }
         }
 
         void Awake()

@@ -16,8 +16,8 @@ namespace AlvoVel
 
         public void Send()
 		{
-			string encodedSubject = System.Uri.EscapeUriString( subject.ToFormat(Application.identifier) );
-            string encodedBody = System.Uri.EscapeUriString(GetBody());
+			string encodedSubject = System.Uri.EscapeDataString( subject.ToFormat(Application.identifier) );
+            string encodedBody = System.Uri.EscapeDataString(GetBody());
             Application.OpenURL("mailto:{0}?subject={1}&body={2}".ToFormat(to, encodedSubject, encodedBody) );
 		}
 
