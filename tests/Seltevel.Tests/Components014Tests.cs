@@ -34,7 +34,7 @@ namespace Seltevel.Tests
             float value = -1f;
             bool done = false;
             STween.value(0f, 10f, 0.5f, v => value = v).SetEasing(SEasingType.InQuad).SetOnComplete(() => done = true);
-            var turn = go.transform.twnRotateLocalQ(Quaternion.Euler(0f, 90f, 0f), 0.5f);
+            var turn = go.transform.twnRotateLocalQ(Quaternion.Euler(0f, 90f, 0f), 0.5f).SetEasing(SEasingType.OutBack);
             STween.alpha(go, 0f, 0.5f);
             selectable.twnNormalColor(Color.red, 0.5f);
             knobs.twnFloatField("speed", 4f, 0.5f);
@@ -46,6 +46,7 @@ namespace Seltevel.Tests
             Assert.InRange(value, 2.4f, 2.6f);
             Assert.InRange(label.color.a, 0.45f, 0.55f);
             Assert.True(turn.IsPlaying);
+            Assert.InRange(go.transform.localEulerAngles.y, 97f, 99f); // OutBack's overshoot at half time, 1.088
             Assert.True(EngineHost.RunUntil(() => done, 60));
             Assert.Equal(10f, value);
             Assert.False(turn.IsPlaying);
@@ -261,6 +262,16 @@ namespace Seltevel.Tests
             EngineHost.Frame();
             Near(new Vector3(6f, 0f, 0f), follower.transform.position);
             Near((board.transform.position - camera.transform.position).normalized, board.transform.forward);
+
+            var last = Make("last", at: new Vector3(0f, 10f, 3f)).AddComponent<Billboard>(); // a once chain places itself and its next on enable
+            var once = Make("once", active: false).AddComponent<CameraPositionTracker>();
+            once._once = true;
+            once.rotationOffset = new Vector3(0f, 90f, 0f);
+            once._next = last;
+            once.gameObject.SetActive(true);
+            EngineHost.Frame();
+            Assert.True(once.transform.rotation == camera.transform.rotation * Quaternion.Euler(0f, 90f, 0f));
+            Near(new Vector3(-0.8f, 0f, 0.6f), last.transform.forward);
         }
 
         [Fact]
@@ -332,6 +343,17 @@ namespace Seltevel.Tests
             once.states.Add(new AnimatorState { name = "Play", length = 0.25f, behaviours = { ScriptableObject.CreateInstance<DeactiveStateMachine>() } });
             effect.AddComponent<Animator>().runtimeAnimatorController = once;
             Assert.True(EngineHost.RunUntil(() => !effect.activeSelf, 30));
+
+            var loopEnd = ScriptableObject.CreateInstance<EndActionStateMachine>(); // useLoopEnd: once, when the first loop ends
+            loopEnd.actionValue = 1f;
+            var looped = new RuntimeAnimatorController();
+            looped.states.Add(new AnimatorState { name = "Loop", length = 0.25f, behaviours = { loopEnd } });
+            var looping = Make("looping").AddComponent<Animator>();
+            looping.runtimeAnimatorController = looped;
+            Assert.True(EngineHost.RunUntil(() => looping.GetInteger("status") == 1, 30));
+            looping.SetInteger("status", 0);
+            EngineHost.Frames(10);
+            Assert.Equal(0, looping.GetInteger("status"));
         }
 
         [Fact]
@@ -370,6 +392,12 @@ namespace Seltevel.Tests
             var renderer = a.GetComponent<Renderer>();
             Object.DestroyImmediate(a);
             Assert.Same(body, renderer.sharedMaterial);
+            Material red = MaterialOf(b), ownRed = MaterialOf(own); // materials left behind are destroyed
+            Object.DestroyImmediate(b);
+            own.Color = Color.blue;
+            EngineHost.Frame();
+            Assert.True(red == null);
+            Assert.True(ownRed == null);
         }
 
         // ---- fps, links, pool, radio, coroutine helper --------------------------------------------------
@@ -386,6 +414,12 @@ namespace Seltevel.Tests
             Assert.True(EngineHost.RunUntil(() => tracker.CurrentFPS > 0, 90));
             Assert.InRange(tracker.CurrentFPS, 59f, 61f);
             Assert.Equal($"{tracker.CurrentFPS:f0} fps, average {tracker.AverageFPS:f0}", text.text);
+            go.SetActive(false);
+            var step = EngineHost.frameStep;
+            EngineHost.frameStep = 1f / 30f; // a slow second: its real count is what the figures keep
+            try { go.SetActive(true); Assert.True(EngineHost.RunUntil(() => tracker.CurrentFPS > 0, 60)); }
+            finally { EngineHost.frameStep = step; }
+            Assert.Equal((tracker.CurrentFPS, tracker.CurrentFPS), (tracker.AverageFPS, tracker.MinFPS));
         }
 
         [Fact]
@@ -400,7 +434,7 @@ namespace Seltevel.Tests
             mail.Send();
             var url = EngineHost.openedURLs.Last();
             Assert.StartsWith($"mailto:?subject=Report%20{Application.identifier}&body=Sent%20{DateTime.Now.Year}%0D%0A%0D%0A", url);
-            Assert.Contains("deviceModel:%20" + SystemInfo.deviceModel.Replace(" ", "%20") + "%0D%0A", url);
+            Assert.Contains("deviceModel%3A%20" + SystemInfo.deviceModel.Replace(" ", "%20") + "%0D%0A", url);
         }
 
         class PoolReceiver : MonoBehaviour
