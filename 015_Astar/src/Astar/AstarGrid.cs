@@ -462,7 +462,7 @@ namespace AlvoVel.Astar
                 cell.CalcPrices();
                 cell.link.CopyTo(0, result, 0, Mathf.Min(cell.link.Count, result.Length));
                 cell.prices.CopyTo(0, prices, 0, Mathf.Min(cell.prices.Count, prices.Length));
-                return cell.link.Count;
+                return Mathf.Min(cell.link.Count, result.Length);
             }
             return 0;
         }
