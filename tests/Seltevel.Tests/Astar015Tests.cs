@@ -465,6 +465,25 @@ namespace Seltevel.Tests
         }
 
         [Fact]
+        public void LinkedGrid_SearchesFromAPointWithMoreLinksThanASearchStepHolds_AndAgainThroughACellItWasGiven()
+        {
+            var hub = new AstarLinkedGrid(V(72, 1));
+            for (int i = 1; i < 71; i++) ((AstarLinkedCell)hub.cells[0]).AddLink(hub.cells[i]);
+            ((AstarLinkedCell)hub.cells[1]).AddLink(hub.cells[71]);
+            Assert.True(new AstarAlgorithm(hub).Search(V(0, 0), V(71, 0)));
+
+            var grid = new AstarLinkedGrid(V(3, 1));
+            var added = new AstarLinkedCell { Position = V(3, 0) };
+            grid.Set(added.Position, added);
+            ((AstarLinkedCell)grid.cells[0]).AddLink(added);
+            added.AddLink(grid.cells[1]);
+            ((AstarLinkedCell)grid.cells[1]).AddLink(grid.cells[2]);
+            var a = new AstarAlgorithm(grid) { useClosePointOnFailed = false };
+            Assert.True(a.Search(V(0, 0), V(2, 0)));
+            Assert.True(a.Search(V(0, 0), V(2, 0)));
+        }
+
+        [Fact]
         public void Profiler_TimesTheOutermostBeginToItsEnd_AndClearsWhenRead()
         {
             AstarProfiler.GetAndClear();

@@ -432,6 +432,7 @@ namespace AlvoVel.Astar
             {
                 index = cells.Length;
                 System.Array.Resize(ref cells, cells.Length + 1);
+                Length = cells.Length;
             }
             cells[index] = cell;
         }
