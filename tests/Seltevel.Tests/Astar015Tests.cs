@@ -175,6 +175,7 @@ namespace Seltevel.Tests
             Assert.Equal(new[] { V(4, 0), V(4, 1), V(4, 2), V(4, 3), V(4, 4) }, wall);
             Assert.Equal(20, map.StaticGrid.Get(4, 2).Price);
             Assert.True(map.StaticGrid.Get(4, 2).Blind);
+            Assert.True(map.FindAvailablePosition(V(4, 0), out var free) && free == V(3, 1));
 
             map.transform.position = new Vector3(10f, 0f, 0f);
             map.transform.rotation = Quaternion.Euler(0f, 90f, 0f);

@@ -502,7 +502,7 @@ namespace AlvoVel.Astar
             foreach (var p in LoopUtils.SqaureCircle(gridMyPosition))
             {
                 var cell = DynamicGrid.Get(p);
-                if (!cell.Block && cell.Price < 100)
+                if (cell != null && !cell.Block && cell.Price < 100)
                 {
                     gridPos = p;
                     return true;
