@@ -339,6 +339,19 @@ namespace Seltevel.Tests
         }
     
         [Fact]
+        public void Agent_WhoseWorkerTimesOut_FailsOnlyOnceTheWorkerHasStopped()
+        {
+            var agent = Agent(true, out _);
+            Set(agent, "multiThreadingTimeout", (short)0);
+            AstarAlgorithm.WorkType? failedAs = null;
+            agent.onFailed.AddListener(a => failedAs ??= a.Algorithm.workType);
+            agent.StartSearch(new Vector3(8f, 0f, 1f), true);
+            Assert.True(EngineHost.RunUntil(() => failedAs != null, 300));
+            System.Threading.Thread.Sleep(300);
+            Assert.Equal(failedAs, agent.Algorithm.workType);
+        }
+
+        [Fact]
         public void LearningAgent_PlansWithTheCellsItHasSeen_RemembersObstaclesAndPricesAroundThemUntilTheMemoryFades()
         {
             var map = Map(20, 1f, (new Vector3(5f, 0f, 4f), new Vector3(1f, 0f, 9f)), (new Vector3(8f, 0f, 4f), new Vector3(1f, 0f, 9f)));

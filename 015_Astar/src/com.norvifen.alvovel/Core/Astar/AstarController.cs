@@ -381,6 +381,7 @@ namespace AlvoVel.Astar
             if (useMultiThread)
             {
                 bool complete = false;
+                bool timedOut = false;
 
                 AstarProfiler.End();
                 Profiler.EndSample();
@@ -392,7 +393,7 @@ namespace AlvoVel.Astar
                     int loopCounter = 0;
                     while (handler.MoveNext())
                     {
-                        if (!IsSearching)
+                        if (!IsSearching || timedOut)
                         {
                             algorithm?.Reset();
                             break;
@@ -416,6 +417,8 @@ namespace AlvoVel.Astar
                 {
                     yield return null;
                 }
+                timedOut = true;
+                while (!t.IsCompleted) yield return null;
 
                 AstarProfiler.Begin();
                 Profiler.BeginSample("Search:Run");
