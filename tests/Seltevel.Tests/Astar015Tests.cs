@@ -352,6 +352,20 @@ namespace Seltevel.Tests
         }
 
         [Fact]
+        public void Agent_SearchingOverFrames_KeepsItsGridWhenTheMapIsResized_UntilItsSearchHasEnded()
+        {
+            var agent = Agent(false, out var map);
+            Set(agent, "incrementSearchTimeInFrame", 0f);
+            var paths = new List<Vector2Int[]>();
+            agent.onSuccess.AddListener(a => paths.Add(a.Algorithm.OriginalPath.Select(c => c.Position).ToArray()));
+            agent.StartSearch(new Vector3(8f, 0f, 1f), true);
+            EngineHost.Frames(10);
+            map.Size = V(12, 12);
+            Assert.True(EngineHost.RunUntil(() => paths.Count > 1, 600));
+            Assert.All(paths, p => Assert.True(p[0] == V(1, 1) && !p.Any(c => map.StaticGrid.Get(c)?.Block == true), string.Join(" ", p)));
+        }
+
+        [Fact]
         public void LearningAgent_PlansWithTheCellsItHasSeen_RemembersObstaclesAndPricesAroundThemUntilTheMemoryFades()
         {
             var map = Map(20, 1f, (new Vector3(5f, 0f, 4f), new Vector3(1f, 0f, 9f)), (new Vector3(8f, 0f, 4f), new Vector3(1f, 0f, 9f)));

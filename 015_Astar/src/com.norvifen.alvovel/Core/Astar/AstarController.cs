@@ -275,7 +275,7 @@ namespace AlvoVel.Astar
 
             algorithm.includeTag = includeTag;
 
-            grid.Generate(Map.Size);
+            if (searchProcess == null) grid.Generate(Map.Size);
             grid.useDiagonalBlock = useDiagonalBlock;
         }
 
