@@ -136,6 +136,10 @@ namespace Seltevel.Tests
             Assert.False(a.IsThrowPath(V(0, 4), V(4, 4)));
             a.includeTag = new[] { "door" };
             Assert.True(a.IsThrowPath(V(0, 4), V(4, 4)));
+
+            var line = new DelegateLineSearch();
+            line.onBeginPass += p => p != V(2, 0);
+            Assert.False(line.Search(V(0, 0), V(4, 0)));
         }
 
         [Fact]

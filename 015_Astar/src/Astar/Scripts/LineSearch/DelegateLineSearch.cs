@@ -22,24 +22,18 @@ namespace AlvoVel.Astar
 		}
 		protected override bool IsPass(Vector2 pos)
 		{
-			onBeginPassFloat?.Invoke(pos);
-			var result = base.IsPass(pos);
-			onEndPassFloat?.Invoke(pos);
-			return result;
+			var result = onBeginPassFloat?.Invoke(pos) != false && base.IsPass(pos);
+			return onEndPassFloat?.Invoke(pos) != false && result;
 		}
 		protected override bool IsPass(Vector2Int pos)
 		{
-			onBeginPass?.Invoke(pos);
-			var result = base.IsPass(pos);
-			onEndPass?.Invoke(pos);
-			return result;
+			var result = onBeginPass?.Invoke(pos) != false && base.IsPass(pos);
+			return onEndPass?.Invoke(pos) != false && result;
 		}
 		protected override bool IsPassSub(Vector2 pos)
 		{
-			onBeginPassFloatSub?.Invoke(pos);
-			var lr = base.IsPassSub(pos);
-			onEndPassFloatSub?.Invoke(pos);
-			return lr;
+			var lr = onBeginPassFloatSub?.Invoke(pos) != false && base.IsPassSub(pos);
+			return onEndPassFloatSub?.Invoke(pos) != false && lr;
 		}
 	}
 }
