@@ -437,6 +437,10 @@ namespace Seltevel.Tests
             agent.StartSearch(new Vector3(2f, 0f, 1f), true);
             Assert.True(EngineHost.RunUntil(() => agent.IsSuccess, 30));
             Assert.DoesNotContain(agent.Algorithm.OriginalPath, c => map.StaticGrid.Get(c.Position).Block);
+            EngineHost.Frames(130);
+            var prices = learn.BuildGrid.cells.Select(c => c.Price).ToArray();
+            EngineHost.Frames(130);
+            Assert.Equal(prices, learn.BuildGrid.cells.Select(c => c.Price));
         }
 
         [Fact]

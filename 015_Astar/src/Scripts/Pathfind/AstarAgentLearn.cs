@@ -159,7 +159,7 @@ namespace AlvoVel.Astar
                     if(sourceCell.Blind)
                         price += earlyLearnBlindPrice;
 
-                    buildCell.Price += price;
+                    buildCell.Price = Mathf.Max(buildCell.Price, price);
                 }
 
                 buildGrid.ClearLink();
