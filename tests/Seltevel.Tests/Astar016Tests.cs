@@ -45,5 +45,29 @@ namespace Seltevel.Tests
                 foreach (var root in roots) UnityEngine.Object.DestroyImmediate(root);
             }
         }
+
+        [Fact]
+        public void Scene_TheMonsterDoesNotSeeTheAgentBehindTheWall()
+        {
+            var roots = Seltevel.Player.Samples.Build("astar", new Seltevel.Player.Settings());
+            var agent = Array.Find(roots, r => r.name == "Map").transform.Find("Agent");
+            var monster = Array.Find(roots, r => r.name == "Monster").GetComponent<Monster>();
+            monster.transform.position = new Vector3(7.5f, 0f, 3f);
+            monster.rndMove = monster.rndRotate = 0f;
+            try
+            {
+                float nearest = float.MaxValue;
+                Assert.True(EngineHost.RunUntil(() =>
+                {
+                    if (agent.position.x < 5.5f) nearest = Math.Min(nearest, (agent.position - monster.transform.position).magnitude);
+                    return monster.IsFound || agent.position.z > 8.5f;
+                }, 1800));
+                Assert.True(nearest < 4.5f && !monster.IsFound, $"{nearest} {agent.position}");
+            }
+            finally
+            {
+                foreach (var root in roots) UnityEngine.Object.DestroyImmediate(root);
+            }
+        }
     }
 }

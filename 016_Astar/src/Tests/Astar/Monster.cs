@@ -100,7 +100,7 @@ public class Monster : MonoBehaviour
 
                 if (dir.magnitude < 5f)
                 {
-                    if (Physics.Raycast(new Ray(mPos, dir.normalized), out RaycastHit hit, 5f, 1 << agent.gameObject.layer))
+                    if (Physics.Raycast(new Ray(mPos, dir.normalized), out RaycastHit hit, 5f, ~0) && hit.transform == agent.transform)
                     {
                         foundTime = Time.time;
                         target = agent.transform;
