@@ -182,8 +182,8 @@ namespace AlvoVel.Astar
             pushBounds = pushBounds.SetRightVector(temp.normalized * (temp.magnitude + warnPush));
             temp = pushBounds.GetForwardVector();
             pushBounds = pushBounds.SetForwardVector(temp.normalized * (temp.magnitude + warnPush));
-            temp = bounds.GetUpVector();
-            bounds = bounds.SetUpVector(temp.normalized * (temp.magnitude + extPush));
+            temp = pushBounds.GetUpVector();
+            pushBounds = pushBounds.SetUpVector(temp.normalized * (temp.magnitude + warnPush));
         }
     }
 
