@@ -44,6 +44,7 @@ namespace AlvoVel.Astar
             double sec = stopwatch.Elapsed.TotalSeconds;
             stopwatch.Stop();
             stopwatch.Reset();
+            call = 0;
             return sec;
         }
     }
