@@ -136,6 +136,10 @@ namespace Seltevel.Tests
             Assert.False(a.IsThrowPath(V(0, 4), V(4, 4)));
             a.includeTag = new[] { "door" };
             Assert.True(a.IsThrowPath(V(0, 4), V(4, 4)));
+
+            var line = new DelegateLineSearch();
+            line.onBeginPass += p => p != V(2, 0);
+            Assert.False(line.Search(V(0, 0), V(4, 0)));
         }
 
         [Fact]
@@ -175,6 +179,7 @@ namespace Seltevel.Tests
             Assert.Equal(new[] { V(4, 0), V(4, 1), V(4, 2), V(4, 3), V(4, 4) }, wall);
             Assert.Equal(20, map.StaticGrid.Get(4, 2).Price);
             Assert.True(map.StaticGrid.Get(4, 2).Blind);
+            Assert.True(map.FindAvailablePosition(V(4, 0), out var free) && free == V(3, 1));
 
             map.transform.position = new Vector3(10f, 0f, 0f);
             map.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
@@ -338,6 +343,33 @@ namespace Seltevel.Tests
         }
     
         [Fact]
+        public void Agent_WhoseWorkerTimesOut_FailsOnlyOnceTheWorkerHasStopped()
+        {
+            var agent = Agent(true, out _);
+            Set(agent, "multiThreadingTimeout", (short)0);
+            AstarAlgorithm.WorkType? failedAs = null;
+            agent.onFailed.AddListener(a => failedAs ??= a.Algorithm.workType);
+            agent.StartSearch(new Vector3(8f, 0f, 1f), true);
+            Assert.True(EngineHost.RunUntil(() => failedAs != null, 300));
+            System.Threading.Thread.Sleep(300);
+            Assert.Equal(failedAs, agent.Algorithm.workType);
+        }
+
+        [Fact]
+        public void Agent_SearchingOverFrames_KeepsItsGridWhenTheMapIsResized_UntilItsSearchHasEnded()
+        {
+            var agent = Agent(false, out var map);
+            Set(agent, "incrementSearchTimeInFrame", 0f);
+            var paths = new List<Vector2Int[]>();
+            agent.onSuccess.AddListener(a => paths.Add(a.Algorithm.OriginalPath.Select(c => c.Position).ToArray()));
+            agent.StartSearch(new Vector3(8f, 0f, 1f), true);
+            EngineHost.Frames(10);
+            map.Size = V(12, 12);
+            Assert.True(EngineHost.RunUntil(() => paths.Count > 1, 600));
+            Assert.All(paths, p => Assert.True(p[0] == V(1, 1) && !p.Any(c => map.StaticGrid.Get(c)?.Block == true), string.Join(" ", p)));
+        }
+
+        [Fact]
         public void LearningAgent_PlansWithTheCellsItHasSeen_RemembersObstaclesAndPricesAroundThemUntilTheMemoryFades()
         {
             var map = Map(20, 1f, (new Vector3(5f, 0f, 4f), new Vector3(1f, 0f, 9f)), (new Vector3(8f, 0f, 4f), new Vector3(1f, 0f, 9f)));
@@ -405,6 +437,10 @@ namespace Seltevel.Tests
             agent.StartSearch(new Vector3(2f, 0f, 1f), true);
             Assert.True(EngineHost.RunUntil(() => agent.IsSuccess, 30));
             Assert.DoesNotContain(agent.Algorithm.OriginalPath, c => map.StaticGrid.Get(c.Position).Block);
+            EngineHost.Frames(130);
+            var prices = learn.BuildGrid.cells.Select(c => c.Price).ToArray();
+            EngineHost.Frames(130);
+            Assert.Equal(prices, learn.BuildGrid.cells.Select(c => c.Price));
         }
 
         [Fact]
@@ -462,6 +498,25 @@ namespace Seltevel.Tests
             points["D"].block = true;
             map.Generate();
             Assert.Equal("ABCE", Route());
+        }
+
+        [Fact]
+        public void LinkedGrid_SearchesFromAPointWithMoreLinksThanASearchStepHolds_AndAgainThroughACellItWasGiven()
+        {
+            var hub = new AstarLinkedGrid(V(72, 1));
+            for (int i = 1; i < 71; i++) ((AstarLinkedCell)hub.cells[0]).AddLink(hub.cells[i]);
+            ((AstarLinkedCell)hub.cells[1]).AddLink(hub.cells[71]);
+            Assert.True(new AstarAlgorithm(hub).Search(V(0, 0), V(71, 0)));
+
+            var grid = new AstarLinkedGrid(V(3, 1));
+            var added = new AstarLinkedCell { Position = V(3, 0) };
+            grid.Set(added.Position, added);
+            ((AstarLinkedCell)grid.cells[0]).AddLink(added);
+            added.AddLink(grid.cells[1]);
+            ((AstarLinkedCell)grid.cells[1]).AddLink(grid.cells[2]);
+            var a = new AstarAlgorithm(grid) { useClosePointOnFailed = false };
+            Assert.True(a.Search(V(0, 0), V(2, 0)));
+            Assert.True(a.Search(V(0, 0), V(2, 0)));
         }
 
         [Fact]
