@@ -56,6 +56,11 @@ namespace Seltevel
         private void OnPartsRemove(ListRemoveEvent<AvatarPartsInstance> val)
         {
             isDirty = true;
+            lock (addParts)
+            {
+                addParts.Remove(val.Value);
+            }
+
             lock (removeParts)
             {
                 removeParts.Add(val.Value);
@@ -173,7 +178,7 @@ namespace Seltevel
                 catch (Exception e)
                 {
                     Debug.LogException(e);
-                    continue;
+                    SetStatus(0);
                 }
 
 

@@ -132,6 +132,16 @@ namespace Seltevel.Tests
         static GameObject View(ItemInstance item) => (GameObject)item.UnityObject.Value;
         static Vector2 ScreenPoint(Vector3 world) => StageCamera.main.cam.WorldToScreenPoint(world);
 
+        /// <summary>An item as the server's S_ITEM_INFO brings it in, under the parent.</summary>
+        static ItemInstance Spawn(string kind, int id, string path, ItemInstance parent)
+        {
+            var item = ItemInstance.Create(kind, id);
+            item.ParentId.Value = parent.Id.Value;
+            item.AssetPath.Value = path;
+            Items.AddItem(item);
+            return item;
+        }
+
         [Fact]
         public void Join_LoadsTheRoom_ThenTheLoadingPageLeavesForTheHub()
         {
@@ -328,6 +338,36 @@ namespace Seltevel.Tests
             Assert.True(Until(() => model.Parts.Count == 4 && !model.IsProcessing), $"the avatar has {model.Parts.Count} parts");
             Assert.Equal(new[] { 0.5f, 0.25f }, model.Weights.Select(w => (float)Math.Round(w.Value, 3)));
             Assert.NotNull(View(avatar).GetComponent<AvatarBehaviour>().GetBone(HumanBodyBones.Head));
+
+            var removed = new AvatarPartsInstance { Id = 9051, ClassId = "avatar-basic" };
+            removed.AssetPath.Value = "Avatars/Parts/Hoodie";
+            avatar.Parts.Add(removed);
+            avatar.Parts.Remove(removed);
+            Assert.True(Until(() => removed.IsLoaded));
+            EngineHost.Frames(30);
+            Assert.True(Until(() => !model.IsProcessing));
+            Assert.False(model.Parts.Contains(removed), "the removed part was put on");
+        }
+
+        [Fact]
+        public void AnAvatarViewWithoutItsModel_FailsEachRefreshOnce()
+        {
+            InRoom();
+            var failed = 0; // a third failure is thrown out of the refresh's catch, so that a loop that never yields ends
+            Application.LogCallback onLog = (message, stack, type) => { if (type == LogType.Exception && stack.Contains("RefreshInternal") && ++failed == 3) throw new InvalidOperationException("the refresh failed again"); };
+            Application.logMessageReceived += onLog;
+            try
+            {
+                var avatar = Spawn("Avatar", 9007, "Items/Furniture/Box", Items.CurrentMap);
+                Assert.True(Until(() => avatar.IsLoaded));
+                EngineHost.Frames(30);
+            }
+            finally
+            {
+                Application.logMessageReceived -= onLog;
+                Items.RemoveItem(9007);
+            }
+            Assert.InRange(failed, 1, 2); // the refresh its weights start and the one its view starts
         }
     }
 }
