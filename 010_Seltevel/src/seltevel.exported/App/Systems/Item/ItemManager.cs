@@ -114,10 +114,13 @@ namespace Seltevel
 
         public void RemoveItem(InstanceId id)
         {
-            if (items.TryGetValue(id, out var v))
+            lock (items)
             {
-                v.Dispose();
-                items.Remove(id);
+                if (items.TryGetValue(id, out var v))
+                {
+                    v.Dispose();
+                    items.Remove(id);
+                }
             }
             if (CurrentMap != null && CurrentMap.Id == id)
                 CurrentMap = null;
