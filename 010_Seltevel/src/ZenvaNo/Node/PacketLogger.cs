@@ -37,7 +37,10 @@ namespace Seltevel {
             thread.Start ();
         }
         public void Dispose () {
-            isRun = false;
+            lock (this) {
+                isRun = false;
+                Monitor.Pulse (this);
+            }
             try {
                 printStream?.Dispose ();
             } catch {
@@ -106,6 +109,8 @@ namespace Seltevel {
                 printStreamBuffer.AppendLine (DateTime.Now.ToString ("yyyy-MM-dd HH:mm:ss.fff"));
                 printStreamBuffer.Append (type).Append ("\t(size:").Append (span.Count - size).Append (", op:").Append ((Opcodes)span.Array[span.Offset + size]).Append (")\r\n");
                 HexString.ToString (printStreamBuffer, span.Array, span.Offset + size, span.Count - size, "\t");
+                Write (printStreamBuffer.ToString ());
+                printStreamBuffer.Clear ();
             }
         }
         [Conditional ("UNITY_EDITOR")]
@@ -117,6 +122,8 @@ namespace Seltevel {
                 EnsureStart ();
                 printStreamBuffer.AppendLine (DateTime.Now.ToString ("yyyy-MM-dd HH:mm:ss.fff"));
                 printStreamBuffer.AppendLine (message);
+                Write (printStreamBuffer.ToString ());
+                printStreamBuffer.Clear ();
             }
         }
     }
