@@ -35,9 +35,9 @@ namespace Seltevel
             model = GetComponent<CharacterModel>();
             anim = GetComponentInChildren<Animator>();
             var avatarItem = item as AvatarInstance;
-            avatarItem.Parts.ObserveAdd().Subscribe(OnPartsAdd);
-            avatarItem.Parts.ObserveRemove().Subscribe(OnPartsRemove);
-            avatarItem.Weights.Subscribe(OnChangedWeights);
+            avatarItem.Parts.ObserveAdd().Subscribe(OnPartsAdd).AddTo(this);
+            avatarItem.Parts.ObserveRemove().Subscribe(OnPartsRemove).AddTo(this);
+            avatarItem.Weights.Subscribe(OnChangedWeights).AddTo(this);
             addParts.AddRange(avatarItem.Parts);
             Refresh();
         }

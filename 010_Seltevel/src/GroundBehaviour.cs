@@ -27,7 +27,7 @@ namespace Seltevel
         {
             base.AwakeAfter();
             groundItem = (GroundInstance)item;
-            groundItem.Heading.ObserveOnMainThread().Subscribe(_ => UpdateTiles());
+            groundItem.Heading.ObserveOnMainThread().Subscribe(_ => UpdateTiles()).AddTo(this);
         }
 
         private void UpdateTiles()

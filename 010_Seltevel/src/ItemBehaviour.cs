@@ -27,7 +27,7 @@ namespace Seltevel
 
         private void OnDestroy()
         {
-            if (item != null)
+            if (item != null && item.UnityObject.Value == gameObject)
             {
                 item.AssetPath.Value = null;
             }
@@ -41,9 +41,9 @@ namespace Seltevel
             item.Pos.ObserveOnMainThread().Subscribe(value =>
             {
                 transform.position = ItemManager.ServerToWorldPosition(value);
-            });
+            }).AddTo(this);
 
-            item.Heading.ObserveOnMainThread().Subscribe(value => { transform.eulerAngles = value.ToEulerAngles(); });
+            item.Heading.ObserveOnMainThread().Subscribe(value => { transform.eulerAngles = value.ToEulerAngles(); }).AddTo(this);
         }
 
         public bool IsMatch(InstanceId key)

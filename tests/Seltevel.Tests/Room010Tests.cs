@@ -369,5 +369,35 @@ namespace Seltevel.Tests
             }
             Assert.InRange(failed, 1, 2); // the refresh its weights start and the one its view starts
         }
+
+        [Fact]
+        public void AFurnitureTheServerMoves_StandsAtTheDestination_AndANewPathReplacesItsView()
+        {
+            InRoom();
+            var box = Spawn("Furniture", 9011, "Items/Furniture/Box", Items.CurrentMap);
+            try
+            {
+                Assert.True(Until(() => box.IsLoaded), "the box did not load");
+                var to = box.Pos.Value + new Vector3Int(10, 0, 0);
+                var packet = new MemoryStream();
+                var writer = new BinaryWriter(packet);
+                writer.SerializeOpcode(Opcodes.S_ITEM_MOVE);
+                writer.SerializeInt32(9011);
+                writer.SerializeVector3Int(box.Pos.Value);
+                writer.SerializeVector3Int(to);
+                writer.SerializeUInt8(0);
+                packet.Position = 0;
+                StageManager.main.Connection.Handler.OnPacket(new BinaryReader(packet));
+                Assert.Equal(to, box.Pos.Value);
+
+                var old = View(box);
+                box.AssetPath.Value = "Items/Furniture/Chair";
+                Assert.True(Until(() => box.IsLoaded && View(box) != old && old == null), "the old view stayed");
+                box.Pos.Value += new Vector3Int(0, 0, 10);
+                Assert.True(Until(() => View(box).transform.position == ItemManager.ServerToWorldPosition(box.Pos.Value)), "the new view did not move");
+                Assert.Equal(ItemManager.ServerToWorldPosition(to), old.transform.position);
+            }
+            finally { Items.RemoveItem(9011); }
+        }
     }
 }

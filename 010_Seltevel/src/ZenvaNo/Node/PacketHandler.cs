@@ -187,7 +187,7 @@ namespace Seltevel {
             if (move != null) {
                 move.MoveTo (pos, false, false);
             } else {
-                obj.Pos.Value = before;
+                obj.Pos.Value = pos;
                 obj.Heading.Value = (Heading)heading;
             }
         }

@@ -287,6 +287,7 @@ namespace Seltevel
                         parent = StageManager.main.transform;
 
                     instance = UnityEngine.GameObject.Instantiate(asset, parent);
+                    if (UnityObject.Value) UnityEngine.Object.Destroy(UnityObject.Value);
                 }
                 else
                     instance = asset;
