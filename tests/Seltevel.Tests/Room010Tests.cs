@@ -399,5 +399,27 @@ namespace Seltevel.Tests
             }
             finally { Items.RemoveItem(9011); }
         }
+
+        [Fact]
+        public void TheInventoryPage_ShrinkingFrom13Items_ShowsNoRemovedItem()
+        {
+            InRoom();
+            var added = Enumerable.Range(0, 13 - Items.GetInventoryItems().Count()).Select(i => Spawn("Furniture", 9370 + i, "", Items.MainInventory)).ToList();
+            try
+            {
+                Wait(Navigator.Go("/Pages/InGame/Inventory"));
+                var page = Assert.IsType<Pages_InGame_Inventory>(Navigator.CurrentPage);
+                ElementManagement.IElement[] Shown() => page.Context.SelectFirst("#itemContainer").Select("btn").Where(b => b.gameObject.activeSelf).ToArray();
+                Assert.True(Until(() => Shown().Length == 13), "the 13 items are not shown");
+                Items.RemoveItem(added.Last().Id);
+                Assert.True(Until(() => Shown().Length == 12), $"{Shown().Length} items shown");
+                Assert.DoesNotContain(Shown(), b => b.GetData("item") == added.Last());
+            }
+            finally
+            {
+                foreach (var item in added) Items.RemoveItem(item.Id);
+                Wait(Navigator.Go("/"));
+            }
+        }
     }
 }

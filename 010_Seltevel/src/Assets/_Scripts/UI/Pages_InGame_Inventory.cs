@@ -122,7 +122,7 @@ namespace Seltevel
                 {
                     AddItem(index ++, item);
                 }
-                while( index < 12 || index % 4 != 0 )
+                while( index < 12 || index % 4 != 0 || index < itemList.Count )
                 {
                     AddItem(index ++, null);
                 }
