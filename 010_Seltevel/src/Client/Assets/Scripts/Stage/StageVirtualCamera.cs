@@ -34,7 +34,7 @@ namespace Seltevel
                 }
                 else
                 {
-                    return transform.forward;
+                    return transform.position + transform.forward;
                 }
             }
         }

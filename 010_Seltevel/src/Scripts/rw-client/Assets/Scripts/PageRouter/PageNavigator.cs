@@ -183,7 +183,8 @@ namespace Seltevel
                 {
                     this.isProcessing = false;
                     this.UnlockCanvas(cg);
-                    this.AllowRaycastCanvas(this.CurrentPage);
+                    if (this.CurrentPage != null)
+                        this.AllowRaycastCanvas(this.CurrentPage);
                 }
             }
         }
