@@ -132,6 +132,16 @@ namespace Seltevel.Tests
         static GameObject View(ItemInstance item) => (GameObject)item.UnityObject.Value;
         static Vector2 ScreenPoint(Vector3 world) => StageCamera.main.cam.WorldToScreenPoint(world);
 
+        /// <summary>An item as the server's S_ITEM_INFO brings it in, under the parent.</summary>
+        static ItemInstance Spawn(string kind, int id, string path, ItemInstance parent)
+        {
+            var item = ItemInstance.Create(kind, id);
+            item.ParentId.Value = parent.Id.Value;
+            item.AssetPath.Value = path;
+            Items.AddItem(item);
+            return item;
+        }
+
         [Fact]
         public void Join_LoadsTheRoom_ThenTheLoadingPageLeavesForTheHub()
         {
@@ -328,6 +338,88 @@ namespace Seltevel.Tests
             Assert.True(Until(() => model.Parts.Count == 4 && !model.IsProcessing), $"the avatar has {model.Parts.Count} parts");
             Assert.Equal(new[] { 0.5f, 0.25f }, model.Weights.Select(w => (float)Math.Round(w.Value, 3)));
             Assert.NotNull(View(avatar).GetComponent<AvatarBehaviour>().GetBone(HumanBodyBones.Head));
+
+            var removed = new AvatarPartsInstance { Id = 9051, ClassId = "avatar-basic" };
+            removed.AssetPath.Value = "Avatars/Parts/Hoodie";
+            avatar.Parts.Add(removed);
+            avatar.Parts.Remove(removed);
+            Assert.True(Until(() => removed.IsLoaded));
+            EngineHost.Frames(30);
+            Assert.True(Until(() => !model.IsProcessing));
+            Assert.False(model.Parts.Contains(removed), "the removed part was put on");
+        }
+
+        [Fact]
+        public void AnAvatarViewWithoutItsModel_FailsEachRefreshOnce()
+        {
+            InRoom();
+            var failed = 0; // a third failure is thrown out of the refresh's catch, so that a loop that never yields ends
+            Application.LogCallback onLog = (message, stack, type) => { if (type == LogType.Exception && stack.Contains("RefreshInternal") && ++failed == 3) throw new InvalidOperationException("the refresh failed again"); };
+            Application.logMessageReceived += onLog;
+            try
+            {
+                var avatar = Spawn("Avatar", 9007, "Items/Furniture/Box", Items.CurrentMap);
+                Assert.True(Until(() => avatar.IsLoaded));
+                EngineHost.Frames(30);
+            }
+            finally
+            {
+                Application.logMessageReceived -= onLog;
+                Items.RemoveItem(9007);
+            }
+            Assert.InRange(failed, 1, 2); // the refresh its weights start and the one its view starts
+        }
+
+        [Fact]
+        public void AFurnitureTheServerMoves_StandsAtTheDestination_AndANewPathReplacesItsView()
+        {
+            InRoom();
+            var box = Spawn("Furniture", 9011, "Items/Furniture/Box", Items.CurrentMap);
+            try
+            {
+                Assert.True(Until(() => box.IsLoaded), "the box did not load");
+                var to = box.Pos.Value + new Vector3Int(10, 0, 0);
+                var packet = new MemoryStream();
+                var writer = new BinaryWriter(packet);
+                writer.SerializeOpcode(Opcodes.S_ITEM_MOVE);
+                writer.SerializeInt32(9011);
+                writer.SerializeVector3Int(box.Pos.Value);
+                writer.SerializeVector3Int(to);
+                writer.SerializeUInt8(0);
+                packet.Position = 0;
+                StageManager.main.Connection.Handler.OnPacket(new BinaryReader(packet));
+                Assert.Equal(to, box.Pos.Value);
+
+                var old = View(box);
+                box.AssetPath.Value = "Items/Furniture/Chair";
+                Assert.True(Until(() => box.IsLoaded && View(box) != old && old == null), "the old view stayed");
+                box.Pos.Value += new Vector3Int(0, 0, 10);
+                Assert.True(Until(() => View(box).transform.position == ItemManager.ServerToWorldPosition(box.Pos.Value)), "the new view did not move");
+                Assert.Equal(ItemManager.ServerToWorldPosition(to), old.transform.position);
+            }
+            finally { Items.RemoveItem(9011); }
+        }
+
+        [Fact]
+        public void TheInventoryPage_ShrinkingFrom13Items_ShowsNoRemovedItem()
+        {
+            InRoom();
+            var added = Enumerable.Range(0, 13 - Items.GetInventoryItems().Count()).Select(i => Spawn("Furniture", 9370 + i, "", Items.MainInventory)).ToList();
+            try
+            {
+                Wait(Navigator.Go("/Pages/InGame/Inventory"));
+                var page = Assert.IsType<Pages_InGame_Inventory>(Navigator.CurrentPage);
+                ElementManagement.IElement[] Shown() => page.Context.SelectFirst("#itemContainer").Select("btn").Where(b => b.gameObject.activeSelf).ToArray();
+                Assert.True(Until(() => Shown().Length == 13), "the 13 items are not shown");
+                Items.RemoveItem(added.Last().Id);
+                Assert.True(Until(() => Shown().Length == 12), $"{Shown().Length} items shown");
+                Assert.DoesNotContain(Shown(), b => b.GetData("item") == added.Last());
+            }
+            finally
+            {
+                foreach (var item in added) Items.RemoveItem(item.Id);
+                Wait(Navigator.Go("/"));
+            }
         }
     }
 }
