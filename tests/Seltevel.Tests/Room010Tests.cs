@@ -230,7 +230,7 @@ namespace Seltevel.Tests
             Assert.Equal(new[] { "Box", "Chair" }, slots.Where(b => b.gameObject.activeSelf).Select(b => ((ItemInstance)b.GetData("item")).Name.Value).OrderBy(n => n));
             var chairSlot = slots.Single(b => b.GetData("item") == chair);
             Assert.Equal(IconCaptureSystem.main.size.x, chairSlot.SelectFirst(".icon").GetComponent<UnityEngine.UI.Image>().sprite.texture.width);
-            Assert.Equal("0", page.Context.SelectFirst(".cache0 .value").GetAttribute("text"));
+            Assert.True(Until(() => page.Context.SelectFirst(".cache0 .value").GetAttribute("text") == "30"), "the tickets read from the server are not shown");
 
             Assert.True(EngineHost.Tap(chairSlot.gameObject));
             Assert.True(EngineHost.Tap(page.Context.SelectFirst("#use").gameObject));

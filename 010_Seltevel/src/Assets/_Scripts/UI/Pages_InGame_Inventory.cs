@@ -102,9 +102,9 @@ namespace Seltevel
         {
         }
 
-        void SetResource()
+        async void SetResource()
         {
-            UserManager.main.ActiveUser.MinezaApp.UserProperty.UpdateAsync(false);
+            await UserManager.main.ActiveUser.MinezaApp.UserProperty.UpdateAsync(false);
             for( int i = 0; i < 5; i ++ )
             {
                 var sb = "cache" + i.ToString();
