@@ -41,6 +41,12 @@ namespace Seltevel.Tests
             child.transform.SetParent(root.transform);
             child.SetActive(false);
             child.layer = 5;
+            child.transform.localPosition = new Vector3(1, 2, 3.5f);
+            child.transform.localScale = new Vector3(2, 2, 2);
+            var panel = new GameObject("panel", typeof(RectTransform));
+            panel.transform.SetParent(root.transform);
+            ((RectTransform)panel.transform).sizeDelta = new Vector2(30, 40);
+            ((RectTransform)panel.transform).anchoredPosition = new Vector2(5, 6);
             var sample = root.AddComponent<DerivedSample>();
             sample.count = 3;
             sample.title = "hello <world>";
@@ -73,6 +79,9 @@ namespace Seltevel.Tests
             Assert.Same(copy.transform.GetChild(0).gameObject, loaded.target);
             Assert.False(loaded.target.activeSelf);
             Assert.Equal(5, loaded.target.layer);
+            Assert.Equal((new Vector3(1, 2, 3.5f), new Vector3(2, 2, 2)), (loaded.target.transform.localPosition, loaded.target.transform.localScale));
+            var rect = (RectTransform)copy.transform.GetChild(1);
+            Assert.Equal((new Vector2(30, 40), new Vector2(5, 6)), (rect.sizeDelta, rect.anchoredPosition));
 
             UnityEngine.Object.Destroy(root);
             UnityEngine.Object.Destroy(copy);

@@ -1,4 +1,5 @@
 using AlvoVel;
+using System;
 using System.Text;
 using UnityEngine;
 using System.Xml;
@@ -12,7 +13,9 @@ namespace UTML
 
         public static void WriteAttributeData(this XmlWriter writer, StringBuilder builder, string name, object value)
         {
-            writer.WriteAttributeString(PREFIX, name, NS, ValueConvert.ConvertCast<string>(value));
+            // a vector as "x,y,z" (or "x,y"), as the loader reads a Transform's values
+            var text = value is Vector3 v3 ? FormattableString.Invariant($"{v3.x},{v3.y},{v3.z}") : value is Vector2 v2 ? FormattableString.Invariant($"{v2.x},{v2.y}") : ValueConvert.ConvertCast<string>(value);
+            writer.WriteAttributeString(PREFIX, name, NS, text);
         }
 
         public static void WriteAttributeData(this XmlWriter writer, string name, string value)

@@ -118,15 +118,21 @@ namespace UTML
 
             if (elem.Name == "Transform" || elem.Name == "RectTransform")
             {
-                // the exporter's Transform element: the local position and angles ("x,y,z"), a RectTransform's size ("x,y")
+                // the exporter's Transform element: the local position, angles and scale ("x,y,z"); a RectTransform's anchors, size and pivot ("x,y") and its position from the anchors
                 var go = (GameObject)parent;
                 var trans = elem.Name == "RectTransform" ? go.AddComponent<RectTransform>() : go.transform;
-                var size = elemAttrs.GetAttribute("sizeDelta", "urn:data");
-                if (!size.IsEmpty()) ((RectTransform)trans).sizeDelta = ParseVector3(size + ",0");
-                var position = elemAttrs.GetAttribute("localPosition", "urn:data");
-                var angles = elemAttrs.GetAttribute("localEulerAngles", "urn:data");
-                if (!position.IsEmpty()) trans.localPosition = ParseVector3(position);
-                if (!angles.IsEmpty()) trans.localEulerAngles = ParseVector3(angles);
+                string Data(string name) => elemAttrs.GetAttribute(name, "urn:data");
+                if (trans is RectTransform rect)
+                {
+                    if (!Data("anchorMin").IsEmpty()) rect.anchorMin = ParseVector3(Data("anchorMin") + ",0");
+                    if (!Data("anchorMax").IsEmpty()) rect.anchorMax = ParseVector3(Data("anchorMax") + ",0");
+                    if (!Data("pivot").IsEmpty()) rect.pivot = ParseVector3(Data("pivot") + ",0");
+                    if (!Data("sizeDelta").IsEmpty()) rect.sizeDelta = ParseVector3(Data("sizeDelta") + ",0");
+                    if (!Data("anchoredPosition3D").IsEmpty()) rect.anchoredPosition3D = ParseVector3(Data("anchoredPosition3D"));
+                }
+                if (!Data("localPosition").IsEmpty()) trans.localPosition = ParseVector3(Data("localPosition"));
+                if (!Data("localEulerAngles").IsEmpty()) trans.localEulerAngles = ParseVector3(Data("localEulerAngles"));
+                if (!Data("localScale").IsEmpty()) trans.localScale = ParseVector3(Data("localScale"));
                 return;
             }
 
@@ -371,7 +377,6 @@ namespace UTML
             transform.GetComponents(list);
             for (int i = 0, imax = list.Count; i < imax; i++)
             {
-                if (list[i] is Transform) continue;
                 WriteValue(writer, list[i], ref restart);
             }
             for (int i = 0, imax = transform.childCount; i < imax; i++)
