@@ -27,6 +27,7 @@ namespace Seltevel.Tests
             public List<int> numbers = new List<int>();
             public Nested nested = new Nested();
             public GameObject target;
+            public List<GameObject> targets = new List<GameObject>();
             [SerializeField] private bool m_Hidden;
             public bool Hidden { get => m_Hidden; set => m_Hidden = value; }
         }
@@ -55,6 +56,7 @@ namespace Seltevel.Tests
             sample.nested.label = "n";
             sample.nested.weight = 1.5f;
             sample.target = child;
+            sample.targets.AddRange(new[] { null, child });
             sample.Hidden = true;
 
             var mapper = new UtmlMapperInstancer();
@@ -77,6 +79,7 @@ namespace Seltevel.Tests
             Assert.True(loaded.Hidden);
             Assert.Equal("child", loaded.target.name);
             Assert.Same(copy.transform.GetChild(0).gameObject, loaded.target);
+            Assert.Equal(new[] { null, loaded.target }, loaded.targets);
             Assert.False(loaded.target.activeSelf);
             Assert.Equal(5, loaded.target.layer);
             Assert.Equal((new Vector3(1, 2, 3.5f), new Vector3(2, 2, 2)), (loaded.target.transform.localPosition, loaded.target.transform.localScale));

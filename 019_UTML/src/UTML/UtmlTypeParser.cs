@@ -397,12 +397,12 @@ namespace UTML
 
         public object GetValue(object instance)
         {
-            return ((Array)instance).GetValue(Index);
+            return ((IList)instance)[Index]; // an array's or a list's item
         }
 
         public void SetValue(object instance, object value)
         {
-            ((Array)instance).SetValue(value, Index);
+            ((IList)instance)[Index] = value;
         }
     }
 }

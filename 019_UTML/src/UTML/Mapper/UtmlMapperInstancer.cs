@@ -431,7 +431,8 @@ namespace UTML
                 writer.WriteStartElement(elemName);
                 for (int i = 0, imax = list.Count; i < imax; i++)
                 {
-                    WriteValue(writer, list[i], ref restart, "item", true);
+                    if (list[i] == null) writer.WriteElementString("item", null); // an unassigned entry keeps its place
+                    else WriteValue(writer, list[i], ref restart, "item", true);
                 }
                 writer.WriteEndElement();
                 return;
