@@ -17,6 +17,7 @@ namespace Seltevel.Tests
         {
             public string label;
             public float weight;
+            public Dictionary<string, int> Table { get; set; } = new Dictionary<string, int>();
         }
 
         public class Sample : MonoBehaviour
@@ -28,6 +29,7 @@ namespace Seltevel.Tests
             public Nested nested = new Nested();
             public GameObject target;
             public List<GameObject> targets = new List<GameObject>();
+            public Dictionary<string, int> table = new Dictionary<string, int>();
             [SerializeField] private bool m_Hidden;
             public bool Hidden { get => m_Hidden; set => m_Hidden = value; }
         }
@@ -85,9 +87,12 @@ namespace Seltevel.Tests
             Assert.Equal((new Vector3(1, 2, 3.5f), new Vector3(2, 2, 2)), (loaded.target.transform.localPosition, loaded.target.transform.localScale));
             var rect = (RectTransform)copy.transform.GetChild(1);
             Assert.Equal((new Vector2(30, 40), new Vector2(5, 6)), (rect.sizeDelta, rect.anchoredPosition));
+            var again = mapper.ToObject(xml).GetComponent<DerivedSample>(); // dictionaries are skipped, not given one shared default
+            Assert.True(again.table != loaded.table && again.nested.Table != loaded.nested.Table);
 
             UnityEngine.Object.Destroy(root);
             UnityEngine.Object.Destroy(copy);
+            UnityEngine.Object.Destroy(again.gameObject);
             EngineHost.Frame();
         }
     }

@@ -200,7 +200,7 @@ namespace UTML
                 {
                     continue;
                 }
-                if (field.FieldType.IsSubclassOf(typeof(IDictionary)))
+                if (typeof(IDictionary).IsAssignableFrom(field.FieldType))
                 {
                     continue;
                 }
@@ -263,7 +263,7 @@ namespace UTML
             {
                 return false;
             }
-            if (prop.PropertyType.IsSubclassOf(typeof(IDictionary)))
+            if (typeof(IDictionary).IsAssignableFrom(prop.PropertyType))
             {
                 return false;
             }
