@@ -141,6 +141,8 @@ namespace Seltevel.Tests
             Assert.Equal("FailReason", box.titleText.text);
             Assert.Equal("kid@localhost", PlayerPrefs.GetString("/Pages/Auth/SignIn?id"));
             Assert.False(RApp.DefaultInstance.IsAuthenticated);
+            var again = UIMessageBox.Alert("FailReason", "again");
+            Assert.True(again.Hide() && again.Status == UIMessageBoxStatus.No); // closed by its Hide, not a button: a wait on it ends
 
             var back = new GameObject("back", typeof(RectTransform));
             back.transform.SetParent(Navigator.CurrentPage.transform, false);

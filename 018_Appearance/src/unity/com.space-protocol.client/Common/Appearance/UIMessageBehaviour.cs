@@ -132,6 +132,7 @@ namespace Seltevel
 
         public void Hide()
         {
+            if (Status == UIMessageBoxStatus.Wait) Status = UIMessageBoxStatus.No; // closed without a button: a wait on it ends
             if (gameObject.activeInHierarchy)
             {
                 if (transition != null)
