@@ -95,6 +95,20 @@ namespace Seltevel.Tests
         }
 
         [Fact]
+        public void ASecondPath_AskedWhileTheFirstLoads_IsTheOneShownAndReported()
+        {
+            var raw = Make("Raw", components: new[] { typeof(RawImage) });
+            SImageDownloadBehaviour.Download(raw, Url("blue.png"));
+            Texture reported = null;
+            bool blue = false;
+            SImageDownloadBehaviour.Download(raw, Url("green.png"), callback: _ => reported = raw.GetComponent<RawImage>().texture);
+            SImageDownloadManager.main.DownloadImage(Url("blue.png"), _ => blue = true);
+            Assert.True(Until(() => reported != null && blue));
+            Assert.Equal(32, reported.width);
+            Assert.Same(reported, raw.GetComponent<RawImage>().texture);
+        }
+
+        [Fact]
         public void Scene_ThePlayersImagesCommandShowsTheServersImages()
         {
             var root = AppContext.BaseDirectory;

@@ -91,6 +91,7 @@ namespace AlvoVel
 
         void OnCallback(SImageDownloadManager.SImageInfo img)
         {
+            if (img.url != path) return; // an earlier path's answer: DownloadImage has told its caller and asked for another
 			if (!this || !isActiveAndEnabled)
 			{
                 callback?.Invoke(null);
