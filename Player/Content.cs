@@ -71,10 +71,10 @@ namespace Seltevel.Player
             foreach (var canvas in root.GetComponentsInChildren<Canvas>(true)) // the editor makes UI objects with RectTransforms
                 foreach (var t in canvas.GetComponentsInChildren<Transform>(true))
                     if (!(t is RectTransform)) t.gameObject.AddComponent<RectTransform>();
-            var byId = root.GetComponentsInChildren<UtmlElement>(true).ToDictionary(e => e.id, e => e.gameObject);
+            var byId = root.GetComponentsInChildren<UtmlElement>(true).ToLookup(e => e.id, e => e.gameObject); // an id may be missing or shared
             foreach (var (member, owner, id) in pending)
             {
-                var go = byId[id];
+                var go = byId[id].First(); // the first, as a reference made at once
                 member.SetValue(owner, member.ValueType.IsAssignableFrom(typeof(GameObject)) ? go : (object)go.GetComponent(member.ValueType));
             }
             return root;

@@ -82,7 +82,7 @@ namespace Seltevel.Tests
                 ("Pages/Test/Popup.xml", TestContent.View("<Object data:name=\"Popup\"><Component type=\"Seltevel.BasePage\" data:IsPopup=\"True\" /><Component type=\"UnityEngine.Canvas\" /><Component type=\"UnityEngine.UI.GraphicRaycaster\" /></Object>")),
                 ("Pages/Test/Card.xml", TestContent.View("<Object data:name=\"Card\"><Component type=\"Seltevel.BasePage\" /><Component type=\"UnityEngine.Canvas\" /><Component type=\"UnityEngine.UI.GraphicRaycaster\" />"
                     + "<Component type=\"ActiveDelegation\"><activeTarget><item src=\"id://cardBody\" /></activeTarget></Component><Component type=\"UnityEngine.UI.Image\"><sprite src=\"addr://Sprites/Star\" /></Component>"
-                    + "<Object id=\"cardBody\" data:name=\"body\" /></Object>")),
+                    + "<Object id=\"cardBody\" data:name=\"body\" /><Object id=\"cardBody\" data:name=\"shade\" /></Object>")), // an id two share: the first
                 ("Sprites/Star.png", ""));
             Go("/");
             var title = Navigator.CurrentPage;
