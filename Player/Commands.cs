@@ -33,14 +33,14 @@ namespace Seltevel.Player
                     return null;
                 case "drag":
                     var delta = parts.Length > 2 ? parts[2].Split(' ') : new string[0];
-                    if (delta.Length < 2 || !float.TryParse(delta[0], out var dx) || !float.TryParse(delta[1], out var dy)) return "drag <name|#id> <dx> <dy>";
+                    if (delta.Length < 2 || !float.TryParse(delta[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var dx) || !float.TryParse(delta[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var dy)) return "drag <name|#id> <dx> <dy>";
                     var dragged = Find(parts[1]);
                     return dragged == null ? $"no active '{parts[1]}'" : EngineHost.Drag(dragged, new Vector2(dx, dy)) ? null : $"'{parts[1]}' takes no drag";
                 case "finger":
                     var at = parts.Length > 2 ? parts[2].Split(' ') : new string[0];
                     if (parts.Length < 3 || !int.TryParse(parts[1], out var finger)) return "finger <n> <name|#id> <x> <y> (down or move) | finger <n> up";
                     if (at[0] == "up") EngineHost.FingerUp(finger);
-                    else if (at.Length < 3 || !float.TryParse(at[1], out var fx) || !float.TryParse(at[2], out var fy)) return "finger <n> <name|#id> <x> <y>";
+                    else if (at.Length < 3 || !float.TryParse(at[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var fx) || !float.TryParse(at[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var fy)) return "finger <n> <name|#id> <x> <y>";
                     else if (Input.fingers.Any(f => f.Key == finger)) EngineHost.FingerMove(finger, new Vector2(fx, fy));
                     else EngineHost.FingerDown(Find(at[0]), finger, new Vector2(fx, fy));
                     return null;
