@@ -82,11 +82,14 @@ namespace LoadingProcess
         {
             if (loadings.Count == 0) return 1;
             long total = 0, current = 0;
-            for (int i = 0, imax = loadings.Count; i < imax; ++i)
+            lock (loadings)
             {
-                var o = loadings[i];
-                total += o.Total;
-                current += o.Current;
+                for (int i = 0, imax = loadings.Count; i < imax; ++i)
+                {
+                    var o = loadings[i];
+                    total += o.Total;
+                    current += o.Current;
+                }
             }
 
             if (total == 0) return 1;
