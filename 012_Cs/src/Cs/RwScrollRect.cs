@@ -17,6 +17,7 @@ namespace UnityEngine.UI
 
         protected override void OnDisable() {
             base.OnDisable();
+            isDragging = false; // the end of a drag cut short by disabling never arrives
         }
 
         private bool isDragging;
