@@ -17,6 +17,7 @@ namespace Seltevel.Tests
         {
             public string label;
             public float weight;
+            public Dictionary<string, int> Table { get; set; } = new Dictionary<string, int>();
         }
 
         public class Sample : MonoBehaviour
@@ -27,6 +28,8 @@ namespace Seltevel.Tests
             public List<int> numbers = new List<int>();
             public Nested nested = new Nested();
             public GameObject target;
+            public List<GameObject> targets = new List<GameObject>();
+            public Dictionary<string, int> table = new Dictionary<string, int>();
             [SerializeField] private bool m_Hidden;
             public bool Hidden { get => m_Hidden; set => m_Hidden = value; }
         }
@@ -41,6 +44,12 @@ namespace Seltevel.Tests
             child.transform.SetParent(root.transform);
             child.SetActive(false);
             child.layer = 5;
+            child.transform.localPosition = new Vector3(1, 2, 3.5f);
+            child.transform.localScale = new Vector3(2, 2, 2);
+            var panel = new GameObject("panel", typeof(RectTransform));
+            panel.transform.SetParent(root.transform);
+            ((RectTransform)panel.transform).sizeDelta = new Vector2(30, 40);
+            ((RectTransform)panel.transform).anchoredPosition = new Vector2(5, 6);
             var sample = root.AddComponent<DerivedSample>();
             sample.count = 3;
             sample.title = "hello <world>";
@@ -49,6 +58,7 @@ namespace Seltevel.Tests
             sample.nested.label = "n";
             sample.nested.weight = 1.5f;
             sample.target = child;
+            sample.targets.AddRange(new[] { null, child });
             sample.Hidden = true;
 
             var mapper = new UtmlMapperInstancer();
@@ -71,11 +81,18 @@ namespace Seltevel.Tests
             Assert.True(loaded.Hidden);
             Assert.Equal("child", loaded.target.name);
             Assert.Same(copy.transform.GetChild(0).gameObject, loaded.target);
+            Assert.Equal(new[] { null, loaded.target }, loaded.targets);
             Assert.False(loaded.target.activeSelf);
             Assert.Equal(5, loaded.target.layer);
+            Assert.Equal((new Vector3(1, 2, 3.5f), new Vector3(2, 2, 2)), (loaded.target.transform.localPosition, loaded.target.transform.localScale));
+            var rect = (RectTransform)copy.transform.GetChild(1);
+            Assert.Equal((new Vector2(30, 40), new Vector2(5, 6)), (rect.sizeDelta, rect.anchoredPosition));
+            var again = mapper.ToObject(xml).GetComponent<DerivedSample>(); // dictionaries are skipped, not given one shared default
+            Assert.True(again.table != loaded.table && again.nested.Table != loaded.nested.Table);
 
             UnityEngine.Object.Destroy(root);
             UnityEngine.Object.Destroy(copy);
+            UnityEngine.Object.Destroy(again.gameObject);
             EngineHost.Frame();
         }
     }

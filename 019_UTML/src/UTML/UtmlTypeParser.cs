@@ -200,7 +200,7 @@ namespace UTML
                 {
                     continue;
                 }
-                if (field.FieldType.IsSubclassOf(typeof(IDictionary)))
+                if (typeof(IDictionary).IsAssignableFrom(field.FieldType))
                 {
                     continue;
                 }
@@ -263,7 +263,7 @@ namespace UTML
             {
                 return false;
             }
-            if (prop.PropertyType.IsSubclassOf(typeof(IDictionary)))
+            if (typeof(IDictionary).IsAssignableFrom(prop.PropertyType))
             {
                 return false;
             }
@@ -397,12 +397,12 @@ namespace UTML
 
         public object GetValue(object instance)
         {
-            return ((Array)instance).GetValue(Index);
+            return ((IList)instance)[Index]; // an array's or a list's item
         }
 
         public void SetValue(object instance, object value)
         {
-            ((Array)instance).SetValue(value, Index);
+            ((IList)instance)[Index] = value;
         }
     }
 }
