@@ -130,9 +130,10 @@ namespace Seltevel.Tests
         }
 
         [Fact]
-        public void Music_LyricsThatEndWithoutTheirBodyEnd_AreReadToTheEnd()
+        public void Music_LyricsThatEndWithoutTheirBodyEnd_OrWithACommentAndALastCaptionOfSeveralLines_AreRead()
         {
-            var folder = TestContent.Folder(("Cut.mp3.json", "{ \"m_Length\": 6 }"));
+            var folder = TestContent.Folder(("Cut.mp3.json", "{ \"m_Length\": 6 }"), ("Many.mp3.json", "{ \"m_Length\": 6 }"),
+                ("Many.smi", "<SAMI>\r\n<BODY>\r\n<!-- verse one -->\r\n<SYNC Start=500><P Class=KRCC>\r\nTwinkle twinkle<br>\r\nlittle star\r\n</BODY>\r\n</SAMI>\r\n"));
             File.WriteAllBytes(Path.Combine(folder, "Cut.smi"), File.ReadAllBytes(Path.Combine(Root, "010_Seltevel/src/Assets/Resources/Music/Song.smi")).Take(154).ToArray());
             var cwd = Directory.GetCurrentDirectory();
             Directory.SetCurrentDirectory(folder);
@@ -140,19 +141,6 @@ namespace Seltevel.Tests
             {
                 Open<Pages_Contents_Music_Play>("/Pages/Contents/Music/Play?musicPath=Cut.mp3");
                 Assert.True(Until(() => Text("#caption") == "아름답게 비치네"));
-            }
-            finally { Directory.SetCurrentDirectory(cwd); }
-        }
-
-        [Fact]
-        public void Music_LyricsWithACommentAndALastCaptionOfSeveralLines_AreRead()
-        {
-            var folder = TestContent.Folder(("Many.mp3.json", "{ \"m_Length\": 6 }"),
-                ("Many.smi", "<SAMI>\r\n<BODY>\r\n<!-- verse one -->\r\n<SYNC Start=500><P Class=KRCC>\r\nTwinkle twinkle<br>\r\nlittle star\r\n</BODY>\r\n</SAMI>\r\n"));
-            var cwd = Directory.GetCurrentDirectory();
-            Directory.SetCurrentDirectory(folder);
-            try
-            {
                 Open<Pages_Contents_Music_Play>("/Pages/Contents/Music/Play?musicPath=Many.mp3");
                 Assert.True(Until(() => Text("#caption") == "Twinkle twinkle\nlittle star"));
             }
