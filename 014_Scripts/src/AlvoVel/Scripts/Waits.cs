@@ -23,7 +23,6 @@ public class Waits
     public static WaitForEndOfFrame EndOfFrame;
     public static WaitForFixedUpdate FixedUpdate;
     static WaitForSeconds[] waitForSeconds;
-    static WaitForSecondsRealtime[] waitForSecondsRealtime;
 
     static Waits()
     {
@@ -33,11 +32,6 @@ public class Waits
         for (int i = 1; i < waitForSeconds.Length; i++)
         {
             waitForSeconds[i] = new WaitForSeconds(i * 0.01f);
-        }
-        waitForSecondsRealtime = new WaitForSecondsRealtime[1001];
-        for (int i = 1; i < waitForSeconds.Length; i++)
-        {
-            waitForSecondsRealtime[i] = new WaitForSecondsRealtime(i * 0.01f);
         }
     }
 
@@ -93,7 +87,7 @@ public class Waits
         int index = (int)(time * 100);
         if (index < 1)
             return null;
-        else if (index < waitForSecondsRealtime.Length)
+        else if (index < waitForSeconds.Length)
         {
             return new WaitForSecondsRealtime(index * 0.01f);
         }
@@ -124,7 +118,7 @@ public class Waits
         int index = time * 100;
         if (index < 1)
             return new WaitForSecondsRealtime(0.01f);
-        else if (index < waitForSecondsRealtime.Length)
+        else if (index < waitForSeconds.Length)
         {
             return new WaitForSecondsRealtime(index * 0.01f);
         }
