@@ -271,14 +271,14 @@ namespace Seltevel.Tests
             Assert.Equal(new Dictionary<string, int> { ["a"] = 1, ["b"] = 2, ["c"] = 3 }, SimpleTextParser.ReadFileDictionary<string, int>(path));
             var lines = new[] { "#numbers", "a\t1", "b\t2", "", "", "c\t3" };
             Assert.Equal(lines, FileHelper.ReadAllLines(path));
-            Assert.Equal(lines, FileHelper.ReadAllLinesAsync(path).Result);
+            Assert.Equal(lines, Frames.Wait(FileHelper.ReadAllLinesAsync(path)));
             var crOnly = TempFile("cr.txt");
             Directory.CreateDirectory(Path.GetDirectoryName(crOnly));
             File.WriteAllBytes(crOnly, new byte[] { 0xEF, 0xBB, 0xBF, (byte)'x', (byte)'\r', (byte)'y', (byte)'\r', (byte)'z' });
             Assert.Equal(new[] { "x", "y", "z" }, FileHelper.ReadAllLines(crOnly, System.Text.Encoding.UTF8));
-            Assert.Equal(new[] { "x", "y", "z" }, FileHelper.ReadAllLinesAsync(crOnly, System.Text.Encoding.UTF8).Result);
+            Assert.Equal(new[] { "x", "y", "z" }, Frames.Wait(FileHelper.ReadAllLinesAsync(crOnly, System.Text.Encoding.UTF8)));
             File.WriteAllBytes(crOnly, new byte[0]);
-            Assert.Equal("", FileHelper.ReadAllTextAsync(crOnly, System.Text.Encoding.UTF8).Result);
+            Assert.Equal("", Frames.Wait(FileHelper.ReadAllTextAsync(crOnly, System.Text.Encoding.UTF8)));
             Assert.Equal("", FileHelper.ReadAllText(new byte[0], System.Text.Encoding.UTF8));
             var bare = Guid.NewGuid().ToString("N") + ".txt";
             FileHelper.WriteAllText(bare, "x", null, true);
