@@ -366,7 +366,7 @@ namespace Seltevel.Tests
                     log.Add($"frames {Time.frameCount - frame}");
                     bool ready = false;
                     runner.StartCoroutine(SetLater(() => ready = true));
-                    yield return new WaitForSecondsConditinal(0.1f, () => ready);
+                    yield return new WaitForSecondsConditional(0.1f, () => ready);
                     log.Add("conditional");
                     yield return InstantiateHelper.Instantiate(go, 3, o => log.Add("made " + o.name));
                 }

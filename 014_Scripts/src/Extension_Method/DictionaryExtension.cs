@@ -143,7 +143,7 @@ public static class DictionaryExtension
         }
     }
 
-    public static int GetInt<TKey, TVAlue>(this IDictionary<TKey, TVAlue> dic, TKey key, int def = 0)
+    public static int GetInt<TKey, TValue>(this IDictionary<TKey, TValue> dic, TKey key, int def = 0)
     {
         try
         {

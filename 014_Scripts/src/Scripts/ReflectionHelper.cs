@@ -245,9 +245,9 @@ public static class ReflectionHelper
         return false;
     }
 
-    public static bool SetFieldP<T>(T target, string method, object value) => SetField<T>(target, method, value, flags: BindingFlags.NonPublic | BindingFlags.Instance);
+    public static bool SetFieldP<T>(T target, string fieldName, object value) => SetField<T>(target, fieldName, value, flags: BindingFlags.NonPublic | BindingFlags.Instance);
 
-    public static bool SetFieldS<T>(string method, object value) => SetField<T>(default(T), method, value, flags: BindingFlags.NonPublic | BindingFlags.Static);
+    public static bool SetFieldS<T>(string fieldName, object value) => SetField<T>(default(T), fieldName, value, flags: BindingFlags.NonPublic | BindingFlags.Static);
 
     public static bool SetField<T>(T target, string fieldName, object value, BindingFlags flags = BindingFlags.Public | BindingFlags.Instance)
     {

@@ -1,12 +1,12 @@
 using System.Collections;
 using UnityEngine;
 
-public class WaitForSecondsConditinal : CustomYieldInstruction
+public class WaitForSecondsConditional : CustomYieldInstruction
 {
     float m_endTime;
     System.Func<bool> m_condition;
 
-    public WaitForSecondsConditinal(float duration, System.Func<bool> condition)
+    public WaitForSecondsConditional(float duration, System.Func<bool> condition)
     {
         m_endTime = Time.time + duration;
         m_condition = condition;

@@ -10,8 +10,8 @@ namespace AlvoVel
 
         void Update()
         {
-            int num = (int)(Time.time * speed * rotateCount) % rotateCount;
-            transform.localRotation = Quaternion.Euler(axis * num * (-360f / rotateCount));
+            int step = (int)(Time.time * speed * rotateCount) % rotateCount;
+            transform.localRotation = Quaternion.Euler(axis * step * (-360f / rotateCount));
         }
     }
 }
