@@ -153,6 +153,6 @@ public class BitBoolArray : IEnumerable<bool>
 
     static void ThrowArgumentOutOfRangeException(int index)
     {
-        throw new ArgumentOutOfRangeException("index", (object)index, "ArgumentOutOfRange_Index");
+        throw new ArgumentOutOfRangeException("index", index, "ArgumentOutOfRange_Index");
     }
 }

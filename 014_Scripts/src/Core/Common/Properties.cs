@@ -202,7 +202,7 @@ public class Properties : IEnumerable<KeyValuePair<string, string>>
                 }
             }
             else
-                outBuf[outLen++] = (char)aChar;
+                outBuf[outLen++] = aChar;
         }
         return new String(outBuf, 0, outLen);
     }

@@ -497,7 +497,7 @@ public static class BinaryStreamExtension
     // 24bit
     public static Vector3 ReadEuler24(this System.IO.BinaryReader self)
     {
-        return new Vector3(self.ReadC() * (float)(360f / 255f), self.ReadC() * (float)(360f / 255f), self.ReadC() * (float)(360f / 255f));
+        return new Vector3(self.ReadC() * (360f / 255f), self.ReadC() * (360f / 255f), self.ReadC() * (360f / 255f));
     }
 
     // 32bit x:11 y:10 z:11
@@ -505,9 +505,9 @@ public static class BinaryStreamExtension
     {
         int value = self.ReadInt32();
         Vector3 result = Vector3.zero;
-        result.x = ((int)((value >> 0) & 2047)) * (float)(360f / 2048f);
-        result.y = ((int)((value >> 11) & 1023)) * (float)(360f / 1024f);
-        result.z = ((int)((value >> 21) & 2047)) * (float)(360f / 2048f);
+        result.x = ((value >> 0) & 2047) * (360f / 2048f);
+        result.y = ((value >> 11) & 1023) * (360f / 1024f);
+        result.z = ((value >> 21) & 2047) * (360f / 2048f);
         return result;
     }
 
@@ -577,68 +577,68 @@ public static class BinaryStreamExtension
     // Special ============================
     public static uint ReadPackedUInt32(this System.IO.BinaryReader self)
     {
-        byte num = self.ReadC();
+        byte first = self.ReadC();
 
-        if (num <= 240)
-            return (uint)num;
+        if (first <= 240)
+            return first;
 
         byte read = self.ReadC();
-        if (num >= 241 && num <= 248)
-            return (uint)(240 + 256 * (num - 241) + read);
+        if (first >= 241 && first <= 248)
+            return (uint)(240 + 256 * (first - 241) + read);
 
         byte read1 = self.ReadC();
-        if (num == 249)
+        if (first == 249)
             return (uint)2288 + (uint)(256 * read) + (uint)read1;
 
         byte read2 = self.ReadC();
-        if (num == 250)
-            return (uint)read + (uint)((uint)read1 << 8) + (uint)((uint)read2 << 16);
+        if (first == 250)
+            return (uint)read + ((uint)read1 << 8) + ((uint)read2 << 16);
 
         byte read3 = self.ReadC();
-        if (num < 251)
-            throw new System.IndexOutOfRangeException("ReadPackedUInt32() failure: " + (int)num);
+        if (first < 251)
+            throw new System.IndexOutOfRangeException("ReadPackedUInt32() failure: " + first);
 
-        return (uint)read + (uint)((uint)read1 << 8) + (uint)((uint)read2 << 16) + (uint)((uint)read3 << 24);
+        return (uint)read + ((uint)read1 << 8) + ((uint)read2 << 16) + ((uint)read3 << 24);
     }
 
     public static ulong ReadPackedUInt64(this System.IO.BinaryReader self)
     {
-        byte num = self.ReadC();
+        byte first = self.ReadC();
 
-        if (num <= 240)
-            return (ulong)num;
+        if (first <= 240)
+            return first;
 
         byte read = self.ReadC();
-        if (num >= 241 && num <= 248)
-            return (ulong)240 + (ulong)(256 * (num - 241) + read);
+        if (first >= 241 && first <= 248)
+            return (ulong)240 + (ulong)(256 * (first - 241) + read);
 
         byte read1 = self.ReadC();
-        if (num == 249)
+        if (first == 249)
             return (ulong)2288 + (ulong)(256 * read) + (ulong)read1;
 
         byte read2 = self.ReadC();
-        if (num == 250)
+        if (first == 250)
             return (ulong)read + ((ulong)read1 << 8) + ((ulong)read2 << 16);
 
         byte read3 = self.ReadC();
-        if (num == 251)
+        if (first == 251)
             return (ulong)read + ((ulong)read1 << 8) + ((ulong)read2 << 16) + ((ulong)read3 << 24);
 
         byte read4 = self.ReadC();
-        if (num == 252)
+        if (first == 252)
             return (ulong)read + ((ulong)read1 << 8) + ((ulong)read2 << 16) + ((ulong)read3 << 24) + ((ulong)read4 << 32);
 
         byte read5 = self.ReadC();
-        if (num == 253)
+        if (first == 253)
             return (ulong)read + ((ulong)read1 << 8) + ((ulong)read2 << 16) + ((ulong)read3 << 24) + ((ulong)read4 << 32) + ((ulong)read5 << 40);
 
         byte read6 = self.ReadC();
-        if (num == 254)
+        if (first == 254)
             return (ulong)read + ((ulong)read1 << 8) + ((ulong)read2 << 16) + ((ulong)read3 << 24) + ((ulong)read4 << 32) + ((ulong)read5 << 40) + ((ulong)read6 << 48);
 
         byte read7 = self.ReadC();
-        if (num < 255)
-            throw new System.IndexOutOfRangeException("ReadPackedUInt64() failure: " + (int)num);
+        if (first < 255)
+            throw new System.IndexOutOfRangeException("ReadPackedUInt64() failure: " + first);
 
         return (ulong)read + ((ulong)read1 << 8) + ((ulong)read2 << 16) + ((ulong)read3 << 24) + ((ulong)read4 << 32) + ((ulong)read5 << 40) + ((ulong)read6 << 48) + ((ulong)read7 << 56);
     }
@@ -793,7 +793,7 @@ public static class BinaryStreamExtension
     public static void SerializeSPose(this System.IO.BinaryReader self, out SPose v) => v = self.ReadSPose();
 
     public static void SerializeUInt8<T>(this System.IO.BinaryReader self, out T v) where T : System.Enum => v = (T)System.Enum.ToObject(typeof(T), self.ReadByte());
-    public static void SerializeInt32<T>(this System.IO.BinaryReader self, out T v) where T : System.Enum => v = (T)(object)System.Enum.ToObject(typeof(T), self.ReadInt32());
+    public static void SerializeInt32<T>(this System.IO.BinaryReader self, out T v) where T : System.Enum => v = (T)System.Enum.ToObject(typeof(T), self.ReadInt32());
 
     public static void SerializeInt32ListUInt8(this System.IO.BinaryReader self, IList<int> v)
     {
