@@ -112,7 +112,7 @@ namespace AlvoVel
             else
             {
                 loadedImage = img;
-                loadedImage.AddRefrerence();
+                loadedImage.AddReference();
                 ApplyImage(img);
 
                 callback?.Invoke(this);
@@ -124,7 +124,7 @@ namespace AlvoVel
         {
             if (loadedImage != null)
             {
-                loadedImage.RemoveRefrerence();
+                loadedImage.RemoveReference();
                 loadedImage = null;
             }
 

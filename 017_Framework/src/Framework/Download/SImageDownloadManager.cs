@@ -286,13 +286,13 @@ namespace AlvoVel
                 this.Reference = 0;
             }
 
-            public void AddRefrerence()
+            public void AddReference()
             {
                 Reference++;
                 time = Time.time;
             }
 
-            public void RemoveRefrerence()
+            public void RemoveReference()
             {
                 Reference--;
                 time = Time.time;
