@@ -151,31 +151,31 @@ namespace AlvoVel
                     yield break;
                 }
 
-                Texture2D image_ = DownloadHandlerTexture.GetContent(www);
+                Texture2D texture = DownloadHandlerTexture.GetContent(www);
                 image.fileSize = (int)www.downloadedBytes;
 
-                if (image_.width == 8 && image_.height == 8)
+                if (texture.width == 8 && texture.height == 8)
                 {
                     var isLoadSuccess = false;
                     for (int i = 0, maxRetry = limitLoadRetryCount; i < maxRetry; i++)
                     {
                         yield return null;
                         SLog.Warn(TAG, "DownloadImage.LoadFailed : " + url);
-                        GameObject.DestroyImmediate(image_);
+                        GameObject.DestroyImmediate(texture);
 
                         if (i > limitLoadRetryCount / 2)
                         {
                             // 더이상 받아오지 못한다면 수동으로 불러와본다.
-                            image_ = new Texture2D(2, 2);
-                            image_.LoadImage(www.downloadHandler.data);
-                            image_.Apply();
+                            texture = new Texture2D(2, 2);
+                            texture.LoadImage(www.downloadHandler.data);
+                            texture.Apply();
                         }
                         else
                         {
-                            image_ = DownloadHandlerTexture.GetContent(www);
+                            texture = DownloadHandlerTexture.GetContent(www);
                         }
 
-                        if (image_.width != 8 || image_.height != 8)
+                        if (texture.width != 8 || texture.height != 8)
                         {
                             isLoadSuccess = true;
                             break;
@@ -184,17 +184,17 @@ namespace AlvoVel
 
                     if (!isLoadSuccess)
                     {
-                        GameObject.DestroyImmediate(image_);
-                        image_ = null;
+                        GameObject.DestroyImmediate(texture);
+                        texture = null;
                     }
                 }
 
-                if (image_ != null)
+                if (texture != null)
                 {
                     if(save)
                         SaveCache(image, www.downloadHandler.data);
                     image.time = Time.time;
-                    image.texture = image_;
+                    image.texture = texture;
                     image.error = null;
                     image.imageSize = image.texture.width * image.texture.height;
                 }
@@ -209,7 +209,7 @@ namespace AlvoVel
                 image.callbacks?.Invoke(image);
                 image.callbacks = null;
 
-                image_ = null;
+                texture = null;
                 
             }
             
@@ -224,11 +224,11 @@ namespace AlvoVel
             try
             {
                 image.fileSize = data.Length;
-                var path_1 = Application.temporaryCachePath.FixEnd('/') + "cacheImages/";
-                if (!Directory.Exists(path_1))
+                var path = Application.temporaryCachePath.FixEnd('/') + "cacheImages/";
+                if (!Directory.Exists(path))
                 {
-                    SLog.Info(TAG, $"Save cache folder {path_1}");
-                    Directory.CreateDirectory(path_1);
+                    SLog.Info(TAG, $"Save cache folder {path}");
+                    Directory.CreateDirectory(path);
                 }
                 File.WriteAllBytes(image.filePath, data);
                 SLog.Debug(TAG, $"DownloadImage.SaveCache : {image.filePath}");
