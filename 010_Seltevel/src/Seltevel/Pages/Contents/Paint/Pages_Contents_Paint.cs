@@ -11,7 +11,6 @@ using PaintIn3D;
 using MINEZA;
 using MINEZA.Utils;
 using AlvoVel;
-using UIMessageBox;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -5,7 +5,6 @@ using ElementManagement.Extensions;
 using LitJson;
 using MINEZA;
 using MINEZA.Utils;
-using UIMessageBox;
 
 namespace Seltevel
 {

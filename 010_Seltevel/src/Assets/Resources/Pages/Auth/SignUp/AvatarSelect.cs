@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using ElementManagement;
 using LitJson;
-using UIMessageBox;
 using UnityEngine;
 using UnityEngine.UI;
 using MINEZA;

@@ -9,7 +9,6 @@ using LitJson;
 using AlvoVel;
 using MINEZA.Utils;
 using MINEZA;
-using UIMessageBox;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
