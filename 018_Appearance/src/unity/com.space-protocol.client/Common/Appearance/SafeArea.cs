@@ -8,7 +8,7 @@ namespace Seltevel
     public class SafeArea : SMonoBehaviour
     {
         private const string TAG = nameof(SafeArea);
-        Rect prevScreenHeight;
+        Rect prevSafeArea;
         CanvasScaler _canvasScaler = null;
         RectTransform _canvasTransform = null;
 
@@ -47,7 +47,7 @@ namespace Seltevel
         }
         void Update()
         {
-            if (prevScreenHeight != Screen.safeArea)
+            if (prevSafeArea != Screen.safeArea)
             {
                 var area = Screen.safeArea;
 
