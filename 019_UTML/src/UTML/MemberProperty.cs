@@ -12,7 +12,7 @@ namespace UTML
         string Name { get; set; }
         Type ValueType { get; set; }
 
-        object GetValue(object instannce);
-        void SetValue(object instannce, object value);
+        object GetValue(object instance);
+        void SetValue(object instance, object value);
     }
 }

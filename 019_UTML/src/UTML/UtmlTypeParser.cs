@@ -13,7 +13,7 @@ namespace UTML
     public class UtmlTypeParser
     {
         public static Dictionary<Type, Action<System.Xml.XmlWriter, object>> Exporters = new Dictionary<Type, Action<System.Xml.XmlWriter, object>>();
-        public static Dictionary<Type, List<string>> SkipVaraibles = new Dictionary<Type, List<string>>();
+        public static Dictionary<Type, List<string>> SkipVariables = new Dictionary<Type, List<string>>();
         public static Dictionary<Type, ParsedType> ParsedTypes = new Dictionary<Type, ParsedType>();
 
         private static GameObject valueGenerator;
@@ -51,9 +51,9 @@ namespace UTML
 
             }
 
-            SkipVaraibles[typeof(MeshFilter)] = new List<string>() { "mesh" };
-            SkipVaraibles[typeof(MeshRenderer)] = new List<string>() { "material", "materials" };
-            SkipVaraibles[typeof(SkinnedMeshRenderer)] = new List<string>() { "material", "materials" };
+            SkipVariables[typeof(MeshFilter)] = new List<string>() { "mesh" };
+            SkipVariables[typeof(MeshRenderer)] = new List<string>() { "material", "materials" };
+            SkipVariables[typeof(SkinnedMeshRenderer)] = new List<string>() { "material", "materials" };
 
         }
 
@@ -95,7 +95,7 @@ namespace UTML
                     parsedType.Name = g.type.FullName;
                     parsedType.Type = g.type;
 
-                    if (!SkipVaraibles.TryGetValue(g.type, out g1.skip))
+                    if (!SkipVariables.TryGetValue(g.type, out g1.skip))
                     {
                         g1.skip = emptySkipVariables;
                     }
@@ -326,9 +326,9 @@ namespace UTML
             }
         }
 
-        public object GetValue(object instannce)
+        public object GetValue(object instance)
         {
-            return prop.GetValue(instannce);
+            return prop.GetValue(instance);
         }
 
         public void SetValue(object instance, object value)
