@@ -74,7 +74,7 @@ namespace UTML
             var g = new ParseGroup();
             g.type = type;
 
-            var g1 = new ParseMembersData();
+            var data = new ParseMembersData();
 
             lock (ParsedTypes)
             {
@@ -95,12 +95,12 @@ namespace UTML
                     parsedType.Name = g.type.FullName;
                     parsedType.Type = g.type;
 
-                    if (!SkipVariables.TryGetValue(g.type, out g1.skip))
+                    if (!SkipVariables.TryGetValue(g.type, out data.skip))
                     {
-                        g1.skip = emptySkipVariables;
+                        data.skip = emptySkipVariables;
                     }
 
-                    g1.defaultObject = null;
+                    data.defaultObject = null;
 
                     bool isComponent = false;
 
@@ -120,12 +120,12 @@ namespace UTML
                         }
 
                         if (g.type == typeof(GameObject))
-                            g1.defaultObject = valueGenerator;
+                            data.defaultObject = valueGenerator;
                         else if (g.type == typeof(Transform))
-                            g1.defaultObject = valueGenerator.transform;
+                            data.defaultObject = valueGenerator.transform;
                         else
                         {
-                            g1.defaultObject = valueGenerator.AddComponent(g.type);
+                            data.defaultObject = valueGenerator.AddComponent(g.type);
                             isComponent = true;
                         }
                     }
@@ -133,29 +133,29 @@ namespace UTML
                     {
                         try
                         {
-                            g1.defaultObject = Activator.CreateInstance(g.type);
+                            data.defaultObject = Activator.CreateInstance(g.type);
                         }
                         catch
                         {
                         }
                     }
 
-                    g1.members = new List<ParsedMember>();
+                    data.members = new List<ParsedMember>();
                     if (g.type.IsValueType || g.type.IsSubclassOf(typeof(MonoBehaviour)))
                     {
-                        ParseVariables(ref g, ref g1);
+                        ParseVariables(ref g, ref data);
                     }
                     else
                     {
-                        ParseVariables(ref g, ref g1);
-                        ParseProperties(ref g, ref g1);
+                        ParseVariables(ref g, ref data);
+                        ParseProperties(ref g, ref data);
                     }
 
-                    parsedType.Variables = g1.members.GroupBy(m => m.MemberInfo).Select(group => group.First()).ToArray();
+                    parsedType.Variables = data.members.GroupBy(m => m.MemberInfo).Select(group => group.First()).ToArray();
 
                     if (isComponent)
                     {
-                        GameObject.DestroyImmediate((Component)g1.defaultObject);
+                        GameObject.DestroyImmediate((Component)data.defaultObject);
                     }
 
                     ParsedTypes[g.type] = parsedType;
@@ -170,7 +170,7 @@ namespace UTML
             }
         }
 
-        private static void ParseVariables(ref ParseGroup g, ref ParseMembersData g1)
+        private static void ParseVariables(ref ParseGroup g, ref ParseMembersData data)
         {
             var fieldInfos = g.type.GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetField | BindingFlags.SetField).ToList();
             for (var baseType = g.type.BaseType; baseType != null; baseType = baseType.BaseType)
@@ -221,31 +221,31 @@ namespace UTML
                     if (prop == null)
                         prop = g.type.GetProperty((propName.Substring(0, 1).ToLower())+(propName.Substring(1)), BindingFlags.Public | BindingFlags.Instance);
 
-                    if (prop != null && ParseProperty(prop, ref g1))
+                    if (prop != null && ParseProperty(prop, ref data))
                     {
                         continue;
                     }
                 }
 
-                if (g1.skip.Contains(field.Name))
+                if (data.skip.Contains(field.Name))
                 {
                     continue;
                 }
 
-                g1.members.Add(new ParsedField(field, g1.defaultObject));
+                data.members.Add(new ParsedField(field, data.defaultObject));
             }
         }
 
-        private static void ParseProperties(ref ParseGroup g, ref ParseMembersData g1)
+        private static void ParseProperties(ref ParseGroup g, ref ParseMembersData data)
         {
             var properties = g.type.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty);
             foreach (var property in properties)
             {
-                ParseProperty(property, ref g1);
+                ParseProperty(property, ref data);
             }
         }
 
-        private static bool ParseProperty(PropertyInfo prop, ref ParseMembersData g)
+        private static bool ParseProperty(PropertyInfo prop, ref ParseMembersData data)
         {
             if (!prop.CanRead || !prop.CanWrite)
                 return false;
@@ -267,7 +267,7 @@ namespace UTML
             {
                 return false;
             }
-            if (g.skip.Contains(prop.Name))
+            if (data.skip.Contains(prop.Name))
             {
                 return false;
             }
@@ -278,11 +278,11 @@ namespace UTML
 
             try
             {
-                g.members.Add(new ParsedProperty(prop, g.defaultObject));
+                data.members.Add(new ParsedProperty(prop, data.defaultObject));
             }
-            catch (Exception e1)
+            catch (Exception e)
             {
-                Debug.LogException(e1);
+                Debug.LogException(e);
             }
 
             return true;
