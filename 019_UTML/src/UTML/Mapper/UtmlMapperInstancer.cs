@@ -208,7 +208,7 @@ namespace UTML
             if (typeof(IList).IsAssignableFrom(type) ||
                 type.IsArray)
             {
-                var newList = list as IList;
+                var newList = list;
                 Type itemType = null;
                 var children = elem.ChildNodes;
                 if (type.IsArray)
