@@ -55,7 +55,7 @@ namespace Seltevel
 
         protected override void OnDestroyInAwake()
         {
-            SingletonBehaviour<SoundManager>.main.Append(this);
+            main.Append(this);
         }
 
         void Append(SoundManager sm)
