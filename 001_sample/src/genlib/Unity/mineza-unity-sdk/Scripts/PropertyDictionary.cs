@@ -71,10 +71,10 @@ namespace MINEZA
     /// <returns>True, if the key was successfully removed from this dictionary</returns>
     public override bool Remove(string key)
     {
-      if (TryGetValue(key, out var removingvValue))
+      if (TryGetValue(key, out var removingValue))
         if (value.Remove(key))
         {
-          InvokeChanged(ChangedType.Removed, key, removingvValue, this[key]);
+          InvokeChanged(ChangedType.Removed, key, removingValue, this[key]);
           return true;
         }
       return false;
