@@ -55,8 +55,7 @@ namespace MINEZA
             {
                 if (!init)
                 {
-                    var response = await Begin();
-                    init = response;
+                    init = await Begin();
                 }
                 else
                 {
@@ -226,9 +225,8 @@ namespace MINEZA
 
                 if (result.RawResult.TryGetString("deviceId", out deviceId))
                 {
-                    var key = "deviceId";
                     DeviceId = deviceId;
-                    Configs.SetString(key, deviceId);
+                    Configs.SetString("deviceId", deviceId);
                 }
 
                 LastInitTime = DateTime.Now;
