@@ -7,7 +7,6 @@ using UIMessageBox;
 using UnityEngine;
 using UnityEngine.UI;
 using MINEZA;
-using MINEZA.Schema;
 using MINEZA.Utils;
 using UniRx;
 
