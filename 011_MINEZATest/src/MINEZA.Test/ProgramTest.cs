@@ -51,7 +51,7 @@ namespace MINEZA.Test
                 await ValidSignOut(app2);
 
                 await ValidSignUp(true, app1);
-                await ValidSignUpAnounymous(false, app2);
+                await ValidSignUpAnonymous(false, app2);
 
                 await TestUser(app1);
                 await TestUser(app2);
@@ -170,7 +170,7 @@ namespace MINEZA.Test
                 Logger.Assert(op.Status == ResultStatus.Success, $"Failed sign in ");
             }
         }
-        private async Task ValidSignUpAnounymous(bool appendDatas, RApp app)
+        private async Task ValidSignUpAnonymous(bool appendDatas, RApp app)
         {
             if (app == null)
                 return;
@@ -188,7 +188,7 @@ namespace MINEZA.Test
                 Logger.Assert(op.Status == ResultStatus.Success, "Failed anonymous");
             }
         }
-        private async Task ValidChangeAnounymous(RApp app)
+        private async Task ValidChangeAnonymous(RApp app)
         {
             if (app == null)
                 return;
