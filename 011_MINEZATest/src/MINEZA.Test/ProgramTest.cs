@@ -142,7 +142,7 @@ namespace MINEZA.Test
             while (true)
             {
                 var op = await app.InitAsync();
-                if ((bool)op)
+                if (op)
                     break;
                 Logger.Error($"Can't Initialized");
             }
@@ -392,7 +392,7 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("age", 34),
                 new KeyValuePair<string, object>("height", 172.222f),
                 new KeyValuePair<string, object>("count-follower", (long)2),
-                new KeyValuePair<string, object>("hp", (double)2.234323456456755),
+                new KeyValuePair<string, object>("hp", 2.234323456456755),
                 new KeyValuePair<string, object>("message", "map id YO?"),
                 new KeyValuePair<string, object>("agree-ads", true),
             });
@@ -410,7 +410,7 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("count-friend", (long)0),
                 new KeyValuePair<string, object>("count-access", (long)0),
 
-                new KeyValuePair<string, object>("hp", (double)2.234323456456755),
+                new KeyValuePair<string, object>("hp", 2.234323456456755),
                 new KeyValuePair<string, object>("mp", (double)1),
 
                 new KeyValuePair<string, object>("message", "map id YO?"),
@@ -446,8 +446,8 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("count-friend", (long)0),
                 new KeyValuePair<string, object>("count-access", (long)0),
 
-                new KeyValuePair<string, object>("hp", (double)2.234323456456755),
-                new KeyValuePair<string, object>("mp", (double)1.616161616161616e23),
+                new KeyValuePair<string, object>("hp", 2.234323456456755),
+                new KeyValuePair<string, object>("mp", 1.616161616161616e23),
 
                 new KeyValuePair<string, object>("message", "map id YO?"),
                 new KeyValuePair<string, object>("x", (double)1),
@@ -482,7 +482,7 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("count-friend", (long)0),
                 new KeyValuePair<string, object>("count-access", (long)0),
 
-                new KeyValuePair<string, object>("hp", (double)2.234323456456755),
+                new KeyValuePair<string, object>("hp", 2.234323456456755),
                 new KeyValuePair<string, object>("mp", (double)1),
 
                 new KeyValuePair<string, object>("message", "map id YO?"),
@@ -525,8 +525,8 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("count-friend", (long)0),
                 new KeyValuePair<string, object>("count-access", (long)0),
 
-                new KeyValuePair<string, object>("hp", (double)-76.64222054354325),
-                new KeyValuePair<string, object>("mp", (double)0.876544),
+                new KeyValuePair<string, object>("hp", -76.64222054354325),
+                new KeyValuePair<string, object>("mp", 0.876544),
 
                 new KeyValuePair<string, object>("message", "map id YO?"),
                 new KeyValuePair<string, object>("x", (double)1),
@@ -562,8 +562,8 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("count-friend", (long)0),
                 new KeyValuePair<string, object>("count-access", (long)0),
 
-                new KeyValuePair<string, object>("hp", (double)-76.64222054354325),
-                new KeyValuePair<string, object>("mp", (double)0.876544),
+                new KeyValuePair<string, object>("hp", -76.64222054354325),
+                new KeyValuePair<string, object>("mp", 0.876544),
 
                 new KeyValuePair<string, object>("message", "map id YO?"),
                 new KeyValuePair<string, object>("x", (double)1),
