@@ -603,14 +603,14 @@ namespace MINEZA.Test
                     if (item.Value is float f)
                     {
                         float tf = (float)app.UserProperty[item.Key];
-                        double tge = Math.Pow(10, (int)Math.Log10(Math.Abs(f))) * 0.00001;
-                        matched = Math.Abs(f - tf) < tge;
+                        double tolerance = Math.Pow(10, (int)Math.Log10(Math.Abs(f))) * 0.00001;
+                        matched = Math.Abs(f - tf) < tolerance;
                     }
                     else if (item.Value is double d)
                     {
                         double td = (double)app.UserProperty[item.Key];
-                        double tge = Math.Pow(10, (int)Math.Log10(Math.Abs(d))) * 0.000000001;
-                        matched = Math.Abs(d - td) < tge;
+                        double tolerance = Math.Pow(10, (int)Math.Log10(Math.Abs(d))) * 0.000000001;
+                        matched = Math.Abs(d - td) < tolerance;
                     }
                     if (!matched)
                     {
