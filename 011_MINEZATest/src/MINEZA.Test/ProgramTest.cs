@@ -353,9 +353,9 @@ namespace MINEZA.Test
             Logger.Debug("----------------------------------------------");
             Logger.Debug("--                 PROPERTIES               --");
             Logger.Debug("----------------------------------------------");
-            RPropertyController app1Attr = app.UserProperty;
+            RPropertyController props = app.UserProperty;
             PrintProperties("default", app);
-            MinezaResponse op = await app1Attr.UpdateAsync(false);
+            MinezaResponse op = await props.UpdateAsync(false);
             Logger.Assert(op.Status == ResultStatus.Success);
             PrintProperties("update", app);
             ValidProperties(new List<KeyValuePair<string, object>>()
@@ -387,7 +387,7 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("agree-alarm", false),
             }, app);
 
-            op = await app1Attr.Put(new KeyValuePair<string, object>[]
+            op = await props.Put(new KeyValuePair<string, object>[]
             {
                 new KeyValuePair<string, object>("age", 34),
                 new KeyValuePair<string, object>("height", 172.222f),
@@ -423,7 +423,7 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("agree-alarm", false),
             }, app);
 
-            op = await app1Attr.Put(new KeyValuePair<string, object>[]
+            op = await props.Put(new KeyValuePair<string, object>[]
             {
                 new KeyValuePair<string, object>("age", 35),
                 new KeyValuePair<string, object>("weight", 31531.123f),
@@ -459,15 +459,15 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("agree-alarm", false),
             }, app);
 
-            op = await app1Attr.DeleteAsync("age");
+            op = await props.DeleteAsync("age");
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.DeleteAsync("weight");
+            op = await props.DeleteAsync("weight");
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.DeleteAsync("count-follow");
+            op = await props.DeleteAsync("count-follow");
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.DeleteAsync("mp");
+            op = await props.DeleteAsync("mp");
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.DeleteAsync("address");
+            op = await props.DeleteAsync("address");
             Logger.Assert(op.Status == ResultStatus.Success);
             PrintProperties("remove", app);
             ValidProperties(new List<KeyValuePair<string, object>>()
@@ -495,22 +495,22 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("agree-alarm", false),
             }, app);
 
-            op = await app1Attr.Increase("age", 5);
+            op = await props.Increase("age", 5);
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.Increase("height", 5.1f);
+            op = await props.Increase("height", 5.1f);
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.Increase("count-follower", 5124);
+            op = await props.Increase("count-follower", 5124);
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.Increase("count-follower", 1212);
+            op = await props.Increase("count-follower", 1212);
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.Increase("count-follower", -52);
+            op = await props.Increase("count-follower", -52);
             Logger.Assert(op.Status == ResultStatus.Success);
 
-            op = await app1Attr.Increase("hp", -84);
+            op = await props.Increase("hp", -84);
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.Increase("hp", 5.123456);
+            op = await props.Increase("hp", 5.123456);
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.Increase("mp", -0.123456);
+            op = await props.Increase("mp", -0.123456);
             Logger.Assert(op.Status == ResultStatus.Success);
 
             ValidProperties(new List<KeyValuePair<string, object>>()
@@ -538,16 +538,16 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("agree-alarm", false),
             }, app);
 
-            op = await app1Attr.Increase("x", 5);
+            op = await props.Increase("x", 5);
             Logger.Assert(op.Status == ResultStatus.DisableField);
-            op = await app1Attr.Put("y", 5);
+            op = await props.Put("y", 5);
             Logger.Assert(op.Status == ResultStatus.DisableField);
-            op = await app1Attr.Put("mapId", "map-test-id");
+            op = await props.Put("mapId", "map-test-id");
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.GetKeyAsync("mapId");
+            op = await props.GetKeyAsync("mapId");
             Logger.Assert(op.Status == ResultStatus.NormalAccessFailed);
 
-            op = await app1Attr.UpdateAsync(false);
+            op = await props.UpdateAsync(false);
             Logger.Assert(op.Status == ResultStatus.Success);
             PrintProperties("update", app);
             ValidProperties(new List<KeyValuePair<string, object>>()
@@ -575,7 +575,7 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("agree-alarm", false),
             }, app);
 
-            await app1Attr.DeleteAsync(app1Attr.GetAllKeys().ToArray());
+            await props.DeleteAsync(props.GetAllKeys().ToArray());
             PrintProperties("re update", app);
         }
 
