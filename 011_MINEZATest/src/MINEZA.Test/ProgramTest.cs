@@ -51,7 +51,7 @@ namespace MINEZA.Test
                 await ValidSignOut(app2);
 
                 await ValidSignUp(true, app1);
-                await ValidSignUpAnounymous(false, app2);
+                await ValidSignUpAnonymous(false, app2);
 
                 await TestUser(app1);
                 await TestUser(app2);
@@ -142,7 +142,7 @@ namespace MINEZA.Test
             while (true)
             {
                 var op = await app.InitAsync();
-                if ((bool)op)
+                if (op)
                     break;
                 Logger.Error($"Can't Initialized");
             }
@@ -170,7 +170,7 @@ namespace MINEZA.Test
                 Logger.Assert(op.Status == ResultStatus.Success, $"Failed sign in ");
             }
         }
-        private async Task ValidSignUpAnounymous(bool appendDatas, RApp app)
+        private async Task ValidSignUpAnonymous(bool appendDatas, RApp app)
         {
             if (app == null)
                 return;
@@ -188,7 +188,7 @@ namespace MINEZA.Test
                 Logger.Assert(op.Status == ResultStatus.Success, "Failed anonymous");
             }
         }
-        private async Task ValidChangeAnounymous(RApp app)
+        private async Task ValidChangeAnonymous(RApp app)
         {
             if (app == null)
                 return;
@@ -353,9 +353,9 @@ namespace MINEZA.Test
             Logger.Debug("----------------------------------------------");
             Logger.Debug("--                 PROPERTIES               --");
             Logger.Debug("----------------------------------------------");
-            RPropertyController app1Attr = app.UserProperty;
+            RPropertyController props = app.UserProperty;
             PrintProperties("default", app);
-            MinezaResponse op = await app1Attr.UpdateAsync(false);
+            MinezaResponse op = await props.UpdateAsync(false);
             Logger.Assert(op.Status == ResultStatus.Success);
             PrintProperties("update", app);
             ValidProperties(new List<KeyValuePair<string, object>>()
@@ -387,12 +387,12 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("agree-alarm", false),
             }, app);
 
-            op = await app1Attr.Put(new KeyValuePair<string, object>[]
+            op = await props.Put(new KeyValuePair<string, object>[]
             {
                 new KeyValuePair<string, object>("age", 34),
                 new KeyValuePair<string, object>("height", 172.222f),
                 new KeyValuePair<string, object>("count-follower", (long)2),
-                new KeyValuePair<string, object>("hp", (double)2.234323456456755),
+                new KeyValuePair<string, object>("hp", 2.234323456456755),
                 new KeyValuePair<string, object>("message", "map id YO?"),
                 new KeyValuePair<string, object>("agree-ads", true),
             });
@@ -410,7 +410,7 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("count-friend", (long)0),
                 new KeyValuePair<string, object>("count-access", (long)0),
 
-                new KeyValuePair<string, object>("hp", (double)2.234323456456755),
+                new KeyValuePair<string, object>("hp", 2.234323456456755),
                 new KeyValuePair<string, object>("mp", (double)1),
 
                 new KeyValuePair<string, object>("message", "map id YO?"),
@@ -423,7 +423,7 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("agree-alarm", false),
             }, app);
 
-            op = await app1Attr.Put(new KeyValuePair<string, object>[]
+            op = await props.Put(new KeyValuePair<string, object>[]
             {
                 new KeyValuePair<string, object>("age", 35),
                 new KeyValuePair<string, object>("weight", 31531.123f),
@@ -446,8 +446,8 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("count-friend", (long)0),
                 new KeyValuePair<string, object>("count-access", (long)0),
 
-                new KeyValuePair<string, object>("hp", (double)2.234323456456755),
-                new KeyValuePair<string, object>("mp", (double)1.616161616161616e23),
+                new KeyValuePair<string, object>("hp", 2.234323456456755),
+                new KeyValuePair<string, object>("mp", 1.616161616161616e23),
 
                 new KeyValuePair<string, object>("message", "map id YO?"),
                 new KeyValuePair<string, object>("x", (double)1),
@@ -459,15 +459,15 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("agree-alarm", false),
             }, app);
 
-            op = await app1Attr.DeleteAsync("age");
+            op = await props.DeleteAsync("age");
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.DeleteAsync("weight");
+            op = await props.DeleteAsync("weight");
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.DeleteAsync("count-follow");
+            op = await props.DeleteAsync("count-follow");
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.DeleteAsync("mp");
+            op = await props.DeleteAsync("mp");
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.DeleteAsync("address");
+            op = await props.DeleteAsync("address");
             Logger.Assert(op.Status == ResultStatus.Success);
             PrintProperties("remove", app);
             ValidProperties(new List<KeyValuePair<string, object>>()
@@ -482,7 +482,7 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("count-friend", (long)0),
                 new KeyValuePair<string, object>("count-access", (long)0),
 
-                new KeyValuePair<string, object>("hp", (double)2.234323456456755),
+                new KeyValuePair<string, object>("hp", 2.234323456456755),
                 new KeyValuePair<string, object>("mp", (double)1),
 
                 new KeyValuePair<string, object>("message", "map id YO?"),
@@ -495,22 +495,22 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("agree-alarm", false),
             }, app);
 
-            op = await app1Attr.Increase("age", 5);
+            op = await props.Increase("age", 5);
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.Increase("height", 5.1f);
+            op = await props.Increase("height", 5.1f);
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.Increase("count-follower", 5124);
+            op = await props.Increase("count-follower", 5124);
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.Increase("count-follower", 1212);
+            op = await props.Increase("count-follower", 1212);
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.Increase("count-follower", -52);
+            op = await props.Increase("count-follower", -52);
             Logger.Assert(op.Status == ResultStatus.Success);
 
-            op = await app1Attr.Increase("hp", -84);
+            op = await props.Increase("hp", -84);
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.Increase("hp", 5.123456);
+            op = await props.Increase("hp", 5.123456);
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.Increase("mp", -0.123456);
+            op = await props.Increase("mp", -0.123456);
             Logger.Assert(op.Status == ResultStatus.Success);
 
             ValidProperties(new List<KeyValuePair<string, object>>()
@@ -525,8 +525,8 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("count-friend", (long)0),
                 new KeyValuePair<string, object>("count-access", (long)0),
 
-                new KeyValuePair<string, object>("hp", (double)-76.64222054354325),
-                new KeyValuePair<string, object>("mp", (double)0.876544),
+                new KeyValuePair<string, object>("hp", -76.64222054354325),
+                new KeyValuePair<string, object>("mp", 0.876544),
 
                 new KeyValuePair<string, object>("message", "map id YO?"),
                 new KeyValuePair<string, object>("x", (double)1),
@@ -538,16 +538,16 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("agree-alarm", false),
             }, app);
 
-            op = await app1Attr.Increase("x", 5);
+            op = await props.Increase("x", 5);
             Logger.Assert(op.Status == ResultStatus.DisableField);
-            op = await app1Attr.Put("y", 5);
+            op = await props.Put("y", 5);
             Logger.Assert(op.Status == ResultStatus.DisableField);
-            op = await app1Attr.Put("mapId", "map-test-id");
+            op = await props.Put("mapId", "map-test-id");
             Logger.Assert(op.Status == ResultStatus.Success);
-            op = await app1Attr.GetKeyAsync("mapId");
+            op = await props.GetKeyAsync("mapId");
             Logger.Assert(op.Status == ResultStatus.NormalAccessFailed);
 
-            op = await app1Attr.UpdateAsync(false);
+            op = await props.UpdateAsync(false);
             Logger.Assert(op.Status == ResultStatus.Success);
             PrintProperties("update", app);
             ValidProperties(new List<KeyValuePair<string, object>>()
@@ -562,8 +562,8 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("count-friend", (long)0),
                 new KeyValuePair<string, object>("count-access", (long)0),
 
-                new KeyValuePair<string, object>("hp", (double)-76.64222054354325),
-                new KeyValuePair<string, object>("mp", (double)0.876544),
+                new KeyValuePair<string, object>("hp", -76.64222054354325),
+                new KeyValuePair<string, object>("mp", 0.876544),
 
                 new KeyValuePair<string, object>("message", "map id YO?"),
                 new KeyValuePair<string, object>("x", (double)1),
@@ -575,7 +575,7 @@ namespace MINEZA.Test
                 new KeyValuePair<string, object>("agree-alarm", false),
             }, app);
 
-            await app1Attr.DeleteAsync(app1Attr.GetAllKeys().ToArray());
+            await props.DeleteAsync(props.GetAllKeys().ToArray());
             PrintProperties("re update", app);
         }
 
@@ -603,14 +603,14 @@ namespace MINEZA.Test
                     if (item.Value is float f)
                     {
                         float tf = (float)app.UserProperty[item.Key];
-                        double tge = Math.Pow(10, (int)Math.Log10(Math.Abs(f))) * 0.00001;
-                        matched = Math.Abs(f - tf) < tge;
+                        double tolerance = Math.Pow(10, (int)Math.Log10(Math.Abs(f))) * 0.00001;
+                        matched = Math.Abs(f - tf) < tolerance;
                     }
                     else if (item.Value is double d)
                     {
                         double td = (double)app.UserProperty[item.Key];
-                        double tge = Math.Pow(10, (int)Math.Log10(Math.Abs(d))) * 0.000000001;
-                        matched = Math.Abs(d - td) < tge;
+                        double tolerance = Math.Pow(10, (int)Math.Log10(Math.Abs(d))) * 0.000000001;
+                        matched = Math.Abs(d - td) < tolerance;
                     }
                     if (!matched)
                     {

@@ -6,7 +6,6 @@ using LitJson;
 using UnityEngine;
 using UnityEngine.UI;
 using MINEZA;
-using MINEZA.Schema;
 using MINEZA.Utils;
 using UniRx;
 
