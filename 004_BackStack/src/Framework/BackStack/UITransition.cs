@@ -64,7 +64,7 @@ namespace Seltevel
             isProc = true;
             gameObject.SetActive (true);
 			tck.Stop(true);
-            tck = (STweenCK)STween.alpha(gameObject, 1f, duration);
+            tck = STween.alpha(gameObject, 1f, duration);
             isProc = false;
         }
         public void Hide()
@@ -77,7 +77,7 @@ namespace Seltevel
             {
                 isProc = true;
                 tck.Stop(true);
-                tck = (STweenCK)STween.alpha(gameObject, 0f, duration).SetOnComplete(() => {
+                tck = STween.alpha(gameObject, 0f, duration).SetOnComplete(() => {
                     isProc = false;
                     gameObject.SetActive(false);
                 });
