@@ -168,7 +168,7 @@ namespace Seltevel
         {
             elem?.SetAttribute(key, value);
         }
-        public void DestoryAttribute(string key)
+        public void DestroyAttribute(string key)
         {
             if (elem != null)
                 if (elem.HasAttribute(key)) elem?.RemoveAttribute(key);
