@@ -169,7 +169,7 @@ namespace ElementManagement
 
         #region Tree
         public void SetActive(bool active) => gameObject.SetActive(active);
-        public void SetSibiling(int index) => transform.SetSiblingIndex(index);
+        public void SetSibling(int index) => transform.SetSiblingIndex(index);
 
         /// <summary>Keeps this element, hidden under the stash, as the template that Clone copies.</summary>
         public void MakeTemplate(Transform stash)

@@ -149,7 +149,7 @@ namespace Seltevel
             }
             entity.item = item;
 
-            entity.elem.SetSibiling(index);
+            entity.elem.SetSibling(index);
             entity.elem.SetData("index", index);
             entity.elem.SetData("item", item);
             if( item != null )
