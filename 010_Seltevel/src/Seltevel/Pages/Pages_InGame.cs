@@ -1,5 +1,4 @@
 using ElementManagement;
-using ElementManagement.Extensions;
 using System.Threading.Tasks;
 using LoadingProcess;
 using LoadingProcess.Extensions;

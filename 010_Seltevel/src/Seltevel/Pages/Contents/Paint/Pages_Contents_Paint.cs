@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using ElementManagement;
-using ElementManagement.Extensions;
 using LoadingProcess;
 using LoadingProcess.Extensions;
 using PaintIn3D;

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using UnityEngine;
 using ElementManagement;
-using ElementManagement.Extensions;
 using LitJson;
 using MINEZA;
 using MINEZA.Utils;

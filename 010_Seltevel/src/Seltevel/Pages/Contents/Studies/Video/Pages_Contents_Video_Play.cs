@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Threading.Tasks;
 using ElementManagement;
-using ElementManagement.Extensions;
 using LoadingProcess;
 using LoadingProcess.Extensions;
 using LitJson;
