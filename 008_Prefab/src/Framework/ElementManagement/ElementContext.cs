@@ -61,9 +61,4 @@ namespace ElementManagement
             if (requests.Remove(include, out var context)) context.pending.Remove(include);
         }
     }
-
-    /// <summary>A pointer position in the UI.</summary>
-    public class Cursor
-    {
-    }
 }

@@ -4,7 +4,6 @@ using LoadingProcess;
 using LoadingProcess.Extensions;
 using UIMessageBox;
 using UnityEngine;
-using Cursor = ElementManagement.Cursor;
 
 namespace Seltevel
 {
