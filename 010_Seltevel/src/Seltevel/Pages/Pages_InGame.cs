@@ -1,7 +1,6 @@
 using ElementManagement;
 using System.Threading.Tasks;
 using LoadingProcess;
-using LoadingProcess.Extensions;
 using UIMessageBox;
 using UnityEngine;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using ElementManagement;
 using LoadingProcess;
-using LoadingProcess.Extensions;
 using PaintIn3D;
 using MINEZA;
 using MINEZA.Utils;

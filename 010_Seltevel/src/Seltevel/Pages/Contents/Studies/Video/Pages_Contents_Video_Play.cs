@@ -3,7 +3,6 @@ using System.Collections;
 using System.Threading.Tasks;
 using ElementManagement;
 using LoadingProcess;
-using LoadingProcess.Extensions;
 using LitJson;
 using AlvoVel;
 using MINEZA.Utils;
