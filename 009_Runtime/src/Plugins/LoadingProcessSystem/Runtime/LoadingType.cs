@@ -23,7 +23,7 @@ namespace LoadingProcess
         /// </summary>
         UiResource,
         /// <summary>
-        /// the kinds of loading the app (010) takes
+        /// the kinds of loading the app takes
         /// </summary>
         Auto,
         HasSceneInstance,
