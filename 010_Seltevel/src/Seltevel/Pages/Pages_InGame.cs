@@ -1,10 +1,7 @@
 using ElementManagement;
-using ElementManagement.Extensions;
 using System.Threading.Tasks;
 using LoadingProcess;
-using LoadingProcess.Extensions;
 using UnityEngine;
-using Cursor = ElementManagement.Cursor;
 
 namespace Seltevel
 {
