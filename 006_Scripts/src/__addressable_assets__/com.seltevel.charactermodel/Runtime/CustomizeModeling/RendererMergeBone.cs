@@ -7,13 +7,13 @@ using UnityEngine.Rendering;
 
 namespace CustomizeModeling
 {
-	public class ModelMergeBoneA
+	public class RendererMergeBone
 	{
 		//---------------------------------------------------------------------
 		// Constants
 		//---------------------------------------------------------------------
 
-		const string TAG = "ModelMergeBoneA";
+		const string TAG = "RendererMergeBone";
 
 		//---------------------------------------------------------------------
 		// public
