@@ -29,13 +29,13 @@ namespace MIDERIX
                 var rend = input.renderers[i];
                 var root = input.transform;
                 var bones = rend.bones.Select(t => t != null ? new ModelBone(root, t) : null).ToList();
-                var bones2 = bones.Where(b => b != null).ToList();
-                var indices1 = new Dictionary<string, int>();
-                var indices2 = new Dictionary<string, int>();
+                var resultBones = bones.Where(b => b != null).ToList();
+                var originalSrc2Index = new Dictionary<string, int>();
+                var resultSrc2Index = new Dictionary<string, int>();
                 for (var ib = 0; ib < bones.Count; ib++)
                 {
                     if (bones[ib] == null) continue;
-                    indices1[bones[ib].path] = ib;
+                    originalSrc2Index[bones[ib].path] = ib;
                 }
                 for (var it = 0; it < targets.Count; it++)
                 {
@@ -44,19 +44,19 @@ namespace MIDERIX
                         if (bones[ib] == null) continue;
                         if (ContainsSrc(targets[it], bones[ib].path))
                         {
-                            bones2.Remove(bones[ib]);
+                            resultBones.Remove(bones[ib]);
                         }
                     }
                 }
-                for (var ib = 0; ib < bones2.Count; ib++)
+                for (var ib = 0; ib < resultBones.Count; ib++)
                 {
-                    indices2[bones2[ib].path] = ib;
+                    resultSrc2Index[resultBones[ib].path] = ib;
                 }
                 var map = new int[bones.Count];
                 var unused = new List<int>();
                 for (var ib = 0; ib < map.Length; ib++)
                 {
-                    map[ib] = bones2.IndexOf(bones[ib]);
+                    map[ib] = resultBones.IndexOf(bones[ib]);
                     if (map[ib] == -1) unused.Add(ib);
                 }
                 for (var it = 0; it < targets.Count; it++)
@@ -66,7 +66,7 @@ namespace MIDERIX
                         if (bones[ib] == null) continue;
                         if (ContainsSrc(targets[it], bones[ib].path))
                         {
-                            var idx = indices2[targets[it].DestinationPath];
+                            var idx = resultSrc2Index[targets[it].DestinationPath];
                             map[ib] = idx;
                         }
                     }
@@ -76,10 +76,10 @@ namespace MIDERIX
                 var sMesh = rend.sharedMesh;
                 rend.BakeMesh(mesh);
                 var bw = MakeBoneWeight(map, sMesh);
-                mesh.bindposes = MakeBindPose(rend, bones2, root);
+                mesh.bindposes = MakeBindPose(rend, resultBones, root);
                 mesh.boneWeights = bw;
                 rend.sharedMesh = mesh;
-                rend.bones = bones2.Select(b => b.transform).ToArray();
+                rend.bones = resultBones.Select(b => b.transform).ToArray();
                 for (var it = 0; it < targets.Count; it++)
                 {
                     if (targets[it].IsDeleteBone)
