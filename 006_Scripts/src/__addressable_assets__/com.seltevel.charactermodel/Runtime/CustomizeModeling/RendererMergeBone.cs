@@ -31,7 +31,7 @@ namespace CustomizeModeling
 		public void Process()
 		{
 			var originals = renderer.bones.Select(t=>new ModelBone(root, t)).ToList();
-			var removedBones = originals.ToList();
+			var resultBones = originals.ToList();
 			
 			var originalSrc2Index = new Dictionary<string,int>();
 			var resultSrc2Index = new Dictionary<string,int>();
@@ -44,23 +44,23 @@ namespace CustomizeModeling
 				for (var j=0;j<originals.Count;++j){
 					var origAt=originals[j];
 					if(ContainsSrc(targets[i],origAt.path)){
-						removedBones.Remove(origAt);
+						resultBones.Remove(origAt);
 						continue;
 					}
 				}
 			}
 
-			for (var i=0;i<removedBones.Count;++i){
-				resultSrc2Index[removedBones[i].path]=i;
+			for (var i=0;i<resultBones.Count;++i){
+				resultSrc2Index[resultBones[i].path]=i;
 			}
 
-			var result_oe = new int[originals.Count];
+			var resultIndices = new int[originals.Count];
 
 			var deleteIndex = new List<int>();
 			
-			for (var i=0;i<result_oe.Length;++i){
-				result_oe[i] = removedBones.IndexOf(originals[i]);
-				if(result_oe[i]==-1)deleteIndex.Add(i);
+			for (var i=0;i<resultIndices.Length;++i){
+				resultIndices[i] = resultBones.IndexOf(originals[i]);
+				if(resultIndices[i]==-1)deleteIndex.Add(i);
 			}
 
 			for (var i=0;i<targets.Count;++i){
@@ -68,7 +68,7 @@ namespace CustomizeModeling
 					var origAt=originals[j];
 					if(ContainsSrc(targets[i],origAt.path)){
 						var dst=resultSrc2Index[targets[i].DestinationPath];
-						result_oe[j] = dst;  
+						resultIndices[j] = dst;  
 					}
 				}
 			}
@@ -79,13 +79,13 @@ namespace CustomizeModeling
 			mesh.name = "GeneratedMesh";
 			renderer.BakeMesh(mesh);
 
-			var weights = MakeBoneWeight(result_oe, originalMesh);
+			var weights = MakeBoneWeight(resultIndices, originalMesh);
 
-			mesh.bindposes = MakeBindPose(renderer, removedBones, root);
+			mesh.bindposes = MakeBindPose(renderer, resultBones, root);
 			mesh.boneWeights = weights;
 			
 			renderer.sharedMesh = mesh;
-			renderer.bones = removedBones.Select(b=>b.transform).ToArray();
+			renderer.bones = resultBones.Select(b=>b.transform).ToArray();
 
 
 			for (var i=0;i<targets.Count;++i){
@@ -183,8 +183,8 @@ namespace CustomizeModeling
 			// Apply Root Bone Anim Matrix
 			var rootBoneAt = rend.bones[0];
 			var rootBoneSharedMesh = rend.sharedMesh.bindposes[0].inverse;
-			var lll = rootBoneAt.worldToLocalMatrix * animTrans.localToWorldMatrix;
-			var rootBoneBind =  rootBoneSharedMesh*lll;
+			var rootBoneAnim = rootBoneAt.worldToLocalMatrix * animTrans.localToWorldMatrix;
+			var rootBoneBind =  rootBoneSharedMesh*rootBoneAnim;
 			
 			for (var i = 0; i < matrix.Length; ++i)
 			{
