@@ -70,18 +70,18 @@ namespace MIDERIX
 		{
 			var bones = renderer.bones;
 
-			int num   = 0;
+			int first = 0;
 			for (int i = 0, len = bones.Length; i < len; ++i)
 			{
 				if(bones[i])
 				{
-					num = i;
+					first = i;
 					break;
 				}
 			}
 
-			var   bone     = bones[num];
-			var   bind     = bindposes[num].inverse;
+			var   bone     = bones[first];
+			var   bind     = bindposes[first].inverse;
 			var   tmp      = bone.worldToLocalMatrix * model.transform.localToWorldMatrix;
 			var   undo     = bind * tmp;
 			var   redo     = undo.inverse;

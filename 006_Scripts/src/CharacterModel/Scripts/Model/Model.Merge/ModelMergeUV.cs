@@ -68,8 +68,8 @@ namespace MIDERIX
                 var mergeTarget = mergeTargets[i];
                 for (int j = 0, jLen = mergeTarget.Count; j < jLen; j++)
                 {
-                    var mergeTex = mergeTarget[j];
-                    int idx = model.renderers.IndexOf(mergeTex);
+                    var mergeRend = mergeTarget[j];
+                    int idx = model.renderers.IndexOf(mergeRend);
                     var mesh = model.meshes[idx];
                     for (int uvChannelIdx = 0, uvChannelIdxLen = mesh.uv.Length; uvChannelIdx < uvChannelIdxLen; uvChannelIdx++)
                     {
@@ -82,7 +82,7 @@ namespace MIDERIX
                         }
                     }
 
-                    mergeTex.sharedMaterial = mergeTex.material = material;
+                    mergeRend.sharedMaterial = mergeRend.material = material;
                 }
             }
         }
