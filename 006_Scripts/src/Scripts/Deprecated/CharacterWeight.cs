@@ -81,9 +81,7 @@ namespace MIDERIX
 
         public IWeightParameter             Clone()
         {
-            var weight = (IWeightParameter)this.MemberwiseClone();
-
-            return weight;
+            return (IWeightParameter)this.MemberwiseClone();
         }
     }
 #endregion    

@@ -151,7 +151,7 @@ namespace MIDERIX
             ret.vertices = ms.Select(v => v.vertices).BlockMerge();
             ret.normals = ms.Select(v => v.normals).BlockMerge();
             ret.tangents = Merge(v => v.tangents, default);
-            ret.uv = new Vector2[4][];
+            ret.uv = new Vector2[ModelMesh.UV_COUNT][];
             for (int i = 0; i < ret.uv.Length; i++)
             {
                 ret.uv[i] = Merge(v => v.uv[i], default);

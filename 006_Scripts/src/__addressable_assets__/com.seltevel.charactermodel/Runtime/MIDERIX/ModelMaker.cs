@@ -107,8 +107,7 @@ namespace MIDERIX
                     newRend.bones = newRendBones;
                     if (rend.rootBone)
                     {
-                        var rootBone = path2bone.Get(rend.rootBone.Path(model.transform));
-                        newRend.rootBone = rootBone;
+                        newRend.rootBone = path2bone.Get(rend.rootBone.Path(model.transform));
                     }
                 }
             }
