@@ -7,7 +7,7 @@ namespace MIDERIX
         Cap         = 1,
         Glasses     = 2,
         Mask        = 3,
-        Accesory    = 4,
+        Accessory   = 4,
         Outer       = 5,
         Top         = 6,
         Bottom      = 7,
