@@ -6,6 +6,6 @@ namespace Seltevel.NetPack
         Jewel,
         Coin,
         Paper,
-        Steaker,
+        Sticker,
     }
 }
