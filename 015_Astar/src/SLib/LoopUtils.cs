@@ -8,7 +8,7 @@ namespace SLib
         /// <summary>
         /// The centre, then the square rings around it, each one cell wider, without end: the caller stops.
         /// </summary>
-        public static IEnumerable<Vector2Int> SqaureCircle(Vector2Int center)
+        public static IEnumerable<Vector2Int> SquareCircle(Vector2Int center)
         {
             yield return center;
             for (int r = 1; ; r++)

@@ -91,7 +91,7 @@ namespace AlvoVel.Astar
             if (agent.IncludeTag.IsExists())
             {
                 if(agent.Map.DynamicGrid == selfDynamicGrid) selfDynamicGrid = null;
-                agent.Map.BuildDynimac(ref selfDynamicGrid, agent.IncludeTag);
+                agent.Map.BuildDynamic(ref selfDynamicGrid, agent.IncludeTag);
                 if (selfDynamicGrid == null) return;
             }
             else

@@ -89,7 +89,7 @@ namespace AlvoVel.Astar
         }
 
         public AstarGrid StaticGrid { get => staticGrid; set => staticGrid = value; }
-        public AstarGrid DynamicGrid { get { BuildDynimac(); return dynamicGrid; } set => dynamicGrid = value; }
+        public AstarGrid DynamicGrid { get { BuildDynamic(); return dynamicGrid; } set => dynamicGrid = value; }
         public List<IAstarObstacle> Obstacles { get => obstacles; set => obstacles = value; }
         public List<Collider> StaticColliders { get => staticColliders; set => staticColliders = value; }
 
@@ -101,7 +101,7 @@ namespace AlvoVel.Astar
         {
             UpdateMatrix();
             BuildStatic();
-            BuildDynimac();
+            BuildDynamic();
 
             maps.Add(this);
 
@@ -126,7 +126,7 @@ namespace AlvoVel.Astar
                 BuildStatic();
             }
 
-            BuildDynimac();
+            BuildDynamic();
 
             AstarProfiler.End();
         }
@@ -189,10 +189,10 @@ namespace AlvoVel.Astar
         {
             if (obstacles.Count == 0) return MergeFromStatic(grid);
             if (tags != null)
-                BuildDynimac(ref grid, tags);
+                BuildDynamic(ref grid, tags);
             else
             {
-                BuildDynimac();
+                BuildDynamic();
                 if (!dynamicGrid.MergeTo(grid))
                 {
                     Debug.LogError(
@@ -208,11 +208,11 @@ namespace AlvoVel.Astar
 
 
         [Button(useRecord = true)]
-        public void BuildDynimac()
+        public void BuildDynamic()
         {
-            BuildDynimac(ref dynamicGrid, null);
+            BuildDynamic(ref dynamicGrid, null);
         }
-        public void BuildDynimac(ref AstarGrid dynamicGrid, string[] tags)
+        public void BuildDynamic(ref AstarGrid dynamicGrid, string[] tags)
         {
             if (dynamicGrid == null) dynamicGrid = new AstarGrid();
             var list = obstacles;
@@ -246,7 +246,7 @@ namespace AlvoVel.Astar
 
                         while (link.Link != null)
                         {
-                            ApplyObstace(link, nowCell, addPrice);
+                            ApplyObstacle(link, nowCell, addPrice);
 
                             nextLink = link.Link;
                             nextCell = grid.Get(nextLink.Position);
@@ -257,7 +257,7 @@ namespace AlvoVel.Astar
                             nowCell = nextCell;
                         }
                     }
-                    ApplyObstace(link, nowCell, addPrice);
+                    ApplyObstacle(link, nowCell, addPrice);
                 }
                 else if (inputList[i] is IAstarObstacleList)
                 {
@@ -265,13 +265,13 @@ namespace AlvoVel.Astar
                 }
                 else
                 {
-                    ApplyObstace(grid, inputList[i], addPrice);
+                    ApplyObstacle(grid, inputList[i], addPrice);
                 }
             }
         }
-        static void ApplyObstace(AstarGrid grid, IAstarObstacle input, int addPrice) => ApplyObstace(input, grid.Get(input.Position), addPrice);
+        static void ApplyObstacle(AstarGrid grid, IAstarObstacle input, int addPrice) => ApplyObstacle(input, grid.Get(input.Position), addPrice);
 
-        internal static void ApplyObstace(IAstarObstacle input, AstarCell cell, int addPrice)
+        internal static void ApplyObstacle(IAstarObstacle input, AstarCell cell, int addPrice)
         {
             if (cell != null)
             {
@@ -499,7 +499,7 @@ namespace AlvoVel.Astar
 
         public bool FindAvailablePosition(Vector2Int gridMyPosition, out Vector2Int gridPos, int loopCount = 100)
         {
-            foreach (var p in LoopUtils.SqaureCircle(gridMyPosition))
+            foreach (var p in LoopUtils.SquareCircle(gridMyPosition))
             {
                 var cell = DynamicGrid.Get(p);
                 if (cell != null && !cell.Block && cell.Price < 100)
