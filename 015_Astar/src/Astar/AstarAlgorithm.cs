@@ -14,7 +14,7 @@ namespace AlvoVel.Astar
         private AstarCell[] sortList;
 
         internal GridLineSearch lineSearcher;
-        internal GridLineSearchSeeThrough seeThoughSearcher;
+        internal GridLineSearchSeeThrough seeThroughSearcher;
 
         public AstarGrid Grid;
         public Vector2Int Start;
@@ -41,7 +41,7 @@ namespace AlvoVel.Astar
         {
             Grid = grid;
             lineSearcher = new GridLineSearch(grid, this);
-            seeThoughSearcher = new GridLineSearchSeeThrough(grid, this);
+            seeThroughSearcher = new GridLineSearchSeeThrough(grid, this);
         }
 
         public void Reset()
@@ -151,7 +151,7 @@ namespace AlvoVel.Astar
             closeList.Clear();
             Grid.ClearCalculation();
             Path.Clear();
-            StartCell.Heuristic = CalcHeuristick(GoalCell, StartCell);
+            StartCell.Heuristic = CalcHeuristic(GoalCell, StartCell);
             StartCell.Function = CalcFunction(StartCell.Cost, StartCell.Heuristic);
             Open(StartCell);
             workType = WorkType.Init;
@@ -188,8 +188,8 @@ namespace AlvoVel.Astar
                     if (current.Price >= AvailablePrice) continue;
 
                     float tryCost = tempCellPrices[i] + target.Cost + GetCellPrice(current);
-                    float tryHeuristick = CalcHeuristick(GoalCell, current);
-                    float tryFunction = CalcFunction(tryCost, tryHeuristick);
+                    float tryHeuristic = CalcHeuristic(GoalCell, current);
+                    float tryFunction = CalcFunction(tryCost, tryHeuristic);
 
                     if ((current.IsOpened || current.IsClosed) && current.Function < tryFunction)
                     {
@@ -197,7 +197,7 @@ namespace AlvoVel.Astar
                     }
 
                     current.Cost = tryCost;
-                    current.Heuristic = tryHeuristick;
+                    current.Heuristic = tryHeuristic;
                     current.Function = tryFunction;
                     current.parent = target;
                     Open(current);
@@ -309,7 +309,7 @@ namespace AlvoVel.Astar
                 targetPrice = heading.Price;
                 if (heading.Price == Path[index + 1].Price &&
                     heading.Tag == Path[index + 1].Tag &&
-                    ((!beforeForce && dir == origDir) || IsThrowPath(heading, Path[index + 1])))
+                    ((!beforeForce && dir == origDir) || IsThroughPath(heading, Path[index + 1])))
                 {
                     if (!beforeForce && dir != origDir) beforeForce = true;
                     Path.RemoveAt(index--);
@@ -325,7 +325,7 @@ namespace AlvoVel.Astar
             }
             for(int i = 1; i < Path.Count - 1; i++)
             {
-                if (Path[i - 1].Tag != Path[i].Tag || Path[i + 1].Tag != Path[i].Tag || !IsThrowPath(Path[i - 1], Path[i + 1])) continue;
+                if (Path[i - 1].Tag != Path[i].Tag || Path[i + 1].Tag != Path[i].Tag || !IsThroughPath(Path[i - 1], Path[i + 1])) continue;
                 int dirA = GetDirection(Path[i - 1], Path[i]);
                 int dirB = GetDirection(Path[i], Path[i + 1]);
                 if (dirA == 0 || dirA == 1)
@@ -345,21 +345,21 @@ namespace AlvoVel.Astar
             }
             targetPrice = -1;
         }
-        public bool IsThrowPath(Vector2Int from, Vector2Int to)
+        public bool IsThroughPath(Vector2Int from, Vector2Int to)
         {
             return lineSearcher.Search(from, to);
         }
-        public bool IsThrowPath(AstarCell a, AstarCell b)
+        public bool IsThroughPath(AstarCell a, AstarCell b)
         {
-            return IsThrowPath(a.Position, b.Position);
+            return IsThroughPath(a.Position, b.Position);
         }
-        public bool IsSeeThrowPath(Vector2Int from, Vector2Int to)
+        public bool IsSeeThroughPath(Vector2Int from, Vector2Int to)
         {
-            return seeThoughSearcher.Search(from, to);
+            return seeThroughSearcher.Search(from, to);
         }
-        public bool IsSeeThrowPath(AstarCell a, AstarCell b)
+        public bool IsSeeThroughPath(AstarCell a, AstarCell b)
         {
-            return IsSeeThrowPath(a.Position, b.Position);
+            return IsSeeThroughPath(a.Position, b.Position);
         }
         public bool IsAvailablePath()
         {
@@ -403,9 +403,9 @@ namespace AlvoVel.Astar
             return false;
         }
 
-        private float CalcFunction(float cost, float heuristick) => cost + heuristick;
+        private float CalcFunction(float cost, float heuristic) => cost + heuristic;
 
-        private float CalcHeuristick(AstarCell a, AstarCell b)
+        private float CalcHeuristic(AstarCell a, AstarCell b)
         {
             Vector2Int heading = a.Position - b.Position;
             return Mathf.Sqrt(heading.x * heading.x + heading.y * heading.y);

@@ -584,7 +584,7 @@ namespace AlvoVel.Astar
             algorithm.AvailablePrice = availablePrice;
 
             Vector2Int localPosEnd = Map.WorldToGridPosition(position);
-            return algorithm.IsThrowPath(GridMyPosition, localPosEnd);
+            return algorithm.IsThroughPath(GridMyPosition, localPosEnd);
         }
         public bool IsPass(Vector3 position, bool buildGrid, int overrideAvailable)
         {
@@ -596,7 +596,7 @@ namespace AlvoVel.Astar
             algorithm.AvailablePrice = overrideAvailable;
 
             Vector2Int localPosEnd = Map.WorldToGridPosition(position);
-            var result = algorithm.IsThrowPath(GridMyPosition, localPosEnd);
+            var result = algorithm.IsThroughPath(GridMyPosition, localPosEnd);
 
             algorithm.AvailablePrice = availablePrice;
             return result;
@@ -612,7 +612,7 @@ namespace AlvoVel.Astar
             algorithm.AvailablePrice = availablePrice;
 
             Vector2Int localPosEnd = Map.WorldToGridPosition(position);
-            return algorithm.IsSeeThrowPath(GridMyPosition, localPosEnd);
+            return algorithm.IsSeeThroughPath(GridMyPosition, localPosEnd);
         }
         public bool IsSeeThrough(Vector3 position, bool buildGrid, int overrideAvailable)
         {
@@ -624,7 +624,7 @@ namespace AlvoVel.Astar
             algorithm.AvailablePrice = overrideAvailable;
 
             Vector2Int localPosEnd = Map.WorldToGridPosition(position);
-            var result = algorithm.IsSeeThrowPath(GridMyPosition, localPosEnd);
+            var result = algorithm.IsSeeThroughPath(GridMyPosition, localPosEnd);
 
             algorithm.AvailablePrice = availablePrice;
             return result;
