@@ -49,7 +49,7 @@ namespace AlvoVel.Astar
         /// <summary>
         /// 캐쉬된 체인.
         /// </summary>
-        static Dictionary<int, List<Chain>> chaines = new Dictionary<int, List<Chain>>();
+        static Dictionary<int, List<Chain>> chains = new Dictionary<int, List<Chain>>();
 
         /// <summary>
         /// 체인을 가져옵니다.
@@ -57,16 +57,16 @@ namespace AlvoVel.Astar
         /// </summary>
         /// <param name="radius"></param>
         /// <returns></returns>
-        public static List<Chain> GetChaines(int radius)
+        public static List<Chain> GetChains(int radius)
         {
             List<Chain> result = null;
-            if (chaines.TryGetValue(radius, out result) == false)
+            if (chains.TryGetValue(radius, out result) == false)
             {
                 result = new List<Chain>();
 
                 Build(result, radius);
 
-                chaines.Add(radius, result);
+                chains.Add(radius, result);
             }
 
             return result;
@@ -75,11 +75,11 @@ namespace AlvoVel.Astar
         /// <summary>
         /// 체인을 생성합니다.
         /// </summary>
-        /// <param name="chaines"></param>
+        /// <param name="chains"></param>
         /// <param name="radius"></param>
         /// <param name="useValidFirst"></param>
         /// <returns></returns>
-        public static List<Chain> Build(List<Chain> chaines, int radius, bool useValidFirst = false)
+        public static List<Chain> Build(List<Chain> chains, int radius, bool useValidFirst = false)
         {
 
             var builder = new BuildChainSearcher(radius);
@@ -90,16 +90,16 @@ namespace AlvoVel.Astar
             for (int i = -radius; i < radius; i++) builder.Search(Vector2Int.zero, new Vector2Int(-i, -radius));
             for (int i = -radius; i < radius; i++) builder.Search(Vector2Int.zero, new Vector2Int(-radius, i));
 
-            chaines = chaines ?? new List<Chain>();
-            chaines.Clear();
+            chains = chains ?? new List<Chain>();
+            chains.Clear();
 
             for (int i = 0; i < builder.allLink.Count; i++)
             {
                 List<Point> points = builder.allLink[i];
-                MakeChain(0, chaines, points);
+                MakeChain(0, chains, points);
             }
 
-            return chaines;
+            return chains;
         }
 
         /// <summary>
@@ -175,20 +175,20 @@ namespace AlvoVel.Astar
         /// </summary>
         public static void LoopChain(Vector2Int basePosition, int radius, float myAngle, float viewAngle, Func<Vector2Int, bool, bool> IsPass, int throwCount = 0)
         {
-            LoopChain(basePosition, GetChaines(radius), myAngle, viewAngle, IsPass, throwCount);
+            LoopChain(basePosition, GetChains(radius), myAngle, viewAngle, IsPass, throwCount);
         }
 
-        public static void LoopChain(Vector2Int basePosition, List<SearchChainBuilder.Chain> inputChaines, float myAngle, float viewAngle, Func<Vector2Int, bool, bool> IsPass, int throwCount = 0)
+        public static void LoopChain(Vector2Int basePosition, List<SearchChainBuilder.Chain> inputChains, float myAngle, float viewAngle, Func<Vector2Int, bool, bool> IsPass, int throwCount = 0)
         {
-            Reset(inputChaines);
+            Reset(inputChains);
 
-            LoopChain(0, inputChaines, false, int.MaxValue);
+            LoopChain(0, inputChains, false, int.MaxValue);
 
-            void Reset(List<SearchChainBuilder.Chain> chaines)
+            void Reset(List<SearchChainBuilder.Chain> chains)
             {
-                for (int i = 0; i < chaines.Count; i++)
+                for (int i = 0; i < chains.Count; i++)
                 {
-                    var chain = chaines[i];
+                    var chain = chains[i];
                     for (int j = 0; j < chain.points.Count; j++)
                     {
                         chain.points[j].searched = false;
@@ -201,14 +201,14 @@ namespace AlvoVel.Astar
                 }
             }
 
-            void LoopChain(int depth, List<SearchChainBuilder.Chain> chaines, bool failedParent, int availableRead)
+            void LoopChain(int depth, List<SearchChainBuilder.Chain> chains, bool failedParent, int availableRead)
             {
                 // 시각범위 체크, depth = 0 인 체인에만 해당함.
-                for (int i = 0; i < chaines.Count; i++)
+                for (int i = 0; i < chains.Count; i++)
                 {
                     if (depth == 0 && viewAngle < 360)
                     {
-                        var angle = i * 1.0f / chaines.Count * 360f - 45f;
+                        var angle = i * 1.0f / chains.Count * 360f - 45f;
                         if (Mathf.Abs(Mathf.DeltaAngle(myAngle, angle)) > viewAngle * 0.5f)
                         {
                             continue;
@@ -219,7 +219,7 @@ namespace AlvoVel.Astar
                     var read = availableRead;
                     bool fail = failedParent;
 
-                    var chain = chaines[i];
+                    var chain = chains[i];
                     // trace point
                     for (int j = 0; j < chain.points.Count && read > 0; j++)
                     {
