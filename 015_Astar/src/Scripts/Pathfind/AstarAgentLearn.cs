@@ -198,25 +198,25 @@ namespace AlvoVel.Astar
         {
             dp.MergeTo(buildGrid, p);
 
-            bool isTaged = false;
+            bool isTagged = false;
 
             if (p.Tag.IsExists())
             {
-                isTaged = true;
+                isTagged = true;
 
                 if (agent.IncludeTag != null)
                     for (int i = 0; i < agent.IncludeTag.Length; i++)
                     {
                         if (p.Tag.Contains(agent.IncludeTag[i]))
                         {
-                            isTaged = false;
+                            isTagged = false;
                             break;
                         }
                     }
             }
 
-            p.Block = isTaged || dp.Block;
-            p.Blind = isTaged || dp.Blind;
+            p.Block = isTagged || dp.Block;
+            p.Blind = isTagged || dp.Blind;
             p.Price = dp.Price;
             p.Tag = dp.Tag;
         }

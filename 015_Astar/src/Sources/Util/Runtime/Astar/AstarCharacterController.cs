@@ -89,7 +89,7 @@ namespace AlvoVel.Astar
         public bool IsSearched => (Flags & AstarFlags.Searched) != 0;
         public bool IsComplete => (Flags & AstarFlags.Complete) != 0;
 
-        public IWarpCharacterController Controller { get => controller; set => controller = value; }
+        public IWrapCharacterController Controller { get => controller; set => controller = value; }
         public AstarAgent Agent { get => agent; set => agent = value; }
         public float ForceStopGoalChangeDistance { get => forceStopGoalChangeDistance; set => forceStopGoalChangeDistance = value; }
         public Animator Animator => animator;
@@ -103,8 +103,8 @@ namespace AlvoVel.Astar
                 rotateAvg = new TimebaseAverageCalcFloat(200, 1);
                 CollisionBlockList = new List<CollisionBlock>();
 
-                if (customCharacterController) controller = new WarpCustomCharacterController(customCharacterController);
-                else if (characterController) controller = new WarpUnityCharacterController(characterController);
+                if (customCharacterController) controller = new WrapCustomCharacterController(customCharacterController);
+                else if (characterController) controller = new WrapUnityCharacterController(characterController);
             }
 
             if (controller != null) controller.enabled = true;
@@ -231,7 +231,7 @@ namespace AlvoVel.Astar
         Coroutine processWalk;
         TimebaseAverageCalcFloat moveAvg;
         TimebaseAverageCalcFloat rotateAvg;
-        IWarpCharacterController controller;
+        IWrapCharacterController controller;
         AstarFlags tempFlags;
 
         IEnumerator ProcessWalk()
@@ -744,10 +744,10 @@ namespace AlvoVel.Astar
             return (target.position - transform.position).magnitude < forceStopGoalChangeDistance;
         }
 
-        private class WarpUnityCharacterController : IWarpCharacterController
+        private class WrapUnityCharacterController : IWrapCharacterController
         {
             private CharacterController con;
-            public WarpUnityCharacterController(CharacterController con) => this.con = con;
+            public WrapUnityCharacterController(CharacterController con) => this.con = con;
 
             public bool enabled { get => con.enabled; set => con.enabled = value; }
             public float radius => con.radius;
@@ -759,10 +759,10 @@ namespace AlvoVel.Astar
             public CollisionFlags Gravity(Vector3 motion) => con.Move(motion);
         }
 
-        private class WarpCustomCharacterController : IWarpCharacterController
+        private class WrapCustomCharacterController : IWrapCharacterController
         {
             private CustomCharacterController con;
-            public WarpCustomCharacterController(CustomCharacterController con) => this.con = con;
+            public WrapCustomCharacterController(CustomCharacterController con) => this.con = con;
 
             public bool enabled { get => con.enabled; set => con.enabled = value; }
             public float radius => con.radius;
@@ -797,7 +797,7 @@ namespace AlvoVel.Astar
             CustomLocal,
         }
 
-        public interface IWarpCharacterController
+        public interface IWrapCharacterController
         {
             bool enabled { get; set; }
             float radius { get; }
