@@ -392,13 +392,13 @@ namespace AlvoVel.Astar
         {
             if (cell.Tag.IsExists())
             {
-                bool ff = false;
+                bool isIncluded = false;
                 if (includeTag != null)
                     for (int i = 0; i < includeTag.Length; i++)
                     {
-                        ff |= cell.Tag.Contains(includeTag[i]);
+                        isIncluded |= cell.Tag.Contains(includeTag[i]);
                     }
-                if (!ff) return true;
+                if (!isIncluded) return true;
             }
             return false;
         }

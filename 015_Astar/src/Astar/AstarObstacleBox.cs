@@ -128,26 +128,26 @@ namespace AlvoVel.Astar
                     bool isInner = invPDir.MultiplyPoint(point).Abs().MaxValue() < 1;
                     if (isInner)
                     {
-                        DefaultObstacle matrix = null;
+                        DefaultObstacle obstacle = null;
                         if (index < obstacleList.Count)
                         {
-                            matrix = (DefaultObstacle)obstacleList[index++];
+                            obstacle = (DefaultObstacle)obstacleList[index++];
                         }
                         else
                         {
-                            matrix = DefaultObstacle.Take();
-                            obstacleList.Add(matrix);
+                            obstacle = DefaultObstacle.Take();
+                            obstacleList.Add(obstacle);
                             index++;
                         }
 
-                        ApplyObstacle(matrix);
-                        matrix.Position = grid;
-                        matrix.IsWarning = !(invDir.MultiplyPoint(point).Abs().MaxValue() < 1);
-                        if (matrix.IsWarning)
+                        ApplyObstacle(obstacle);
+                        obstacle.Position = grid;
+                        obstacle.IsWarning = !(invDir.MultiplyPoint(point).Abs().MaxValue() < 1);
+                        if (obstacle.IsWarning)
                         {
-                            matrix.Block = false;
-                            matrix.Blind = false;
-                            matrix.Price /= 2;
+                            obstacle.Block = false;
+                            obstacle.Blind = false;
+                            obstacle.Price /= 2;
                         }
                     }
                 }

@@ -300,9 +300,9 @@ namespace AlvoVel.Astar
 			for (int i = 0; i < list.Count; i++)
 			{
 				IAstarObstacle item = list[i];
-				if (list[i] is IAstarObstacleList zz)
+				if (list[i] is IAstarObstacleList obstacleList)
 				{
-					ApplyBlocks(grid, (IAstarObstacleList)list[i]);
+					ApplyBlocks(grid, obstacleList);
 				}
 				else
 				{

@@ -125,8 +125,8 @@ namespace AlvoVel.Astar
         {
             get
             {
-                Vector3 unitFactor = Map.GridToWorldPosition(Map.WorldToGridPosition(transform.position));
-                return UnityEngine.Matrix4x4.TRS(unitFactor, Map.transform.rotation, Vector3.one * Map.UnitFactor);
+                Vector3 cellPosition = Map.GridToWorldPosition(Map.WorldToGridPosition(transform.position));
+                return UnityEngine.Matrix4x4.TRS(cellPosition, Map.transform.rotation, Vector3.one * Map.UnitFactor);
             }
         }
 
