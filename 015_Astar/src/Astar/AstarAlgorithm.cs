@@ -279,8 +279,7 @@ namespace AlvoVel.Astar
                     break;
                 }
                 Path.Add(pivot);
-                var temp = pivot.parent;
-                pivot = temp;
+                pivot = pivot.parent;
             }
             while (pivot != null);
 

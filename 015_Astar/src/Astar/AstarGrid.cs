@@ -380,7 +380,7 @@ namespace AlvoVel.Astar
             prices.Clear();
             for (int i = 0; i < link.Count; i++)
             {
-                prices.Add(Vector2.Distance((Vector2)Position, (Vector2)link[i].Position));
+                prices.Add(Vector2.Distance(Position, link[i].Position));
             }
         }
         public bool ContainsLink(AstarLinkedCell d)

@@ -40,7 +40,7 @@ namespace AlvoVel.Astar
 
         static public bool TakeMap(GameObject go, ref AstarLinkedMap map)
         {
-            if (map && ((Behaviour)map).isActiveAndEnabled) return true;
+            if (map && map.isActiveAndEnabled) return true;
 
             var nmap = go.GetComponentInParent<AstarLinkedMap>();
 

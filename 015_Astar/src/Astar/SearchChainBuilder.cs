@@ -85,7 +85,7 @@ namespace AlvoVel.Astar
             var builder = new BuildChainSearcher(radius);
             builder.UseValidFirst = useValidFirst;
 
-            for (int i = -radius; i < radius; i++) builder.Search(Vector2Int.zero, new Vector2Int(i, (radius)));
+            for (int i = -radius; i < radius; i++) builder.Search(Vector2Int.zero, new Vector2Int(i, radius));
             for (int i = -radius; i < radius; i++) builder.Search(Vector2Int.zero, new Vector2Int(radius, -i));
             for (int i = -radius; i < radius; i++) builder.Search(Vector2Int.zero, new Vector2Int(-i, -radius));
             for (int i = -radius; i < radius; i++) builder.Search(Vector2Int.zero, new Vector2Int(-radius, i));

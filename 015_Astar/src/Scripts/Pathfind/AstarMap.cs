@@ -215,7 +215,6 @@ namespace AlvoVel.Astar
         public void BuildDynamic(ref AstarGrid dynamicGrid, string[] tags)
         {
             if (dynamicGrid == null) dynamicGrid = new AstarGrid();
-            var list = obstacles;
             var grid = dynamicGrid;
             if (grid.Size != Size) grid.Generate(Size);
 
@@ -411,7 +410,7 @@ namespace AlvoVel.Astar
                         float maxHittedPriceHeight = 0;
                         bool cellBlock = true;
                         bool cellBlind = true;
-                        var cellTag = (string)null;
+                        string cellTag = null;
 
                         for (int i = 0; i < length; i++)
                         {
@@ -534,8 +533,7 @@ namespace AlvoVel.Astar
 
         public Vector3 WorldToLocalPosition(Vector3 position)
         {
-            var pos = WorldToRealLocalPosition(position);
-            return pos;
+            return WorldToRealLocalPosition(position);
         }
 
         public Quaternion WorldToLocalRotation(Quaternion rotation)

@@ -138,10 +138,9 @@ namespace AlvoVel.Astar
                 v.x = -((v.x + Map.UnitFactor * 0.5f) % Map.UnitFactor) + Map.UnitFactor * 0.5f;
                 v.z = -((v.z + Map.UnitFactor * 0.5f) % Map.UnitFactor) + Map.UnitFactor * 0.5f;
 
-                var t = UnityEngine.Matrix4x4.TRS(transform.position, Quaternion.identity, transform.lossyScale)
+                return UnityEngine.Matrix4x4.TRS(transform.position, Quaternion.identity, transform.lossyScale)
                     * UnityEngine.Matrix4x4.Translate(v)
                     * UnityEngine.Matrix4x4.Scale(Vector3.one * Map.UnitFactor);
-                return t;
             }
         }
 

@@ -614,8 +614,6 @@ namespace AlvoVel.Astar
             Vector3 fixPos = (mPos + transform.rotation * new Vector3(0, 1, 0));
             Ray ray = new Ray(fixPos, tDir.normalized);
 
-            Vector3 result = default;
-
             int length = Physics.SphereCastNonAlloc(ray, Controller.radiusWithoutSkin, results, collisionCheckMaxDistance, collisionSearchLayer, collisionSearchTrigger);
             bool blocked = false;
             if (length > 0)
@@ -632,9 +630,7 @@ namespace AlvoVel.Astar
 
             if (!blocked) return tDir;
 
-            result = ExtendedSphereCast(fixPos, tDir, collisionCheckDeltaAngle);
-
-            return result;
+            return ExtendedSphereCast(fixPos, tDir, collisionCheckDeltaAngle);
         }
 
         private bool ExtendedSphereCastDeltaAngle(Vector3 mPos, Vector3 tDir, float angle, out Vector3 result)
