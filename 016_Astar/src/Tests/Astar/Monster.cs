@@ -33,7 +33,7 @@ public class Monster : MonoBehaviour
     private void OnEnable()
     {
         StartCoroutine(AI());
-        StartCoroutine(AI2());
+        StartCoroutine(LookForAgents());
     }
 
     private System.Collections.IEnumerator AI()
@@ -55,7 +55,7 @@ public class Monster : MonoBehaviour
             {
                 while (Random.Range(0f, 1f) < rndMoving)
                 {
-                    var flags = agent.Move(transform.forward * speed * Time.deltaTime);
+                    agent.Move(transform.forward * speed * Time.deltaTime);
                     agent.Move(Physics.gravity * Time.deltaTime);
 
                     yield return null;
@@ -88,7 +88,7 @@ public class Monster : MonoBehaviour
         }
     }
 
-    private System.Collections.IEnumerator AI2()
+    private System.Collections.IEnumerator LookForAgents()
     {
         while (true)
         {
