@@ -89,7 +89,7 @@ namespace AlvoVel.Astar
         public bool IsSearched => (Flags & AstarFlags.Searched) != 0;
         public bool IsComplete => (Flags & AstarFlags.Complete) != 0;
 
-        public IWarpCharacterController Controller { get => controller; set => controller = value; }
+        public IWrapCharacterController Controller { get => controller; set => controller = value; }
         public AstarAgent Agent { get => agent; set => agent = value; }
         public float ForceStopGoalChangeDistance { get => forceStopGoalChangeDistance; set => forceStopGoalChangeDistance = value; }
         public Animator Animator => animator;
@@ -103,8 +103,8 @@ namespace AlvoVel.Astar
                 rotateAvg = new TimebaseAverageCalcFloat(200, 1);
                 CollisionBlockList = new List<CollisionBlock>();
 
-                if (customCharacterController) controller = new WarpCustomCharacterController(customCharacterController);
-                else if (characterController) controller = new WarpUnityCharacterController(characterController);
+                if (customCharacterController) controller = new WrapCustomCharacterController(customCharacterController);
+                else if (characterController) controller = new WrapUnityCharacterController(characterController);
             }
 
             if (controller != null) controller.enabled = true;
@@ -231,7 +231,7 @@ namespace AlvoVel.Astar
         Coroutine processWalk;
         TimebaseAverageCalcFloat moveAvg;
         TimebaseAverageCalcFloat rotateAvg;
-        IWarpCharacterController controller;
+        IWrapCharacterController controller;
         AstarFlags tempFlags;
 
         IEnumerator ProcessWalk()
@@ -614,8 +614,6 @@ namespace AlvoVel.Astar
             Vector3 fixPos = (mPos + transform.rotation * new Vector3(0, 1, 0));
             Ray ray = new Ray(fixPos, tDir.normalized);
 
-            Vector3 result = default;
-
             int length = Physics.SphereCastNonAlloc(ray, Controller.radiusWithoutSkin, results, collisionCheckMaxDistance, collisionSearchLayer, collisionSearchTrigger);
             bool blocked = false;
             if (length > 0)
@@ -632,9 +630,7 @@ namespace AlvoVel.Astar
 
             if (!blocked) return tDir;
 
-            result = ExtendedSphereCast(fixPos, tDir, collisionCheckDeltaAngle);
-
-            return result;
+            return ExtendedSphereCast(fixPos, tDir, collisionCheckDeltaAngle);
         }
 
         private bool ExtendedSphereCastDeltaAngle(Vector3 mPos, Vector3 tDir, float angle, out Vector3 result)
@@ -744,10 +740,10 @@ namespace AlvoVel.Astar
             return (target.position - transform.position).magnitude < forceStopGoalChangeDistance;
         }
 
-        private class WarpUnityCharacterController : IWarpCharacterController
+        private class WrapUnityCharacterController : IWrapCharacterController
         {
             private CharacterController con;
-            public WarpUnityCharacterController(CharacterController con) => this.con = con;
+            public WrapUnityCharacterController(CharacterController con) => this.con = con;
 
             public bool enabled { get => con.enabled; set => con.enabled = value; }
             public float radius => con.radius;
@@ -759,10 +755,10 @@ namespace AlvoVel.Astar
             public CollisionFlags Gravity(Vector3 motion) => con.Move(motion);
         }
 
-        private class WarpCustomCharacterController : IWarpCharacterController
+        private class WrapCustomCharacterController : IWrapCharacterController
         {
             private CustomCharacterController con;
-            public WarpCustomCharacterController(CustomCharacterController con) => this.con = con;
+            public WrapCustomCharacterController(CustomCharacterController con) => this.con = con;
 
             public bool enabled { get => con.enabled; set => con.enabled = value; }
             public float radius => con.radius;
@@ -797,7 +793,7 @@ namespace AlvoVel.Astar
             CustomLocal,
         }
 
-        public interface IWarpCharacterController
+        public interface IWrapCharacterController
         {
             bool enabled { get; set; }
             float radius { get; }

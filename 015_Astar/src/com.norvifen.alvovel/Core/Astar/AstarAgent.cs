@@ -125,8 +125,8 @@ namespace AlvoVel.Astar
         {
             get
             {
-                Vector3 unitFactor = Map.GridToWorldPosition(Map.WorldToGridPosition(transform.position));
-                return UnityEngine.Matrix4x4.TRS(unitFactor, Map.transform.rotation, Vector3.one * Map.UnitFactor);
+                Vector3 cellPosition = Map.GridToWorldPosition(Map.WorldToGridPosition(transform.position));
+                return UnityEngine.Matrix4x4.TRS(cellPosition, Map.transform.rotation, Vector3.one * Map.UnitFactor);
             }
         }
 
@@ -138,10 +138,9 @@ namespace AlvoVel.Astar
                 v.x = -((v.x + Map.UnitFactor * 0.5f) % Map.UnitFactor) + Map.UnitFactor * 0.5f;
                 v.z = -((v.z + Map.UnitFactor * 0.5f) % Map.UnitFactor) + Map.UnitFactor * 0.5f;
 
-                var t = UnityEngine.Matrix4x4.TRS(transform.position, Quaternion.identity, transform.lossyScale)
+                return UnityEngine.Matrix4x4.TRS(transform.position, Quaternion.identity, transform.lossyScale)
                     * UnityEngine.Matrix4x4.Translate(v)
                     * UnityEngine.Matrix4x4.Scale(Vector3.one * Map.UnitFactor);
-                return t;
             }
         }
 
@@ -584,7 +583,7 @@ namespace AlvoVel.Astar
             algorithm.AvailablePrice = availablePrice;
 
             Vector2Int localPosEnd = Map.WorldToGridPosition(position);
-            return algorithm.IsThrowPath(GridMyPosition, localPosEnd);
+            return algorithm.IsThroughPath(GridMyPosition, localPosEnd);
         }
         public bool IsPass(Vector3 position, bool buildGrid, int overrideAvailable)
         {
@@ -596,7 +595,7 @@ namespace AlvoVel.Astar
             algorithm.AvailablePrice = overrideAvailable;
 
             Vector2Int localPosEnd = Map.WorldToGridPosition(position);
-            var result = algorithm.IsThrowPath(GridMyPosition, localPosEnd);
+            var result = algorithm.IsThroughPath(GridMyPosition, localPosEnd);
 
             algorithm.AvailablePrice = availablePrice;
             return result;
@@ -612,7 +611,7 @@ namespace AlvoVel.Astar
             algorithm.AvailablePrice = availablePrice;
 
             Vector2Int localPosEnd = Map.WorldToGridPosition(position);
-            return algorithm.IsSeeThrowPath(GridMyPosition, localPosEnd);
+            return algorithm.IsSeeThroughPath(GridMyPosition, localPosEnd);
         }
         public bool IsSeeThrough(Vector3 position, bool buildGrid, int overrideAvailable)
         {
@@ -624,7 +623,7 @@ namespace AlvoVel.Astar
             algorithm.AvailablePrice = overrideAvailable;
 
             Vector2Int localPosEnd = Map.WorldToGridPosition(position);
-            var result = algorithm.IsSeeThrowPath(GridMyPosition, localPosEnd);
+            var result = algorithm.IsSeeThroughPath(GridMyPosition, localPosEnd);
 
             algorithm.AvailablePrice = availablePrice;
             return result;
