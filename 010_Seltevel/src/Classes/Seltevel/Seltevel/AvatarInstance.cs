@@ -25,7 +25,7 @@ namespace Seltevel
             s.SerializeFloat(Radius);
         
             // parts items
-            this.SerizlieInnerInstance(s, Parts, false, false);
+            this.SerializeInnerInstance(s, Parts, false, false);
             var bcount = s.ReadByte();
             var weights = Weights.Value;
             var change2 = bcount != weights.Count;

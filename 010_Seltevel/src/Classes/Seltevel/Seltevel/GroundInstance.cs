@@ -26,7 +26,7 @@ namespace Seltevel
                 AssetPath.Value = "Items/Map/Ground/DefaultGround"; // Resources 폴더내 저장
             }
             
-            this.SerizlieInnerInstance(s, Tiles, true, true);
+            this.SerializeInnerInstance(s, Tiles, true, true);
             s.SerializeBytesUInt8(out var indices);
             Indices.Value = indices;
             s.SerializeBytesUInt8(out var tileRots);

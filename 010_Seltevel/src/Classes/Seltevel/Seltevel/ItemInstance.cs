@@ -377,7 +377,7 @@ namespace Seltevel
             return null;
         }
 
-        protected void SerizlieInnerInstance<T>(System.IO.BinaryReader s, ReactiveList<T> list, bool sorted, bool enableZero) where T:ItemInstance, new()
+        protected void SerializeInnerInstance<T>(System.IO.BinaryReader s, ReactiveList<T> list, bool sorted, bool enableZero) where T:ItemInstance, new()
         {
             using (PList<T> remains = list.ToPList())
             {
