@@ -133,7 +133,7 @@ namespace Seltevel
                         // | 他クライアント移動体験
                         if (isSendDestination)
                         {
-                            SingletonBehaviour<StageManager>.main.Send(C_MovePacketPacket.Take(item.Id, mPosS, ePosS,heading));
+                            StageManager.main.Send(C_MovePacket.Take(item.Id, mPosS, ePosS,heading));
                         }
 
                         // | アニメーション再生

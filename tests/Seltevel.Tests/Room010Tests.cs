@@ -203,7 +203,7 @@ namespace Seltevel.Tests
 
             var other = Avatars().Single(a => a != avatar);
             var at = other.Pos.Value;
-            bot.Send(C_MovePacketPacket.Take(other.Id, at, at + new Vector3Int(1, 0, 0), Heading.Compress(90)));
+            bot.Send(C_MovePacket.Take(other.Id, at, at + new Vector3Int(1, 0, 0), Heading.Compress(90)));
             Assert.True(Until(() => other.Pos.Value == at + new Vector3Int(1, 0, 0)), "the other player's move was not seen");
             bot.Send(C_DisconnectPacket.Take("bye"));
             Assert.True(Until(() => !Items.CurrentMap.Children.Contains(other)), "the other player's avatar stayed");

@@ -3,7 +3,7 @@ using Seltevel.NetPack;
 using UnityEngine;
 
 namespace Seltevel {
-    public class C_MovePacketPacket : NetworkPacket<C_MovePacketPacket> {
+    public class C_MovePacket : NetworkPacket<C_MovePacket> {
         public static SWriter Take (InstanceId id, Vector3Int beforePos, Vector3Int movePos, Heading head) {
             var w = TakeWriter ();
             w.SerializeOpcode (Opcodes.C_ITEM_MOVE);
