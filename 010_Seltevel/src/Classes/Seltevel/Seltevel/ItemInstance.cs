@@ -344,7 +344,7 @@ namespace Seltevel
                 UnityBehaviours.Value = null;
             }
         }
-        protected virtual void OnChangedParentUnityObject(ItemInstance pgo) { }
+        protected virtual void OnChangedParentUnityObject(ItemInstance parent) { }
 
         void OnChangedParent(ObjectInstance parent)
         {

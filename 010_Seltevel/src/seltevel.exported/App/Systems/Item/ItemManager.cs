@@ -132,19 +132,19 @@ namespace Seltevel
                 MapInventory = null;
         }
 
-        public ItemInstance FindById(int parentId)
+        public ItemInstance FindById(int id)
         {
             lock (items)
             {
-                return items.TryGetValue(parentId, out var parent) ? parent : null;
+                return items.TryGetValue(id, out var item) ? item : null;
             }
         }
 
-        public T FindById<T>(int parentId) where T : ItemInstance
+        public T FindById<T>(int id) where T : ItemInstance
         {
             lock (items)
             {
-                return items.TryGetValue(parentId, out var parent) ? (parent as T) : null;
+                return items.TryGetValue(id, out var item) ? (item as T) : null;
             }
         }
 
