@@ -21,17 +21,17 @@ namespace Seltevel
             PList<Animator> parts = this.GetComponentsInChildrenList<Animator>(true);
             if (parts.IsExists())
             {
-                bool iii = false;
+                bool isOn = false;
                 try
                 {
-                    iii = parts[0].GetBool("On");
+                    isOn = parts[0].GetBool("On");
                 }catch {}
 
                 foreach (var anim in parts)
                 {
                     try
                     {
-                        anim.SetBool("On", !iii);
+                        anim.SetBool("On", !isOn);
                     }catch {}
 
                     anim.SetTrigger("Active");

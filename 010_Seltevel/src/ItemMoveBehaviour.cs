@@ -188,8 +188,8 @@ namespace Seltevel
 
         private Heading CalcHeading(Vector3Int mPos, Vector3Int tPos)
         {
-            var dir2D = mPos.ToV2IntXZ();
-            var diff = tPos.ToV2IntXZ() - dir2D;
+            var pos2D = mPos.ToV2IntXZ();
+            var diff = tPos.ToV2IntXZ() - pos2D;
             return Heading.ToHeading(diff);
         }
 

@@ -107,8 +107,8 @@ namespace Seltevel
             await UserManager.main.ActiveUser.MinezaApp.UserProperty.UpdateAsync(false);
             for( int i = 0; i < 5; i ++ )
             {
-                var sb = "cache" + i.ToString();
-                Body.SelectFirst<ElementManagement.Element>("." + sb + " .value").SetAttribute("text", UserManager.main.ActiveUser.MinezaApp.UserProperty.GetInt(sb).ToString());
+                var key = "cache" + i.ToString();
+                Body.SelectFirst<ElementManagement.Element>("." + key + " .value").SetAttribute("text", UserManager.main.ActiveUser.MinezaApp.UserProperty.GetInt(key).ToString());
             }
         }
 

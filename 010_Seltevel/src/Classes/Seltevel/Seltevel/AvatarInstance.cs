@@ -20,7 +20,6 @@ namespace Seltevel
 
         public override void OnDeserialize(BinaryReader s)
         {
-            bool changed = true;
             base.OnDeserialize(s);
             s.SerializeFloat(Radius);
         
@@ -28,11 +27,11 @@ namespace Seltevel
             this.SerializeInnerInstance(s, Parts, false, false);
             var bcount = s.ReadByte();
             var weights = Weights.Value;
-            var change2 = bcount != weights.Count;
+            var changed = bcount != weights.Count;
             if (bcount < weights.Count)
             {
                 weights.RemoveRange(bcount, weights.Count - bcount);
-                change2 |= changed;
+                changed = true;
             }
             for (var i = 0; i < bcount; i++)
             {
@@ -42,16 +41,16 @@ namespace Seltevel
                     if (weights[i] != w)
                     {
                         weights[i] = w;
-                        change2 |= changed;
+                        changed = true;
                     }
                 }
                 else
                 {
                     weights.Add(w);
-                    change2 |= changed;
+                    changed = true;
                 }
             }
-            if (change2)
+            if (changed)
             {
                 Weights.OnNext(weights);
             }

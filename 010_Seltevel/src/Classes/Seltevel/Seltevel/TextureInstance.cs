@@ -34,8 +34,8 @@ namespace Seltevel
                 using (LoadingHandle loading = LoadingProcessSystem.Take(LoadingType.Item, this, "OnLoad", path))
                 {
                     var op = UnityWebRequestTexture.GetTexture(path);
-                    var op2 = op.SendWebRequest();
-                    while (op2.isDone == false || op.isDone == false)
+                    var sending = op.SendWebRequest();
+                    while (sending.isDone == false || op.isDone == false)
                     {
                         loading.Process(op.downloadProgress);
                         await Task.Yield();

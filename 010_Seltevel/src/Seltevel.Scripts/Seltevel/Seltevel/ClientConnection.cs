@@ -188,14 +188,14 @@ namespace Seltevel
         private void RunReader()
         {
             var pktBuffer = new byte[settings.ClientReadBuffer];
-            var pktBuffer2 = new byte[pktBuffer.Length];
+            var decryptBuffer = new byte[pktBuffer.Length];
             
             int packetSize;
             int packetAllocSize;
 
             // inner-cipher 암호화와 transfer 암호 요구의 암호화 구분없이 해석/역직렬을 수행하기 위해서 MemoryStream 을 따로 통합관리하기 위함.(flip-flop)
-            BinaryReader rp1 = new BinaryReader(new MemoryStream(pktBuffer), Encoding.UTF8, true);
-            BinaryReader rp2 = new BinaryReader(new MemoryStream(pktBuffer2), Encoding.UTF8, true);
+            BinaryReader pktReader = new BinaryReader(new MemoryStream(pktBuffer), Encoding.UTF8, true);
+            BinaryReader decryptReader = new BinaryReader(new MemoryStream(decryptBuffer), Encoding.UTF8, true);
             byte[] pt = null;
             BinaryReader prp = null;
             try
@@ -215,7 +215,7 @@ namespace Seltevel
 
                     if (packetAllocSize >= pktBuffer.Length)
                     {
-                        SLog.Error(TAG, $"CRITICAL: Not enough buffer size. please over. ({packetAllocSize} >= {pktBuffer2.Length})");
+                        SLog.Error(TAG, $"CRITICAL: Not enough buffer size. please over. ({packetAllocSize} >= {decryptBuffer.Length})");
                         Stop();
                         break;
                     }
@@ -223,13 +223,13 @@ namespace Seltevel
                     // Inner cipher 구분에 따른 역직렬 분기
                     if (Cipher != null)
                     {
-                        pt = pktBuffer2;
-                        prp = rp2;
+                        pt = decryptBuffer;
+                        prp = decryptReader;
                     }
                     else
                     {
                         pt = pktBuffer;
-                        prp = rp1;
+                        prp = pktReader;
                     }
 
                     // Move Stream
@@ -240,7 +240,7 @@ namespace Seltevel
 
                     if (Cipher != null)
                     {
-                        var size = Cipher.Decrypt(pktBuffer, 0, packetSize, ref pktBuffer2);
+                        var size = Cipher.Decrypt(pktBuffer, 0, packetSize, ref decryptBuffer);
                         if (size != packetSize)
                         {
                             SLog.Error(TAG, $"Read:Invalid transfer packet size! {size} != {packetSize}");
@@ -284,8 +284,8 @@ namespace Seltevel
             }
             finally
             {
-                try { rp1?.Close(); } catch {}
-                try { rp2?.Close(); } catch {}
+                try { pktReader?.Close(); } catch {}
+                try { decryptReader?.Close(); } catch {}
                 
                 IsRunReader = false;
                 Stop();

@@ -144,33 +144,33 @@ namespace Seltevel
                 }
 
                 Categories = new List<CategoryGroup>();
-                foreach (var cc in Entities.GroupBy(v => v.item.Id / 100000000))
+                foreach (var categoryEntities in Entities.GroupBy(v => v.item.Id / 100000000))
                 {
                     var c = new CategoryGroup();
-                    c.id = cc.Key;
+                    c.id = categoryEntities.Key;
                     Categories.Add(c);
-                    foreach (var go in cc.GroupBy(v => (v.item.Id % 100000000) / 1000000))
+                    foreach (var itemEntities in categoryEntities.GroupBy(v => (v.item.Id % 100000000) / 1000000))
                     {
-                        var g = new ItemEntity();
-                        g.id = go.Key;
-                        c.items.Add(g);
-                        foreach (var @in in go.GroupBy(v => (v.item.Id % 1000000) / 10000))
+                        var itemEntity = new ItemEntity();
+                        itemEntity.id = itemEntities.Key;
+                        c.items.Add(itemEntity);
+                        foreach (var colorEntities in itemEntities.GroupBy(v => (v.item.Id % 1000000) / 10000))
                         {
-                            var m = new ItemColorGroup();
-                            m.id = @in.Key;
-                            g.Colors.Put(@in.Key, m);
-                            foreach (var on in @in.GroupBy(v => (v.item.Id % 10000) / 100))
+                            var color = new ItemColorGroup();
+                            color.id = colorEntities.Key;
+                            itemEntity.Colors.Put(colorEntities.Key, color);
+                            foreach (var skinColorEntities in colorEntities.GroupBy(v => (v.item.Id % 10000) / 100))
                             {
-                                var n = new SkinColorGroup();
-                                n.id = on.Key;
-                                m.SkinColors.Put(on.Key, n);
-                                foreach (var entity in on)
+                                var skinColor = new SkinColorGroup();
+                                skinColor.id = skinColorEntities.Key;
+                                color.SkinColors.Put(skinColorEntities.Key, skinColor);
+                                foreach (var entity in skinColorEntities)
                                 {
-                                    n.Parts.Add(entity);
+                                    skinColor.Parts.Add(entity);
                                     c.name = entity.item.Category;
-                                    g.name = entity.item.name;
-                                    g.dscr = entity.item.dscr;
-                                    g.thumb = entity.item.thumb;
+                                    itemEntity.name = entity.item.name;
+                                    itemEntity.dscr = entity.item.dscr;
+                                    itemEntity.thumb = entity.item.thumb;
                                 }
                             }
                         }
