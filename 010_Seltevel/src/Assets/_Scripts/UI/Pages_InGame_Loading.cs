@@ -33,7 +33,6 @@ namespace Seltevel
             AfterLoadPage.Clear();
             do
             {
-                _ = StageManager.main.LoadingProgress;
                 await Task.Delay(100);
             }
             while( StageManager.main.IsLoading || LoadingProcessSystem.IsLoading(LoadingType.ErrorDialog) );

@@ -167,7 +167,7 @@ namespace Seltevel
             }
 
             if (IsInstantiateUnityObject)
-                CoroutineHelper.Run((Action)(() =>
+                CoroutineHelper.Run(() =>
                 {
                     if (UnityObject.Value) UnityEngine.Object.DestroyImmediate(UnityObject.Value);
 
@@ -178,7 +178,7 @@ namespace Seltevel
                     UnityObject.Value = null;
                     UnityBehaviours.Value = null;
                     ParentId.Value = 0;
-                }));
+                });
             else
             {
                 UnityObject.Value = null;

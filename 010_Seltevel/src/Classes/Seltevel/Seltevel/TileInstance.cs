@@ -36,7 +36,7 @@ namespace Seltevel
             }
             if (r == null)
             {
-                r = UnityEngine.Object.Instantiate((UnityEngine.GameObject)(object)UnityObject.Value).GetComponentOrAdd<TileBehaviour>();
+                r = UnityEngine.Object.Instantiate((UnityEngine.GameObject)UnityObject.Value).GetComponentOrAdd<TileBehaviour>();
                 r.item = this;
                 r.AwakeAfter();
             }

@@ -370,7 +370,6 @@ namespace Seltevel
                     {
                         if (IsRunSender && IsRun)
                         {
-                            var buf = ((MemoryStream)m_FlushTemp[i].BaseStream).ToArray();
                             m_FlushTemp[i].BaseStream.CopyTo(Stream);
                         }
                         m_FlushTemp[i].Release();

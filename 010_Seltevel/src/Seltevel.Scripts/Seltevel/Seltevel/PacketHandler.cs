@@ -193,7 +193,7 @@ namespace Seltevel {
         }
         private void OnPacketItemDelete (BinaryReader reader) {
             reader.SerializeInt32 (out int id);
-            ItemManager.main.RemoveItem ((InstanceId) id);
+            ItemManager.main.RemoveItem (id);
         }
 
         private void OnPacketMapInfo (BinaryReader reader) {

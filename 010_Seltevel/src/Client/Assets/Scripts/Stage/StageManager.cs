@@ -120,7 +120,7 @@ namespace Seltevel
             if (this.conn == conn)
             {
                 this.conn = null;
-                AlvoVel.CoroutineHelper.Run((Action)(() => UserManager.main.ActiveUser = null)).ContinueLogException(); // onStop comes on the connection's threads
+                AlvoVel.CoroutineHelper.Run(() => UserManager.main.ActiveUser = null).ContinueLogException(); // onStop comes on the connection's threads
             }
         }
 

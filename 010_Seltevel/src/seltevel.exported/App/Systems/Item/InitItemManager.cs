@@ -62,7 +62,7 @@ namespace Seltevel
                 }
 
                 var result = await RApp.DefaultInstance.Item.GetInitAsync();
-                if (!(bool)result)
+                if (!result)
                 {
                     SLog.Error(TAG, "Not initialized init items");
                 }
@@ -339,12 +339,12 @@ namespace Seltevel
             using (var weights = RuntimeAvatar.Weighter.Parameters.Select(v => v.Value).ToPList())
             {
                 MinezaResponse response = await app.Item.InitItem(userId, allParts, weights);
-                if (!(bool)response)
+                if (!response)
                     throw new Exception(response.Message);
                 for (int i = 0; i < 5; i++)
                 {
                     response = await app.User.UploadPhotoAsync(tempTex = IconCaptureSystem.main.Capture(RuntimeAvatar.gameObject, null), userId);
-                    if ((bool)response)
+                    if (response)
                         break;
                 }
                 for (int i = 0; i < 10; i++)
