@@ -40,8 +40,8 @@ namespace Seltevel
             cc = gameObject.GetComponentOrAdd<SimmulatableCharacterController>();
             cc.raycastMask = SingletonBehaviour<StageController>.main.moveRaycastMask;
             var size = item.Size.Value;
-            cc.radius = Mathf.Max(0.01f,(size.x + size.y) * 0.5f * 0.1f);
-            cc.height = Mathf.Max(0.5f, size.y * 0.1f);
+            cc.radius = Mathf.Max(0.01f,(size.x + size.y) * 0.5f * ItemManager.ServerToWorldUnitFactor);
+            cc.height = Mathf.Max(0.5f, size.y * ItemManager.ServerToWorldUnitFactor);
             cc.center = new Vector3(0,cc.height * 0.5f,0);
             cc.stepOffset = 0.1f;
             StartCoroutine(Moving());

@@ -55,7 +55,7 @@ namespace Seltevel {
         }
 
         public void TouchEffect (Vector3Int target) {
-           touchEffect.InstantiateAsync((Vector3)target * 0.1f, Quaternion.identity, StageManager.main.transform);
+           touchEffect.InstantiateAsync((Vector3)target * ItemManager.ServerToWorldUnitFactor, Quaternion.identity, StageManager.main.transform);
         }
     }
 }
