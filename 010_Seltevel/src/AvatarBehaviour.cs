@@ -170,9 +170,9 @@ namespace Seltevel
 
                     SetStatus(0);
 
-                    if (item != SingletonBehaviour<ItemManager>.main.CurrentAvatar) break; // only the player's own avatar is its picture
-                    var tex = SingletonBehaviour<IconCaptureSystem>.main.Capture(gameObject);
-                    var response = await SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.User
+                    if (item != ItemManager.main.CurrentAvatar) break; // only the player's own avatar is its picture
+                    var tex = IconCaptureSystem.main.Capture(gameObject);
+                    var response = await UserManager.main.ActiveUser.MinezaApp.User
                         .UploadPhotoAsync(tex, "me");
                 }
                 catch (Exception e)

@@ -53,29 +53,29 @@ namespace Seltevel
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            SingletonBehaviour<StageController>.main.Move(eventData, false);
-            SingletonBehaviour<UIStageContextMenu>.main.Show(this);
+            StageController.main.Move(eventData, false);
+            UIStageContextMenu.main.Show(this);
         }
         
         Coroutine coroutineLongClickCheck;
 
         public virtual void OnPointerDown(PointerEventData eventData)
         {
-            SingletonBehaviour<StageController>.main.Move(eventData, true);
+            StageController.main.Move(eventData, true);
             
             RestartCoroutine(ref coroutineLongClickCheck , LongClickCheck());
         }
 
         public virtual void OnPointerUp(PointerEventData eventData)
         {
-            SingletonBehaviour<StageController>.main.Move(eventData, false);
+            StageController.main.Move(eventData, false);
             
             TryStopCoroutine(ref coroutineLongClickCheck);
         }
 
         public virtual void OnBeginDrag(PointerEventData eventData)
         {
-            SingletonBehaviour<StageController>.main.Move(eventData, true);
+            StageController.main.Move(eventData, true);
 
             TryStopCoroutine(ref coroutineLongClickCheck);
         }

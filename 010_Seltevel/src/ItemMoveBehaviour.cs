@@ -38,7 +38,7 @@ namespace Seltevel
         {
             anim = GetComponent<Animator>();
             cc = gameObject.GetComponentOrAdd<SimmulatableCharacterController>();
-            cc.raycastMask = SingletonBehaviour<StageController>.main.moveRaycastMask;
+            cc.raycastMask = StageController.main.moveRaycastMask;
             var size = item.Size.Value;
             cc.radius = Mathf.Max(0.01f,(size.x + size.y) * 0.5f * ItemManager.ServerToWorldUnitFactor);
             cc.height = Mathf.Max(0.5f, size.y * ItemManager.ServerToWorldUnitFactor);
@@ -61,7 +61,7 @@ namespace Seltevel
 
             if (press && showUI)
             {
-                SingletonBehaviour<StageController>.main.TouchEffect(target);
+                StageController.main.TouchEffect(target);
             }
         }
 
@@ -79,7 +79,7 @@ namespace Seltevel
             while (true)
             {
                 yield return null;
-                if(SingletonBehaviour<StageManager>.main.IsLoading)continue;
+                if(StageManager.main.IsLoading)continue;
 
                 var elapsedTime = 0f;
                 var mPos = transform.position;
@@ -90,10 +90,10 @@ namespace Seltevel
                 isPress = false;
                 isMoving = false;
 
-                while (!SingletonBehaviour<StageManager>.main.IsLoading)
+                while (!StageManager.main.IsLoading)
                 {
                     // AvatarItemの場合のみサーバに送りたい
-                    bool isSendDestination = item == SingletonBehaviour<ItemManager>.main.CurrentAvatar;
+                    bool isSendDestination = item == ItemManager.main.CurrentAvatar;
                     cc.useMoveSimmulation = isSendDestination;
                     
                     // 停止中
@@ -142,7 +142,7 @@ namespace Seltevel
                         anim.speed = moveSpeed * animSpeedFactor;
                         anim.SetInteger("Action", 1);
 
-                        while (!SingletonBehaviour<StageManager>.main.IsLoading)
+                        while (!StageManager.main.IsLoading)
                         {
                             var t = Mathf.Clamp01(startTime / duration);
 
