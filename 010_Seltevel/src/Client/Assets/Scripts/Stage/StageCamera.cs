@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 
 namespace Seltevel {
     public class StageCamera : SingletonBehaviour<StageCamera> {
-        const string TAG = "StageManager";
+        const string TAG = "StageCamera";
         public Camera cam;
         public Beautify camBeautify;
         public Transform camTrans;
