@@ -38,10 +38,10 @@ namespace Seltevel
         {
             anim = GetComponent<Animator>();
             cc = gameObject.GetComponentOrAdd<SimmulatableCharacterController>();
-            cc.raycastMask = SingletonBehaviour<StageController>.main.moveRaycastMask;
+            cc.raycastMask = StageController.main.moveRaycastMask;
             var size = item.Size.Value;
-            cc.radius = Mathf.Max(0.01f,(size.x + size.y) * 0.5f * 0.1f);
-            cc.height = Mathf.Max(0.5f, size.y * 0.1f);
+            cc.radius = Mathf.Max(0.01f,(size.x + size.y) * 0.5f * ItemManager.ServerToWorldUnitFactor);
+            cc.height = Mathf.Max(0.5f, size.y * ItemManager.ServerToWorldUnitFactor);
             cc.center = new Vector3(0,cc.height * 0.5f,0);
             cc.stepOffset = 0.1f;
             StartCoroutine(Moving());
@@ -61,7 +61,7 @@ namespace Seltevel
 
             if (press && showUI)
             {
-                SingletonBehaviour<StageController>.main.TouchEffect(target);
+                StageController.main.TouchEffect(target);
             }
         }
 
@@ -79,7 +79,7 @@ namespace Seltevel
             while (true)
             {
                 yield return null;
-                if(SingletonBehaviour<StageManager>.main.IsLoading)continue;
+                if(StageManager.main.IsLoading)continue;
 
                 var elapsedTime = 0f;
                 var mPos = transform.position;
@@ -90,10 +90,10 @@ namespace Seltevel
                 isPress = false;
                 isMoving = false;
 
-                while (!SingletonBehaviour<StageManager>.main.IsLoading)
+                while (!StageManager.main.IsLoading)
                 {
                     // AvatarItemの場合のみサーバに送りたい
-                    bool isSendDestination = item == SingletonBehaviour<ItemManager>.main.CurrentAvatar;
+                    bool isSendDestination = item == ItemManager.main.CurrentAvatar;
                     cc.useMoveSimmulation = isSendDestination;
                     
                     // 停止中
@@ -133,7 +133,7 @@ namespace Seltevel
                         // | 他クライアント移動体験
                         if (isSendDestination)
                         {
-                            SingletonBehaviour<StageManager>.main.Send(C_MovePacketPacket.Take(item.Id, mPosS, ePosS,heading));
+                            StageManager.main.Send(C_MovePacket.Take(item.Id, mPosS, ePosS,heading));
                         }
 
                         // | アニメーション再生
@@ -142,7 +142,7 @@ namespace Seltevel
                         anim.speed = moveSpeed * animSpeedFactor;
                         anim.SetInteger("Action", 1);
 
-                        while (!SingletonBehaviour<StageManager>.main.IsLoading)
+                        while (!StageManager.main.IsLoading)
                         {
                             var t = Mathf.Clamp01(startTime / duration);
 
@@ -188,8 +188,8 @@ namespace Seltevel
 
         private Heading CalcHeading(Vector3Int mPos, Vector3Int tPos)
         {
-            var dir2D = mPos.ToV2IntXZ();
-            var diff = tPos.ToV2IntXZ() - dir2D;
+            var pos2D = mPos.ToV2IntXZ();
+            var diff = tPos.ToV2IntXZ() - pos2D;
             return Heading.ToHeading(diff);
         }
 

@@ -167,7 +167,7 @@ namespace Seltevel
             }
 
             if (IsInstantiateUnityObject)
-                CoroutineHelper.Run((Action)(() =>
+                CoroutineHelper.Run(() =>
                 {
                     if (UnityObject.Value) UnityEngine.Object.DestroyImmediate(UnityObject.Value);
 
@@ -178,7 +178,7 @@ namespace Seltevel
                     UnityObject.Value = null;
                     UnityBehaviours.Value = null;
                     ParentId.Value = 0;
-                }));
+                });
             else
             {
                 UnityObject.Value = null;
@@ -344,7 +344,7 @@ namespace Seltevel
                 UnityBehaviours.Value = null;
             }
         }
-        protected virtual void OnChangedParentUnityObject(ItemInstance pgo) { }
+        protected virtual void OnChangedParentUnityObject(ItemInstance parent) { }
 
         void OnChangedParent(ObjectInstance parent)
         {
@@ -377,7 +377,7 @@ namespace Seltevel
             return null;
         }
 
-        protected void SerizlieInnerInstance<T>(System.IO.BinaryReader s, ReactiveList<T> list, bool sorted, bool enableZero) where T:ItemInstance, new()
+        protected void SerializeInnerInstance<T>(System.IO.BinaryReader s, ReactiveList<T> list, bool sorted, bool enableZero) where T:ItemInstance, new()
         {
             using (PList<T> remains = list.ToPList())
             {
