@@ -1,7 +1,4 @@
-using IconCapture;
 using Seltevel.NetPack;
-using MineZa.Legacy;
-using MineZa.Legacy.Utility;
 using UnityEngine;
 
 public class SelectAccountItem : MonoBehaviour
@@ -16,7 +13,3 @@ public class SelectAccountItem : MonoBehaviour
     {
     }
 }
-
-// The namespaces this file names in its usings, which no other part declares.
-namespace IconCapture { }
-namespace MineZa.Legacy.Utility { }
