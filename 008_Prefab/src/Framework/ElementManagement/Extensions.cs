@@ -69,6 +69,3 @@ public static class ElementExtensions
         return default;
     }
 }
-
-// 010's pages import `using ElementManagement.Extensions;`; the extensions themselves are global (ElementExtensions above).
-namespace ElementManagement.Extensions { }

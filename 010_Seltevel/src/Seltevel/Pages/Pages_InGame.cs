@@ -1,9 +1,6 @@
 using ElementManagement;
-using ElementManagement.Extensions;
 using System.Threading.Tasks;
 using LoadingProcess;
-using LoadingProcess.Extensions;
-using UIMessageBox;
 using UnityEngine;
 using Cursor = ElementManagement.Cursor;
 

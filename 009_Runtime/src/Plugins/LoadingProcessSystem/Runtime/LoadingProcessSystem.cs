@@ -129,6 +129,3 @@ namespace LoadingProcess
     {
     }
 }
-
-// 010's pages import `using LoadingProcess.Extensions;`; nothing more is declared under it.
-namespace LoadingProcess.Extensions { }

@@ -1,11 +1,9 @@
 using System.Threading.Tasks;
 using UnityEngine;
 using ElementManagement;
-using ElementManagement.Extensions;
 using LitJson;
 using MINEZA;
 using MINEZA.Utils;
-using UIMessageBox;
 
 namespace Seltevel
 {

@@ -3,7 +3,6 @@ using MINEZA.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using ElementManagement;
-using ElementManagement.Extensions;
 using MINEZA;
 
 namespace Seltevel

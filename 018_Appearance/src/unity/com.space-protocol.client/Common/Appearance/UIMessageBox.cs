@@ -257,6 +257,3 @@ namespace Seltevel
         }
     }
 }
-
-// 010 names this part by the namespace UIMessageBox (`using UIMessageBox;`); the class is Seltevel.UIMessageBox.
-namespace UIMessageBox { }

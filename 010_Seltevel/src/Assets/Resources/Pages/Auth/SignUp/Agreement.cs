@@ -10,7 +10,6 @@ using System.Linq;
 using UnityEngine.UI;
 using LitJson;
 using MINEZA;
-using MINEZA.Schema;
 using MINEZA.Utils;
 
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using LitJson;
 using MINEZA;
-using MINEZA.Schema;
 using MINEZA.Utils;
 using UnityEngine;
 using UnityEngine.UI;

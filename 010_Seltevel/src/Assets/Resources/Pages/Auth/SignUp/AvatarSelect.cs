@@ -3,11 +3,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using ElementManagement;
 using LitJson;
-using UIMessageBox;
 using UnityEngine;
 using UnityEngine.UI;
 using MINEZA;
-using MINEZA.Schema;
 using MINEZA.Utils;
 using UniRx;
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Threading.Tasks;
 using ElementManagement;
-using ElementManagement.Extensions;
 using UnityEngine;
 using Element = ElementManagement.Element;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using ElementManagement;
-using ElementManagement.Extensions;
 using LitJson;
 using AlvoVel;
 using MINEZA;

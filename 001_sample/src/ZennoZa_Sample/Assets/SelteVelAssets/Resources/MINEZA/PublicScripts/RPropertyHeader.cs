@@ -60,6 +60,3 @@ namespace MINEZA
         public object TempDefaultValue { get; set; }
     }
 }
-
-// 010's sign-up pages name the schema classes' namespace MINEZA.Schema (`using MINEZA.Schema;`); they are in MINEZA.
-namespace MINEZA.Schema { }
