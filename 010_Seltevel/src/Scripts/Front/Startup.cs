@@ -230,12 +230,12 @@ namespace Seltevel
                 {
                     await Task.Yield();
                     var status = downloader.GetDownloadStatus();
-                    SetProgress(SequenceState.Addresables, status.Percent);
+                    SetProgress(SequenceState.Addressables, status.Percent);
                     if (status.TotalBytes > 100) // 100byte 이하의 크기는 표기하지 않음
                         messageText.text = $"Downloads {status.Percent.ToStringPercent100()}% ({status.DownloadedBytes.ToStringReadableBytes()}/{status.TotalBytes.ToStringReadableBytes()})";
                 }
                 await Task.Yield();
-                SetProgress(SequenceState.Addresables, 1);
+                SetProgress(SequenceState.Addressables, 1);
                 messageText.text = "";
 
                 InitItemManager.main.LoadInitItems();
@@ -275,26 +275,26 @@ namespace Seltevel
             if (op.Status == AsyncOperationStatus.Succeeded)
             {
                 var split = 0.9f / op.Result.Count;
-                int complteCount = 0;
+                int completeCount = 0;
                 foreach (var location in op.Result)
                 {
                     SLog.Info(nameof(ProcessLocalize), $"Download " + location);
-                    var op2 = Addressables.LoadAssetAsync<LocalizeDatabaseAsset>(location);
-                    while (!op2.IsDone)
+                    var databaseOp = Addressables.LoadAssetAsync<LocalizeDatabaseAsset>(location);
+                    while (!databaseOp.IsDone)
                     {
-                        SetProgress(SequenceState.Localizing, 0.1f + (complteCount + op2.PercentComplete) * split);
+                        SetProgress(SequenceState.Localizing, 0.1f + (completeCount + databaseOp.PercentComplete) * split);
                         await Task.Yield();
                     }
-                    if (op2.Status == AsyncOperationStatus.Succeeded)
+                    if (databaseOp.Status == AsyncOperationStatus.Succeeded)
                     {
                         SLog.Info(nameof(ProcessLocalize), $"Download : Succeed");
-                        Localize.AddDatabase(op2.Result.database);
+                        Localize.AddDatabase(databaseOp.Result.database);
                     }
                     else
                     {
                         SLog.Warn(nameof(ProcessLocalize), $"Download : Failed");
                     }
-                    complteCount++;
+                    completeCount++;
                 }
             }
             SLog.Info(nameof(ProcessLocalize), $"Done");
@@ -343,7 +343,7 @@ namespace Seltevel
         {
             ConnectServer,
             CheckVersion,
-            Addresables,
+            Addressables,
             Localizing,
             LoadScene,
             Max
@@ -479,14 +479,14 @@ namespace Seltevel
                 m_Animator.enabled = true;
                 m_Animator.Update(0);
                 var state = m_Animator.GetCurrentAnimatorStateInfo(0);
-                var state2 = state;
-                var prev = state2.normalizedTime;
-                while (state.shortNameHash == state2.shortNameHash && state2.normalizedTime < 1)
+                var current = state;
+                var prev = current.normalizedTime;
+                while (state.shortNameHash == current.shortNameHash && current.normalizedTime < 1)
                 {
-                    if (prev > state2.normalizedTime) break;
-                    prev = state2.normalizedTime;
+                    if (prev > current.normalizedTime) break;
+                    prev = current.normalizedTime;
                     await Task.Yield();
-                    state2 = m_Animator.GetCurrentAnimatorStateInfo(0);
+                    current = m_Animator.GetCurrentAnimatorStateInfo(0);
                 }
                 m_Animator.enabled = false;
                 UILoadingOverlay.main.IsPlayingTransition = false;
@@ -552,8 +552,7 @@ namespace Seltevel
         }
         public string GetElementAttribute(string queryString, string key)
         {
-            var d = Context.Select(queryString).GetAttributeOrNull(key);
-            return d;
+            return Context.Select(queryString).GetAttributeOrNull(key);
         }
         public async Task GoPage(string pageName, EPageNavigationFlags flag = EPageNavigationFlags.LockCanvas)
         {
