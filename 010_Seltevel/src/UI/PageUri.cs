@@ -259,7 +259,7 @@ namespace Seltevel
         /// <returns></returns>
         public PageUri ToChangePath(string path)
         {
-            PageUri rew = new PageUri()
+            PageUri uri = new PageUri()
             {
                 Path = path,
                 Scheme = this.Scheme,
@@ -267,8 +267,8 @@ namespace Seltevel
                 QueryDict = this.QueryDict,
                 HasQuery = this.HasQuery
             };
-            rew.MakePath();
-            return rew;
+            uri.MakePath();
+            return uri;
         }
 
         /// <summary>
@@ -282,7 +282,7 @@ namespace Seltevel
             Dictionary<string, string> query = (QueryDict != null) ? new Dictionary<string, string>(QueryDict) : new Dictionary<string, string>();
             query[key] = value;
 
-            PageUri rew = new PageUri()
+            PageUri uri = new PageUri()
             {
                 Path = this.Path,
                 Scheme = this.Scheme,
@@ -290,8 +290,8 @@ namespace Seltevel
                 HasQuery = true,
                 QueryDict = new ReadOnlyDictionary<string, string>(query)
             };
-            rew.MakePath();
-            return rew;
+            uri.MakePath();
+            return uri;
         }
 
         /// <summary>
