@@ -38,11 +38,11 @@ namespace Seltevel
             if (value.Contains("[") && value.IndexOf("[") + 1 < value.Length && value[value.IndexOf("[") + 1] != '[' && value.Contains("]"))
             {
                 int p = value.IndexOf("[");
-                int pertihid = value.IndexOf("]");
+                int close = value.IndexOf("]");
                 re += value.Substring(0, p);
-                var l = value.Substring(p + 1, pertihid - p - 1);
+                var l = value.Substring(p + 1, close - p - 1);
                 re += Localize.Get<string>(l).value;
-                re += value.Substring(pertihid).Remove(0, 1);
+                re += value.Substring(close).Remove(0, 1);
 
                 return re;
             }

@@ -242,11 +242,11 @@ namespace Seltevel
                         return new ImageWritableContent(Path.GetFileName(v.item.AssetPath.Value), v.BakeTexture());
                     })))
                     {
-                        var respose = await UserManager.main.ActiveUser.MinezaApp.Item.PostItemImage(item.Id.ToString(), textures);
+                        var response = await UserManager.main.ActiveUser.MinezaApp.Item.PostItemImage(item.Id.ToString(), textures);
 
-                        if (!respose)
+                        if (!response)
                         {
-                            UIMessageBox.Alert("Error", respose.Message);
+                            UIMessageBox.Alert("Error", response.Message);
                             return;
                         }
 
@@ -254,7 +254,7 @@ namespace Seltevel
                         {
                             for (var i = 0; i < textures.Count; ++i)
                             {
-                                tokens.Add(new KeyValuePair<int, string>((int)paints[i].item.Id, respose.Result[i]));
+                                tokens.Add(new KeyValuePair<int, string>((int)paints[i].item.Id, response.Result[i]));
                             }
 
                             StageManager.main.Send(C_ItemChangeTexturePacket.Take((int)item.Id, tokens));

@@ -22,7 +22,7 @@ namespace Seltevel
         bool isServiceAgree = false;
         bool isPrivacyAgree = false;
         bool isAdvertiseAgree = false;
-        bool isCommitProccess = false;
+        bool isCommitProcess = false;
         Element servicePopup;
         Element privacyPopup;
 
@@ -94,12 +94,12 @@ namespace Seltevel
                 privacyPopup.SetActive(false);
             }
 
-            if(isCommitProccess && !isPrivacyAgree)
+            if(isCommitProcess && !isPrivacyAgree)
             {
                 OpenPopup("openPrivacy");
             }
 
-            isCommitProccess = false;
+            isCommitProcess = false;
             
             
         }
@@ -107,7 +107,7 @@ namespace Seltevel
         // 다음으로 진행(checked)
         public async void OnClickNext()
         {
-            isCommitProccess = true;
+            isCommitProcess = true;
 
             if (!isServiceAgree)
             {
@@ -121,7 +121,7 @@ namespace Seltevel
                 return;
             }
 
-            isCommitProccess = false;
+            isCommitProcess = false;
 
             await UIManager.main.navigator.Go("/Pages/Auth/SignUp/Info", EPageNavigationFlags.LockCanvas);
 

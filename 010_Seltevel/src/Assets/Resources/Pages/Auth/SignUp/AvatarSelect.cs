@@ -154,7 +154,7 @@ namespace Seltevel
         public void SelectRadioItem (int index)
         {
             this.SelectBodyLayout(index);
-            this.SelectHeaderlayout(index);
+            this.SelectHeaderLayout(index);
         }
 
         public void SelectBodyLayout(int index)
@@ -162,7 +162,7 @@ namespace Seltevel
             Context.Select<Element>(".bodyLayout").SetGameObjectActive(index, true);
         }
 
-        public void SelectHeaderlayout (int index)
+        public void SelectHeaderLayout (int index)
         {
             Context.Select<Element>(".headerLayout").SetGameObjectActive(index, true);
         }

@@ -159,56 +159,56 @@ namespace Seltevel
             var startWithLowercase = new Regex(@"[a-z]");
             var containNumber = new Regex(@"[0-9]");
             var containEspChar = new Regex(@"[^a-zA-Z0-9가-힣]");
-            StringBuilder sumarry = new StringBuilder();
+            StringBuilder summary = new StringBuilder();
 
             if (args.IsEmpty())
             {
-                sumarry.Append(' ');
+                summary.Append(' ');
             }
             else
             {
                 if (args.Length < 8 || args.Length > 16)
-                    sumarry.Append("8~16자");
+                    summary.Append("8~16자");
 
                 if (startWithLowercase.IsMatch(args) == false)
                 {
-                    if (sumarry.Length > 0)
-                        sumarry.Append(", ");
+                    if (summary.Length > 0)
+                        summary.Append(", ");
 
-                    sumarry.Append("소문자");
+                    summary.Append("소문자");
                 }
 
                 if (containNumber.IsMatch(args) == false)
                 {
-                    if (sumarry.Length > 0)
-                        sumarry.Append(", ");
+                    if (summary.Length > 0)
+                        summary.Append(", ");
 
-                    sumarry.Append("숫자");
+                    summary.Append("숫자");
                 }
 
                 if (containEspChar.IsMatch(args) == false)
                 {
-                    if (sumarry.Length > 0)
-                        sumarry.Append(", ");
+                    if (summary.Length > 0)
+                        summary.Append(", ");
 
-                    sumarry.Append("특수문자");
+                    summary.Append("특수문자");
                 }
 
             }
 
-            if (sumarry.Length == 1)
+            if (summary.Length == 1)
             {
                 pwGuide.text = originPwGuide;
                 pwGuide.color = originColor;
 
                 currentSuccessByte = (byte)(currentSuccessByte & ~0b0010);
             }
-            else if (sumarry.Length > 0)
+            else if (summary.Length > 0)
             {
-                if (sumarry.ToString().IsNullOrWhiteSpace() == false)
-                    sumarry.Append("를 사용해 주세요.");
+                if (summary.ToString().IsNullOrWhiteSpace() == false)
+                    summary.Append("를 사용해 주세요.");
 
-                pwGuide.text = sumarry.ToString();
+                pwGuide.text = summary.ToString();
                 pwGuide.color = warningColor;
 
                 currentSuccessByte = (byte)(currentSuccessByte & ~0b0010);
