@@ -87,14 +87,14 @@ namespace Seltevel
 				element.GetChild(0)
 					.SetAttribute("href", "OnClickItem(this)");
 				element.GetChild(0)
-					.SetAttribute("sprite", SingletonBehaviour<MiniGameImageCache>.main.cachedSpritePaths[itemList[i]]);
+					.SetAttribute("sprite", MiniGameImageCache.main.cachedSpritePaths[itemList[i]]);
 			}
 
 			for (var i = 0; i < ANSWER_LENGTH; i++)
 			{
 				var answerElement = Context.SelectFirst<Element>($"#answer{i}");
 				answerElement.AddClassName(answerList[i].ToString());
-				answerElement.Select(".question").SetAttribute("sprite", SingletonBehaviour<MiniGameImageCache>.main.cachedSpritePaths[answerList[i]]);
+				answerElement.Select(".question").SetAttribute("sprite", MiniGameImageCache.main.cachedSpritePaths[answerList[i]]);
 			}
 
 			defaultTime = limitTime;
@@ -111,7 +111,7 @@ namespace Seltevel
 				return;
 			}
 
-			avatar = Instantiate(SingletonBehaviour<ItemManager>.main.CurrentAvatarBehaviour, characterModel);
+			avatar = Instantiate(ItemManager.main.CurrentAvatarBehaviour, characterModel);
 			avatar.transform.localPosition = Vector3.zero;
 			avatar.GetComponent<Animator>().CrossFade("walk", 0.1f);
 			avatar.gameObject.SetActive(true);
@@ -194,7 +194,7 @@ namespace Seltevel
 			{
 				Context.SelectFirst($".AnswerList .{itemNumber} .question").SetActive(false);
 				Context.SelectFirst<Element>($".AnswerList .{itemNumber} answer").AddClassName("correct");
-				Context.SelectFirst<Element>($".AnswerList .{itemNumber} img").SetAttribute("sprite", SingletonBehaviour<MiniGameImageCache>.main.cachedSpritePaths[itemNumber]);
+				Context.SelectFirst<Element>($".AnswerList .{itemNumber} img").SetAttribute("sprite", MiniGameImageCache.main.cachedSpritePaths[itemNumber]);
 				count++;
 				elem.Parent.AddClassName("correct");
 				answerList.Remove(itemNumber);
@@ -208,7 +208,7 @@ namespace Seltevel
 
 		private void ShowRightPopup(int itemNumber)
 		{
-			var spritePath = SingletonBehaviour<MiniGameImageCache>.main.cachedSpritePaths[itemNumber];
+			var spritePath = MiniGameImageCache.main.cachedSpritePaths[itemNumber];
 			Context.Select("#popup .right img").SetAttribute("sprite", spritePath);
 			Context.Select("#popup .right img").SetActive(true);
 			Context.Select("#popup .right").SetActive(true);
@@ -262,7 +262,7 @@ namespace Seltevel
 
 		public async Task OnClickHome()
 		{
-			await SingletonBehaviour<UIManager>.main.navigator.Back();
+			await UIManager.main.navigator.Back();
 		}
 
 		private void DeactiveAllPopup()

@@ -52,7 +52,7 @@ namespace Seltevel
 
 		void LoadCharacter()
 		{
-			avatar = Instantiate(SingletonBehaviour<ItemManager>.main.CurrentAvatarBehaviour, characterModel);
+			avatar = Instantiate(ItemManager.main.CurrentAvatarBehaviour, characterModel);
 			avatar.gameObject.SetActive(true);
 		}
 

@@ -49,7 +49,7 @@ namespace Seltevel {
             makeListCanvas.gameObject.SetActive(false);
             animator = rootCanvas.GetComponent<Animator>();
             animator.CrossFade("playList", 0.1f);
-            await SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.UserProperty.UpdateAsync();
+            await UserManager.main.ActiveUser.MinezaApp.UserProperty.UpdateAsync();
         }
 
         public void UnFeaturedButton() {
@@ -101,7 +101,7 @@ namespace Seltevel {
         }
 
         async Task LoadCategoryItemAll() {
-            var allDoc = await SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.Document.GetList(BOARD_ID, 0, 15);
+            var allDoc = await UserManager.main.ActiveUser.MinezaApp.Document.GetList(BOARD_ID, 0, 15);
             currentTag.Clear();
             await LoadItem();
         }
@@ -123,12 +123,12 @@ namespace Seltevel {
         
         public async Task OnClickPlayItem(string id) {
             try {
-                await SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.UserProperty.UpdateAsync();
+                await UserManager.main.ActiveUser.MinezaApp.UserProperty.UpdateAsync();
                 var doc  = await RApp.DefaultInstance.Document.GetDocument(BOARD_ID, id);
                 if (doc) {
                     var dataDoc = doc.Result;
                     var requireTicket = 6;
-                    var ticket        = SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.UserProperty.GetInt("cache0");
+                    var ticket        = UserManager.main.ActiveUser.MinezaApp.UserProperty.GetInt("cache0");
                     var currentTheme  = Body.Select("#themeTab .theme")[currentPlayTheme].GetAttributeOrNull("text");
 
                     playPopup.SetActive(true);
@@ -149,9 +149,9 @@ namespace Seltevel {
         }
 
         public async Task OnClickMakeItem() {
-            await SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.UserProperty.UpdateAsync();
+            await UserManager.main.ActiveUser.MinezaApp.UserProperty.UpdateAsync();
             var requireTicket = 6;
-            var ticket        = SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.UserProperty.GetInt("cache0");
+            var ticket        = UserManager.main.ActiveUser.MinezaApp.UserProperty.GetInt("cache0");
             
             makePopup.SetActive(true);
             Context.SelectFirst<Element>("#makeListCanvas popup .cost").SetAttribute("text", $"{ticket}/{requireTicket}");
@@ -186,12 +186,12 @@ namespace Seltevel {
 
         public async Task MakeGame() {
             
-            await SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.UserProperty.Increase("cache0", -6);
+            await UserManager.main.ActiveUser.MinezaApp.UserProperty.Increase("cache0", -6);
             await GoPage("Contents/MiniGame/Make", EPageNavigationFlags.LockCanvas);
         }
 
         public async Task PlayGame(string id) {
-            await SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.UserProperty.Increase("cache0", -6);
+            await UserManager.main.ActiveUser.MinezaApp.UserProperty.Increase("cache0", -6);
             await GoPage($"Contents/MiniGame/Play?gameId={id}", EPageNavigationFlags.LockCanvas);
         }
 
@@ -221,7 +221,7 @@ namespace Seltevel {
         async Task LoadItem() {
             using var loading = LoadingProcessSystem.Take(LoadingType.Room, this);
             playItemContainer.gameObject.SetActiveChildren(false);
-            var response       = await SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.Document.GetList(BOARD_ID, 0, 1000);
+            var response       = await UserManager.main.ActiveUser.MinezaApp.Document.GetList(BOARD_ID, 0, 1000);
             var documentLists = new List<RDocument>();
             if (response) {
                 documentLists = response.Result.result;
@@ -245,7 +245,7 @@ namespace Seltevel {
                         var isLoad = true;
                         if (currentTag.Count > 0) {
                             if (currentTag.Contains("mine")) {
-                                if (documents.UserId != SingletonBehaviour<UserManager>.main.ActiveUser.MinezaUser.Id) {
+                                if (documents.UserId != UserManager.main.ActiveUser.MinezaUser.Id) {
                                     isLoad = false;
                                 }
                             }

@@ -28,7 +28,7 @@ namespace Seltevel {
                 SLog.Error(TAG, $"Document Write is Failed.. Reason : {response.Result}");
             }
           
-            await SingletonBehaviour<UIManager>.main.navigator.Go($"/Pages/Contents/MiniGame/PlayList?playCategory=3", EPageNavigationFlags.ClearMatchUrl);
+            await UIManager.main.navigator.Go($"/Pages/Contents/MiniGame/PlayList?playCategory=3", EPageNavigationFlags.ClearMatchUrl);
         }
 
         public void AddWords(Element elem) {

@@ -151,15 +151,15 @@ namespace Seltevel {
         }
 
         public async Task OnClickExit() {
-            await SingletonBehaviour<UIManager>.main.navigator.Back();
+            await UIManager.main.navigator.Back();
         }
         
         public async Task Commit() {
             await Back();
             info = new CloudGameInfo(layoutType, 0, itemList.ToArray(), answerList.ToArray(), new[] {"new"}, 
-                SingletonBehaviour<UserManager>.main.ActiveUser.DisplayName);
+                UserManager.main.ActiveUser.DisplayName);
             data = info;
-            await SingletonBehaviour<UIManager>.main.navigator.Go($"/Pages/Contents/MiniGame/EditSubject", EPageNavigationFlags.LockCanvas);
+            await UIManager.main.navigator.Go($"/Pages/Contents/MiniGame/EditSubject", EPageNavigationFlags.LockCanvas);
         }
 
         public void OnClickPause(string value) {
