@@ -159,9 +159,9 @@ namespace Seltevel
 				itemList = info.m_QuestionList.ToList();
 				answerList = info.m_AnswerList.ToList();
 			}
-			else if (Parameters.TryGetValue("gameId", out var G_ID) && G_ID.IsExists())
+			else if (Parameters.TryGetValue("gameId", out var gameId) && gameId.IsExists())
 			{
-				var gameText = await RApp.DefaultInstance.Document.GetDocument("gameText", G_ID);
+				var gameText = await RApp.DefaultInstance.Document.GetDocument("gameText", gameId);
 				if (gameText)
 				{
 					var content = gameText.Result.Content;

@@ -222,22 +222,22 @@ namespace Seltevel {
             using var loading = LoadingProcessSystem.Take(LoadingType.Room, this);
             playItemContainer.gameObject.SetActiveChildren(false);
             var response       = await UserManager.main.ActiveUser.MinezaApp.Document.GetList(BOARD_ID, 0, 1000);
-            var documentLists = new List<RDocument>();
+            var documents = new List<RDocument>();
             if (response) {
-                documentLists = response.Result.result;
+                documents = response.Result.result;
             }
 
             try {
-                foreach (var documentList in documentLists) {
-                    var response2 = await RApp.DefaultInstance.Document.GetDocument(documentList);
+                foreach (var entry in documents) {
+                    var documentResponse = await RApp.DefaultInstance.Document.GetDocument(entry);
                     var dataDoc = new CloudGameInfo();
-                    var documents = new RDocument();   
-                    if (response2) {
-                        dataDoc = JsonMapper.ToObject<CloudGameInfo>(response2.Result.Content);
-                        documents = response2.Result;
+                    var document = new RDocument();   
+                    if (documentResponse) {
+                        dataDoc = JsonMapper.ToObject<CloudGameInfo>(documentResponse.Result.Content);
+                        document = documentResponse.Result;
                     }
                     else {
-                        SLog.Debug(TAG, $"GetDocument is failed!!\n{response2.Result}");
+                        SLog.Debug(TAG, $"GetDocument is failed!!\n{documentResponse.Result}");
                         break;
                     }
 
@@ -245,7 +245,7 @@ namespace Seltevel {
                         var isLoad = true;
                         if (currentTag.Count > 0) {
                             if (currentTag.Contains("mine")) {
-                                if (documents.UserId != UserManager.main.ActiveUser.MinezaUser.Id) {
+                                if (document.UserId != UserManager.main.ActiveUser.MinezaUser.Id) {
                                     isLoad = false;
                                 }
                             }
@@ -273,8 +273,8 @@ namespace Seltevel {
                             clone.SetData("button", clone.Select(".item"));
                             clone.SetData("theme", clone.Select("themeTitle"));
 
-                            clone.GetDataElem("like").SetAttribute("text",  documents.GoodCount.ToString());
-                            clone.GetDataElem("button").SetAttribute("href", $"OnClickPlayItem({documents.Id})");
+                            clone.GetDataElem("like").SetAttribute("text",  document.GoodCount.ToString());
+                            clone.GetDataElem("button").SetAttribute("href", $"OnClickPlayItem({document.Id})");
                             clone.GetDataElem("theme").SetAttribute("text", theme);
                         }
                     }
