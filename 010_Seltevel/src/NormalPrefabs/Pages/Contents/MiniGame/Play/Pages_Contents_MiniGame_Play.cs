@@ -321,7 +321,7 @@ namespace Seltevel
 				LoadCharacter();
 				defaultBackBehaviour.SetActive(false);
 				var popup = Context.SelectFirst<Element>("#popup .result");
-				popup.SelectFirst<Element>("#progress").GetComponent<Image>().fillAmount = count / 5f;
+				popup.SelectFirst<Element>("#progress").GetComponent<Image>().fillAmount = count / (float)ANSWER_LENGTH;
 				popup.SelectFirst<Element>("#result").SetAttribute("text", $"{count} / {ANSWER_LENGTH}");
 				popup.SelectFirst<Element>("#countMessage").SetAttribute("text", $"{count}개 맞았어요!");
 				popup.SelectFirst<Element>("#timeMessage").SetAttribute("text", $"<size=96>{60 - (int)limitTime}</size>초 걸렸어요!");

@@ -192,7 +192,7 @@ namespace Seltevel
                     rt.anchorMax = rt.anchorMax.SetX(value);
                 }
                 
-                playTime.SetAttribute("text", new TimeSpan((long)videoPlayer.time * 10000000).ToString("g"));
+                playTime.SetAttribute("text", new TimeSpan((long)videoPlayer.time * TimeSpan.TicksPerSecond).ToString("g"));
                 
                 if (!rewardButton.gameObject.activeSelf)
                 {

@@ -84,7 +84,7 @@ namespace Seltevel {
             
             elem.AddClassName("select");
             if (answerList.Contains(questionNumber)==false) {
-                if (answerList.Count < 5) {
+                if (answerList.Count < ANSWER_LENGTH) {
                     elem.SelectFirst<Element>(".select").SetActive(true);  
                     foreach (var e in Context.Select<Element>(".AnswerList btn")) {
                         if (e.GetClassNamesCount() == 0) {
@@ -101,7 +101,7 @@ namespace Seltevel {
             else {
                 answerList.Remove(questionNumber);
                 elem.SelectFirst<Element>(".select").SetActive(false);
-                for (int i = 0; i < 5; i++) {
+                for (int i = 0; i < ANSWER_LENGTH; i++) {
                     var answers = Context.SelectFirst($"#answer{i}");
                     if (answers.GetClassNamesCount() != 0 && answers.HasClassName(questionNumber.ToString())) {
                         answers.RemoveClassName(questionNumber.ToString());
@@ -111,7 +111,7 @@ namespace Seltevel {
                 }
             }
 
-            if (answerList.Count == 5) {
+            if (answerList.Count == ANSWER_LENGTH) {
                 OnClickCommit("true");
                 Body.Select(".AnswerList .select").SetActive(false);
             }
@@ -125,7 +125,7 @@ namespace Seltevel {
                     }
                 }
             }
-            commitButton.SetActive(answerList.Count == 5);
+            commitButton.SetActive(answerList.Count == ANSWER_LENGTH);
         }
 
         public void OnClickAnswer(Element elem) {
