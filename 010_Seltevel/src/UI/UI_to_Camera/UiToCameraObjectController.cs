@@ -140,7 +140,7 @@ namespace Seltevel
                 {
                     default:
                         //function 정해지지 않았습니다. function 을 정합니다.
-                        var isHorizantalMove = Mathf.Abs(centeroffset.x) > Mathf.Abs(centeroffset.y);
+                        var isHorizontalMove = Mathf.Abs(centeroffset.x) > Mathf.Abs(centeroffset.y);
                         var videoMinSize = Mathf.Min(Screen.width, Screen.height);
                         if (Mathf.Abs(mag1 - mag2) / videoMinSize > selectChangedScale)         // 대략 5.0 * 0.05 => 프로젝트의 기준 스크린은 1920의 1080입니다. s
                         {
@@ -149,7 +149,7 @@ namespace Seltevel
                         }
                         else if (offsetMag / videoMinSize > selectChangedMove)
                         {
-                            function = isHorizantalMove ? FunctionStatus.RotateHorizontal : FunctionStatus.RotateVertical;
+                            function = isHorizontalMove ? FunctionStatus.RotateHorizontal : FunctionStatus.RotateVertical;
                             STween.value(cam.fieldOfView, startFov, 0.1f, (v)=>
                             {
                                 cam.fieldOfView = v;

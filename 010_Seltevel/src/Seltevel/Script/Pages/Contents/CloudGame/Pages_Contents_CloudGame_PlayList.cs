@@ -179,9 +179,9 @@ namespace Seltevel {
         public async Task OnClickMakeThemeTab(int index) {
             currentMakeTheme = index;
             var themes = makeListElem.Select<Element>(".theme");
-            var lotList  = makeListElem.Select<Element>("themeLayout");
+            var layouts = makeListElem.Select<Element>("themeLayout");
             themes.SetGameObjectActive(index);
-            lotList.SetGameObjectActive(index);
+            layouts.SetGameObjectActive(index);
         }
 
         public async Task MakeGame() {
