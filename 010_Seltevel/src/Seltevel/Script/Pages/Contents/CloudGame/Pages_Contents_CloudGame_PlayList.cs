@@ -49,7 +49,7 @@ namespace Seltevel {
             makeListCanvas.gameObject.SetActive(false);
             animator = rootCanvas.GetComponent<Animator>();
             animator.CrossFade("playList", 0.1f);
-            await SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.UserProperty.UpdateAsync();
+            await UserManager.main.ActiveUser.MinezaApp.UserProperty.UpdateAsync();
         }
 
         public void UnFeaturedButton() {
@@ -101,7 +101,7 @@ namespace Seltevel {
         }
 
         async Task LoadCategoryItemAll() {
-            var allDoc = await SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.Document.GetList(BOARD_ID, 0, 15);
+            var allDoc = await UserManager.main.ActiveUser.MinezaApp.Document.GetList(BOARD_ID, 0, 15);
             currentTag.Clear();
             await LoadItem();
         }
@@ -123,12 +123,12 @@ namespace Seltevel {
         
         public async Task OnClickPlayItem(string id) {
             try {
-                await SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.UserProperty.UpdateAsync();
+                await UserManager.main.ActiveUser.MinezaApp.UserProperty.UpdateAsync();
                 var doc  = await RApp.DefaultInstance.Document.GetDocument(BOARD_ID, id);
                 if (doc) {
                     var dataDoc = doc.Result;
                     var requireTicket = 6;
-                    var ticket        = SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.UserProperty.GetInt("cache0");
+                    var ticket        = UserManager.main.ActiveUser.MinezaApp.UserProperty.GetInt("cache0");
                     var currentTheme  = Body.Select("#themeTab .theme")[currentPlayTheme].GetAttributeOrNull("text");
 
                     playPopup.SetActive(true);
@@ -149,9 +149,9 @@ namespace Seltevel {
         }
 
         public async Task OnClickMakeItem() {
-            await SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.UserProperty.UpdateAsync();
+            await UserManager.main.ActiveUser.MinezaApp.UserProperty.UpdateAsync();
             var requireTicket = 6;
-            var ticket        = SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.UserProperty.GetInt("cache0");
+            var ticket        = UserManager.main.ActiveUser.MinezaApp.UserProperty.GetInt("cache0");
             
             makePopup.SetActive(true);
             Context.SelectFirst<Element>("#makeListCanvas popup .cost").SetAttribute("text", $"{ticket}/{requireTicket}");
@@ -179,19 +179,19 @@ namespace Seltevel {
         public async Task OnClickMakeThemeTab(int index) {
             currentMakeTheme = index;
             var themes = makeListElem.Select<Element>(".theme");
-            var lotList  = makeListElem.Select<Element>("themeLayout");
+            var layouts = makeListElem.Select<Element>("themeLayout");
             themes.SetGameObjectActive(index);
-            lotList.SetGameObjectActive(index);
+            layouts.SetGameObjectActive(index);
         }
 
         public async Task MakeGame() {
             
-            await SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.UserProperty.Increase("cache0", -6);
+            await UserManager.main.ActiveUser.MinezaApp.UserProperty.Increase("cache0", -6);
             await GoPage("Contents/MiniGame/Make", EPageNavigationFlags.LockCanvas);
         }
 
         public async Task PlayGame(string id) {
-            await SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.UserProperty.Increase("cache0", -6);
+            await UserManager.main.ActiveUser.MinezaApp.UserProperty.Increase("cache0", -6);
             await GoPage($"Contents/MiniGame/Play?gameId={id}", EPageNavigationFlags.LockCanvas);
         }
 
@@ -221,23 +221,23 @@ namespace Seltevel {
         async Task LoadItem() {
             using var loading = LoadingProcessSystem.Take(LoadingType.Room, this);
             playItemContainer.gameObject.SetActiveChildren(false);
-            var response       = await SingletonBehaviour<UserManager>.main.ActiveUser.MinezaApp.Document.GetList(BOARD_ID, 0, 1000);
-            var documentLists = new List<RDocument>();
+            var response       = await UserManager.main.ActiveUser.MinezaApp.Document.GetList(BOARD_ID, 0, 1000);
+            var documents = new List<RDocument>();
             if (response) {
-                documentLists = response.Result.result;
+                documents = response.Result.result;
             }
 
             try {
-                foreach (var documentList in documentLists) {
-                    var response2 = await RApp.DefaultInstance.Document.GetDocument(documentList);
+                foreach (var entry in documents) {
+                    var documentResponse = await RApp.DefaultInstance.Document.GetDocument(entry);
                     var dataDoc = new CloudGameInfo();
-                    var documents = new RDocument();   
-                    if (response2) {
-                        dataDoc = JsonMapper.ToObject<CloudGameInfo>(response2.Result.Content);
-                        documents = response2.Result;
+                    var document = new RDocument();   
+                    if (documentResponse) {
+                        dataDoc = JsonMapper.ToObject<CloudGameInfo>(documentResponse.Result.Content);
+                        document = documentResponse.Result;
                     }
                     else {
-                        SLog.Debug(TAG, $"GetDocument is failed!!\n{response2.Result}");
+                        SLog.Debug(TAG, $"GetDocument is failed!!\n{documentResponse.Result}");
                         break;
                     }
 
@@ -245,7 +245,7 @@ namespace Seltevel {
                         var isLoad = true;
                         if (currentTag.Count > 0) {
                             if (currentTag.Contains("mine")) {
-                                if (documents.UserId != SingletonBehaviour<UserManager>.main.ActiveUser.MinezaUser.Id) {
+                                if (document.UserId != UserManager.main.ActiveUser.MinezaUser.Id) {
                                     isLoad = false;
                                 }
                             }
@@ -273,8 +273,8 @@ namespace Seltevel {
                             clone.SetData("button", clone.Select(".item"));
                             clone.SetData("theme", clone.Select("themeTitle"));
 
-                            clone.GetDataElem("like").SetAttribute("text",  documents.GoodCount.ToString());
-                            clone.GetDataElem("button").SetAttribute("href", $"OnClickPlayItem({documents.Id})");
+                            clone.GetDataElem("like").SetAttribute("text",  document.GoodCount.ToString());
+                            clone.GetDataElem("button").SetAttribute("href", $"OnClickPlayItem({document.Id})");
                             clone.GetDataElem("theme").SetAttribute("text", theme);
                         }
                     }
