@@ -126,6 +126,18 @@ namespace Seltevel.Tests
         }
 
         [Fact]
+        public void APage_IsReadyOnlyOnceThePagesOwnLoadingHasEnded()
+        {
+            Go("/");
+            var loading = LoadingProcess.LoadingProcessSystem.Take(LoadingProcess.LoadingType.Html, this);
+            Go("/Pages/Auth/SignIn");
+            EngineHost.Frames(10);
+            Assert.False(Navigator.CurrentPage.isReady);
+            loading.Dispose();
+            Assert.True(Until(() => Navigator.CurrentPage.isReady));
+        }
+
+        [Fact]
         public void Hrefs_NavigateAndCallPageMethods_PrefsRemember_EscapeGoesBack()
         {
             Go("/");

@@ -26,13 +26,11 @@ namespace LoadingProcess
         /// the kinds of loading the app takes
         /// </summary>
         Auto,
-        HasSceneInstance,
         Go,
         Open,
         Item,
         BlockLayer,
         Project,
-        Html,
         Room,
         ADDRESSABLE,
         Popup,
@@ -41,6 +39,11 @@ namespace LoadingProcess
         GetEntry,
         Connecting,
         Loading,
+        /// <summary>
+        /// a page's own loading, which the page's OnReady waits for
+        /// </summary>
+        Html,
+        HasSceneInstance = Html,
         /// <summary>
         /// 最大值
         /// </summary>
